@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Web.UI;
+using System.Runtime.InteropServices;
+using System.Web;
+
+using VIWIS.Utils;
+
+using Veldabex.BizObjects.Linker;
+using Veldabex.BizObjects.Extensions.BizObjects;
+using Veldabex.BizObjects;
+using Veldabex.BizObjects.LearnerDesktop.Navigation;
+using Veldabex.Core.Enums;
+
+namespace Veldabex.BizObjects.Linker.Generators
+{
+	/// <summary>
+	/// Generates a link to a training title info view
+	/// </summary>
+	[ComVisible(true)]
+	public class TrainingTitleLinkGenerator : BaseLinkGenerator
+	{
+		readonly Guid _trainingTitleId;
+		readonly IReadOnlyList<ItemLinkType> _linkTypes;
+		readonly Mandator _mandator;
+		private readonly Uri _requestUri;
+		private readonly string _applicationPath;
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="TrainingTitleLinkGenerator" /> class.
+		/// </summary>
+		/// <param name="linkSpec">The link spec.</param>
+		/// <param name="mandator">The mandator.</param>
+		/// <param name="requestUri">The request URI.</param>
+		/// <param name="applicationPath">The application path.</param>
+		/// <exception cref="System.ArgumentNullException">
+		/// linkSpec
+		/// or
+		/// mandator
+		/// or
+		/// requestUri
+		/// </exception>
+		/// <exception cref="System.ArgumentOutOfRangeException">linkSpec - Expected object ID to be a non empty GUID</exception>
+		public TrainingTitleLinkGenerator(LinkSpecification linkSpec, Mandator mandator, Uri requestUri, string applicationPath)
+			: base(linkSpec)
+		{
+			if (linkSpec == null) throw new ArgumentNullException("linkSpec");
+			if (mandator == null) throw new ArgumentNullException("mandator");
+			if (requestUri == null) throw new ArgumentNullException("requestUri");
+
+			_trainingTitleId = CommonHelper.GetGuid(linkSpec.LinkedObjectId);
+			if (_trainingTitleId == Guid.Empty)
+			{
+				throw new ArgumentOutOfRangeException("linkSpec", "Expected object ID to be a non empty GUID");
+			}
+			
+			_linkTypes = linkSpec.LinkTypes;
+			_mandator = mandator;
+			_requestUri = requestUri;
+			_applicationPath = applicationPath;
+		}
+
+		/// <summary>
+		/// Generates the link.
+		/// </summary>
+		/// <returns></returns>
+		public override string GenerateLink()
+		{
+			foreach (var linkType in _linkTypes)
+			{
+				if (linkType == ItemLinkType.Info || linkType == ItemLinkType.Direct)
+				{
+					string url = BaseUrl;
+					copyQueryIdParams(_requestUri, new[] { UrlParams.Module, UrlParams.EduOffer }, ref url);
+					return InfoLinkHelper.GetLink(_mandator, url, _requestUri, _applicationPath);
+				}
+				else if (linkType == ItemLinkType.Execute || linkType == ItemLinkType.ExecuteNew)
+				{
+					return BaseUrl;
+				}
+			}
+
+			throw new NotImplementedException(string.Format("None of the requested ItemLinkTypes '{0}' are supported.", string.Join(", ", _linkTypes)));
+		}
+
+        /// <summary>
+        /// Gets the base URL.
+        /// </summary>
+        /// <value>
+        /// The base URL.
+        /// </value>
+        string BaseUrl
+		{
+			get
+			{
+				string room = GetRoom();
+                int? menuId = _mandator.MenuManager.GetMenuEntryByRoomCodeKey(room)?.Id;
+				string url = LinkBuilder.AddQueryParam("~/Desktop.aspx", UrlParams.Room, room, true);
+				url = LinkBuilder.AddQueryParam(url, UrlParams.SubRoom, "TrainingTitleInfo", true);
+				url = LinkBuilder.AddQueryParam(url, UrlParams.Item, _trainingTitleId, true);
+				url = LinkBuilder.AddQueryParam(url, UrlParams.ItemType, ItemType.TrainingTitle.GetHashCode(), true);
+                url = addMenuParam(url, menuId);
+				return url;
+			}
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Veldabex.BizObjects.ItemBooking;
+using Veldabex.BizObjects.Mail.ContextData;
+using Veldabex.BizObjects.Mail.Placeholders;
+
+
+namespace Veldabex.BizObjects.Mail
+{
+    /// <summary>
+    /// MailHandler für die News-Mails
+    /// </summary>
+    [ComVisible(true)]
+    public class NewsMailFactory : IPlaceholderFillerInitialiser<INewsContext>
+    {
+        #region IPlaceholderFillerInitialiser<INewsContext> Member
+
+        /// <summary>
+        /// Zuordnen der Platzhalter-Klassen
+        /// </summary>
+        public System.Collections.Generic.List<IPlaceholderFiller> InitialiseFillers(System.Collections.Generic.List<string> templatePlaceholders, INewsContext context, Veldabex.BizObjects.ItemBooking.IActionExecutingUser executingUser)
+        {
+            return BOMail.FindMatchingFillers(templatePlaceholders, new System.Collections.Generic.List<IPlaceholderFiller> { new NewsPlaceholderFiller(context) });
+        }
+
+        /// <summary>
+        /// Zuordnen der PlatzhalterKlassen für personalisierte Mails
+        /// </summary>
+        /// <param name="templatePlaceholders"></param>
+        /// <param name="context"></param>
+        /// <returns></returns>
+        public System.Collections.Generic.List<IPlaceholderFiller> InitialisePersonalisedFillers(System.Collections.Generic.List<string> templatePlaceholders, INewsContext context)
+        {
+            return BOMail.FindMatchingFillers(templatePlaceholders,
+                new List<IPlaceholderFiller>
+                {
+                    new SalutationSignaturePlaceholderFiller(context.ResourceLookup),
+                    new PersonalisedDataPlaceholderFiller(context.ResourceLookup),
+                }
+            );
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using Veldabex.BizObjects;
+using Dapper;
+
+namespace CleanupUsersMerged
+{
+    internal class Program
+    {
+        static async Task Main(string[] args)
+        {
+
+
+
+            
+
+
+
+        }
+        
+        }
+}
