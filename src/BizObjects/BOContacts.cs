@@ -6,7 +6,7 @@ using System.Linq;
 using Dapper;
 using log4net;
 using Veldabex.DataAccess;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Core;
 
 namespace Veldabex.BizObjects

@@ -7,7 +7,7 @@ using System.Linq;
 using Veldabex.DataAccess;
 using static Veldabex.Core.Result;
 using Veldabex.Core.Enums;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Core;
 using Veldabex.BizObjects.DataAccess;
 

@@ -12,7 +12,7 @@ using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.UI;
 using Veldabex.Web.ViewModel.ListEntries;
-using VIWIS.Utils.DateFormatting;
+using WELRODOR.Utils.DateFormatting;
 
 namespace Veldabex.BizObjects
 {
@@ -47,9 +47,9 @@ namespace Veldabex.BizObjects
           Guid id = x.id;
           var imageFile = x.image_file_id != null ? BOFiles.GetFileURL(typeof(BOFiles), urlRoot, x.image_file_id.ToString(), true) : null;
           string imageUrl = imageFile;
-          var itemType = x.itemType_id != null ? (ItemType)VIWIS.Utils.CommonHelper.GetInt(x.itemType_id.ToString()) : Core.Enums.ItemType.Unknown;
-          DateTime? validUntilDate = VIWIS.Utils.CommonHelper.GetDate(x.expirationDate);
-          ExpirationStates itemExpirationState = x.expirationState != null ? (ExpirationStates)VIWIS.Utils.CommonHelper.GetInt(x.expirationState) : ExpirationStates.NoneExpiring;
+          var itemType = x.itemType_id != null ? (ItemType)WELRODOR.Utils.CommonHelper.GetInt(x.itemType_id.ToString()) : Core.Enums.ItemType.Unknown;
+          DateTime? validUntilDate = WELRODOR.Utils.CommonHelper.GetDate(x.expirationDate);
+          ExpirationStates itemExpirationState = x.expirationState != null ? (ExpirationStates)WELRODOR.Utils.CommonHelper.GetInt(x.expirationState) : ExpirationStates.NoneExpiring;
 
           var linkGenerator = Linker.LinkerFactory.CreateGenerator(
              new Linker.LinkSpecification

@@ -6,7 +6,7 @@ using Dapper;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.ViewModel.ListEntries;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects
 {

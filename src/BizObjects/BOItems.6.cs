@@ -51,9 +51,9 @@ namespace Veldabex.BizObjects
                     {
                         Guid id = (Guid)x.id;
                         string imageUrl = (x.image_file_id != null) ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true) : null;
-                        ItemType type = (x.itemType_id != null) ? (ItemType)VIWIS.Utils.CommonHelper.GetInt(x.itemType_id.ToString()) : ItemType.All;
-                        DateTime? startDate = (x.startDate != null) ? VIWIS.Utils.CommonHelper.GetDate(x.startDate.ToString()) : null;
-                        DateTime? endDate = (x.endDate != null) ? VIWIS.Utils.CommonHelper.GetDate(x.endDate.ToString()) : null;
+                        ItemType type = (x.itemType_id != null) ? (ItemType)WELRODOR.Utils.CommonHelper.GetInt(x.itemType_id.ToString()) : ItemType.All;
+                        DateTime? startDate = (x.startDate != null) ? WELRODOR.Utils.CommonHelper.GetDate(x.startDate.ToString()) : null;
+                        DateTime? endDate = (x.endDate != null) ? WELRODOR.Utils.CommonHelper.GetDate(x.endDate.ToString()) : null;
                         ILinkGenerator linkGenerator = LinkerFactory.CreateGenerator(new LinkSpecification
                         {
                             LinkedObjectId = id,

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Xml;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects

@@ -7,7 +7,7 @@ using Veldabex.BizObjects.Comparers.ObjectComparer;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.DataAccess;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Model;
 
 namespace Veldabex.BizObjects

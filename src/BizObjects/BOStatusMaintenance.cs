@@ -12,7 +12,7 @@ using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.StatusDeletion;
 using System.Runtime.InteropServices;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects
 {

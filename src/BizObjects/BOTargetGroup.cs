@@ -15,6 +15,7 @@ using Dapper;
 using Veldabex.Core;
 using Veldabex.Core.Constants.Database;
 using Veldabex.Core.Interfaces;
+using TargetGroup = Veldabex.Core.DTO.TargetGroup;
 
 namespace Veldabex.BizObjects
 {

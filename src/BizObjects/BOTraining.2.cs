@@ -7,7 +7,7 @@ using Veldabex.Core;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.TrainingActions;
 using Veldabex.BizObjects.WaitingListAdvancement;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.ItemBooking;
 using Dapper;
 using Veldabex.BizObjects.Mail;
@@ -180,7 +180,7 @@ namespace Veldabex.BizObjects
                                                          string divisionFilter, PreconditionFilterValues preconditionFilter,
                                                          AttendanceFilterValues attendanceFilter,
                                                          CreditpointsFilterValues creditpointsFilter, CertificateFilterValues certificateFilter,
-                                                         ExpectationFilterValues expectationFilter, VIWIS.Utils.Enumerations.YesNo userNoteAvailable,
+                                                         ExpectationFilterValues expectationFilter, WELRODOR.Utils.Enumerations.YesNo userNoteAvailable,
                                                          bool skipOuTgFilter, List<Guid> orgUnitIds, List<int> targetGroupIds, List<int> selectedUserIds,
                                                          string orderBy, int sortOrder, int cursorPos, int? maxRecords, ref int maxRecordsInDatabase)
         {

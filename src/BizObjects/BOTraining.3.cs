@@ -251,10 +251,10 @@ namespace Veldabex.BizObjects
                     throw new DatabaseException("sp_CreateTraining", result);
                 if (dataSet != null && dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
                 {
-                    Guid training_id = VIWIS.Utils.CommonHelper.GetGuid(dataSet.Tables[0].Rows[0]["training_id"]);
+                    Guid training_id = WELRODOR.Utils.CommonHelper.GetGuid(dataSet.Tables[0].Rows[0]["training_id"]);
                     item.IsAvailableForLearners = (isCancelled ?? 0) == 0 && (isHiddenFromLearners ?? 0) == 0 && (isPublished ?? 0) == 1 ? (byte)1 : (byte)0;
                     BOItems.SaveItem(currentUserId, new Guid(mandator_id), training_id, item, null, null);
-                    AppUser.LogAction(VIWIS.Utils.CommonHelper.GetGuid(mandator_id), VIWIS.Utils.CommonHelper.GetInt(createdBy_user_id, 0), EnumAction.ActNewTraining, string.Format("Training '{0}' created.", item.Title), 0,  training_id);
+                    AppUser.LogAction(WELRODOR.Utils.CommonHelper.GetGuid(mandator_id), WELRODOR.Utils.CommonHelper.GetInt(createdBy_user_id, 0), EnumAction.ActNewTraining, string.Format("Training '{0}' created.", item.Title), 0,  training_id);
                     return training_id;
                 }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Entities;
 using Veldabex.BizObjects.Extensions;
 using Veldabex.Core;
@@ -725,7 +725,7 @@ namespace Veldabex.BizObjects
                     dataAccess.Execute("sp_CopyTrainingEvent", parameters);
                 }
 
-                return VIWIS.Utils.CommonHelper.GetGuidNullable(paramNewTraining.Value);
+                return WELRODOR.Utils.CommonHelper.GetGuidNullable(paramNewTraining.Value);
             } 
             catch (Exception e)
             {

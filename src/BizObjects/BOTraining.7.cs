@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Web;
 using System.Web.SessionState;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DRO;

@@ -7,7 +7,7 @@ using Veldabex.BizObjects.Exceptions;
 using Veldabex.DataAccess;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using VIWIS.BizObjects;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Utils;
 using System.Linq;
 using Veldabex.Web.Model.Reports;

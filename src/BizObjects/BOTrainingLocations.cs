@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.InteropServices;
 using log4net;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail;

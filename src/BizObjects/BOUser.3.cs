@@ -396,7 +396,7 @@ namespace Veldabex.BizObjects
         /// <summary>
         /// Benutzer Zielgruppen zuweisen
         /// </summary>
-        public static void AssignZielgruppe(int userId, string sZielgruppeID, TgAssignmentType addingType, int? addingExecutedBy)
+        public static void AssignZielgruppe(int userId, string sZielgruppeID, TgAssignmentType addingType = TgAssignmentType.Unknown, int? addingExecutedBy = null)
         {
 	        int? intZielgruppeID = string.IsNullOrEmpty(sZielgruppeID) ? (int?) null : Convert.ToInt32(sZielgruppeID);
 	        AssignZielgruppe(userId, intZielgruppeID, addingType, addingExecutedBy);
@@ -435,7 +435,7 @@ namespace Veldabex.BizObjects
         /// <summary>
         /// Benutzer Zielgruppen entfernen
         /// </summary>
-        public static void ResignZielgruppe(int userId, string sZielgruppeID, TgAssignmentType removingType, int? removingExecutedBy)
+        public static void ResignZielgruppe(int userId, string sZielgruppeID, TgAssignmentType removingType = TgAssignmentType.Unknown, int? removingExecutedBy = null)
         {
 	        List<SqlParameter> inputParams = new List<SqlParameter>();
 	        inputParams.Add(new SqlParameter("@intUserId", userId));

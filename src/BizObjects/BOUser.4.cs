@@ -3,7 +3,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;

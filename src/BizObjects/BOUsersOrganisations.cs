@@ -9,7 +9,7 @@ using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects
 {

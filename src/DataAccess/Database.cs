@@ -13,11 +13,9 @@ using Veldabex.DataAccess;
 
 using System.Runtime.InteropServices;
 using Veldabex.Core.Constants.Database;
-using Veldabex.Core.Dapper.Shared;
 using Veldabex.Core.DTO.Filters;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Enums.Filtering;
-using Veldabex.DataAccess.Helpers;
 
 namespace Veldabex.DataAccess
 {

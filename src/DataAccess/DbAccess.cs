@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using System.Text;
 using System.Linq;
 using log4net;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.CalendarYearlyCertification;
 using Veldabex.Core.DTO;
 

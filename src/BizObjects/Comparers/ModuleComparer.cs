@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.Core.DTO;
 using Veldabex.Web.Model.AdminTool.ContentManagement;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.Core.DTO;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Comparers
 {

@@ -1,6 +1,6 @@
 using BOOrganisationUnits;
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Comparers
 {

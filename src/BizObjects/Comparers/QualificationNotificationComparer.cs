@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Comparers

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Core.DTO;
 
 namespace Veldabex.BizObjects.Comparers

@@ -6,7 +6,7 @@ namespace Veldabex.BizObjects.Comparers
 	using System;
 	using System.Collections.Generic;
 
-	using VIWIS.Utils;
+	using WELRODOR.Utils;
 
 	using System.Runtime.InteropServices;
 

@@ -5,7 +5,7 @@ namespace Veldabex.BizObjects.Comparers
 	using System.Linq;
 	using System.Runtime.InteropServices;
 
-	using VIWIS.Utils;
+	using WELRODOR.Utils;
 
 	using Web.Model.AdminTool.ContentManagement;
 

@@ -8,14 +8,14 @@ using System.Linq;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
 using VIWIS.BO;
-using VIWIS.Utils.Extensions;
+using WELRODOR.Utils.Extensions;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Mail
 {

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.BizObjects.Mail.Placeholders;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Mail {
     [ComVisible(true)]

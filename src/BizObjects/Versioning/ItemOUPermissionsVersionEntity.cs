@@ -47,7 +47,7 @@ namespace Veldabex.BizObjects.Versioning
 
             _commitInfo.HasRelations = _modifiedPermissions.Count > 0;
 
-            var equals = VIWIS.Utils.ValueEquality.AreDictionariesEqual(_originalPermissions, _modifiedPermissions);
+            var equals = WELRODOR.Utils.ValueEquality.AreDictionariesEqual(_originalPermissions, _modifiedPermissions);
             if ((_originalPermissions != null || _modifiedPermissions.Count != 0) && !equals)
             {
                 Result<Core.DTO.ItemOUPermissions> permissionsResult = _dataAccess.CreateOUPermissionsTempVersion(

@@ -10,7 +10,7 @@ using System.Threading;
 using System.IO;
 using System.Reflection;
 using System.Security;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.VirtualClassRoom
 {

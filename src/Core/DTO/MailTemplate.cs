@@ -1,7 +1,7 @@
 using System;
 
 using Veldabex.Core.Enums;
-using static Veldabex.Core.Enums.MailTemplate;
+using Veldabex.Core.Enums.MailTemplate;
 using WELRODOR.Utils;
 
 

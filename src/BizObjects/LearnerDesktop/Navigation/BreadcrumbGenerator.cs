@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Dapper;
 using log4net;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Linker;
 using Veldabex.Core;
 using Veldabex.Core.Enums;

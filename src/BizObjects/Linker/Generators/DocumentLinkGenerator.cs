@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Web.UI;
 using System.Runtime.InteropServices;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using VIWIS.BizObjects;
 
 using Veldabex.BizObjects.Linker;

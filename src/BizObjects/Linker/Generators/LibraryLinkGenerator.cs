@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Web;
 using System.Web.UI;
 
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Web.UI;
 using System.Runtime.InteropServices;
 using System.Web;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using VIWIS.BizObjects;
 using log4net;
 

@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Runtime.InteropServices;
 using System.Web;
 
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects;

@@ -2,7 +2,7 @@ using System;
 using System.Web.UI;
 using System.Runtime.InteropServices;
 
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects;

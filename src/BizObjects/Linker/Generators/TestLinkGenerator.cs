@@ -4,7 +4,7 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Web.UI;
 
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.Extensions.BizObjects;

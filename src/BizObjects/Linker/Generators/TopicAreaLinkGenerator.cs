@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Web;
 
 using VIWIS.BizObjects;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 using Veldabex.Core.Enums;
 using Veldabex.Core.DTO;

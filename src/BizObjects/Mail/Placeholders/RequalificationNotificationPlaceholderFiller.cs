@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Veldabex.BizObjects.ItemBooking;
 using System.Runtime.InteropServices;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.BizObjects.Mail.ContextData;
 
 namespace Veldabex.BizObjects.Mail.Placeholders

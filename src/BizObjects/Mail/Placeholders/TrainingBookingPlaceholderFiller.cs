@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Veldabex.Web.UI;
-using VIWIS.Utils.DateFormatting;
+using WELRODOR.Utils.DateFormatting;
 
 namespace Veldabex.BizObjects.Mail.Placeholders
 {

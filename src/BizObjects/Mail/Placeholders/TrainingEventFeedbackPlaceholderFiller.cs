@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.TrainingActions;
 using log4net;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Mail.Placeholders
 {
@@ -68,7 +68,7 @@ namespace Veldabex.BizObjects.Mail.Placeholders
                 DataRow trainingTitle = BOTraining.SelectTitle(_context.TrainingData.TrainingTitleId);
 
                 if (sessionTrainers != null && sessionTrainers.Rows.Count > 0 && trainingTitle != null &&
-                    VIWIS.Utils.CommonHelper.GetGuid(trainingTitle["test_id"]) != System.Guid.Empty)
+                    WELRODOR.Utils.CommonHelper.GetGuid(trainingTitle["test_id"]) != System.Guid.Empty)
                 {
                     placeholderValues[PlaceHolderKeys.FEEDBACK] = GetFeedbackLink(_context.MandatorId, _context.ItemId,
                         _context.TrainingData.Title, recipient.UserId);

@@ -8,8 +8,8 @@ using Veldabex.BizObjects.TrainingActions;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.UI;
-using VIWIS.Utils;
-using VIWIS.Utils.DateFormatting;
+using WELRODOR.Utils;
+using WELRODOR.Utils.DateFormatting;
 
 namespace Veldabex.BizObjects.Mail.Placeholders
 {

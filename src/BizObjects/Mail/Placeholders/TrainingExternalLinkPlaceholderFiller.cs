@@ -1,7 +1,7 @@
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail.ContextData;
-using VIWIS.Utils;
-using VIWIS.Utils.DateFormatting;
+using WELRODOR.Utils;
+using WELRODOR.Utils.DateFormatting;
 using log4net;
 using System;
 using System.Collections.Generic;

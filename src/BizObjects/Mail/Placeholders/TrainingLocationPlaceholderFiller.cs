@@ -6,7 +6,7 @@ using log4net;
 using Veldabex.BizObjects.Core;
 using Veldabex.BizObjects.Enums;
 using Veldabex.BizObjects.ItemBooking;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Mail.Placeholders
 {

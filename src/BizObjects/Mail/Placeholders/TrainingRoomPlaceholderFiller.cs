@@ -6,7 +6,7 @@ using System.Reflection;
 using log4net;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail.ContextData;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Mail.Placeholders
 {

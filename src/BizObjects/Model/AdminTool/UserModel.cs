@@ -8,7 +8,7 @@ using Veldabex.Core.Enums;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects;
 using Veldabex.Web.Model.AdminTool;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using System.Globalization;
 
 namespace Veldabex.BizObjects.Model.AdminTool

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Xml.Linq;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using log4net;
 
 namespace Veldabex.BizObjects.Model.Exchangers

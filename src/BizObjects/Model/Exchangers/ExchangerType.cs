@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using VIWIS.BizObjects;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using log4net;
 
 namespace Veldabex.BizObjects.Model.Exchangers

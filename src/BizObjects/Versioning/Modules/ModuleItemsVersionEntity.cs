@@ -6,7 +6,7 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.Constants.Database;
 using Veldabex.Core.DTO;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Versioning.Modules

@@ -5,7 +5,7 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.Constants.Database;
 using Veldabex.Core.DTO;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Versioning.Qualifications
 {

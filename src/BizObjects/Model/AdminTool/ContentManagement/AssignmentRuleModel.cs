@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using Veldabex.DataAccess;
 using Veldabex.Utils;
 using Veldabex.Web.Model.AdminTool;
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using log4net;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-using VIWIS.Utils;
+using WELRODOR.Utils;
 using VIWIS.DbException;
 
 using Veldabex.BizObjects;

@@ -19,8 +19,8 @@ using Veldabex.BizObjects.VirtualClassRoom;
 using Veldabex.BizObjects.WaitingListAdvancement;
 using Veldabex.Web.UI;
 using Veldabex.Web.Model.AdminTool.Planning.RoomPlannings;
-using VIWIS.Utils;
-using VIWIS.Utils.DateFormatting;
+using WELRODOR.Utils;
+using WELRODOR.Utils.DateFormatting;
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement
 {
@@ -68,7 +68,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 
                     // Parking...
                     var hotelParkinglocations = BOTrainingAction.GetHotelParkingLocations(_currentTraining.Id, _user.Mandator, _currentTraining.Hotels);
-                    var trainingParkinglocations = BOTrainingAction.GetTrainingParkingLocations(VIWIS.Utils.CommonHelper.GetGuid(loc["parkingAddress_id"]));
+                    var trainingParkinglocations = BOTrainingAction.GetTrainingParkingLocations(WELRODOR.Utils.CommonHelper.GetGuid(loc["parkingAddress_id"]));
 
                     var rooms = roomsNames;
 
@@ -144,7 +144,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                 if (userId.HasValue)
                 {
                     var currentUserData = BOUser.SelectByID(userId.Value);
-                    var languageId = VIWIS.Utils.CommonHelper.GetInt(currentUserData["Language_ID"], _user.LanguageId);
+                    var languageId = WELRODOR.Utils.CommonHelper.GetInt(currentUserData["Language_ID"], _user.LanguageId);
                     notificationContext.AffectedUserDetails = new UserBasicDetails
                     {
                         BusinessEmail = currentUserData["email"] == DBNull.Value ? string.Empty : currentUserData["email"].ToString(),
@@ -153,7 +153,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                         FirstName = currentUserData["firstname"] == DBNull.Value ? string.Empty : currentUserData["firstname"].ToString(),
                         LastName = currentUserData["lastname"] == DBNull.Value ? string.Empty : currentUserData["lastname"].ToString(),
                         Logon = currentUserData["descUserCn"] == DBNull.Value ? string.Empty : currentUserData["descUserCn"].ToString(),
-                        Gender = (Veldabex.Core.Enums.Gender)(currentUserData["gender"] == DBNull.Value ? 0 : VIWIS.Utils.CommonHelper.GetInt(currentUserData["gender"].ToString()))
+                        Gender = (Veldabex.Core.Enums.Gender)(currentUserData["gender"] == DBNull.Value ? 0 : WELRODOR.Utils.CommonHelper.GetInt(currentUserData["gender"].ToString()))
                     };
                 }
 
@@ -235,7 +235,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     DataRow loc = BOTrainingLocations.GetTrainingLocation((Guid)locationId!);
                     
                     // Parking...
-                    Guid parkingAddressGuid = VIWIS.Utils.CommonHelper.GetGuid(loc["parkingAddress_id"]);
+                    Guid parkingAddressGuid = WELRODOR.Utils.CommonHelper.GetGuid(loc["parkingAddress_id"]);
                     var parkingAddressId = new Guid?(parkingAddressGuid);
 
                     string trainingParkinglocations = BOTrainingAction.GetTrainingParkingLocations(parkingAddressId);
@@ -318,7 +318,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     return;
                 }
 
-                int? internalTrainerId = trainerDataRow.IsNull("user_id") ? null : VIWIS.Utils.CommonHelper.GetInt(trainerDataRow["user_id"]);
+                int? internalTrainerId = trainerDataRow.IsNull("user_id") ? null : WELRODOR.Utils.CommonHelper.GetInt(trainerDataRow["user_id"]);
                 string externalLinkForMail = string.Empty;
                 string externalLinkReplacement = string.Empty;
 
@@ -327,8 +327,8 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     UserId = internalTrainerId,
                     FirstName = trainerDataRow["firstName"].ToString(),
                     LastName = trainerDataRow["lastName"].ToString(),
-                    LanguageId = VIWIS.Utils.CommonHelper.GetInt(trainerDataRow["language_id"], appUser.Mandator.DefaultLanguageId),
-                    Gender = VIWIS.Utils.CommonHelper.ParseEnum(trainerDataRow["gender"], Veldabex.Core.Enums.Gender.none),
+                    LanguageId = WELRODOR.Utils.CommonHelper.GetInt(trainerDataRow["language_id"], appUser.Mandator.DefaultLanguageId),
+                    Gender = WELRODOR.Utils.CommonHelper.ParseEnum(trainerDataRow["gender"], Veldabex.Core.Enums.Gender.none),
                     BusinessEmail = trainerDataRow["email"].ToString()
                 };
 
