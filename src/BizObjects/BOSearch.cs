@@ -9,7 +9,6 @@ using System.Web;
 using WELRODOR.Utils;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Globals;
-using Veldabex.Core.Enums.MetadataValues;
 
 #endregion
 
@@ -22,13 +21,13 @@ namespace Veldabex.BizObjects {
   [System.Runtime.InteropServices.ComVisible(true)]
   public class BOSearch
   {
-    public static void DeleteSearchResultsPhysical(Guid? item_id)
+    public static void DeleteSearchResultsPhysical(Guid? item_id = null)
     {
       List<SqlParameter> parameters = new List<SqlParameter>();
       if (item_id.HasValue)
         parameters.Add(new SqlParameter("@item_id", item_id.Value));
 
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
       try
       {
         databaseAccess.ExecuteScalar("sp_DeleteSearchResultsPhysical", parameters);
@@ -88,7 +87,7 @@ namespace Veldabex.BizObjects {
       parameters.Add(new SqlParameter("@user_id", user.UserId));
       parameters.Add(new SqlParameter("@mandator_id", user.MandantId));
       parameters.Add(new SqlParameter("@multiMandator", multiMandator));
-      parameters.Add(DataAccess.DbUtil.Param("@searchTypes", itemTypes));//where are only leaf items returned
+      parameters.Add(Veldabex.DataAccess.DbUtil.Param("@searchTypes", itemTypes));//where are only leaf items returned
       parameters.Add(new SqlParameter("@search_id", searchId));
       parameters.Add(new SqlParameter("@cachingTimeSpan", user.Mandator.SearchRateTime));
       parameters.Add(new SqlParameter("@searchSuggestion", 1));
@@ -114,11 +113,11 @@ namespace Veldabex.BizObjects {
         }
 
         //note: this will generate a database query with a WHERE clause which is a list of several LIKEs ANDed (['@ItemTitle'#0] LIKE '%searchValue0%' AND ['@ItemTitle'#1] LIKE '%searchValue1%' AND...)
-        parameters.Add(DataAccess.DbUtil.Param("@searchValues", results));
+        parameters.Add(Veldabex.DataAccess.DbUtil.Param("@searchValues", results));
       }
 
       /////Perform database search
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
       try
       {
         int rowsAffected = databaseAccess.GetDataSetRows(out resultSet, "sp_Search90SimpleData", parameters);
@@ -158,7 +157,7 @@ namespace Veldabex.BizObjects {
       parameters.Add(new SqlParameter("@language_id", user.LanguageId));
       parameters.Add(new SqlParameter("@mandator_id", user.MandantId)); 
       parameters.Add(new SqlParameter("@multiMandator", multiMandator)); 
-      parameters.Add(DataAccess.DbUtil.Param("@searchTypes", itemTypes)); //where are only leaf items returned
+      parameters.Add(Veldabex.DataAccess.DbUtil.Param("@searchTypes", itemTypes)); //where are only leaf items returned
       parameters.Add(new SqlParameter("@search_id", searchId));
       parameters.Add(new SqlParameter("@cachingTimeSpan", user.Mandator.SearchRateTime));
 
@@ -184,13 +183,13 @@ namespace Veldabex.BizObjects {
             results.Add(encodedSearchValue);
         }
         //note: this will generate a database query with a WHERE clause which is a list of several LIKEs ANDed (['@ItemTitle'#0] LIKE '%searchValue0%' AND ['@ItemTitle'#1] LIKE '%searchValue1%' AND...)
-        parameters.Add(DataAccess.DbUtil.Param("@searchValues", results));
+        parameters.Add(Veldabex.DataAccess.DbUtil.Param("@searchValues", results));
       }
 
       parameters.Add(new SqlParameter("@searchMode", user.Mandator.SearchMechanism.GetHashCode()));
 
       //Perform database search
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
       try
       {
         DataSet ds;
@@ -257,11 +256,11 @@ namespace Veldabex.BizObjects {
       if (filterIconTypes != null && filterIconTypes.Count > 0)
       {
         List<int> results = filterIconTypes;
-        parameters.Add(DataAccess.DbUtil.Param("@searchTypes", results));
+        parameters.Add(Veldabex.DataAccess.DbUtil.Param("@searchTypes", results));
       }
 
       //Perform database search
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
       DataSet ds;
       try
       {
@@ -286,7 +285,7 @@ namespace Veldabex.BizObjects {
         new SqlParameter("@item_id", themeId)
       };
 
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
       DataSet ds;
       try
       {
@@ -409,7 +408,7 @@ namespace Veldabex.BizObjects {
         /// <returns></returns>
         public bool IsBlocked(Mandator Mandator)
         {
-          return TimeRestriction || (Mandator.CheckLRbeforeExecution && LearningRecommendation) || Precondition || ModuleTimeRestriction || MaxTestExecutions || ModuleReadyForVoluntaryOverride != VoluntaryOverrideTrigger.VoluntaryOverrideNone || ModulePrecondition;
+          return TimeRestriction || (Mandator.CheckLRbeforeExecution && LearningRecommendation) || Precondition || ModuleTimeRestriction || MaxTestExecutions || ModuleReadyForVoluntaryOverride != VoluntaryOverrideTrigger.None || ModulePrecondition;
 
         }
       }

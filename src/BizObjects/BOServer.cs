@@ -4,7 +4,6 @@ using System;
 using System.Data;
 using System.Collections;
 using Veldabex.BizObjects.Exceptions;
-using Veldabex.DataAccess.ResultSetMappings;
 using Veldabex.Core.Globals;
 using System.Data.SqlClient;
 using System.Collections.Generic;
@@ -39,7 +38,7 @@ namespace Veldabex.BizObjects
 
       String SPCallName;
       DataSet resultSet = null;
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
 
       try
       {
@@ -121,7 +120,7 @@ namespace Veldabex.BizObjects
       parameters.Add(uncReplication != null ? new SqlParameter("@uncReplication", uncReplication) : new SqlParameter("@uncReplication", System.Data.SqlDbType.NVarChar));
 
       DataSet resultSet = null;
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
 
       try
       {
@@ -149,7 +148,7 @@ namespace Veldabex.BizObjects
       parameters.Add(uncReplication != null ? new SqlParameter("@uncReplication", uncReplication) : new SqlParameter("@uncReplication", System.Data.SqlDbType.NVarChar));
 
       DataSet resultSet = null;
-      DataAccess.DbAccess databaseAccess = new DataAccess.DbAccess();
+      Veldabex.DataAccess.DbAccess databaseAccess = new Veldabex.DataAccess.DbAccess();
 
       try
       {

@@ -76,7 +76,7 @@ namespace Veldabex.Ims.Metadata.V1P2
     }
 }
 
-namespace Veldabex.Ims.Metadata.Viwis
+namespace Veldabex.Ims.Metadata.Welrodor
 {
     [XmlRoot("copyrightandotherrestrictions", IsNullable = false)]
     [ComVisible(true)]

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -354,7 +353,10 @@ namespace WELRODOR.Utils
             return value.ToString("N2", culture ?? CultureInfo.CurrentCulture);
         }
 
-        /// <summary>Replaces the characters that are not allowed in file names (and path separators) with '_'.</summary>
+        // not allowed in Windows file names (besides the control characters)
+        private const string InvalidFileNameChars = "\\/:*?\"<>|";
+
+        /// <summary>Replaces the characters that are not allowed in (Windows) file names, path separators included, with '_'.</summary>
         public static string CleanFilenameString(string fileName)
         {
             if (string.IsNullOrEmpty(fileName))
@@ -362,11 +364,10 @@ namespace WELRODOR.Utils
                 return fileName;
             }
 
-            char[] invalid = Path.GetInvalidFileNameChars();
             StringBuilder sb = new StringBuilder(fileName.Length);
             foreach (char c in fileName)
             {
-                sb.Append(Array.IndexOf(invalid, c) >= 0 ? '_' : c);
+                sb.Append(c < 32 || InvalidFileNameChars.IndexOf(c) >= 0 ? '_' : c);
             }
 
             return sb.ToString().Trim();

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using BOContacts;
+using static Veldabex.BizObjects.BOContacts;
 using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Comparers

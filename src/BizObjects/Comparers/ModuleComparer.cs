@@ -3,7 +3,6 @@ using WELRODOR.Utils;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.Core.DTO;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
-using Veldabex.Web.Model.AdminTool.ContentManagement.LearnerModel;
 
 namespace Veldabex.BizObjects.Comparers
 {

@@ -1,4 +1,4 @@
-using BOOrganisationUnits;
+using static Veldabex.BizObjects.BOOrganisationUnits;
 using System.Collections.Generic;
 using WELRODOR.Utils;
 

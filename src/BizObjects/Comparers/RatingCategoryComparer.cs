@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.Common.Business.Objects;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Comparers

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
-using Veldabex.Common.Business.Objects;
 using Veldabex.Core.DTO;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 

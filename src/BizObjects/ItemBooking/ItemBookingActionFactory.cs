@@ -1,13 +1,11 @@
 using System;
 using Veldabex.Core;
-using Veldabex.Core.Ext;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Interfaces;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Mail;
 using Veldabex.BizObjects.ItemBooking.Actions;
 using Veldabex.BizObjects.ItemBooking.Context;
-using Veldabex.BizObjects.Logging;
 using Action = System.Action;
 
 namespace Veldabex.BizObjects.ItemBooking

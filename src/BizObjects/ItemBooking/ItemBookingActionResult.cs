@@ -1,7 +1,5 @@
 using System;
-using Veldabex.Core.Ext;
 using System.Runtime.InteropServices;
-using Veldabex.Localization;
 
 namespace Veldabex.BizObjects.ItemBooking
 {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.Core.Ext;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Interfaces;
 

@@ -7,7 +7,6 @@ using System.Data;
 using Veldabex.DataAccess;
 using System.Net.Mail;
 using log4net;
-using Veldabex.Core.Messages;
 using Veldabex.Core;
 using Veldabex.BizObjects.ItemBooking;
 using System.Data.SqlClient;

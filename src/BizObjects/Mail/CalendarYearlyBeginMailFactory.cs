@@ -20,7 +20,7 @@ namespace Veldabex.BizObjects.Mail
         /// </summary>
         public System.Collections.Generic.List<IPlaceholderFiller> InitialiseFillers(System.Collections.Generic.List<string> templatePlaceholders, CalendarYearlyBeginContext context, Veldabex.BizObjects.ItemBooking.IActionExecutingUser executingUser)
         {
-            return BOMail.FindMatchingFillers(templatePlaceholders, new CalendarYearlyCertificationPlaceholderFiller(context));
+            return BOMail.FindMatchingFillers(templatePlaceholders, new List<IPlaceholderFiller> { new CalendarYearlyCertificationPlaceholderFiller(context) });
         }
 
         /// <summary>

@@ -10,24 +10,17 @@ namespace Veldabex.BizObjects.Mail
     using System.Runtime.InteropServices;
     using System.Web;
     using log4net;
-    using WELRODOR.BizObjects;
-    using WELRODOR.BizObjects.DataHelpers;
-    using WELRODOR.Core.Utils;
-    using WELRODOR.DataAccess;
-    using WELRODOR.Oracle.Global;
     using WELRODOR.Utils;
     using WELRODOR.Utils.Extensions;
     using Veldabex.BizObjects.Mail.Enqueuer;
     using Veldabex.BizObjects.Mail.MessageHeader;
     using Veldabex.Core.DTO;
     using Veldabex.Core.Enums;
-    using Veldabex.Core.Helper;
     using Veldabex.DataAccess;
-    using WebServices.Helpers;
     #endregion
 
     [ComVisible(true)]
-    public class RefactoredVeldabexMailMessage : System.Net.Mail.MailMessage
+    public partial class RefactoredVeldabexMailMessage : System.Net.Mail.MailMessage
     {
         #region private fields
         private string _codekey;

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
-using VIWIS.BO;
 using WELRODOR.Utils.Extensions;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
@@ -957,7 +956,7 @@ namespace Veldabex.BizObjects.Mail
                 reason = userDetails["reason"].ToString();
             }
 
-            Gender gender = Gender.Unknown;
+            Gender gender = Gender.none;
             if (userDetails.Table.Columns.Contains("gender") && !userDetails.IsNull("gender"))
             {
                 gender = (Gender)userDetails["gender"];

@@ -5,7 +5,6 @@ using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.BizObjects.Mail.Placeholders;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Messages;
 using Veldabex.BizObjects.TrainingActions;
 
 namespace Veldabex.BizObjects.Mail
@@ -61,7 +60,7 @@ namespace Veldabex.BizObjects.Mail
                 customMailRecipients.AddUniqueRecipientByUserId("AdminTool.General.Lists.RecipientType.AlternateManager", MailRecipientType.CC, context.AlternateManagerId.Value);
             }
 
-            return new CoordinatedMailSender(mailTemplateName, context, combiner, customMailRecipients: customMailRecipients);
+            return new CoordinatedMailSender(mailTemplateName, context, combiner, customRecipients: customMailRecipients);
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using WELRODOR.Platform;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail.ContextData;

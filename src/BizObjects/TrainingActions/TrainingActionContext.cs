@@ -5,13 +5,9 @@ using System.Linq;
 using System.Data;
 using Veldabex.BizObjects.TrainingActions.Actions;
 using WELRODOR.Utils;
-using WELRODOR.Logging;
-using WELRODOR.MailSystem;
 using Veldabex.BizObjects.Mail;
 using Veldabex.BizObjects.Mail.ContextData;
 using System.Runtime.InteropServices;
-using Veldabex.Core.CoreInterfaces;
-using Veldabex.Core.CoreInterfaces.Configuration;
 
 namespace Veldabex.BizObjects.TrainingActions
 {

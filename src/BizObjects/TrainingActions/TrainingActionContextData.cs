@@ -1,9 +1,6 @@
 using System;
 using System.Web.Configuration;
-using Veldabex.BizObjects.LdapSchema;
-using Veldabex.BizObjects.PartnerInfo;
 using Veldabex.BizObjects.TrainingActions.Actions;
-using Veldabex.BizObjects.Web;
 using Veldabex.DataAccess;
 using System.Net.Mail;
 using System.Runtime.InteropServices;

@@ -2,9 +2,7 @@ using log4net;
 using System;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.SQL;
 using Veldabex.Core;
-using Veldabex.Core.Logging;
 using Veldabex.Utils;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 

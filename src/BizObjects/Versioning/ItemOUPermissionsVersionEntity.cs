@@ -4,15 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.SQL;
-using Veldabex.BizObjects.DataValidation;
-using Veldabex.BizObjects.Utils;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Logging;
 using Veldabex.Utils;
-using Veldabex.Utils.Helpers;
-using Veldabex.Utils.Performance;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Versioning

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using log4net;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.SQL;
 using Veldabex.BizObjects.Mapper.DTO;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.BizObjects.Model.Profile;
-using Veldabex.BizObjects.Utils;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Logging;
 using Veldabex.Utils;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 

@@ -2,10 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.SQL;
 using Veldabex.BizObjects.Mapper.DTO;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.BizObjects.Utils;
 
 namespace Veldabex.BizObjects.Versioning
 {

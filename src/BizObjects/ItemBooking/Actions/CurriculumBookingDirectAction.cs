@@ -132,7 +132,7 @@ namespace Veldabex.BizObjects.ItemBooking.Actions
 
                                     var userCancelBookingTrainingContext = new TrainingActions.TrainingActionContext(
                                         userStatus.Training_id,
-                                        TrainingActions.TrainingActionHelper.ConvertToDataTable(users.Value),
+                                        () => TrainingActions.TrainingActionHelper.ConvertToDataTable(users.Value),
                                         exec.UserId,
                                         exec.LogonName,
                                         exec.MandantId,

@@ -96,7 +96,7 @@ namespace Veldabex.BizObjects.ItemBooking.Actions
                         // reset to bookable
                         var userResetTrainingCancelContext = new TrainingActionContext(
                             trainingContext.ItemId,
-                            trainingUserStatusDataTable,
+                            () => trainingUserStatusDataTable,
                             trainingContext.ExecutingUserId,
                             trainingContext.ExecutingUserLogon,
                             trainingContext.MandatorId,

@@ -13,7 +13,6 @@ using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.BizObjects.TrainingActions;
 using Veldabex.BizObjects.TrainingActions.Actions;
 using System.Transactions;
-using Veldabex.BizObjects.Tools;
 using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.ItemBooking.Actions
@@ -157,7 +156,7 @@ namespace Veldabex.BizObjects.ItemBooking.Actions
 
 									var trainingActionContext = new TrainingActionContext(
 										userTrainingStatus.Training_id,
-										TrainingActionHelper.ConvertToDataTable(usersStatus.Value),
+										() => TrainingActionHelper.ConvertToDataTable(usersStatus.Value),
 										executingUser.UserId,
 										executingUser.LogonName,
 										executingUser.MandantId,

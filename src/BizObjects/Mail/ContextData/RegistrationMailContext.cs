@@ -1,4 +1,3 @@
-using MailerLibrary.Interfaces;
 using System;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Mail.ContextData;

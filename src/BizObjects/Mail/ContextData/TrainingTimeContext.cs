@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using BizObjects;
-using Veldabex.BizObjects.TrainingAction;
 using Veldabex.Core.DTO;
 
 namespace Veldabex.BizObjects.Mail.ContextData;

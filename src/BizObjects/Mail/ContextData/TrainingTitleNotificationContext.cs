@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using BizObjects;
 using Veldabex.Core.DTO;
 
 namespace Veldabex.BizObjects.Mail.ContextData;

@@ -1,8 +1,6 @@
 using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.Core.DTO;
-using Veldabex.Core.Enums.Mail;
 using Veldabex.Core.Enums.MailTemplate;
-using Veldabex.Mail.Core.MailAddressGenerators;
 
 namespace Veldabex.BizObjects.Mail.MailAddressGenerators
 {

@@ -17,7 +17,7 @@ namespace Veldabex.BizObjects.Mail.MessageHeader
         public MessageHeaderDecorator(MessageSensitivityLevel sensitivityLevel)
         {
             HeaderInformations = new List<KeyValuePair<string, string>>();
-            if (sensitivityLevel != MessageSensitivityLevel.eNormal)
+            if (sensitivityLevel != MessageSensitivityLevel.Normal)
             {
                 HeaderInformations.Add(new KeyValuePair<string, string>(MessageHeaderKeys.Sensitivity.GetDescription(), sensitivityLevel.GetDescription()));
             }

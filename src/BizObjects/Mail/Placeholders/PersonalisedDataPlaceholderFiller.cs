@@ -29,16 +29,16 @@ namespace Veldabex.BizObjects.Mail.Placeholders
 		};
 
 		public PersonalisedDataPlaceholderFiller(Func<int, string, string> resourceLookup,
-			bool forceGenderSalutation = true, bool forceOverridingPersonalizedData = true
+			bool affectedUserOverridesSameData = true, bool overridesBlanks = true
 		) {
 			if (resourceLookup == null)
 			{
 				throw new ArgumentNullException(nameof(resourceLookup));
 			}
 
-			_forceGenderSalutation = forceGenderSalutation;
+			_forceGenderSalutation = affectedUserOverridesSameData;
 			_resourceLookup = resourceLookup;
-			_forceOverridingPersonalizedData = forceOverridingPersonalizedData;
+			_forceOverridingPersonalizedData = overridesBlanks;
 		}
 
 		private Func<string, string> GetLangSpecificResourceLookup(int languageId)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using log4net;
-using Veldabex.BizObjects.Core;
-using Veldabex.BizObjects.Enums;
 using Veldabex.BizObjects.ItemBooking;
 using WELRODOR.Utils;
 

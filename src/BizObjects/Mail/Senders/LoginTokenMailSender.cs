@@ -8,11 +8,9 @@ using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.BizObjects.Mail.AttachmentGenerators;
 using Veldabex.BizObjects.Mail.MailAddressGenerators;
 using Veldabex.BizObjects.Mail.Placeholders;
-using Veldabex.BizObjects.Mail.Templates;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using LearningZoneCore.Services.Contracts;
 
 namespace Veldabex.BizObjects.Mail.Senders
 {

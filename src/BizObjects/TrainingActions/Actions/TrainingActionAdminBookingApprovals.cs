@@ -122,7 +122,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                     {
                         success = TrainingActionRegistrar.RegisterAction(TrainingItemBookingContext.UserId, TrainingItemBookingContext.ExecutingUserId,
                             TrainingActionType, TrainingItemBookingContext.ItemId,
-                            sendMail: false, TrainingItemBookingContext.Reason, TrainingItemBookingContext.Expectations, null,
+                            noCreditpoints: false, TrainingItemBookingContext.Reason, TrainingItemBookingContext.Expectations, null,
                             TrainingItemBookingContext.OrganisationUnitId, null, null) != Guid.Empty;
                     }
 

@@ -8,7 +8,6 @@ using System.Transactions;
 using log4net;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail;
-using Veldabex.BizObjects.ModuleBookings;
 using Veldabex.BizObjects.Mail.AttachmentGenerators;
 using Veldabex.BizObjects.MsTeams;
 using Veldabex.BizObjects.WaitingListAdvancement;

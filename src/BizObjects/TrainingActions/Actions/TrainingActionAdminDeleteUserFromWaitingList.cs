@@ -74,7 +74,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             {
                 bool success = true;
                 var actionId = Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
-                    BOTrainingAction.ActionType.DELETE_FROM_WAITINGLIST, TrainingActionContext.ItemId, return_new_guid: false,
+                    BOTrainingAction.ActionType.DELETE_FROM_WAITINGLIST, TrainingActionContext.ItemId, noCreditpoints: false,
                     TrainingActionContext.Reason, TrainingActionContext.Expectations);
 
                 success = actionId != Guid.Empty;

@@ -72,8 +72,8 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 if (!TrainingActionContext.SkipNotification)
                 {
                     TrainingActionExecutingUser.ActionMandator(TrainingActionContext.MandatorId);
-                    mailSenderAdmin.SendEmail(recipient, areaId: recipient.UserId);
-                    mailSenderUser.SendEmail(recipient, areaId: recipient.UserId);
+                    mailSenderAdmin.SendEmail(recipient, userId: recipient.UserId);
+                    mailSenderUser.SendEmail(recipient, userId: recipient.UserId);
                 }
             }
             

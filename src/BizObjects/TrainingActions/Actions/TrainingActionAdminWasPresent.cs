@@ -3,7 +3,6 @@ using System.Linq;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail;
 using Veldabex.BizObjects.Mail.AttachmentGenerators;
-using Veldabex.BizObjects.ModuleBookings;
 using Veldabex.Core;
 
 namespace Veldabex.BizObjects.TrainingActions.Actions

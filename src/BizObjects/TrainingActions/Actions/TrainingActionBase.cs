@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using log4net;
 using Newtonsoft.Json;
 using WELRODOR.Utils;
-using Veldabex.BizObjects.Codes;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Model.AdminTool;
-using Veldabex.BizObjects.Settings;
 using Veldabex.BizObjects.VirtualClassRoom;
 using Veldabex.Core;
-using Veldabex.Core.Builders;
 using Veldabex.Core.Enums;
-using CustomMailConfiguration = Veldabex.Core.Mail.CustomMailConfiguration;
 using IActionExecutingUser = Veldabex.BizObjects.ItemBooking.IActionExecutingUser;
 
 namespace Veldabex.BizObjects.TrainingActions.Actions

@@ -82,7 +82,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 if (!TrainingActionContext.SkipNotification)
                 {
                     TrainingActionExecutingUser.ActionMandator(TrainingActionContext.MandatorId);
-                    mailSender.SendEmail(professional, areaId: professional.UserId);
+                    mailSender.SendEmail(professional, userId: professional.UserId);
                 }
             }
 

@@ -147,7 +147,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                     }
 
                     var actionId = Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
-                        BOTrainingAction.ActionType.USER_CANCEL_SELF_BOOKING, TrainingActionContext.ItemId, return_new_guid: false,
+                        BOTrainingAction.ActionType.USER_CANCEL_SELF_BOOKING, TrainingActionContext.ItemId, noCreditpoints: false,
                         TrainingActionContext.Reason, TrainingActionContext.Expectations);
 
                     //delete the all saved overnight options

@@ -66,7 +66,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 bool success = true;
                 var actionId = Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
                     BOTrainingAction.ActionType.USER_DELETE_SELF_FROM_WAITINGLIST, 
-                    TrainingActionContext.ItemId, return_new_guid: false,
+                    TrainingActionContext.ItemId, noCreditpoints: false,
                     TrainingActionContext.Reason, TrainingActionContext.Expectations);
 
                 success = actionId != Guid.Empty;

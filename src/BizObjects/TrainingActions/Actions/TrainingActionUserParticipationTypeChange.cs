@@ -104,7 +104,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 {
                     success = (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
                         BOTrainingAction.ActionType.NoAction, TrainingActionContext.ItemId,
-                        sendMail: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null,
+                        noCreditpoints: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null,
                         TrainingActionContext.HybridParticipation, null) != Guid.Empty);
                 }
 

@@ -61,8 +61,8 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             {
                 Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId, BOTrainingAction.ActionType.WAIT, TrainingActionContext.ItemId, false,
                                          TrainingActionContext.Reason, TrainingActionContext.Expectations, null, hybridParticipation: TrainingActionContext.HybridParticipation);
-                mailSenderAdmin.SendEmail(recipient, areaId: recipient.UserId);
-                mailSenderUser.SendEmail(recipient, areaId: recipient.UserId);
+                mailSenderAdmin.SendEmail(recipient, userId: recipient.UserId);
+                mailSenderUser.SendEmail(recipient, userId: recipient.UserId);
             }
 
             return Result.Ok(new ItemBookingActionResult());

@@ -51,7 +51,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 {
                     success = (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
                         BOTrainingAction.ActionType.RESET, TrainingActionContext.ItemId,
-                        sendMail: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null, null, null) != Guid.Empty);
+                        noCreditpoints: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null, null, null) != Guid.Empty);
                 }
                 if (success)
                 {

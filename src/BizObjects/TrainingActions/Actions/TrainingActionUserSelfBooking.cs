@@ -145,12 +145,12 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                          TrainingActionContext.ExecutingUserId,
                          BOTrainingAction.ActionType.BOOK,
                          TrainingActionContext.ItemId,
-                         notify: false,
+                         noCreditpoints: false,
                          reason: TrainingActionContext.Reason,
                          expectations: TrainingActionContext.Expectations,
                          virtualClassroomSessionCodes: _virtualClassroomSessionCodes,
-                         bookingOUid: user.BookingOrganisationUnit_id,
-                         participation: TrainingActionContext.HybridParticipation);
+                         organisationUnitId: user.BookingOrganisationUnit_id,
+                         hybridParticipation: TrainingActionContext.HybridParticipation);
 
                     // COM-1511 save overnight option for a bookable user when the option is available
                     if (!BOTraining.SaveOvernightOption(TrainingActionContext.ItemId, user.UserId, TrainingActionContext.TrainingData.StartDate, TrainingActionContext.TrainingData.EndDate, TrainingActionContext.OvernightOption))
@@ -188,11 +188,11 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                             user,
                             null,
                             user.UserId,
-                            alternateContentType: string.Format(
+                            alternateViewMIME: string.Format(
                                 "text/calendar; method={0}",
                                 AppointmentMailsICS.Method.PUBLISH
                             ),
-                            icsContent: icsAttachment
+                            alternateViewContents: icsAttachment
                         );
                     }
                     transaction.Complete();

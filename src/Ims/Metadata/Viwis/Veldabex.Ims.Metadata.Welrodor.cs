@@ -1,4 +1,4 @@
-namespace Veldabex.Ims.Metadata.Viwis {
+namespace Veldabex.Ims.Metadata.Welrodor {
     using System.Xml.Serialization;
     
     

@@ -1,0 +1,40 @@
+-- Veldabex database schema for the SQL Server stand-in (stubs/SqlServer): SQLite syntax, with SQL Server type names
+-- as the declared column types (the stand-in returns each column in the TDS type its declared type names).
+-- Conventions: uniqueidentifier values are stored as lowercase 'D' text ('0f8fad5b-d9cb-469f-a165-70867728950e'),
+-- datetime values as 'yyyy-MM-dd HH:mm:ss.fff', bit as 0/1. Text and uniqueidentifier columns are COLLATE NOCASE,
+-- as SQL Server's default collation compares without regard to case.
+
+CREATE TABLE tableMandators (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE tableUsers (
+    intUserCn int NOT NULL PRIMARY KEY,
+    descUserCn nvarchar(255) NOT NULL COLLATE NOCASE,
+    firstname nvarchar(100) NULL COLLATE NOCASE,
+    lastname nvarchar(100) NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    securityId int NOT NULL DEFAULT 10,
+    importer_id int NULL,
+    blocked bit NOT NULL DEFAULT 0
+);
+
+CREATE VIEW v_Users AS
+SELECT descUserCn, intUserCn, firstname, lastname, mandator_id, securityId, importer_id, blocked
+FROM tableUsers;
+
+CREATE TABLE tableTargetGroups (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    description nvarchar(1000) NULL
+);
+
+CREATE TABLE tblUsersTargetGroups (
+    UserCn int NOT NULL REFERENCES tableUsers (intUserCn),
+    targetGroup_id int NOT NULL REFERENCES tableTargetGroups (id),
+    addingType int NULL,
+    addingExecutedBy int NULL,
+    PRIMARY KEY (UserCn, targetGroup_id)
+);

@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace Veldabex.BizObjects.Mail.ContextData
+{
+    [ComVisible(true)]
+    public interface IAffectedUser : IUser
+    {
+    }
+}
