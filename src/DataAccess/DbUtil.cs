@@ -93,7 +93,7 @@ namespace Veldabex.DataAccess
             };
         }
 
-        public static Tuple<string, string> SplitSeachPattern(string searchPattern, bool makeWildOrEmptyNull = true)
+        public static Tuple<string, string> SplitSeachPattern(this string searchPattern, bool makeWildOrEmptyNull = true)
         {
             if (searchPattern == null)
             {
@@ -160,7 +160,7 @@ namespace Veldabex.DataAccess
             catch { return defaultValue; }
         }
 
-        public static DataTable ConvertToDataTable<T>(IEnumerable<T> values, string columnName = "value")
+        public static DataTable ConvertToDataTable<T>(this IEnumerable<T> values, string columnName = "value")
         {
             var table = new DataTable();
             table.Columns.Add(new DataColumn(columnName, typeof(T)));
@@ -176,7 +176,7 @@ namespace Veldabex.DataAccess
             return table;
         }
 
-        public static DataTable ConvertPairsToDataTable<TKey, TValue>(IEnumerable<KeyValuePair<TKey, TValue>> values, string keyColumnName = "key", string valueColumnName = "value")
+        public static DataTable ConvertPairsToDataTable<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> values, string keyColumnName = "key", string valueColumnName = "value")
         {
             var table = new DataTable();
             table.Columns.Add(new DataColumn(keyColumnName, typeof(TKey)));
@@ -194,6 +194,11 @@ namespace Veldabex.DataAccess
             }
 
             return table;
+        }
+
+        public static DataTable ConvertToDataTable<TKey, TValue>(this IDictionary<TKey, TValue> values, string keyColumnName, string valueColumnName)
+        {
+            return ConvertPairsToDataTable(values, keyColumnName, valueColumnName);
         }
 
         public static SqlMapper.ICustomQueryParameter DapperParam<T>(IEnumerable<T> values, string userDefinedTypeName = null)

@@ -4,6 +4,7 @@
 // (begin/commit/rollback/save), the reset-connection flag and attention. Failed statements are answered with
 // an ERROR token and a DONE carrying the error flag; the connection stays usable.
 using System.Buffers.Binary;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
 
@@ -133,7 +134,7 @@ sealed class Session(TcpClient client, Database database, int spid, Action<strin
     {
         var r = Body(data);
         string text = r.Unicode((data.Length - r.Position) / 2);
-        log($"spid {spid}: batch: {text}");
+        log($"spid {spid}: batch: {Show(text)}");
         var scope = new Scope { NoCount = sql.NoCount };
         try
         {
@@ -184,7 +185,7 @@ sealed class Session(TcpClient client, Database database, int spid, Action<strin
     {
         bool executeSql = name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".sp_executesql", StringComparison.OrdinalIgnoreCase);
         int first = executeSql ? Math.Min(2, ps.Count) : 0;
-        log($"spid {spid}: rpc {name}({string.Join(", ", ps.Select(p => $"{p.Name}={TdsTypes.Text(p.Value) ?? "NULL"}{(p.IsOutput ? " OUTPUT" : "")}"))})");
+        log($"spid {spid}: rpc {name}({string.Join(", ", ps.Select(p => $"{p.Name}={Show(p.Value)}{(p.IsOutput ? " OUTPUT" : "")}"))})");
         var vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         for (int i = first; i < ps.Count; i++) vars[ParamName(ps[i].Name, i)] = ps[i].Value;
         try
@@ -199,22 +200,29 @@ sealed class Session(TcpClient client, Database database, int spid, Action<strin
             return;
         }
         SyncTransaction(w, false);
-        int status = 0;
-        try { if (vars.TryGetValue("@RETURN_VALUE", out var rv) && rv != null) status = Convert.ToInt32(rv); } catch (Exception) { }
-        w.ReturnStatus(status);
+        int error = 0;
+        vars.TryGetValue("@RETURN_VALUE", out var rv); // the return status: what the procedure assigned to @RETURN_VALUE, else 0
+        try { w.ReturnStatus(rv == null ? 0 : Convert.ToInt32(rv is string text ? double.Parse(text, CultureInfo.InvariantCulture) : rv)); }
+        catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
+        {
+            WriteError(w, new SqlErrorException(245, $"The return value '{Show(rv)}' is not an integer."), name);
+            error = TdsWriter.DoneError;
+        }
         for (int i = first; i < ps.Count; i++)
         {
             if (!ps[i].IsOutput) continue;
             var type = TdsTypes.ForOutput(ps[i].Type);
             var value = new TdsWriter(); // encode first: a conversion error must not leave half a token
             try { TdsTypes.WriteValue(value, type, vars[ParamName(ps[i].Name, i)]); }
-            catch (SqlErrorException e) { WriteError(w, e, name); continue; }
-            w.Byte(0xAC).UShort(i).BVarChar(ParamName(ps[i].Name, i)).Byte(1).Int(0).UShort(1);
+            catch (SqlErrorException e) { WriteError(w, e, name); error = TdsWriter.DoneError; continue; }
+            w.Byte(0xAC).UShort(i).BVarChar(ParamName(ps[i].Name, i)).Byte(1).Int(0).UShort(1); // RETURNVALUE: ordinal, name, status (output), user type, flags
             TdsTypes.WriteTypeInfo(w, type);
             w.Bytes(value.ToArray());
         }
-        w.Done(TdsWriter.TokenDoneProc, more, 0, 0);
+        w.Done(TdsWriter.TokenDoneProc, more | error, 0, 0);
     }
+
+    static string Show(object value) => value == null ? "NULL" : TdsTypes.Text(value) is var t && t.Length > 200 ? t[..200] + "..." : t;
 
     static string ParamName(string name, int ordinal) => name == "" ? $"@p{ordinal}" : name.StartsWith('@') ? name : "@" + name;
 
