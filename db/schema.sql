@@ -15,7 +15,7 @@ CREATE TABLE tableUsers (
     firstname nvarchar(100) NULL COLLATE NOCASE,
     lastname nvarchar(100) NULL COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
-    securityId int NOT NULL DEFAULT 10,
+    securityId int NULL,
     importer_id int NULL,
     blocked bit NOT NULL DEFAULT 0
 );
@@ -37,4 +37,10 @@ CREATE TABLE tblUsersTargetGroups (
     addingType int NULL,
     addingExecutedBy int NULL,
     PRIMARY KEY (UserCn, targetGroup_id)
+);
+
+-- stored search results, dropped when the assignments they were built from change
+CREATE TABLE tblSearchResults (
+    user_id int NULL,
+    item_id uniqueidentifier NULL COLLATE NOCASE
 );

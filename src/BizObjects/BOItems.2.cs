@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Veldabex.Core.DTO;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
-using Veldabex.LTable;
 using log4net;
 
 namespace Veldabex.BizObjects

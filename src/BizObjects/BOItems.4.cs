@@ -5,8 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.READ_COMMITTED;
-using Veldabex.BizObjects.DataAccess.READ_UNCOMMITTED;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;

@@ -8,8 +8,6 @@ using System.Data.Common;
 
 using System.Web;
 using Veldabex.DataAccess;
-using Veldabex.Core.Utils;
-using Veldabex.Core.BizObjects;
 using Veldabex.Core;
 using Veldabex.Web.ViewModel;
 using Veldabex.BizObjects.DataAccess;
@@ -17,8 +15,6 @@ using Veldabex.BizObjects.Linker;
 using Veldabex.Web.ViewModel.ListEntries;
 
 using Veldabex.Core.Enums;
-using Veldabex.Core.LanguageTools;
-using static Veldabex.DataAccess.DbProc;
 using Dapper;
 
 namespace Veldabex.BizObjects

@@ -13,26 +13,15 @@ using Veldabex.BizObjects.Extensions;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.Mail;
-using Veldabex.BizObjects.Search;
-using Veldabex.BizObjects.TargetGroup;
-using Veldabex.BizObjects.Web;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Extensions;
 using Veldabex.Core.Interfaces;
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.ItemData;
-using Veldabex.DataAccess.Models.Model;
-using Veldabex.DataAccess.Models.QueryResult;
 using Veldabex.Web.UI.ViewModel;
 using Veldabex.Web.ViewModel;
 using Veldabex.Web.ViewModel.DTO;
-using Veldabex.Web.ViewModel.EduCatalog;
-using Veldabex.Web.ViewModel.EduCatalogManagement;
-using Veldabex.Web.ViewModel.Search;
-using Veldabex.Web.ViewModel.TargetGroup;
-using ItemVersionQueryResult = Veldabex.DataAccess.Models.QueryResult.ItemVersionQueryResult;
 
 namespace Veldabex.BizObjects;
 

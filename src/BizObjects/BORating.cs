@@ -10,15 +10,12 @@ using System.Web;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.BizObjects.Model.Global.Enums;
-using Veldabex.BizObjects.Model.Global.ViewModel.DTO;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.ViewModel.DTO;
 using Dapper;
-using Veldabex.Entity.Repository.Response;
 
 namespace Veldabex.BizObjects
 {

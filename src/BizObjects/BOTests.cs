@@ -12,22 +12,17 @@ using System.Web.SessionState;
 
 using Dapper;
 
-using Veldabex.BizObjects.AccessToCaat;
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.Utils;
 using Veldabex.Core;
-using Veldabex.Core.Data;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Interfaces;
 using Veldabex.DataAccess;
-using Veldabex.Web.UI.ViewModel.Grids;
-using Veldabex.Web.ViewModel.Grids;
 using Veldabex.Web.ViewModel.ListEntries;
 
 using WELRODOR.Utils;
 
 using Constants = Veldabex.Core.Constants;
-using FileInfo = Veldabex.Core.Data.FileInfo;
 
 #endregion
 

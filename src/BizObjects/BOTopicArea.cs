@@ -8,16 +8,11 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.Core;
-using Veldabex.Core.DataTransfer;
 using Veldabex.Core.DTO;
-using Veldabex.Core.DTO.Json;
-using Veldabex.Core.DTO.Json.Admin;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Interwork;
 using Veldabex.DataAccess;
 using Veldabex.Web.ViewModel.DTO.React;
 using Veldabex.Web.ViewModel.ListEntries;
-using static Veldabex.Core.Constants;
 
 namespace Veldabex.BizObjects
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using ABCpdf;
 using Veldabex.DataAccess;
 using System;
 using System.Data;
@@ -11,12 +10,9 @@ using Dapper;
 using BL = Veldabex.BizObjects;
 using System.Web;
 using Veldabex.Core.Enums;
-using BizObjects.Entities;
 using System.Runtime.InteropServices;
 using Veldabex.Web.ViewModel.ListEntries;
-using Veldabex.Web.Util;
 using Veldabex.BizObjects.Helper;
-using Veldabex.Web.Constants;
 using Veldabex.BizObjects.Linker;
 
 namespace Veldabex.BizObjects

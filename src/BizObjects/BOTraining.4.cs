@@ -9,8 +9,6 @@ using System.Runtime.InteropServices;
 using WELRODOR.Utils;
 
 using Veldabex.Core.DTO;
-using Veldabex.Data;
-using Veldabex.Interfaces;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.DataAccess;
 using Dapper;

@@ -5,18 +5,15 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using WELRODOR.Utils;
-using Veldabex.BizObjects.Entities;
 using Veldabex.BizObjects.Extensions;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.Core.DTO.Curriculum;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Utils;
 using System.Net.Http;
 using System.Text.Json;
 using Veldabex.BizObjects.TrainingActions;
-using Veldabex.BizObjects.TrainingActions.Handlers;
 
 namespace Veldabex.BizObjects
 {

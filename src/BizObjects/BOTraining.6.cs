@@ -8,8 +8,6 @@ using System.Runtime.InteropServices;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.DRO;
 using Veldabex.Core;
-using Veldabex.Core.Utilities;
-using Veldabex.AdminTool.BizObjects;
 using Veldabex.Core.Extensions;
 using Veldabex.Core.Enums;
 using System.IdentityModel.Tokens.Jwt;
@@ -17,7 +15,6 @@ using Veldabex.Core.Configuration;
 using log4net;
 using log4net.Config;
 using Dapper;
-using Veldabex.BizObjects.AdminTool.Utilities;
 using Veldabex.Core.Interfaces;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 

@@ -13,8 +13,6 @@ using Veldabex.BizObjects;
 using Veldabex.BizObjects.DRO;
 using Veldabex.BizObjects.DTO;
 using Veldabex.DataAccess;
-using Veldabex.PlatformCommon;
-using Veldabex.PlatformCommon.DTO;
 using Veldabex.Utils;
 
 namespace Veldabex.BizObjects

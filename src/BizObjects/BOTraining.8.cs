@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using log4net;
 using Veldabex.DataAccess;
-using Veldabex.ExceptionHandling.Exceptions;
 using DbUtil = Veldabex.DataAccess.DbUtil;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects;

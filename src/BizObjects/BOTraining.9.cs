@@ -6,11 +6,9 @@ using System.Data.SqlClient;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.DataAccess;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
-using VIWIS.BizObjects;
 using WELRODOR.Utils;
 using Veldabex.Utils;
 using System.Linq;
-using Veldabex.Web.Model.Reports;
 
 namespace Veldabex.BizObjects
 {

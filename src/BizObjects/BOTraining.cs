@@ -11,7 +11,6 @@ using Veldabex.BizObjects.Exceptions;
 using System.Globalization;
 using Veldabex.DataAccess;
 using System.Web;
-using FlexCel.Report;
 
 namespace Veldabex.BizObjects
 {

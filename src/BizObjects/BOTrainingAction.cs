@@ -24,7 +24,6 @@ using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.Generated.Main.Queries;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using static Veldabex.BizObjects.Mail.AppointmentMailsICS;
 

@@ -5,13 +5,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
-using Veldabex.BOEntities;
 using Veldabex.BizObjects.Exceptions;
-using static Veldabex.BizObjects.BOCategory;
 using Veldabex.DataAccess;
-using Veldabex.Resources;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.Web.Model.AdminTool.ContentManagement.TrainingEventModel;
+using static Veldabex.Web.Model.AdminTool.ContentManagement.TrainingEventModel;
 using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects

@@ -8,15 +8,15 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Helpers;
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.ApiData;
 using Dapper;
 
 namespace Veldabex.BizObjects
 {
     public partial class BOUser : IApiUserData
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(BOUser));
+
         /// <summary>
         /// Datentabelle mit allen eigenen HR Leuten
         /// </summary>

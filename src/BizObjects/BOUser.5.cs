@@ -259,7 +259,7 @@ namespace Veldabex.BizObjects
 
  		public static int SaveExtendedUserProperty(Int32 userId, Dictionary<string, string> extendedAttributes, Guid mandator_id, SqlConnection conn = null)
 		{
-			DbAccess db = conn == null ? new DbAccess() : new DbAccess(conn);
+			DbAccess db = conn == null ? new DbAccess() : new DbAccess(conn, null);
 			int retVal = -1;
 			List<SqlParameter> paramList = new List<SqlParameter>();
 			paramList.Add(new SqlParameter("@userId", userId));

@@ -6,19 +6,10 @@ using System.Runtime.InteropServices;
 
 using log4net;
 
-using WELRODOR.AppContext;
-using WELRODOR.ConfigurationSettings;
-using WELRODOR.CustomExceptions;
-using WELRODOR.DataAccessLayer;
-using WELRODOR.FunctionsDataTables;
-using WELRODOR.MailUtil;
-using WELRODOR.MandatorFunctionality;
 using WELRODOR.Utils;
-using WELRODOR.VeldabexUtils.Exceptions;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Exceptions;
-using Veldabex.BizObjects.Applogic.TypedDataCollection;
 using Veldabex.Core.Enums;
 using Microsoft.Identity.Client;
 using System.Linq;

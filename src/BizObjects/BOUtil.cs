@@ -1,9 +1,7 @@
 using System;
 using System.Net.Mail;
 using System.Web;
-using Veldabex.Framework;
-using Veldabex.Framework.BizObjects;
-using Veldabex.Util;
+using Veldabex.Core;
 
 namespace Veldabex.BizObjects
 {

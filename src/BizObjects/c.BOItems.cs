@@ -8,29 +8,17 @@ using WELRODOR.Utils;
 using Veldabex.BizObjects.Linker;
 
 using Veldabex.Core;
-using Veldabex.Core.Exceptions;
 using Veldabex.Core.Enums;
 
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.Entities;
 
 using Veldabex.Web;
-using Veldabex.Web.Model.Items;
-using Veldabex.Web.Model.Items.Events;
 using Veldabex.Web.ViewModel.ListEntries;
 
-using Veldabex.QueryObjects;
 
 using Dapper;
 
-using Veldabex.BizObjects.Logic;
-using NLog;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Quartz;
-using VKMessage;
-using Veldabex.Core.Exceptions.User;
-using arch = Veldabex.Core.TimeHelper;
-using Veldabex.Web.ViewModel.Learner;
 using System.Transactions;
 
 

@@ -36,7 +36,7 @@ sealed class Session(TcpClient client, Database database, int spid, Action<strin
             }
         }
         catch (IOException) { }
-        catch (Exception e) { log($"spid {spid}: connection ended: {e}"); }
+        catch (Exception e) { Console.Error.WriteLine($"spid {spid}: connection ended by an error of the stand-in: {e}"); }
         log($"spid {spid}: closed");
     }
 

@@ -114,7 +114,6 @@ sealed class TdsWriter
     readonly MemoryStream ms = new();
 
     public byte[] ToArray() => ms.ToArray();
-    public long Length => ms.Length;
 
     public TdsWriter Byte(int v) { ms.WriteByte((byte)v); return this; }
     public TdsWriter UShort(int v) { Span<byte> b = stackalloc byte[2]; BinaryPrimitives.WriteUInt16LittleEndian(b, (ushort)v); ms.Write(b); return this; }

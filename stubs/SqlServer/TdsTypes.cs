@@ -260,12 +260,13 @@ static class TdsTypes
                     if (ti.Length == 4) w.Byte(4).Int((int)money); else w.Byte(8).Int((int)(money >> 32)).Int((int)money);
                     break;
                 case T.DecimalN:
-                    var dec = Math.Round(Number(v), ti.Scale, MidpointRounding.AwayFromZero);
+                    var dec = Math.Round(Number(v), Math.Min((int)ti.Scale, 28), MidpointRounding.AwayFromZero);
                     int[] bits = decimal.GetBits(dec);
                     var unscaled = new BigInteger((uint)bits[0]) | new BigInteger((uint)bits[1]) << 32 | new BigInteger((uint)bits[2]) << 64;
                     unscaled *= BigInteger.Pow(10, ti.Scale - ((bits[3] >> 16) & 0xFF));
                     var mag = new byte[ti.Length - 1];
-                    unscaled.TryWriteBytes(mag, out _, isUnsigned: true);
+                    if (unscaled >= BigInteger.Pow(10, ti.Precision) || !unscaled.TryWriteBytes(mag, out _, isUnsigned: true))
+                        throw new SqlErrorException(8115, $"Arithmetic overflow error converting {Text(v)} to data type numeric({ti.Precision},{ti.Scale}).");
                     w.Byte(ti.Length).Byte(dec < 0 ? 0 : 1).Bytes(mag);
                     break;
                 case T.Guid:

@@ -1,16 +1,13 @@
 using System.Runtime.InteropServices;
-using Veldabex.Core;
 
 namespace Veldabex.BizObjects.DataAccess
 {
     /// <summary>
-    /// User operations used by the Veldabex API.
+    /// User data access of the Veldabex API (implemented by <see cref="BOUser"/>).
+    /// No code calls members through this interface yet.
     /// </summary>
     [ComVisible(true)]
     public interface IApiUserData
     {
-        Result Delete(int userId, int currentUserId);
-
-        Result Delete(int userId, int currentUserId, bool trainerTeamsLinkEnabled);
     }
 }

@@ -77,7 +77,7 @@ namespace Veldabex.BizObjects.ItemBooking
                 trainingMailRecipient,
                 organisationUnitId,
                 trainingId: itemId,
-                trainingTitleId: trainingData.OrganizerId,
+                organizerId: trainingData.OrganizerId,
                 alternateManagerId: alternateManagerId);
         }
 

@@ -35,13 +35,13 @@ namespace Veldabex.BizObjects.Mail {
         }
 
         public Result SendEmail(MailRecipient recipient, MailAddress fromAddress = null
-            , int? affectedUserId = null, string alternateViewMIME = null, string alternateViewContents = null, IBaseAttachmentGenerator attachmentGenerator = null)
+            , int? userId = null, string alternateViewMIME = null, string alternateViewContents = null, IBaseAttachmentGenerator attachmentGenerator = null)
         {
             MailTemplate mailTemplate = null;
 
             // Look for a variant on the mail template first if we have an affected user
             Func<string, string> resourceStringLookup = res => _mailMandator.ResourceString(recipient.LanguageId, res);
-            var lookupUserId = GetAffectedUserId(recipient, affectedUserId, _context);
+            var lookupUserId = GetAffectedUserId(recipient, userId, _context);
             if (lookupUserId != null) {
                 mailTemplate = BOMailTemplates.GetMailTemplateOUVariantForUser(lookupUserId.Value, _mailTemplateName);
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Mail;
 using Veldabex.Core;
+using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects.ItemBooking.Actions

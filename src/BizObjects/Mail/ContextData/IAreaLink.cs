@@ -3,12 +3,7 @@ using System.Runtime.InteropServices;
 namespace Veldabex.BizObjects.Mail.ContextData
 {
     [ComVisible(true)]
-    public interface IAreaLink
+    public interface IAreaLink : IBaseLink
     {
-        string Title { get; }
-
-        string Link { get; }
-
-        string LinkExternal { get; }
     }
 }

@@ -8,7 +8,5 @@ namespace Veldabex.BizObjects.Mail.ContextData
         ITokenData TokenData { get; }
 
         IAffectedUser AffectedUser { get; }
-
-        bool IsSoleRecipient { get; }
     }
 }

@@ -3,12 +3,7 @@ using System.Runtime.InteropServices;
 namespace Veldabex.BizObjects.Mail.ContextData
 {
     [ComVisible(true)]
-    public interface IPostingLink
+    public interface IPostingLink : IBaseLink
     {
-        string Title { get; }
-
-        string Link { get; }
-
-        string LinkExternal { get; }
     }
 }

@@ -4,7 +4,7 @@ using Veldabex.BizObjects.TrainingActions;
 namespace Veldabex.BizObjects.Mail.ContextData
 {
     [ComVisible(true)]
-    public interface ITrainingBookingContext : ICoordinatedMailContext, ITrainingContext
+    public interface ITrainingBookingContext : ICoordinatedMailContext
     {
         TrainingActionContextData TrainingData { get; }
 

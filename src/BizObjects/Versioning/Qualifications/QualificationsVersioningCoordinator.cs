@@ -36,7 +36,7 @@ namespace Veldabex.BizObjects.Versioning.Qualifications
             QualificationModel modifiedModel,
             Guid mandatorId,
             int currentUserId,
-            bool countAllTrainingTitlesForStatus = false)
+            bool newVersion = false)
         {
             if (modifiedModel.Id == null || modifiedModel.Id == Guid.Empty)
                 return Result.Fail(false, "modifiedModel must have a valid Id");

@@ -36,5 +36,38 @@ namespace Veldabex.BizObjects
             OfficeAsc = 18,
             OfficeDesc = 19
         }
+
+        /// <summary>
+        /// Result of <see cref="IsUserTrainer"/>.
+        /// </summary>
+        [Serializable]
+        public enum UserTrainerStatus
+        {
+            Unknown = -1,
+            User = 0,
+            Trainer = 1,
+            IsTrainer = Trainer
+        }
+
+        /// <summary>
+        /// Result of <see cref="IsUserOnline"/>.
+        /// </summary>
+        [Serializable]
+        public enum UserLoginStatus
+        {
+            Unknown = -1,
+            LoggedOut = 0,
+            LoggedIn = 1
+        }
+
+        /// <summary>
+        /// Kind of the address data of a user (<see cref="ContactData"/>).
+        /// </summary>
+        [Serializable]
+        public enum ContactType
+        {
+            business = 1,
+            personal = 2
+        }
     }
 }

@@ -1,0 +1,90 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Veldabex.Tests
+{
+    /// <summary>
+    /// Starts the SQL Server stand-in (stubs/SqlServer) on a free port of this machine with the schema of db/,
+    /// and stops it at the end.
+    /// </summary>
+    public sealed class SqlServerStandIn : IDisposable
+    {
+        private readonly Process _process;
+
+        public string ConnectionString { get; }
+
+        public SqlServerStandIn()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Veldabex.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            string server = Path.Combine(root, "stubs", "SqlServer", "bin", "Debug", "net10.0", "SqlServer.dll");
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" --port {port} --db \"{Path.Combine(root, "db")}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            _process.OutputDataReceived += (s, e) => { };
+            _process.ErrorDataReceived += (s, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+
+            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false";
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    using (var client = new TcpClient("127.0.0.1", port)) { break; }
+                }
+                catch (SocketException) when (i < 200 && !_process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        /// <summary>Runs statements directly, to seed data or read it back.</summary>
+        public object Scalar(string sql)
+        {
+            using (var connection = new SqlConnection(ConnectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        public void Execute(string sql)
+        {
+            using (var connection = new SqlConnection(ConnectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                _process.Kill();
+            }
+            _process.WaitForExit(5000);
+            _process.Dispose();
+        }
+    }
+}
