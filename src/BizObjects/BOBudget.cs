@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using log4net;
-using Veldabex.Core.Logging;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.Exceptions;
 

@@ -8,11 +8,6 @@ using System.Runtime.InteropServices;
 using System.Web.UI.WebControls;
 using Veldabex.BizObjects.Model.Exchangers;
 using Veldabex.DataAccess;
-using Veldabex.Util.Configuration.ConfigurationProviders;
-using Veldabex.Util.Configuration.ConfigurationProviders.Defaults;
-using Veldabex.Util.Encryption;
-using Veldabex.Util.Files;
-using Veldabex.WebApps.Common.ConfigurationHandling;
 using static Veldabex.BizObjects.BOQualifications;
 
 namespace Veldabex.BizObjects

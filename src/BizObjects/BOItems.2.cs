@@ -185,6 +185,31 @@ namespace Veldabex.BizObjects
             return Result.Ok();
         }
 
+        public Result ClearCalendarYearlyNotificationDates(Guid itemId)
+        {
+            var procName = "sp_ClearCalendarYearlyNotificationDates";
+            var arguments = new
+            {
+                Id = itemId
+            };
+
+            using (IDbConnection cnn = new SqlConnection(Database.SqlConnString))
+            {
+                cnn.Open();
+                try
+                {
+                    cnn.Execute(procName, arguments, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
+                }
+                catch (Exception ex)
+                {
+                    var errorMsg = $"Failed call to '{procName}' with params {JsonConvert.SerializeObject(arguments)}";
+                    log.Error(errorMsg, ex);
+                    return Result.Fail(errorMsg);
+                }
+            }
+            return Result.Ok();
+        }
+
         public static string GetStatusMessage(int status, ItemType itemType, AppUser appUser)
         {
             return GetStatusMessage(status, itemType, appUser.ResourceString);

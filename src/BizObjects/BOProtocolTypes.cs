@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Veldabex.BizObjects.Comparers.ObjectComparer;
+using static Veldabex.BizObjects.Comparers.ObjectComparer;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.DataAccess;

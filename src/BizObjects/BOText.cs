@@ -25,7 +25,7 @@ namespace Veldabex.BizObjects
         {
             if (!String.IsNullOrEmpty(text))
             {
-                string gender = user.UserSex == SexType.None ? String.Empty : user.ResourceString(String.Format("LearnerDesktop.User.Gender.{0}", user.UserSex));
+                string gender = user.UserSex == Veldabex.Core.Enums.Gender.none ? String.Empty : user.ResourceString(String.Format("LearnerDesktop.User.Gender.{0}", user.UserSex));
 
                 if (highlightName)
                 {

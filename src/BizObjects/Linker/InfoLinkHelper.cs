@@ -15,23 +15,23 @@ namespace Veldabex.BizObjects.Linker
 		/// <summary>
 		/// Generates a link as required
 		/// </summary>
-		public static string GetLink(Mandator mandator, string baseUrl, Uri requestUrl, string applicationPath)
+		public static string GetLink(Mandator mandator, string linkUrl, Uri requestUri, string applicationUrl)
 		{
 			// Force the request to a specific iteration - the iteration of the current request or Zero
 			// Force the menu tree - the tree of the current request or the default
-			string url = LinkBuilder.AddQueryParam(baseUrl, "forward", 1);
+			string url = LinkBuilder.AddQueryParam(linkUrl, "forward", 1);
 
-			if (!baseUrl.Contains(UrlParams.Menu + "="))
+			if (!linkUrl.Contains(UrlParams.Menu + "="))
 			{
-				url = LinkBuilder.AddQueryParam(url, UrlParams.Menu, CurrentMenuEntry(mandator, requestUrl).Id);
+				url = LinkBuilder.AddQueryParam(url, UrlParams.Menu, CurrentMenuEntry(mandator, requestUri).Id);
 			}
 
-			if (!baseUrl.Contains(UrlParams.Iteration + "="))
+			if (!linkUrl.Contains(UrlParams.Iteration + "="))
 			{
-				url = LinkBuilder.AddQueryParam(url, UrlParams.Iteration, CurrentIteration(requestUrl));
+				url = LinkBuilder.AddQueryParam(url, UrlParams.Iteration, CurrentIteration(requestUri));
 			}
 
-			return MapPathToRootAbsolute(url, requestUrl, applicationPath, mandator.Id);
+			return MapPathToRootAbsolute(url, requestUri, applicationUrl, mandator.Id);
 		}
 
 		/// <summary>

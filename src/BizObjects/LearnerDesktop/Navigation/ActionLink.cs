@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;
 using System.Data.Common;
-using Veldabex.BizObjects.LearnerDesktop.CurriculumCatalog;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects.LearnerDesktop.Navigation

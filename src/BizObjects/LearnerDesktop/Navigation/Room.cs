@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using log4net;
-using Veldabex.BizObjects.Session;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Veldabex.Web.UI;
 using log4net;
-using Veldabex.Core.Helpers;
 using Veldabex.BizObjects.LearnerDesktop;
 
 

@@ -6,7 +6,6 @@ using log4net;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Resources;
-using Veldabex.BizObjects.Session;
 using Veldabex.ConfigurationSections;
 
 namespace Veldabex.BizObjects.LearnerDesktop.Navigation

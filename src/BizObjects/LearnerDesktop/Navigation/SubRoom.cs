@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using log4net;
-using Veldabex.Core.Helpers;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.LearnerDesktop;
 

@@ -39,7 +39,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                 _definedTiles = null;
                 if (_definedTiles == null)
                 {
-                    XDocument doc = Mandator.Tiles;
+                    XDocument doc = mandator.Tiles;
                     if (doc != null)
                         GetTiles(doc);
                     else

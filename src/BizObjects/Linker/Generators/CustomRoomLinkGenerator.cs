@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Web;
-using Veldabex.Config;
 using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Linker.Generators

@@ -4,14 +4,11 @@ using System.Data;
 using System.Web.UI;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
-using VIWIS.BizObjects;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Extensions.BizObjects;
 using Veldabex.BizObjects;
 using Veldabex.Core.Enums;
 using System.Globalization;
-using Veldabex.Core.BO;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;
 
 namespace Veldabex.BizObjects.Linker.Generators

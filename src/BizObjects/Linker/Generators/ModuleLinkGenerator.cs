@@ -5,11 +5,9 @@ using System.Web.UI;
 using System.Runtime.InteropServices;
 using System.Web;
 using WELRODOR.Utils;
-using VIWIS.BizObjects;
 using log4net;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Extensions.BizObjects;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;

@@ -7,7 +7,6 @@ using System.Web.UI;
 using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Extensions.BizObjects;
 using Veldabex.BizObjects;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;

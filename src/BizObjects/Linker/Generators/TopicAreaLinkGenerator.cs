@@ -5,17 +5,12 @@ using System.Web.UI;
 using System.Runtime.InteropServices;
 using System.Web;
 
-using VIWIS.BizObjects;
 using WELRODOR.Utils;
 
 using Veldabex.Core.Enums;
 using Veldabex.Core.DTO;
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.CourseCatalog;
-using Veldabex.BizObjects.Extensions.BizObjects;
-using Veldabex.Core.Extensions;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;
-using Veldabex.BizObjects.LearningPath.LearningPathModuleElements;
 
 namespace Veldabex.BizObjects.Linker.Generators
 {

@@ -6,10 +6,8 @@ using System.Runtime.InteropServices;
 using System.Web;
 
 using WELRODOR.Utils;
-using VIWIS.BizObjects;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Extensions.BizObjects;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;
 

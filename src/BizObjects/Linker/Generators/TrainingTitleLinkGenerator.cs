@@ -8,7 +8,6 @@ using System.Web;
 using WELRODOR.Utils;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Extensions.BizObjects;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.LearnerDesktop.Navigation;
 using Veldabex.Core.Enums;

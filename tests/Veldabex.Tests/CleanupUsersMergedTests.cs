@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Veldabex.Tests
+{
+    public class CleanupUsersMergedTests
+    {
+        [Fact]
+        public void StartsAndEndsWithExitCodeZero()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Veldabex.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            string exe = Path.Combine(root, "src", "CleanupUsersMerged", "bin", "Debug", "net48", "CleanupUsersMerged.exe");
+
+            using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\"") { UseShellExecute = false }))
+            {
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+    }
+}
