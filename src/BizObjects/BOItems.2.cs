@@ -16,6 +16,8 @@ namespace Veldabex.BizObjects
 {
     public sealed partial class BOItems : IItemData
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(BOItems));
+
         public Result<Item> CreateTempVersion(Item item, int currentUserId)
         {
             string SpName = "sp_CreateItemTempVersion";
@@ -156,7 +158,7 @@ namespace Veldabex.BizObjects
 
         public bool RemoveTempVersion(Guid id, int version)
         {
-            var result = DbVersionData.DeleteTempVersion(id, version, DbTable.tblItems, DbColumn.id);
+            var result = DbVersionData.DeleteTempVersion(id, version, "tblItems", "id");
             return result.Success;
         }
 

@@ -9,17 +9,16 @@ using log4net;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.Authorization;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Extensions;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.Mail;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Extensions;
 using Veldabex.Core.Interfaces;
 using Veldabex.DataAccess;
 using Veldabex.Web.UI.ViewModel;
+using Tabs = Veldabex.Web.UI.ViewModel.Tabs;
 using Veldabex.Web.ViewModel;
 using Veldabex.Web.ViewModel.DTO;
 

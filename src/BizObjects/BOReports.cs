@@ -10,7 +10,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Veldabex.DataAccess;
 using Veldabex.Core;
-using WELRODOR.Data.DatabaseAccessLayer;
 using WELRODOR.Utils;
 using System.Web.UI;
 using System.IO;

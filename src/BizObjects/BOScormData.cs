@@ -9,7 +9,6 @@ using System.Text;
 using System.Linq;
 using Dapper;
 using Veldabex.BizObjects.Exceptions;
-using Veldabex.BizObjects.Helper;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -175,7 +174,7 @@ namespace Veldabex.BizObjects
         {
 
             // 1) Search-String in 2 Teile zerlegen
-            Tuple<string, string> pattern = DataAccess.DbUtil.SplitSeachPattern(globalSearch, true);
+            Tuple<string, string> pattern = Veldabex.DataAccess.DbUtil.SplitSeachPattern(globalSearch, true);
 
             List<SqlParameter> parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@current_user_id", System.Data.SqlDbType.Int) { Value = currentUserId });
@@ -184,8 +183,8 @@ namespace Veldabex.BizObjects
             parameters.Add(new SqlParameter("@pattern2", pattern.Item2));
             parameters.Add(new SqlParameter("@division", division));
             parameters.Add(new SqlParameter("@office", office));
-            parameters.Add(DataAccess.DbUtil.Param("@targetGroupIds", targetGroupIds));
-            parameters.Add(DataAccess.DbUtil.Param("@orgUnitIds", orgUnitIds));
+            parameters.Add(Veldabex.DataAccess.DbUtil.Param("@targetGroupIds", targetGroupIds));
+            parameters.Add(Veldabex.DataAccess.DbUtil.Param("@orgUnitIds", orgUnitIds));
 
             if (nCursorPos > 0)
                 parameters.Add(new SqlParameter("@cursorPos", nCursorPos));
@@ -837,7 +836,7 @@ namespace Veldabex.BizObjects
             List<int> filterTargetGroups = null, bool ignoreTargetGroups = true)
 		{
             // 1) Search-String in 2 Teile zerlegen
-            Tuple<string, string> pattern = DataAccess.DbUtil.SplitSeachPattern(filter, true);
+            Tuple<string, string> pattern = Veldabex.DataAccess.DbUtil.SplitSeachPattern(filter, true);
 
             // 2) Parameter sammeln
             var parameterRecordsInDatabase = new SqlParameter("@recordsInDatabase", nMaxRecordsInDatabase)
@@ -862,15 +861,15 @@ namespace Veldabex.BizObjects
                     ? new SqlParameter("@tgm_user_id", user.UserId)
                     : new SqlParameter("@tgm_user_id", SqlDbType.Int),
                 new SqlParameter("@ignoreOrgUnits", SqlDbType.Bit) { Value = ignoreOrgUnits },
-                DataAccess.DbUtil.Param("@orgUnitIds", filterOrgUnits), // params must be in the same order as they are figuring in the stored procedure !
+                Veldabex.DataAccess.DbUtil.Param("@orgUnitIds", filterOrgUnits), // params must be in the same order as they are figuring in the stored procedure !
                 new SqlParameter("@ignoreTargetGroups", SqlDbType.Bit) { Value = ignoreTargetGroups },
-                DataAccess.DbUtil.Param("@targetGroupIds", filterTargetGroups),
+                Veldabex.DataAccess.DbUtil.Param("@targetGroupIds", filterTargetGroups),
                 new SqlParameter("@childManagersOnly", includeOnlyOULeafManagers),
                 new SqlParameter("@multiItemSeparator",SqlDbType.NVarChar) { Value = '\uE000'.ToString() }
 		    };
 
 			// 3) Daten holen
-            var dbAccess = new DataAccess.DbAccess();
+            var dbAccess = new Veldabex.DataAccess.DbAccess();
 			try
 			{
 			    DataSet dataset;
@@ -907,7 +906,7 @@ namespace Veldabex.BizObjects
 			};
 
             // 3) Daten holen
-            var dbAccess = new DataAccess.DbAccess();
+            var dbAccess = new Veldabex.DataAccess.DbAccess();
 			try
 			{
                 DataSet dataset;
@@ -939,7 +938,7 @@ namespace Veldabex.BizObjects
                                     new SqlParameter("@user_id",SqlDbType.Int)
                 };
 
-            var dbAccess = new DataAccess.DbAccess();
+            var dbAccess = new Veldabex.DataAccess.DbAccess();
             try
             {
                 int retCode = dbAccess.Execute("sp_DeleteScormDataPhysical", parameters);
@@ -962,7 +961,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@ref_id", itemId)
             };
 
-            var dbAccess = new DataAccess.DbAccess();
+            var dbAccess = new Veldabex.DataAccess.DbAccess();
             try
             {
                 DataSet dataset = null;
@@ -1000,11 +999,11 @@ namespace Veldabex.BizObjects
             var parameters = new DynamicParameters(new { userId, itemId });
             parameters.Add(outputName, dbType: DbType.Boolean, direction: ParameterDirection.Output);
 
-            using (var con = DataAccess.Database.CreateConnection())
+            using (var con = Veldabex.DataAccess.Database.CreateConnection())
             {
                 con.Open();
                 themesWithSessions = con.Query<string>("sp_DoesScormSessionExistForUserAndItem", parameters,
-                    commandType: CommandType.StoredProcedure, commandTimeout: DataAccess.Database.CommandTimeout)
+                    commandType: CommandType.StoredProcedure, commandTimeout: Veldabex.DataAccess.Database.CommandTimeout)
                     .ToList();
 
                 return parameters.Get<bool>(outputName);

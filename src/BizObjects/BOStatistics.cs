@@ -8,9 +8,6 @@ namespace Veldabex.BizObjects
     using System.Linq;
     using System.Runtime.InteropServices;
 
-    using Veldabex.System;
-    using Veldabex.System.Configuration;
-    using Veldabex.Util;
 
     using WELRODOR.Utils;
 
@@ -22,7 +19,6 @@ namespace Veldabex.BizObjects
     using Veldabex.BizObjects.DRO;
     using Veldabex.BizObjects.Exceptions;
     using Veldabex.DataAccess;
-    using Veldabex.DataAccess.Exceptions;
 
     using static WELRODOR.Utils.CommonHelper;
     using Dapper;

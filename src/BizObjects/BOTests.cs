@@ -13,7 +13,6 @@ using System.Web.SessionState;
 using Dapper;
 
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Utils;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Interfaces;

@@ -389,7 +389,7 @@ namespace Veldabex.BizObjects
               new
               {
                 topicAreaId,
-                assignedEduOffers = assignedEduOffers.ConvertPairsToDataTable("key", "value").AsTableValuedParameter(sqlTypeName: "dbo.typeGuidSortedList"),
+                assignedEduOffers = assignedEduOffers.ConvertPairsToDataTable("key", "value").AsTableValuedParameter(typeName: "dbo.typeGuidSortedList"),
                 mandatorId,
                 currentUserId,
                 hasFullItemRight
@@ -593,7 +593,7 @@ namespace Veldabex.BizObjects
           var result = conn.Query<string>(procedureName,
               new
               {
-                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(sqlTypeName: "dbo.typeGuidList"),
+                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(typeName: "dbo.typeGuidList"),
                 mandatorId,
                 languageId,
                 fallbackLanguageId
@@ -633,7 +633,7 @@ namespace Veldabex.BizObjects
               (id, title) => new Tuple<Guid, string>(id, title),
               new
               {
-                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(sqlTypeName: "dbo.typeGuidList"),
+                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(typeName: "dbo.typeGuidList"),
                 deletingUserId,
                 forMandatorId = mandatorId,
                 isMultiMandator,
@@ -678,7 +678,7 @@ namespace Veldabex.BizObjects
               (id, title) => new Tuple<Guid, string>(id, title),
               new
               {
-                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(sqlTypeName: "dbo.typeGuidList"),
+                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(typeName: "dbo.typeGuidList"),
                 sortIndex,
                 forMandatorId,
                 isMultiMandator,
@@ -725,7 +725,7 @@ namespace Veldabex.BizObjects
               (id, title) => new Tuple<Guid, string>(id, title),
               new
               {
-                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(sqlTypeName: "dbo.typeGuidList"),
+                items = DbUtil.ConvertToDataTable(items).AsTableValuedParameter(typeName: "dbo.typeGuidList"),
                 pageIndex,
                 forMandatorId,
                 isMultiMandator,
@@ -772,13 +772,13 @@ namespace Veldabex.BizObjects
         image_file_guid = model.ImageFileId,
         nameLanguages = model.LocalizedTitles.ToList()
           .ConvertPairsToDataTable("key", "value")
-          .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+          .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
         nameForLearnersLanguages = model.LocalizedTitlesForLearners.ToList()
           .ConvertPairsToDataTable("key", "value")
-          .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+          .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
         descriptionLanguages = model.LocalizedDescriptions.ToList()
           .ConvertPairsToDataTable("key", "value")
-          .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+          .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
         tag = model.Tag,
         isLinkGenerated = model.IsLinkGenerated,
         isMultiMandator,
@@ -838,15 +838,15 @@ namespace Veldabex.BizObjects
             nameLanguages_guid = model.LocalizedTitleId,
             nameLanguages = model.LocalizedTitles.ToList()
               .ConvertPairsToDataTable("key", "value")
-              .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+              .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
             nameForLearnersLanguages_guid = model.LocalizedTitleForLearnersId,
             nameForLearnersLanguages = model.LocalizedTitlesForLearners.ToList()
               .ConvertPairsToDataTable("key", "value")
-              .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+              .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
             descriptionLanguages_guid = model.LocalizedDescriptionId,
             descriptionLanguages = model.LocalizedDescriptions.ToList()
               .ConvertPairsToDataTable("key", "value")
-              .AsTableValuedParameter(sqlTypeName: "dbo.typeIntStringPairs"),
+              .AsTableValuedParameter(typeName: "dbo.typeIntStringPairs"),
             tag = model.Tag,
             isLinkGenerated = model.IsLinkGenerated,
             updatingUserId

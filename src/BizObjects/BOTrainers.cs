@@ -469,6 +469,23 @@ namespace Veldabex.BizObjects
             }
         }
 
+        /// <summary>
+        /// The trainers of the training event for the upload to the virtual class room (column MasterData_TrainerDataID: the trainer's id).
+        /// </summary>
+        public static DataTable SelectForOptimizedUpload(Guid trainingId)
+        {
+            List<SqlParameter> paramList = new List<SqlParameter>
+            {
+                new SqlParameter("@trainingId", trainingId)
+            };
+
+            using (DbAccess data = new DbAccess())
+            {
+                DataSet results = data.GetDataSetRows("sp_GetTrainersForOptimizedUpload", paramList);
+                return (results == null || results.Tables.Count == 0) ? null : results.Tables[0];
+            }
+        }
+
         public static DataTable SelectForTrainingAndUser(Guid trainingId, int userId, bool includingOldAssignments = false)
         {
             List<SqlParameter> paramList = new List<SqlParameter>

@@ -12,7 +12,6 @@ using System.Web;
 using Veldabex.Core.Enums;
 using System.Runtime.InteropServices;
 using Veldabex.Web.ViewModel.ListEntries;
-using Veldabex.BizObjects.Helper;
 using Veldabex.BizObjects.Linker;
 
 namespace Veldabex.BizObjects
@@ -44,7 +43,7 @@ namespace Veldabex.BizObjects
                 ExcludeTimeForSeparateDays = true
             };
 
-            using (var db = DataAccess.Database.CreateConnection())
+            using (var db = Veldabex.DataAccess.Database.CreateConnection())
             {
                 db.Open();
 
@@ -53,7 +52,7 @@ namespace Veldabex.BizObjects
                     Guid id = x.id;
                     string trainingDate = string.Empty;
 
-                    string fileUrl = (x.image_file_id != null) ? FileDataUI.GetFileURL(typeof(BOFiles), urlRoot, x.image_file_id.ToString(), true) : null;
+                    string fileUrl = (x.image_file_id != null) ? BOFiles.GetFileURL(typeof(BOFiles), urlRoot, x.image_file_id.ToString(), true) : null;
 
 
                     ItemType type = ItemType.Training;

@@ -12,9 +12,7 @@ using Dapper;
 using log4net;
 using log4net.Util;
 using Veldabex.BizObjects.Comparers;
-using Veldabex.BizObjects.Extensions;
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.Utils;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
@@ -23,7 +21,6 @@ using Veldabex.Web.ViewModel.DTO.React;
 using Veldabex.Web.UI.ViewModel.DTO.React;
 using WELRODOR.Utils;
 using WELRODOR.Utils.DateFormatting;
-using Veldabex.Core.Extensions;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Veldabex.BizObjects

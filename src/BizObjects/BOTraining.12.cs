@@ -93,7 +93,8 @@ namespace Veldabex.BizObjects
             TrainingLocationAsc = 32,
             TrainingLocationDesc = 33,
             OrganizerAsc = 34,
-            OrganizerDesc = 35
+            OrganizerDesc = 35,
+            MyTrainingsAsc = 36
         }
 
         [Serializable]
@@ -117,7 +118,13 @@ namespace Veldabex.BizObjects
             All = -1,
             Pull = 0,
             Push = 1,
-            Micro = 2
+            Micro = 2,
+            Event = 3,
+            WH = 4,
+            ASA = 5,
+            ILT = 6,
+            VC = 7,
+            None = -2
         }
 
         [Serializable]

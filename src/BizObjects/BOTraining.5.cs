@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using WELRODOR.Utils;
-using Veldabex.BizObjects.Extensions;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
@@ -39,7 +38,7 @@ namespace Veldabex.BizObjects
             using var connection = new SqlConnection(Database.SqlConnString);
             connection.Open();
 
-            return connection.QueryFirstOrDefault<int>(query: "SELECT  dbo.fn_GetTrainingMaxParticipants(@mandator_id, @training_id, 1)", param: parameters, transaction: null, commandTimeout: Database.CommandTimeout, commandType: CommandType.Text);
+            return connection.QueryFirstOrDefault<int>(sql: "SELECT  dbo.fn_GetTrainingMaxParticipants(@mandator_id, @training_id, 1)", param: parameters, transaction: null, commandTimeout: Database.CommandTimeout, commandType: CommandType.Text);
         }
 
         /// <summary>

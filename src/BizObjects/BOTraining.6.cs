@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using Veldabex.DataAccess;
 using Veldabex.BizObjects.DRO;
 using Veldabex.Core;
-using Veldabex.Core.Extensions;
 using Veldabex.Core.Enums;
 using System.IdentityModel.Tokens.Jwt;
 using Veldabex.Core.Configuration;

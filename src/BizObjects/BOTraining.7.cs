@@ -42,7 +42,7 @@ namespace Veldabex.BizObjects
             parameters.Add(new SqlParameter("@module_id", module_id));
             parameters.Add(new SqlParameter("@trainingType_id", trainingType_id));
             parameters.Add(new SqlParameter("@trainingTitle_id", trainingTitle_id));
-            parameters.Add(new SqlParameter("@state", bookingStatus == BookingStatus.ALL ? null : bookingStatus.ToString()));
+            parameters.Add(new SqlParameter("@state", bookingStatus == BookingStatus.S00_ANY ? null : bookingStatus.ToString()));
             parameters.Add(new SqlParameter("@trainer_id", trainer_id));
             parameters.Add(new SqlParameter("@filter", string.IsNullOrEmpty(filter) ? null : filter));
             parameters.Add(new SqlParameter("@tagFilter", string.IsNullOrEmpty(filterTag) ? null : filterTag));
@@ -232,7 +232,7 @@ namespace Veldabex.BizObjects
 			parameters.Add(new SqlParameter("@module_id", module_id));
 			parameters.Add(new SqlParameter("@trainingType_id", trainingType_id));
 			parameters.Add(new SqlParameter("@trainingTitle_id", trainingTitle_id));
-			parameters.Add(new SqlParameter("@state", state == BookingStatus.ALL ? null : state.ToString()));
+			parameters.Add(new SqlParameter("@state", state == BookingStatus.S00_ANY ? null : state.ToString()));
 			parameters.Add(new SqlParameter("@trainer_id", trainer_id));
 			parameters.Add(new SqlParameter("@filter", string.IsNullOrEmpty(filter) ? null : filter));
 			parameters.Add(new SqlParameter("@tagFilter", string.IsNullOrEmpty(tagFilter) ? null : tagFilter));

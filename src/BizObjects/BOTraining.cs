@@ -352,7 +352,7 @@ namespace Veldabex.BizObjects
 		/// <param name="training_id"></param>
 		/// <param name="version">Version</param>
 		/// <returns></returns>
-		public static DataRow GetTrainingBasic(Guid mandator_id, Guid training_id, int? version)
+		public static DataRow GetTrainingBasic(Guid mandator_id, Guid training_id, int? version = null)
 		{
 			DbAccess access = new DbAccess();
 			List<SqlParameter> parameters = new List<SqlParameter>();

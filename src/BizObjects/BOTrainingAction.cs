@@ -220,6 +220,19 @@ namespace Veldabex.BizObjects
             WronStatus = 0x10,
             /// <summary>Rolle/Funktion nicht gegeben</summary>
             NoRoleFunction = 0x20,
+            MissingTrainingData = 0x40,
+            TrainingNotFound = 0x80,
+            TrainingClosed = 0x100,
+            TrainingIsClosed = 0x200,
+            TrainingCancelled = 0x400,
+            TrainingIsCancelled = 0x800,
+            TrainingHasNoWaitlist = 0x1000,
+            ExecutingUserNoFunction2 = 0x2000,
+            UserMissingFunction = 0x4000,
+            UserMissingOrganisationalUnitId = 0x8000,
+            UserBookingNotBookable = 0x10000,
+            SelectedUsersExceedWaitlistMax = 0x20000,
+            SelectedUsersHaveWrongState = 0x40000,
         }
 
         [Serializable]
@@ -255,7 +268,8 @@ namespace Veldabex.BizObjects
             /// <summary>
             /// Changes participation type, if supported (not all modules support this action)
             /// </summary>
-            USER_PARTICIPATION_TYPE_CHANGE
+            USER_PARTICIPATION_TYPE_CHANGE,
+            ADD
         }
 
         [Serializable]
@@ -547,7 +561,7 @@ namespace Veldabex.BizObjects
                 }
             }
 
-            if (isTrainingPassed && currentBookingStatus < BOTraining.BookingStatus.S82_NOT_ATTENDED)
+            if (isTrainingPassed && currentBookingStatus < BOTraining.BookingStatus.S82_WAS_PRESENT)
             {
                 actionType = ActionType.WAS_PRESENT;
             }
@@ -812,7 +826,7 @@ namespace Veldabex.BizObjects
             var languageId = CommonHelper.GetInt(userData["Language_ID"], _appUser.Mandator.DefaultLanguageId);
 
             TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, this._mandator.Id, this._appUser.UserId, this._actionType, this._userID, this._userIDs,
-                this.Reason, string.Empty, userID, preconditionNotMet: preconditionNotMetText, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                this.Reason, string.Empty, userID, preconditions: preconditionNotMetText, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
             MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingEventMailFactory(true), new ActionExecutingUser());
 
             CoordinatedMailSender sentMail = new CoordinatedMailSender("AdminTool.Inhalt.Trainings.UserList.BOOK.PreconditionsNotMet", context, placeholders, null);
@@ -825,7 +839,7 @@ namespace Veldabex.BizObjects
         private void SendTrainerNotificationInvitation()
         {
             TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, this._mandator.Id, this._appUser.UserId, this._actionType, this._userID, this._userIDs,
-                                                    this.Reason, string.Empty, null, preconditionNotMet: string.Empty, participantsList: "Trainers", batchingUser: string.Empty, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                                                    this.Reason, string.Empty, null, preconditions: string.Empty, participantsList: "Trainers", batchingUser: string.Empty, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
 
             MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingModelMailFactory(), new ActionExecutingUser());
 
@@ -927,7 +941,7 @@ namespace Veldabex.BizObjects
                     tableBuilder.AppendFormat(_appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.WAS_PRESENT.Admin.ParticipantsListEntry") + "<br>\n", userData["firstname"] + " " + userData["lastname"]);
                 }
                 TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, mandatorID, this._appUser.UserId, this._actionType, this._userID, companyUsers,
-                    this.Reason, string.Empty, preconditionNotMet: string.Empty, participantsList: tableBuilder.ToString(), batchingUser: this._appUser.Name, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                    this.Reason, string.Empty, preconditions: string.Empty, participantsList: tableBuilder.ToString(), batchingUser: this._appUser.Name, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
                 MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingModelMailFactory(), new ActionExecutingUser());
 
                 CoordinatedMailSender sentMail = new CoordinatedMailSender(templateCodeWhenUser, context, placeholders, null);
@@ -1025,7 +1039,7 @@ namespace Veldabex.BizObjects
         /// <summary>
         /// Diese Funktion trägt die Aktion in die Datenbank ein. Sie ist public, können Trainings manipuliert werden ohne BOTrainingAction zu instanzieren.
         /// </summary>
-        public static Guid RegisterTrainingAction(int subjectUserId, int actionByUserId, ActionType actionType, Guid training_id, string reason, string expectations, bool noCreditpoints, Dictionary<int, string> virtualClassroomSessionCodes, Guid? organisationUnitId, BOTraining.HybridParticipation? hybridParticipation = null, int? educationTime = null)
+        public static Guid RegisterTrainingAction(int subjectUserId, int actionByUserId, ActionType actionType, Guid training_id, string reason, string expectations, bool noCreditpoints, Dictionary<int, string> virtualClassroomSessionCodes, Guid? organisationUnitId = null, BOTraining.HybridParticipation? hybridParticipation = null, int? educationTime = null)
         {
             string actionCodeKey = actionType.ToString();
             if (actionType == ActionType.TRAINING_CANCEL)
@@ -1156,6 +1170,11 @@ namespace Veldabex.BizObjects
                             , String.IsNullOrEmpty(zip) ? "" : zip + " "
                             , String.IsNullOrEmpty(city) ? "" : city);
             return address.IsEmpty ? "" : parkingAddessHtml;
+        }
+
+        public static string GetOvernightStay(Guid training_id, AppUser appuser)
+        {
+            return GetOvernightStay(training_id, appuser, appuser.UserId);
         }
 
         public static string GetOvernightStay(Guid training_id, AppUser appuser, int? userId)

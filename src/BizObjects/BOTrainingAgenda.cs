@@ -55,7 +55,7 @@ namespace Veldabex.BizObjects
                 using (var dbAccess = new DbAccess())
                 {
                     var result = dbAccess.Execute(storedName, parameters);
-                    if (result != (int)Database.BizReturnType.Success)
+                    if (result != (int)SP_RETURN_VALUE.OK)
                     {
                         throw new DatabaseException(storedName, result);
                     }
@@ -86,7 +86,7 @@ namespace Veldabex.BizObjects
                 using (var dbAccess = new DbAccess())
                 {
                     var result = dbAccess.Execute(storedName, parameters);
-                    if (result != (int)Database.BizReturnType.Success)
+                    if (result != (int)SP_RETURN_VALUE.OK)
                     {
                         throw new DatabaseException(storedName, result);
                     }
@@ -205,7 +205,7 @@ namespace Veldabex.BizObjects
                     using (var dbAccess = new DbAccess())
                     {
                         var result = dbAccess.Execute(storedName, parameters);
-                        if (result != (int)Database.BizReturnType.Success)
+                        if (result != (int)SP_RETURN_VALUE.OK)
                         {
                             throw new DatabaseException(storedName, result);
                         }
@@ -256,7 +256,7 @@ namespace Veldabex.BizObjects
                 using (var dbAccess = new DbAccess())
                 {
                     var result = dbAccess.Execute(storedName, parameters);
-                    if (result != (int)Database.BizReturnType.Success)
+                    if (result != (int)SP_RETURN_VALUE.OK)
                     {
                         throw new DatabaseException(storedName, result);
                     }

@@ -47,7 +47,7 @@ namespace Veldabex.BizObjects
             using (var dbAccess = new DbAccess())
             {
                 var result = dbAccess.Execute(storedName, parameters);
-                if (result != (int)Database.BizReturnType.Success)
+                if (result != (int)SP_RETURN_VALUE.OK)
                 {
                     throw new DatabaseException(storedName, result);
                 }
@@ -102,7 +102,7 @@ namespace Veldabex.BizObjects
             using (var dbAccess = new DbAccess())
             {
                 var result = dbAccess.Execute(storedName, parameters);
-                if (result != (int)Database.BizReturnType.Success)
+                if (result != (int)SP_RETURN_VALUE.OK)
                 {
                     throw new DatabaseException(storedName, result);
                 }
@@ -169,7 +169,7 @@ namespace Veldabex.BizObjects
             using (var dbAccess = new DbAccess())
             {
                 var result = dbAccess.Execute(storedName, parameters);
-                if (result != (int)Database.BizReturnType.Success)
+                if (result != (int)SP_RETURN_VALUE.OK)
                 {
                     throw new DatabaseException(storedName, result);
                 }

@@ -1300,7 +1300,7 @@ namespace Veldabex.BizObjects
                                                      Guid? location_id, Guid? room_id, string title, string description,
                                                      int? quantity, string manufacturer, string serialNumber, string supplier,
                                                      int? purchaseYear, decimal? purchaseCost, string inventoryNumber,
-                                                     string otherLocation, SqlTransaction transaction)
+                                                     string otherLocation, SqlTransaction transaction = null)
         {
             DbAccess dbAccess = new DbAccess();
             if (transaction != null)

@@ -13,6 +13,7 @@ namespace Veldabex.BizObjects
 	using Veldabex.BizObjects.DataAccess;
 	using Veldabex.BizObjects.Exceptions;
 	using Veldabex.BizObjects.Model.AdminTool;
+	using Veldabex.Core;
 	using Veldabex.Core.Enums;
 	using Veldabex.DataAccess;
 

@@ -63,7 +63,7 @@ namespace Veldabex.BizObjects
                 {
                     Guid id = x.id;
                     string imageUrl = x.image_file_id != null ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true) : null;
-                    ItemType entryItemType = x.itemType_id != null ? (ItemType)CommonHelper.GetInt(x.itemType_id.ToString()) : ItemType.Undefined;
+                    ItemType entryItemType = x.itemType_id != null ? (ItemType)CommonHelper.GetInt(x.itemType_id.ToString()) : ItemType.Unknown;
                     int educationTime = CommonHelper.GetInt(x.educationTime, 0);
                     int? trainingCount = CommonHelper.GetInt(x.trainingCount);
                     DateTime? availableFrom = CommonHelper.GetDate(x.availableFrom);

@@ -6,7 +6,6 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.DataAccess;
 using System.Data.SqlTypes;
 using System.Collections.Generic;
-using Veldabex.BizObjects.BOParams;
 
 namespace Veldabex.BizObjects.Stats
 {

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.Ims.ContentPackaging.Welrodor;
 using Veldabex.Ims.Import;
-using Veldabex.Ims.Metadata.Viwis;
+using Veldabex.Ims.Metadata.Welrodor;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.ThemeImport
@@ -125,7 +125,7 @@ namespace Veldabex.BizObjects.ThemeImport
             try
             {
                 // Capture general metadata from the IMS manifest as show further down.
-                _imsManifestViwis = new ImsImport_v1p0_Viwis().Import(ManifestFilePath);
+                _imsManifestViwis = new ImsImport_v1p0_Welrodor().Import(ManifestFilePath);
                 Identifier = _imsManifestViwis.identifier;
                 opres.Successful = true;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Veldabex.Data.Dba.Net;
 using Veldabex.Core.Properties;
 using System.Data;
 using Veldabex.Web.UI.ViewModel;

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using WELRODOR.Utils;
 using WELRODOR.Utils.DateFormatting;
-using Veldabex.Web.UI.ViewModel.Tabs.DateAndLocationTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DateAndLocationTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

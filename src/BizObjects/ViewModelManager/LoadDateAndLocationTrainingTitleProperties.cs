@@ -4,7 +4,7 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Text;
 using WELRODOR.Utils;
-using Veldabex.Web.UI.ViewModel.Tabs.DateAndLocationTrainingTitleTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DateAndLocationTrainingTitleTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Veldabex.Web.UI.ViewModel.Tabs.DetailModuleInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DetailModuleInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
-using Veldabex.Web.UI.ViewModel.Tabs.DetailTrainingInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DetailTrainingInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

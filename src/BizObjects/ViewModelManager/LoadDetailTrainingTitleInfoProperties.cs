@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Runtime.InteropServices;
-using Veldabex.Web.UI.ViewModel.Tabs.DetailTrainingTitleInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DetailTrainingTitleInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

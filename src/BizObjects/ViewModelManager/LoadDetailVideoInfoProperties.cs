@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Veldabex.Core.Interfaces;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
-using Veldabex.Web.UI.ViewModel.Tabs.DetailVideoInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.DetailVideoInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

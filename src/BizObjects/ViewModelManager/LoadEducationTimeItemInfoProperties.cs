@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
-using Veldabex.Web.UI.ViewModel.Tabs.EducationTimeItemInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.EducationTimeItemInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Ratings;
-using Veldabex.Web.UI.ViewModel.Tabs.ItemCategoryRatingsTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.ItemCategoryRatingsTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Veldabex.Web.UI.ViewModel.Tabs.ItemRatingCategoriesTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.ItemRatingCategoriesTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Veldabex.Web.UI.ViewModel.Tabs.TrainingMaterialsTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.TrainingMaterialsTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

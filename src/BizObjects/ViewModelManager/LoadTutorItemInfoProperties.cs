@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
-using Veldabex.BizObjects.Presenter.Items;
 using Veldabex.Core.Properties;
 using Veldabex.Web.UI.ViewModel;
-using Veldabex.Web.UI.ViewModel.Tabs.TutorItemInfoTab;
+using static Veldabex.Web.UI.ViewModel.Tabs.TutorItemInfoTab;
 
 namespace Veldabex.BizObjects.ViewModelManager
 {

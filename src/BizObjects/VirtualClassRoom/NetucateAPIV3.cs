@@ -325,7 +325,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
                 {
                     string userID = registeredUser.Attribute("UserID").Value;
                     string isAssistent = registeredUser.Attribute("IsAssistant").Value;
-                    users.Add(new NetucateUserV3(null, null, null, userID, null, (isAssistent == "yes") ? VirtualClassRoomUserRoleType.teacher : VirtualClassRoomUserRoleType.user));
+                    users.Add(new NetucateUserV3(null, null, null, userID, null, (isAssistent == "yes") ? VirtualClassRoomUserRoleType.instructor : VirtualClassRoomUserRoleType.user));
                 }
             }
 

@@ -18,7 +18,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 	/// Vitero API class.
 	/// </summary>
 	[Serializable]
-	internal class ViteroAPI : VeldabexLongTermOperationBase, IVirtualClassRoomAPI
+	internal partial class ViteroAPI : VeldabexLongTermOperationBase, IVirtualClassRoomAPI
 	{
 
 		static log4net.ILog log = log4net.LogManager.GetLogger(typeof(ViteroAPI));
@@ -1366,7 +1366,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 						IVirtualClassRoomUser user = GetUser(userIDTag.Value);
 						if (user != null)
 						{
-							user.UserRoleType = participant.Element(ns + "role").Value == "2" ? VirtualClassRoomUserRoleType.moderator :
+							user.UserRoleType = participant.Element(ns + "role").Value == "2" ? VirtualClassRoomUserRoleType.instructor :
 								participant.Element(ns + "role").Value == "1" ? VirtualClassRoomUserRoleType.assistant : VirtualClassRoomUserRoleType.user;
 							users.Add(user);
 						}

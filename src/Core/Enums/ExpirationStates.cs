@@ -18,6 +18,8 @@ namespace Veldabex.Core.Enums
         LastNotification = 1,
 
         [Description(ResourceWrapper.ResourceValueUserItemStatusRed)]
-        Expired = 2
+        Expired = 2,
+
+        NoneExpiring = 3
     }
 }

@@ -311,6 +311,7 @@ namespace Veldabex.Core.Enums
         FcnCreateMSTeamsChat = 306,
         FcnEditMSTeamsChat = 307,
         FcnDeleteMSTeamsChat = 308,
-        FcnStatsDigiCheck = 309
+        FcnStatsDigiCheck = 309,
+        FcnAuthoringAtOtherChannels = 310
     }
 }

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
-using Veldabex.Libraries.MultiLingual;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Mapper.DTO

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.Libraries.MultiLingual;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Mapper.DTO

@@ -7,7 +7,8 @@ using WELRODOR.Utils;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.Model.PrintModels;
 using Veldabex.Core.Extensions;
-using Veldabex.Web.Model.AdminTool.ContentManagement.TrainingEventModel;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
+using static Veldabex.Web.Model.AdminTool.ContentManagement.TrainingEventModel;
 
 namespace Veldabex.BizObjects.Mapper.PrintTemplates
 {

@@ -2,7 +2,6 @@ using Veldabex.Web.Model.AdminTool.ContentManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Veldabex.Web.App;
 
 namespace Veldabex.BizObjects.Model.AdminTool
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Veldabex.BizObjects;
-using Veldabex.Web.App;
 using Veldabex.Web.Model.AdminTool;
 
 namespace Veldabex.BizObjects.Model.AdminTool;

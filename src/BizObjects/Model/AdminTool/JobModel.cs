@@ -4,9 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Data.SqlClient;
 using Veldabex.BizObjects;
-using Veldabex.BizObjects.Utils;
 using Veldabex.Core.Enums;
-using Veldabex.Web.App;
 using Veldabex.Web.Model.AdminTool;
 using WELRODOR.Utils;
 

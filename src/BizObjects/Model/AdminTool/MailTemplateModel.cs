@@ -7,10 +7,8 @@ using Veldabex.Web.Model.AdminTool;
 using MailTemplate = Veldabex.Core.Enums.MailTemplate;
 using Veldabex.Web.Model;
 using System.Data;
-using Veldabex.BizObjects.Model.SkillManagement;
 using Veldabex.BizObjects.Mail;
-using Veldabex.BizObjects.Configuration.Entities;
-using Veldabex.BizObjects.Model.Configuration;
+using MessageHeader = Veldabex.BizObjects.Mail.MessageHeader;
 
 namespace Veldabex.BizObjects.Model.AdminTool
 {

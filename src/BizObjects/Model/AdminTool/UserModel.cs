@@ -1342,7 +1342,7 @@ namespace Veldabex.BizObjects.Model.AdminTool
 			{
 				var checker = new PasswordChecker(PasswordSettings);
 				var checkResult = checker.CheckPassword(UserID, Password);
-				if (checkResult != PasswordCheck.PasswordValid)
+				if (checkResult != PasswordCheck.PASSWORD_ACCEPTED)
 				{
 					Func<string, string> resString = s => UserMandator.ResourceString(_language_id ?? UserMandator.FallbackLanguage, s);
 					results.Add(new ValidationResult(

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using VIWIS.BizObjects;
 using WELRODOR.Utils;
 using log4net;
 

@@ -1,6 +1,5 @@
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.MsTeams;
-using Veldabex.BizObjects.Versioning.Chats;
 using Veldabex.Core;
 using Veldabex.DataAccess;
 using System;
@@ -12,8 +11,6 @@ using System.Collections.ObjectModel;
 using Veldabex.Core.Enums;
 using System.ComponentModel.DataAnnotations;
 using Veldabex.BizObjects.Authorization;
-using static Veldabex.BizObjects.BOPermission;
-using Veldabex.Core.Enums.Authorization;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 {

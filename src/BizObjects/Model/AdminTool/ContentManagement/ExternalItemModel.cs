@@ -1,7 +1,6 @@
 using Veldabex.BizObjects.Authorization;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Versioning;
-using Veldabex.BizObjects.Versioning.Authorization;
 using Veldabex.BizObjects.Versioning.ExternalItems;
 using Veldabex.Core;
 using Veldabex.Core.DTO;

@@ -6,7 +6,6 @@ using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.Mapper.DTO;
 using Veldabex.Core;
 using Veldabex.Web.Model.AdminTool;
-using Veldabex.Web.Model.AdminTool.Interfaces;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 {

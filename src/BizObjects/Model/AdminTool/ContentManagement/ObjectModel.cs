@@ -7,10 +7,7 @@ using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.Core.Extensions;
-using Veldabex.StorePlatform.Core.Model;
 using Veldabex.Web.Model.AdminTool;
-using Veldabex.Web.Model.AdminTool.Interfaces;
 using WELRODOR.Utils;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement

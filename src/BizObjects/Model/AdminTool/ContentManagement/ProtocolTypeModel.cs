@@ -1,4 +1,3 @@
-using Veldabex.BizObjects.DataAccess.AdminTool.ContentManagement;
 using System;
 using System.Diagnostics;
 

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.DataAccess.AdminTool.ContentManagement;
 using Veldabex.BizObjects.Versioning.Qualifications;
 using Veldabex.Core.DTO;
 using Veldabex.DataAccess;

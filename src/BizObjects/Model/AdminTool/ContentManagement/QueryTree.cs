@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Veldabex.Utils;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 {

@@ -7,7 +7,6 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
     using System.Runtime.InteropServices;
 
     using Veldabex.BizObjects.Comparers;
-    using Veldabex.BizObjects.Helper;
     using Veldabex.BizObjects.Mapper.DTO;
     using Veldabex.Core;
     using Veldabex.Web.Model.AdminTool;

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Veldabex.BizObjects.DataAccess.AdminTool.ContentManagement;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 {

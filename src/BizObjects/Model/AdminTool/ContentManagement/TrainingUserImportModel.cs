@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Veldabex.BizObjects.Ftp;
 
 namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 {

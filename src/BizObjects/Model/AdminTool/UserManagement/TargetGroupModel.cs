@@ -4,14 +4,12 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Model.AdminTool.Contracts;
 using Veldabex.BizObjects.Versioning;
 using Veldabex.BizObjects.Versioning.TargetGroups;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.Model.AdminTool;
-using static Veldabex.BizObjects.BOPermission;
 
 namespace Veldabex.BizObjects.Model.AdminTool.UserManagement
 {

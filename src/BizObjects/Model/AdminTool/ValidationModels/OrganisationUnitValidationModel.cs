@@ -1,5 +1,4 @@
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-using Veldabex.BizObjects.Model.AdminTool.UserManagement;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Enums.Validation;
 using static Veldabex.BizObjects.Model.AdminTool.ValidationModels.OrganisationUnitValidationModel;

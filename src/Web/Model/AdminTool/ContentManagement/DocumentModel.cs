@@ -5,7 +5,6 @@ using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Utils;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
-using Veldabex.Web.Model.Common;
 using System;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.DataAccess;

@@ -6,7 +6,6 @@ using Veldabex.BizObjects.Versioning.EduOffers;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
-using Veldabex.Web.Model.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using WELRODOR.Extensions;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 

@@ -6,26 +6,19 @@ using System.ComponentModel.DataAnnotations;
 using System.CodeDom;
 using System.Collections;
 
-using WELRODOR.Data;
 using WELRODOR.Utils;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects;
-using Veldabex.BizObjects.Accessors;
-using Veldabex.BizObjects.ResourceManagement;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.BOContacts;
-using Veldabex.BizObjects.BOLMBData;
+using static Veldabex.BizObjects.BOContacts;
 using Veldabex.BizObjects.Comparers;
-using Veldabex.BizObjects.Util.Json;
-using Veldabex.BizObjects.BOIntegrations;
 using Veldabex.BizObjects.Model;
 using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.Authorization;
 using Veldabex.Core;
 using Veldabex.BizObjects.Mapper.DTO;
-using Veldabex.Web.Model.AdminTool.Results;
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement
 {

@@ -6,8 +6,6 @@ using System.Linq;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Model;
-using VIWIS.DbException;
-using Veldabex.BizObjects.Model.ContentManagement;
 
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement

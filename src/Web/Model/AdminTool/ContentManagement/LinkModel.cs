@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Loading;
 using Veldabex.BizObjects.Model;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects.Versioning;
@@ -138,7 +137,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 			    SaveAssignments(currentUser);
 
 			//actual save the item
-			var result = versionCoordinator.SaveVersion(originalModel, this, currentUser.Mandator.Id, currentUser.UserId, doUpdateItemDetails: false);
+			var result = versionCoordinator.SaveVersion(originalModel, this, currentUser.Mandator.Id, currentUser.UserId, false);
 
 			if (result.Failure)
 				throw new Exception("Error saving the version details for LinkModel. " + result.Error);

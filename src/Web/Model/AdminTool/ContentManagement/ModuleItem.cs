@@ -3,7 +3,6 @@ using System.Linq;
 using WELRODOR.Utils;
 using System.CodeDom.Compiler;
 using System.ComponentModel.DataAnnotations;
-using WELRODOR.Extensions;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Comparers;
 using Veldabex.BizObjects.Model;

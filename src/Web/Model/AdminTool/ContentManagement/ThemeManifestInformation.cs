@@ -1,5 +1,5 @@
 using System;
-using Veldabex.BizObjects.BOTheme;
+using static Veldabex.BizObjects.BOTheme;
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement
 {

@@ -5,18 +5,15 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
 using WELRODOR.Utils;
-using VIWIS.DbException;
 
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Model;
-using Veldabex.BizObjects.Util;
 using Veldabex.DataAccess;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects.Versioning;
 using Veldabex.BizObjects.Versioning.Themes;
 using Veldabex.Core;
-using Veldabex.BizObjects.Model.ContentManagement;
 
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement

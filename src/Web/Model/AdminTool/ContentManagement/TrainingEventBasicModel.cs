@@ -12,8 +12,6 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
-using Veldabex.Logging;
-using Veldabex.Web.Utils;
 using static Veldabex.BizObjects.BOObjects;
 using static Veldabex.BizObjects.BOTraining;
 

@@ -7,12 +7,7 @@ using System.Linq.Expressions;
 using System.Transactions;
 using System.Web.UI;
 using Veldabex.BizObjects;
-using Veldabex.BizObjects.BOTraining;
 using Veldabex.Core.Enums;
-using Veldabex.Web.Logic;
-using Veldabex.Web.Logic.BizObjects;
-using Veldabex.Web.Logic.Util;
-using Veldabex.Web.Model.EducationReport;
 using WELRODOR.Utils;
 using static System.Net.Mime.MediaTypeNames;
 
@@ -286,7 +281,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                 IsMicroTraining = !dr.IsNull("isMicroTraining") && Convert.ToInt32(dr["isMicroTraining"]) == 1;
                 TrainingTitleID = (Guid)dr["trainingTitle_id"];
 
-                if (this.GetRelatedGlobalRight(currentUser) == Veldabex.BizObjects.Authorization.Right.NotVisible && !Version.HasValue)
+                if (this.GetRelatedGlobalRight(currentUser) == Veldabex.Core.Enums.Right.none && !Version.HasValue)
                 {
                     // authorize this item for user
                     TakeAuthorizationOfRelatedItem(currentUser);

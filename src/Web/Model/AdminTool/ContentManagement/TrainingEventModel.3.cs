@@ -18,7 +18,6 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
     /// </summary>
     public partial class TrainingEventModel : ItemModel
     {
-        public Guid? OrganizerId { get; set; }
 
         #region Save Functions
 

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using log4net;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Authorization;
-using Veldabex.BizObjects.BOTrainingAgenda;
+using static Veldabex.BizObjects.BOTrainingAgenda;
 using Veldabex.BizObjects.Configuration;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.MsTeams;

@@ -13,12 +13,8 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
     using static Veldabex.BizObjects.BOAnnotations;
     using Veldabex.BizObjects.Model.AdminTool;
     using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
-    using Veldabex.BizObjects.BOTrainingTypeColor;
-    using Veldabex.BizObjects.BOTrainingType;
     using Veldabex.BizObjects.VirtualClassRoom;
-    using Veldabex.BizObjects.BOProtocol;
-    using Veldabex.BizObjects.BOLanguage;
-    using Veldabex.BizObjects.BOTrainingAgenda;
+    using static Veldabex.BizObjects.BOTrainingAgenda;
 
     public partial class TrainingEventModel
     {

@@ -1,29 +1,19 @@
-using ABCpdf;
-using MimeKit;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
-using WELRODOR.DataAccess;
-using WELRODOR.DataAccess.Hydration;
-using WELRODOR.DataAccess.Hydration.Relations;
-using WELRODOR.EventBus;
-using WELRODOR.EventBus.Events;
 using Veldabex.BizObjects;
-using Veldabex.BizObjects.AdminTool.ContentManagement;
 using Veldabex.BizObjects.Authorization;
-using Veldabex.BizObjects.Common;
-using Veldabex.BizObjects.Exam;
 using Veldabex.BizObjects.ItemBooking;
 using Veldabex.BizObjects.Mail;
 using Veldabex.BizObjects.Mail.ContextData;
 using Veldabex.BizObjects.Mail.Placeholders;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.TrainingActions;
-using Veldabex.Web.BizObjects.Common;
-using Veldabex.Web.BizObjects.ContentManagement;
+using Veldabex.DataAccess;
+using WELRODOR.Utils;
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement
 {

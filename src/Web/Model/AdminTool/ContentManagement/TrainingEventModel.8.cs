@@ -5,14 +5,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.UI;
-using Telerik.Windows.Documents.Flow.Model;
-using Telerik.Windows.Documents.Flow.Model.Editing;
 using Veldabex.BizObjects;
-using Veldabex.BizObjects.ContentDomain;
 using Veldabex.BizObjects.VirtualClassRoom;
-using Veldabex.Helpers;
-using Veldabex.Infrastructure.Common.ObjectTypes;
-using Veldabex.UIObjects.AdminTool.Models;
 namespace Veldabex.Web.Model.AdminTool.ContentManagement {
     public partial class TrainingEventModel : ItemModel, System.ICloneable, Veldabex.BizObjects.Authorization.IRelatedAuthorization, Veldabex.BizObjects.Authorization.IAuthorized {
         private async System.Threading.Tasks.Task SyncViteroTrainers(string virtualClassRoomIdentifier) {

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace Veldabex.Web.Model.AdminTool.ContentManagement
 {
 	[Serializable, ComVisible(true)]
-	public partial class TrainingEventModel : Veldabex.BizObjects.Model.AdminTool.ContentManagement.ItemModel, ICloneable, IRelatedAuthorization, IAuthorized
+	public partial class TrainingEventModel : ItemModel, ICloneable, IRelatedAuthorization, IAuthorized
 	{
 		private ProtocolTypeModel _protocol = null;
 

@@ -7,7 +7,7 @@ using System.Web;
 using WELRODOR.Utils;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Model;
-using Veldabex.BizObjects.BOOrganisationUnits;
+using static Veldabex.BizObjects.BOOrganisationUnits;
 using static Veldabex.BizObjects.BOTrainingLocations;
 
 namespace Veldabex.Web.Model.AdminTool.ContentManagement

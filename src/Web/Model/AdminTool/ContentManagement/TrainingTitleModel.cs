@@ -5,7 +5,7 @@ using WELRODOR.Utils;
 using Veldabex.BizObjects;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
-using Veldabex.BizObjects.BOTraining;
+using static Veldabex.BizObjects.BOTraining;
 using System.Data;
 using Veldabex.BizObjects.Authorization;
 using System.Drawing;
@@ -806,14 +806,14 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 			}
 
 			// save updated OU permissions
-			if (!(Authorization.OrganisationUnitsPermissions.AreDictionariesEqual(_originalModel?.Authorization.OrganisationUnitsPermissions)))
+			if (!ValueEquality.AreDictionariesEqual(Authorization.OrganisationUnitsPermissions, ((ItemModel)_originalModel)?.Authorization.OrganisationUnitsPermissions))
 			{
 				Veldabex.BizObjects.BOItems.SaveItemOUPermissions(Id.Value, Authorization.OrganisationUnitsPermissions, currentUser.MandantId);
 
 				// update Events OU permissions with the new inherited OUs
 				if (_originalModel != null)
 				{
-					IEnumerable<Guid> removedTitleOUPermisions = _originalModel.Authorization.OrganisationUnitsPermissions.Keys.Except(Authorization.OrganisationUnitsPermissions.Keys);
+					IEnumerable<Guid> removedTitleOUPermisions = ((ItemModel)_originalModel).Authorization.OrganisationUnitsPermissions.Keys.Except(Authorization.OrganisationUnitsPermissions.Keys);
 					if (removedTitleOUPermisions.Any())
 					{
 						DataTable trainingEvents = BOTraining.SelectEventsSimple(

@@ -125,14 +125,14 @@ namespace Veldabex.Web.UI.ViewModel.Tabs
     {
         protected ItemInfoTab()
         {
-            this.Parameters = new Dictionary<String, Object>();
+            this.Parameters = new Dictionary<String, object>();
         }
 
         public String Caption { get; protected set; }
 
         public String Control { get; protected set; }
 
-        public Dictionary<String, Object> Parameters { get; protected set; }
+        public Dictionary<String, object> Parameters { get; protected set; }
 
         public TabNames TabName { get; protected set; }
 

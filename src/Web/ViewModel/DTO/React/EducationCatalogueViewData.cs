@@ -1,5 +1,4 @@
 using Veldabex.Web.ViewModel.DTO.React;
-using Veldabex.Web.UI.ViewModel.Interfaces;
 
 namespace Veldabex.Web.ViewModel.DTO.React
 {

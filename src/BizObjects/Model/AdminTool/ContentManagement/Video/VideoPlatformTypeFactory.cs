@@ -1,5 +1,5 @@
 using System;
-using BOVideos;
+using static Veldabex.BizObjects.BOVideos;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

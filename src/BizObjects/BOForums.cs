@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Runtime.InteropServices;
+using log4net;
+using Veldabex.DataAccess;
+
+namespace Veldabex.BizObjects
+{
+    /// <summary>
+    /// Business object of the forums of the learner desktop.
+    /// </summary>
+    [ComVisible(true)]
+    public class BOForums
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(BOForums));
+
+        /// <summary>
+        /// Entry tag function of the menu that counts only the new topics (top level postings).
+        /// </summary>
+        private const string NewForumTop = "NewForumTop";
+
+        /// <summary>
+        /// True when the forum is blocked for the user (the user may not open it).
+        /// </summary>
+        /// <param name="user_id">Id of the user</param>
+        /// <param name="forum_id">Id of the forum</param>
+        public static bool IsBlockedForUser(int user_id, Guid forum_id)
+        {
+            var spParams = new List<SqlParameter>
+            {
+                new SqlParameter("@user_id", user_id),
+                new SqlParameter("@forum_id", forum_id),
+                new SqlParameter("@isBlocked", SqlDbType.Bit) { Direction = ParameterDirection.Output }
+            };
+            using (var dbAccess = new DbAccess())
+            {
+                int result = dbAccess.Execute("sp_IsForumBlockedForUser", spParams);
+                if (result != 0)
+                {
+                    log.WarnFormat("sp_IsForumBlockedForUser returned {0} for user {1} and forum {2}", result, user_id, forum_id);
+                    return true;
+                }
+                object isBlocked = spParams[2].Value;
+                return isBlocked != null && isBlocked != DBNull.Value && Convert.ToBoolean(isBlocked);
+            }
+        }
+
+        /// <summary>
+        /// The text the menu shows beside the forum entry when there are postings the user has not read yet;
+        /// null when there are none.
+        /// </summary>
+        /// <param name="entryTagFunction">"NewForumTop": count only the new topics; "NewForum": count all new postings</param>
+        /// <param name="appUser">The user</param>
+        public static string GetNewMessageInfoText(string entryTagFunction, AppUser appUser)
+        {
+            int count = GetNewMessageCount(appUser.MandantId, appUser.UserId, NewForumTop.Equals(entryTagFunction, StringComparison.OrdinalIgnoreCase));
+            if (count <= 0)
+            {
+                return null;
+            }
+            return appUser.ResourceStringFormat("LearnerDesktop.Navigation.Forum.New", count);
+        }
+
+        /// <summary>
+        /// Number of the postings in the forums open to the user that the user has not read yet.
+        /// </summary>
+        private static int GetNewMessageCount(Guid mandator_id, int user_id, bool onlyTopics)
+        {
+            var spParams = new List<SqlParameter>
+            {
+                new SqlParameter("@mandator_id", mandator_id),
+                new SqlParameter("@user_id", user_id),
+                new SqlParameter("@onlyTopics", SqlDbType.Bit) { Value = onlyTopics },
+                new SqlParameter("@count", SqlDbType.Int) { Direction = ParameterDirection.Output }
+            };
+            using (var dbAccess = new DbAccess())
+            {
+                int result = dbAccess.Execute("sp_GetNewForumMessagesCount", spParams);
+                if (result != 0)
+                {
+                    log.WarnFormat("sp_GetNewForumMessagesCount returned {0} for user {1}", result, user_id);
+                    return 0;
+                }
+                object count = spParams[3].Value;
+                return count == null || count == DBNull.Value ? 0 : Convert.ToInt32(count);
+            }
+        }
+    }
+}
