@@ -3,8 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
+using Dapper;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Exceptions;
+using Veldabex.Core;
+using Veldabex.Core.Constants.Database;
 using Veldabex.Core.DTO;
+using Veldabex.Core.Interfaces;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -13,7 +18,7 @@ namespace Veldabex.BizObjects
     /// Education offers (curricula) and their modules.
     /// </summary>
     [ComVisible(true)]
-    public class BOEduOffer
+    public class BOEduOffer : IEduOfferData
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(BOEduOffer));
 
@@ -150,6 +155,62 @@ namespace Veldabex.BizObjects
             {
                 new SqlParameter("@eduOffer_id", SqlDbType.UniqueIdentifier) { Value = eduOfferId }
             });
+        }
+
+        /// <summary>
+        /// The education offer in the given version (the current version if <paramref name="version"/> is null); null if there is none.
+        /// </summary>
+        public EduOffer GetEduOffer(Guid id, IAppUser appUser, int? version)
+        {
+            using (var connection = Database.CreateConnection())
+            {
+                connection.Open();
+                return connection.QueryFirstOrDefault<EduOffer>("sp_GetEduOfferVersion", new { id, version },
+                    commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
+            }
+        }
+
+        /// <summary>
+        /// Saves the education offer as a new temporary version (committed by the versioning).
+        /// </summary>
+        public Result<EduOffer> CreateTempVersion(EduOffer eduOffer)
+        {
+            const string sp = "sp_CreateEduOfferTempVersion";
+            var version = new SqlParameter("@version", SqlDbType.Int) { Value = eduOffer.Version, Direction = ParameterDirection.InputOutput };
+            var parameters = new List<SqlParameter>
+            {
+                new SqlParameter("@id", SqlDbType.UniqueIdentifier) { Value = eduOffer.Id },
+                new SqlParameter("@mandator_id", SqlDbType.UniqueIdentifier) { Value = eduOffer.MandatorId },
+                new SqlParameter("@sortOrder", SqlDbType.Int) { Value = (object)eduOffer.SortOrder ?? DBNull.Value },
+                new SqlParameter("@isMandatory", SqlDbType.Int) { Value = (int)eduOffer.IsMandatory },
+                new SqlParameter("@weight", SqlDbType.Int) { Value = (object)eduOffer.Weight ?? DBNull.Value },
+                version
+            };
+
+            using (var db = new DbAccess())
+            {
+                int result;
+                try
+                {
+                    result = db.Execute(sp, parameters);
+                }
+                catch (SqlException ex)
+                {
+                    log.Error("Exception in CreateTempVersion: " + ex);
+                    return Result.Fail<EduOffer>($"SqlException occurred calling {sp}, check the log for details.");
+                }
+                if (result != 0)
+                    return Result.Fail<EduOffer>($"Call to {sp} failed with return value {result}");
+            }
+
+            if (version.Value != DBNull.Value)
+                eduOffer.Version = Convert.ToInt32(version.Value);
+            return Result.Ok(eduOffer);
+        }
+
+        public bool RemoveTempVersion(Guid id, int version)
+        {
+            return DbVersionData.DeleteTempVersion(id, version, TableConstants.EduOffers, "id").Success;
         }
 
         private static List<KeyValuePair<Guid, int>> ToSortedList(List<Guid> ids)

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Veldabex.BizObjects
+namespace Veldabex.BizObjects.DRO
 {
     /// <summary>
     /// A row of the training event list (sp_GetTrainingEventsFast) as <see cref="BOTraining.GetAllTrainingsDTO"/> prepares it:
-    /// the columns it formats for display are mapped by name (see <see cref="DRO.QueryResult{T}"/>).
+    /// the columns it formats for display are mapped by name (see <see cref="QueryResult{T}"/>).
     /// </summary>
     [ComVisible(true)]
     public class TrainingsListMapping
