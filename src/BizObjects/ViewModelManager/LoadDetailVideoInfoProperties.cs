@@ -30,7 +30,7 @@ namespace Veldabex.BizObjects.ViewModelManager
                     props.LearningObjective.SetValue(result.LearningObjective);
                 }
 
-                props.ThresholdPercentage.SetValue(result.ThresholdPercent);
+                props.ThresholdPercentage.SetValue((double)result.ThresholdPercent);
                 if (percentStatus.HasValue)
                 {
                     percentStatus = (percentStatus.Value > 100) ? 100 : percentStatus;

@@ -10,7 +10,7 @@ namespace Veldabex.BizObjects.ViewModelManager
         public static void Load(Guid id, int languageId, Properties props, bool isMultiMandator = false)
         {
             var boRating = new BORating();
-            var ratingCategories = boRating.GetItemRatingCategories(id, languageId, isMultiMandator: isMultiMandator);
+            var ratingCategories = boRating.GetItemRatingCategories(id, languageId, includeTrainingUsersFromAllMandators: isMultiMandator);
             if (ratingCategories.Success)
             {
                 props.ItemRatingCategoryOverviews = ratingCategories.Value;
