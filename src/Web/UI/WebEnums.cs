@@ -68,6 +68,9 @@ namespace Veldabex.Web.ViewModel.DTO.React.Enums
         Untouched = 0,
         InProgress = 1,
         Passed = 2,
-        Error = 3
+        Error = 3,
+        Green = 4,
+        Yellow = 5,
+        Red = 6
     }
 }

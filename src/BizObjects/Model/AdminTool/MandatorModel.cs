@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using Veldabex.BizObjects;
+using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool;
 using WELRODOR.Utils;

@@ -7,6 +7,7 @@ using Veldabex.BizObjects.User;
 using Veldabex.Core.Enums;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects;
+using Veldabex.Core;
 using Veldabex.Web.Model.AdminTool;
 using WELRODOR.Utils;
 using System.Globalization;
