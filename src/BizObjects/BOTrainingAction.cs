@@ -438,7 +438,7 @@ namespace Veldabex.BizObjects
                 string sessionCode = BOTraining.GetTrainingEventUserSessionCode(user_id, this._training.Id);
                 if (!string.IsNullOrEmpty(sessionCode))
                 {
-                    VirtualClassRoomAPI vtrApi = VirtualClassRoomAPIFactory.CreateAPI(_mandator, _appUser);
+                    IVirtualClassRoomAPI vtrApi = VirtualClassRoomAPIFactory.CreateAPI(_mandator, _appUser);
                     virtualSessionJoinLink = vtrApi.BuildJoinURL(sessionCode);
                     if (!String.IsNullOrEmpty(virtualSessionJoinLink) && asHtml == true)
                     {
