@@ -94,7 +94,7 @@ namespace Veldabex.BizObjects
         /// <param name="itemId">(Optional) Id of item which the contact belongs to</param>
         /// <param name="topicAreaId">(Optional) Id of topicarea which the contact belongs to</param>
         /// <returns>Id of created contact</returns>
-        public static Guid CreateContact(Guid mandatorId, Contact contact, Guid? itemId, Guid? topicAreaId)
+        public static Guid CreateContact(Guid mandatorId, Contact contact, Guid? itemId = null, Guid? topicAreaId = null)
         {
             string spCreateContactName = "sp_CreateContact";
             Guid contactId = Guid.NewGuid();

@@ -880,7 +880,7 @@ namespace Veldabex.BizObjects
                                LastName = lastname
             };
             var recipients = new CustomMailRecipients();
-            recipients.AddUniqueRecipients("AdminTool.General.Lists.RecipientType.AdditionalCustomRecipients", MailRecipientType.To, receiver);
+            recipients.AddUniqueRecipients("AdminTool.General.Lists.RecipientType.AdditionalCustomRecipients", MailRecipientType.To, new[] { receiver });
             var sender = new CoordinatedMailSender(mailTemplateId, selfRegistrationContext, placeholderCombiner, null, recipients);
             sender.SendEmail(receiver);
         }
@@ -1120,7 +1120,7 @@ namespace Veldabex.BizObjects
                                                                           login, link,
                                                                           address, string.Empty,
                                                                           mandator.Id, null,
-                                                                          new ExecutingUser(currentUserId.Value), selfRegistrationId: selfRegisteredID);
+                                                                          new ExecutingUser(currentUserId.Value), selfRegistrationLinkId: selfRegistrationLinkID);
                 var placeholderCombiner =
                     new MessagePlaceholderCombiner
                         <ISelfRegistrationContext>(selfRegistrationContext, new SelfRegistrationMailFactory(),
@@ -1166,7 +1166,7 @@ namespace Veldabex.BizObjects
             // extra processing for ExternalId within qualificationservices
             if (groups.AsEnumerable().Any() && mandator.SelfRegistrationRequiredFields.Contains("externalid"))
             {
-                var isMember = BOQualifications.UserIsMemberOfQualification(userCn: intUserCn);
+                var isMember = BOQualifications.UserIsMemberOfQualification(null, intUserCn);
                 if (isMember)
                 {
                     var gdvAttributes = new Veldabex.BizObjects.BOUser.GDV.UserAttributes(mandator.Id, intUserCn) { BDL = true };

@@ -37,6 +37,11 @@ namespace Veldabex.BizObjects {
             Delete = 3,
         }
 
+        public enum TestDesktopMode
+        {
+            EventFeedback = 2,
+        }
+
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(BOTests));
         
         public static WebPlayerClientAction GetTasWebPlayerClientAction(Guid testsession_id) {

@@ -9,7 +9,6 @@ using Veldabex.DataAccess;
 using Veldabex.BizObjects.DRO;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
-using System.IdentityModel.Tokens.Jwt;
 using Veldabex.Core.Configuration;
 using log4net;
 using log4net.Config;

@@ -826,7 +826,7 @@ namespace Veldabex.BizObjects
             var languageId = CommonHelper.GetInt(userData["Language_ID"], _appUser.Mandator.DefaultLanguageId);
 
             TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, this._mandator.Id, this._appUser.UserId, this._actionType, this._userID, this._userIDs,
-                this.Reason, string.Empty, userID, preconditionNotMet: preconditionNotMetText, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                this.Reason, string.Empty, userID, preconditions: preconditionNotMetText, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
             MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingEventMailFactory(true), new ActionExecutingUser());
 
             CoordinatedMailSender sentMail = new CoordinatedMailSender("AdminTool.Inhalt.Trainings.UserList.BOOK.PreconditionsNotMet", context, placeholders, null);
@@ -839,7 +839,7 @@ namespace Veldabex.BizObjects
         private void SendTrainerNotificationInvitation()
         {
             TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, this._mandator.Id, this._appUser.UserId, this._actionType, this._userID, this._userIDs,
-                                                    this.Reason, string.Empty, null, preconditionNotMet: string.Empty, participantsList: "Trainers", batchingUser: string.Empty, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                                                    this.Reason, string.Empty, null, preconditions: string.Empty, participants: "Trainers", trainer: string.Empty, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
 
             MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingModelMailFactory(), new ActionExecutingUser());
 
@@ -941,7 +941,7 @@ namespace Veldabex.BizObjects
                     tableBuilder.AppendFormat(_appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.WAS_PRESENT.Admin.ParticipantsListEntry") + "<br>\n", userData["firstname"] + " " + userData["lastname"]);
                 }
                 TrainingModelContext context = new TrainingModelContext(this._training, this._training.Id, mandatorID, this._appUser.UserId, this._actionType, this._userID, companyUsers,
-                    this.Reason, string.Empty, preconditionNotMet: string.Empty, participantsList: tableBuilder.ToString(), batchingUser: this._appUser.Name, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
+                    this.Reason, string.Empty, preconditions: string.Empty, participants: tableBuilder.ToString(), trainer: this._appUser.Name, trainingId: this._training.Id, organizerId: this._training.OrganizerId);
                 MessagePlaceholderCombiner<ITrainingModelContext> placeholders = new MessagePlaceholderCombiner<ITrainingModelContext>(context, new TrainingModelMailFactory(), new ActionExecutingUser());
 
                 CoordinatedMailSender sentMail = new CoordinatedMailSender(templateCodeWhenUser, context, placeholders, null);

@@ -247,7 +247,7 @@ namespace Veldabex.BizObjects
                     new SqlParameter("@current_user_id", SqlDbType.Int) { Value = userId } 
                 };
 
-                if ((int)model.Type == (int)TrainingEventAgendaEntry.AgendaType.BlokTemplate)
+                if ((int)model.Type == (int)TrainingEventAgendaEntry.AgendaType.template)
                 {
                     parameters.Add(new SqlParameter("@topic_id", SqlDbType.UniqueIdentifier) { Value = model.TopicId });
                     parameters.Add(new SqlParameter("@content_id", SqlDbType.UniqueIdentifier) { Value = model.ContentId });

@@ -514,9 +514,9 @@ namespace Veldabex.BizObjects
             string trainingParkingLocation = BOTrainingAction.GetTrainingParkingLocations(locationParkingAdressId);
             string bookOvernightStayRequested = BOTrainingAction.GetOvernightStay(training_id.Value, AppUser);
 
-            var contextData = new TrainingBookingContext(data, locationTitle: string.Empty, mediaDesc: hotelParkingLocation,
-                trainingParkingLocation: trainingParkingLocation, locationId: trainingLocation_id.Value, mandatorId: Mandator.Id, userId: AppUser.UserId, bulletSymbol: bulletSymbol, madeChanges: bookOvernightStayRequested,
-                rootTrainingId: training_id, organizerId: data.OrganizerId);
+            var contextData = new TrainingBookingContext(data, rooom: string.Empty, hotelParking: hotelParkingLocation,
+                trainingLocationParking: trainingParkingLocation, itemId: trainingLocation_id.Value, mandatorId: Mandator.Id, executingUserId: AppUser.UserId, mediaType: bulletSymbol, overnightStay: bookOvernightStayRequested,
+                trainingId: training_id, organizerId: data.OrganizerId);
 
             var combiner = new MessagePlaceholderCombiner<ITrainingBookingContext>(contextData, new TrainingBookingMailFactory(), new ActionExecutingUser());
 
@@ -594,9 +594,9 @@ namespace Veldabex.BizObjects
                     ExternalLinkLabel = externalLinkLabel,
                 };
 
-                var itemContext = new TrainingBookingContext(data, locationTitle: location, mediaDesc: string.Empty,
-                    trainingParkingLocation: string.Empty, locationId: guidLocationId, mandatorId: appUser.Mandator.Id,
-                    userId: appUser.UserId, bulletSymbol: "", madeChanges: "", rootTrainingId: trainingId, organizerId: organizerId);
+                var itemContext = new TrainingBookingContext(data, rooom: location, hotelParking: string.Empty,
+                    trainingLocationParking: string.Empty, itemId: guidLocationId, mandatorId: appUser.Mandator.Id,
+                    executingUserId: appUser.UserId, mediaType: "", overnightStay: "", trainingId: trainingId, organizerId: organizerId);
 
                 var combiner = new MessagePlaceholderCombiner<ITrainingBookingContext>(itemContext, new TrainingBookingMailFactory(), new ActionExecutingUser());
 

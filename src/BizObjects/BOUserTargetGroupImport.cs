@@ -169,7 +169,7 @@ namespace Veldabex.BizObjects
 
 			foreach (DataRow dataRow in dataSet.Tables[0].Rows)
 			{
-				result.Add(new MiniTargetGroupRecord(dataRow.Field<Int32>("id"), dataRow.Field<string>("title")));
+				result.Add(new MiniTargetGroupRecord(dataRow.Field<Int32>("id"), dataRow.Field<string>("title"), null));
 			}
 
 			return result;

@@ -9,7 +9,7 @@ namespace Veldabex.BizObjects
     /// </summary>
     [Serializable]
     [ComVisible(true)]
-    public class ModifiedData
+    public class ModifiedData : IEquatable<ModifiedData>
     {
         public ModifiedData()
         {
@@ -47,7 +47,11 @@ namespace Veldabex.BizObjects
 
         public override bool Equals(object obj)
         {
-            var other = obj as ModifiedData;
+            return Equals(obj as ModifiedData);
+        }
+
+        public bool Equals(ModifiedData other)
+        {
             if (other == null)
                 return false;
 

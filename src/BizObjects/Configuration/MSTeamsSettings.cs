@@ -54,6 +54,14 @@ namespace Veldabex.BizObjects.Configuration
             return Setting("ClientId");
         }
 
+        /// <summary>
+        /// The client secret of the Azure application.
+        /// </summary>
+        public string ClientSecret()
+        {
+            return Setting("ClientSecret");
+        }
+
         private string Setting(string name)
         {
             var value = _getSetting(SettingPrefix + name);

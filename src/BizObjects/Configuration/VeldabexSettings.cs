@@ -123,6 +123,12 @@ namespace Veldabex.BizObjects.Configuration
 
             /// <summary>Weeks after which learners are reminded to rate an item; not set: no reminder.</summary>
             public int? RatingReminderWeeks => _settings.Number(Prefix + "RatingReminderWeeks");
+
+            /// <summary>A trainer's Teams link is used as the external link of his trainings; not set: off.</summary>
+            public bool TrainerTeamsLinkEnabled => _settings.Flag(Prefix + "TrainerTeamsLinkEnabled", false);
+
+            /// <summary>A training event without Tag2 takes the Tag2 of its training title; not set: off.</summary>
+            public bool CopyTrainingTitleTag2ToTrainingEvent => _settings.Flag(Prefix + "CopyTrainingTitleTag2ToTrainingEvent", false);
         }
 
         /// <summary>The rights a new object gets: "Global" and "OrgUnit" (none, read, write).</summary>

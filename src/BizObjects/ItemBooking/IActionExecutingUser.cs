@@ -25,6 +25,6 @@ namespace Veldabex.BizObjects.ItemBooking
 
         int UserId(string userLogon);
 
-        void LogAction(Guid mandatorId, string userLogon, EnumAction action, string description, int executionTimeMs = 0, Guid? effectedObjectId = null, Guid? effectedObjectId2 = null, int? effectedObjectIntId = null, int? effectedObjectIntId2 = null);
+        void LogAction(Guid mandatorId, string userLogon, EnumAction action, string description, int executionTimeMs = 0, Guid? entityKeyA = null, Guid? entityKeyB = null, int? executedUserId = null, int? effectedObjectIntId2 = null);
     }
 }

@@ -87,7 +87,7 @@ namespace Veldabex.BizObjects.MsTeams
                 Result<Chat.ChatParticipantChangeResult> result = null;
                 try
                 {
-                    result = Task.Run(async () => await ChatManager.ChangeChatParticipants(currentUser.VeldabexSettings.Features.MSTeams, teamsChatId, eligibleAttendees.Values, addParticipants: true)).Result;
+                    result = Task.Run(async () => await ChatManager.ChangeChatParticipants(currentUser.VeldabexSettings.Features.MSTeams, teamsChatId, eligibleAttendees.Values, keepOwner: true)).Result;
                 }
                 catch (Exception ex)
                 {

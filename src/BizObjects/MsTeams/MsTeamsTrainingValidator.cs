@@ -75,7 +75,7 @@ namespace Veldabex.BizObjects.MsTeams
                     TrainingEventModel.SaveProcess.Start(trainingEvent, publishingUser, true,
                         new List<Guid>(), //because we don't changed the courses
                         new List<Guid>(), //because we don't changed the attenders
-                        trainingEvent.Trainers);
+                        trainingEvent.Trainers, null, false, false);
                     return true;
                 }
                 else

@@ -180,7 +180,7 @@ namespace Veldabex.BizObjects.Mail.Placeholders
                 }
 
                 string baseUrl = BOLinks.GetLinkBaseUrl(mandator, (string)null, instanceLink);
-                int mode = (int)BOTest.TestDesktopMode.EventFeedback;
+                int mode = (int)BOTests.TestDesktopMode.EventFeedback;
 
                 string text = mandator.ResourceString("AdminTool.Inhalt.Trainings.AdminTrainingTitleEdit.Label.EventFeedback");
 

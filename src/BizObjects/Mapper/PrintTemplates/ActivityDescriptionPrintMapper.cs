@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using WELRODOR.Utils;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.Model.PrintModels;
-using Veldabex.Core.Extensions;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using static Veldabex.Web.Model.AdminTool.ContentManagement.TrainingEventModel;
 
@@ -252,7 +251,7 @@ namespace Veldabex.BizObjects.Mapper.PrintTemplates
 
             if (model.LearningTypeId != null)
             {
-                DataRow rowLearningType = BOItems.SelectLearningType((Guid)model.LearningTypeId);
+                DataRow rowLearningType = BOItems.SelectLearningType((int)model.LearningTypeId);
                 if (rowLearningType != null)
                 {
                     printModel.LearningType = _appUser.ResourceString(String.Format("AdminTool.General.Lists.LearningType.{0}", rowLearningType["codekey"]));

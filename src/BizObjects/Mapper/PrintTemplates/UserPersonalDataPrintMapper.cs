@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.Model.PrintModels;
-using Veldabex.Core.Extensions;
 
 namespace Veldabex.BizObjects.Mapper.PrintTemplates
 {

@@ -143,7 +143,7 @@ namespace Veldabex.BizObjects.Model.Exchangers
 			DateTime? result = null;
 			int rowCount = 0;
 			//take the last execution by codekey of this exchanger
-			DataTable dt = BOExchanger.GetExchangersLog(qualification, _codekey, "timestamp desc", EnumAction.ActExchangerExecuted, null, null, null, 1, out rowCount);
+			DataTable dt = BOExchanger.GetExchangersLog(qualification, _codekey, "timestamp desc", EnumAction.ActExchangerExecuted, null, null, null, 1, ref rowCount);
 			if (dt != null && dt.Rows.Count > 0)
 			{
 				result = (DateTime)dt.Rows[0]["timestamp"];
@@ -151,7 +151,7 @@ namespace Veldabex.BizObjects.Model.Exchangers
 			//take the last execution by fallbackcodekey (last round of this exchanger)
 			else if (!string.IsNullOrEmpty(fallbackCodeKey))
 			{
-				dt = BOExchanger.GetExchangersLog(qualification, fallbackCodeKey, "timestamp desc", EnumAction.ActExchangerExecuted, null, null, null, 1, out rowCount);
+				dt = BOExchanger.GetExchangersLog(qualification, fallbackCodeKey, "timestamp desc", EnumAction.ActExchangerExecuted, null, null, null, 1, ref rowCount);
 				if (dt != null && dt.Rows.Count > 0)
 				{
 					result = (DateTime)dt.Rows[0]["timestamp"];

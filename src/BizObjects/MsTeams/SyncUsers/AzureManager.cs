@@ -344,7 +344,7 @@ namespace Veldabex.BizObjects.MsTeams.SyncUsers
 
                                 if (s[1] == "CountryValue")
                                 {
-                                    p.SetValue(userModel.BusinessContact, Enum.Parse(typeof(BOUser.ContactData.Country), countryMapping[claimValue]));
+                                    p.SetValue(userModel.BusinessContact, Enum.Parse(typeof(Country), countryMapping[claimValue]));
                                 }
                                 else
                                 {

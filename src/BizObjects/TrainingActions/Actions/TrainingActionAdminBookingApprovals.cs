@@ -50,7 +50,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
 
         public override bool CanExecute => (TrainingItemBookingContext.TrainingData != null && !TrainingItemBookingContext.TrainingData.IsClosed && !TrainingItemBookingContext.TrainingData.IsCancelled) &
                                             (_executingUser != null && _executingUser.UserHasFunction(TrainingItemBookingContext.ExecutingUserLogon, Function.FcnTrainingChangeStatus)) &
-                                            (TrainingItemBookingContext.State != BookingState.Undefined && TrainingItemBookingContext.State != BookingState.Removed);
+                                            (TrainingItemBookingContext.State != BookingState.None && TrainingItemBookingContext.State != BookingState.Removed);
         public override BOUserItemBookings.ActionType ActionType => BOUserItemBookings.ActionType.APPROVE;
 
         private string AdminMailTemplateName => _freeSeats > 0 ? "Learner.Trainings.Main.Command.BOOK" : "Learner.Trainings.Main.Command.WAIT";

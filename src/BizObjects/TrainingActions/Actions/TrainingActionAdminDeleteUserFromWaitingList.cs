@@ -103,7 +103,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                         BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
                             tenant.Id, TrainingActionContext.TrainingData.OrganizerId,
                             tenant.MailDefaultOrganizerAddressICS,
-                            tenant.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address);
+                            tenant.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
 
                     calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
 

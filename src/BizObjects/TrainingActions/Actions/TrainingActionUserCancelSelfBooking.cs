@@ -196,7 +196,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                             BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
                                 sendingMandator.Id, TrainingActionContext.TrainingData.OrganizerId,
                                 sendingMandator.MailDefaultOrganizerAddressICS,
-                                sendingMandator.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address);
+                                sendingMandator.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
 
                         calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
                     }

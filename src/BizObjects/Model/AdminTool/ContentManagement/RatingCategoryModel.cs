@@ -137,7 +137,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                 return;
             }
 
-            if (queryRatingResult.Value.MapDtoToView(this).Failure)
+            if (RatingCategoryMapper.MapDtoToView(queryRatingResult.Value, this).Failure)
             {
                 return;
             }
@@ -181,7 +181,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                 if (!RatingCategoryComparer.ViewComparer.Equals(originalModel, this))
                 {
                     boRating.Update(this, currentUser.UserId)
-                        .OnSuccess(msg => msg.MapDtoToView(this))
+                        .OnSuccess(msg => RatingCategoryMapper.MapDtoToView(msg, this))
                         .OnSuccess(() => currentUser.LogAction(EnumAction.ActEditRatingCategory, $"Rating Category title = '{logTitle}'", 0, Id));
                 }
             }

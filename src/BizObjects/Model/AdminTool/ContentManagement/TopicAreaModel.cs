@@ -168,7 +168,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                 return;
             }
 
-            if (queryTopicAreaResult.Value.MapDtoToView(this).Failure)
+            if (TopicAreaMapper.MapDtoToView(queryTopicAreaResult.Value, this).Failure)
             {
                 return;
             }
@@ -212,7 +212,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
             else if (!TopicAreaComparer.ViewComparer.Equals(_originalModel as TopicAreaModel, this))
             {
                 boTopic.Update(this, currentUser.UserId)
-                    .OnSuccess(dto => dto.MapDtoToView(this))
+                    .OnSuccess(dto => TopicAreaMapper.MapDtoToView(dto, this))
                     .OnSuccess(() => SaveContactInfo(currentUser.MandantId))
                     .OnSuccess(() => currentUser.LogAction(EnumAction.ActEditTopicArea, $"Topic area title = '{logTitle}'", 0, Id));
             }

@@ -44,7 +44,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                 throw new InvalidOperationException("The Id property must be set before calling LoadDataFromDatabase");
             }
 
-            var row = BOTrainingAgendaContent.Get(Id.Value, MainVersion, includeHistoryData: false);
+            var row = BOTrainingAgendaContent.Get(Id.Value, MainVersion, isDeleted: false);
             BOTrainingAgendaContent.MapRowToObject(row, this);
         }
 

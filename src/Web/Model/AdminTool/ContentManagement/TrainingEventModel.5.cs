@@ -98,16 +98,16 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
             // Entferne erstmal alle alten Trainer
             if (ActivityId != null)
             {
-                var currentViteroTrainers = api.GetRegisteredUsers(ActivityId.ToString()).Where(t => t.Role == UserRole.Honorary);
+                var currentViteroTrainers = api.GetRegisteredUsers(ActivityId.ToString()).Where(t => t.UserRoleType == VirtualClassRoomUserRoleType.instructor);
                 var currentVeldabexTrainers = Trainers.Select(x => new { trainer_id = x, trainerUserRow = BOUser.SelectUser_FillTableCache(x) }).Where(x => x.trainerUserRow != null).Select(x => new { trainer_id = x.trainer_id, trainerUserRow = x.trainerUserRow });
 
-                foreach (string trainer_id in currentViteroTrainers.Where(t => !currentVeldabexTrainers.Any(x => string.Equals(t.ViteroId, x.trainerUserRow.IsNull("vitero_id") ? string.Empty : x.trainerUserRow["vitero_id"].ToString()))).Select(t => t.ViteroId))
+                foreach (string trainer_id in currentViteroTrainers.Where(t => !currentVeldabexTrainers.Any(x => string.Equals(t.UserID, x.trainerUserRow.IsNull("vitero_id") ? string.Empty : x.trainerUserRow["vitero_id"].ToString()))).Select(t => t.UserID))
                 {
 
                     api.UnregisterUser(ActivityId.ToString(), trainer_id);
                 }
 
-                foreach (var trainer in currentVeldabexTrainers.Where(x => !currentViteroTrainers.Any(t => string.Equals(t.ViteroId, x.trainerUserRow.IsNull("vitero_id") ? string.Empty : x.trainerUserRow["vitero_id"].ToString()))))
+                foreach (var trainer in currentVeldabexTrainers.Where(x => !currentViteroTrainers.Any(t => string.Equals(t.UserID, x.trainerUserRow.IsNull("vitero_id") ? string.Empty : x.trainerUserRow["vitero_id"].ToString()))))
                 {
                     string viteroId = trainer.trainerUserRow.IsNull("vitero_id") ? string.Empty : trainer.trainerUserRow["vitero_id"].ToString();
                     var userModel = new Veldabex.BizObjects.Model.AdminTool.UserModel()
@@ -124,7 +124,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                             Number = trainer.trainerUserRow.IsNull("streetnumber") ? string.Empty : trainer.trainerUserRow["streetnumber"].ToString(),
                             Town = trainer.trainerUserRow.IsNull("town") ? string.Empty : trainer.trainerUserRow["town"].ToString(),
                             ZipCode = trainer.trainerUserRow.IsNull("zipcode") ? string.Empty : trainer.trainerUserRow["zipcode"].ToString(),
-                            CountryValue = trainer.trainerUserRow.IsNull("country") ? (BOUser.ContactData.Country?)null : (!string.IsNullOrWhiteSpace(trainer.trainerUserRow["country"].ToString()) ? (BOUser.ContactData.Country)Enum.Parse(typeof(BOUser.ContactData.Country), trainer.trainerUserRow["country"].ToString()) : (BOUser.ContactData.Country?)(null)),
+                            CountryValue = trainer.trainerUserRow.IsNull("country") ? (Veldabex.Core.Enums.Country?)null : (!string.IsNullOrWhiteSpace(trainer.trainerUserRow["country"].ToString()) ? (Veldabex.Core.Enums.Country)Enum.Parse(typeof(Veldabex.Core.Enums.Country), trainer.trainerUserRow["country"].ToString()) : (Veldabex.Core.Enums.Country?)(null)),
                             Phone = trainer.trainerUserRow.IsNull("phone") ? string.Empty : trainer.trainerUserRow["phone"].ToString(),
                             Mobile = trainer.trainerUserRow.IsNull("mobile") ? string.Empty : trainer.trainerUserRow["mobile"].ToString()
 

@@ -602,7 +602,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     // ICS
                     string alternateContentType = null;
                     string alternateViewString = null;
-                    ICSNotification ics = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.PUBLISH, _currentTraining.TrainingLocationID.Value, context: contextData);
+                    ICSNotification ics = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.PUBLISH, _currentTraining.TrainingLocationID.Value, itemContext: contextData);
                     alternateContentType = ics.AlternateViewMIME;
                     alternateViewString = ics.AlternateViewContents;
 
@@ -642,7 +642,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     // ICS
                     string alternateContentType = null;
                     string alternateViewString = null;
-                    ICSNotification ics = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.CANCEL, location_id.Value, context: contextData);
+                    ICSNotification ics = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.CANCEL, location_id.Value, itemContext: contextData);
                     alternateContentType = ics.AlternateViewMIME;
                     alternateViewString = ics.AlternateViewContents;
 

@@ -289,7 +289,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                 AppointmentMailsICS.Method icsMethod = AppointmentMailsICS.Method.PUBLISH;
                 string icsAlternateViewMime = $"text/calendar; method={icsMethod.ToString()}";
                 string icsAlternateViewContents = AppointmentMailsICS.BuildICSItemFromTraining((Guid)_currentTraining.Id!, (DateTime)_currentTraining.StartDate!, _currentTraining.EndDate, _currentTraining.Title, _currentTraining.TitleForLearners, _currentTraining.Location, _currentTraining.Description, _currentTraining.ExternalLink, _currentTraining.IsMsTeams, icsMethod, trainingModelContext.AffectedUserDetails.BusinessEmail, trainingModelContext.TrainingModel.GetICSOrganizerSenderMail(_user.Mandator).Address, trainingModelContext.VirtualSessionLink, _user.Mandator.TrainingNotificationsEmailICSReminderHoursBeforeStart, _currentTraining.IsHybrid);
-                MessagePlaceholderCombiner<ITrainerNotificationContext> combiner = new(trainingModelContext, new TrainerNotificationPlaceholderInitialiser(pVirtualTrainingIcsMail: true), new ActionExecutingUser());
+                MessagePlaceholderCombiner<ITrainerNotificationContext> combiner = new(trainingModelContext, new TrainerNotificationPlaceholderInitialiser(), new ActionExecutingUser());
                 CoordinatedMailSender mailSender = new(codekey, trainingModelContext, combiner, _currentTraining.Id);
 
                 log.InfoFormat("About to send ICS training mail for affected user {0}", JsonConvert.SerializeObject(trainingModelContext.AffectedUserDetails));
@@ -301,7 +301,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
             {
                 string codekey = _currentTraining.IsMsTeams || _currentTraining.IsHybrid ? "AdminTool.Trainings.MsTeams.Main.Trainer.Command.ADD" : "AdminTool.Trainings.Main.Trainer.Command.ADD";
 
-                MessagePlaceholderCombiner<ITrainerNotificationContext> combiner = new(trainingModelContext, new TrainerNotificationPlaceholderInitialiser(pVirtualTrainingIcsMail: true), new ActionExecutingUser());
+                MessagePlaceholderCombiner<ITrainerNotificationContext> combiner = new(trainingModelContext, new TrainerNotificationPlaceholderInitialiser(), new ActionExecutingUser());
                 CoordinatedMailSender oMailSender = new(codekey, trainingModelContext, combiner, trainingModelContext.TrainingId);
                 oMailSender.SendEmail(new MailRecipient(trainingModelContext.AffectedUserDetails), null, internalTrainerId);
             }
@@ -339,7 +339,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                 var training = new BOTrainingAction.Training(BOTraining.Select(_user.Mandator.Id, _currentTraining.Id!.Value), _currentTraining.CurrentWorkflow);
 
                 training.ExternalLink = externalLink;
-                TrainingModelContext currentTrainingModelContext = new(training, training.Id, _user.Mandator.Id, _user.UserId, BOTrainingAction.ActionType.ADD, internalTrainerId, null, string.Empty, string.Empty, internalTrainerId, titleForLearners: null, null, null, null, training.Id, training.OrganizerId, BOLinks.GetLinkBaseUrl(_user.Mandator), externalLinkReplacement)
+                TrainingModelContext currentTrainingModelContext = new(training, training.Id, _user.Mandator.Id, _user.UserId, BOTrainingAction.ActionType.ADD, internalTrainerId, null, string.Empty, string.Empty, internalTrainerId, preconditions: null, null, null, null, training.Id, training.OrganizerId, BOLinks.GetLinkBaseUrl(_user.Mandator), externalLinkReplacement)
                 {
                     AffectedUserDetails = trainerData
                 };

@@ -817,27 +817,27 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 					if (removedTitleOUPermisions.Any())
 					{
 						DataTable trainingEvents = BOTraining.SelectEventsSimple(
-							mandatorId: currentUser.MandantId,
-							isMultiMandant: currentUser.Mandator.TrainingsMultiMandator,
-							userId: currentUser.UserId,
+							mandator_id: currentUser.MandantId,
+							multiMandator: currentUser.Mandator.TrainingsMultiMandator,
+							current_user_id: currentUser.UserId,
 							workflow: CurrentWorkflow,
-							titleVersionFrom: null,
-							titleVersionTo: null,
-							titleId: Id,
-							overridingLocationID: null,
-							subjectsSelected: new List<Guid>(),
-							searchValidOnly: false,
-							searchOnlyAssignedTrainings: new List<int>(),
-							searchAll: currentUser.HasFunction(Function.FcnIsAuthorizedForAllContentRegardlessOfTG),
-							searchOnlyOrganisationWithoutRootPermissions: false,
-							isForTrainerAssignment: false,
-							validFromFilter: false,
-							hideExpiredCancelled: false,
-							hideBooked: false,
-							showNotYetValid: false,
-							showOnlyNotCompleted: false,
-							startDateFilter: DateTime.Now,
-							endDateFilter: null);
+							year: null,
+							trainingType_id: null,
+							trainingTitle_id: Id,
+							trainer_id: null,
+							orgUnitIds: new List<Guid>(),
+							includeOnlyOULeafManagers: false,
+							targetGroupIds: new List<int>(),
+							isAuthorizedForAllTgsContent: currentUser.HasFunction(Function.FcnIsAuthorizedForAllContentRegardlessOfTG),
+							onlyWithUserFeedback: false,
+							onlyWithParticipatedUsers: false,
+							onlyWithTest: false,
+							onlyPublished: null,
+							onlyArchived: null,
+							onlyClosed: null,
+							onlyMicroTrainings: null,
+							fromDate: DateTime.Now,
+							untilDate: null);
 
 						if (trainingEvents.Rows.Count > 0)
 						{
@@ -847,7 +847,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 								Result<Dictionary<Guid, Right>> getEventOUPerimissions = BOItems.GetAssignedItemOrganisationUnitsPermissions(
 									itemId: eventId,
 									version: null,
-									mandant_id: currentUser.MandantId);
+									mandatorId: currentUser.MandantId);
 
 								if (getEventOUPerimissions.Success)
 								{
@@ -860,9 +860,9 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 
 
 										BOItems.SaveItemOUPermissions(
-											id: CommonHelper.GetGuid(item["id"]),
-											OUPermissions: updatedEventOUPerimissions,
-											mandant_id: currentUser.MandantId);
+											item_id: CommonHelper.GetGuid(item["id"]),
+											permissions: updatedEventOUPerimissions,
+											mandatorId: currentUser.MandantId);
 									}
 								}
 								else
