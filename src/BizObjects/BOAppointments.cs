@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Drawing;
 using log4net;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -83,7 +84,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@room_id", SqlDbType.UniqueIdentifier) { Value = (object)roomId ?? DBNull.Value },
                 new SqlParameter("@user_id", changedByUserId)
             };
-            Execute("sp_SaveAppointment", parms);
+            DbProcedures.Execute("sp_SaveAppointment", parms);
         }
 
         /// <summary>
@@ -109,7 +110,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@appointment_id", appointmentId),
                 new SqlParameter("@user_id", userId)
             };
-            Execute("sp_ApplyAppointmentToUser", parms);
+            DbProcedures.Execute("sp_ApplyAppointmentToUser", parms);
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@appointment_id", appointmentId),
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = (object)userId ?? DBNull.Value }
             };
-            Execute("sp_RemoveAppointmentFromUser", parms);
+            DbProcedures.Execute("sp_RemoveAppointmentFromUser", parms);
         }
 
         /// <summary>
@@ -135,7 +136,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@appointment_id", appointmentId),
                 DbUtil.Param("@targetGroup_ids", targetGroupIds ?? new List<int>())
             };
-            Execute("sp_ApplyAppointmentToTargetGroups", parms);
+            DbProcedures.Execute("sp_ApplyAppointmentToTargetGroups", parms);
         }
 
         /// <summary>
@@ -148,7 +149,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@appointment_id", appointmentId),
                 new SqlParameter("@targetGroup_id", SqlDbType.Int) { Value = (object)targetGroupId ?? DBNull.Value }
             };
-            Execute("sp_RemoveAppointmentFromTargetGroup", parms);
+            DbProcedures.Execute("sp_RemoveAppointmentFromTargetGroup", parms);
         }
 
         private static DataTable GetTable(string sp, List<SqlParameter> parms)
@@ -162,18 +163,6 @@ namespace Veldabex.BizObjects
                     log.WarnFormat("{0} returned {1}", sp, result);
                 }
                 return ds != null && ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
-            }
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int result = dbAccess.Execute(sp, parms);
-                if (result != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new Exceptions.DatabaseException(sp, result);
-                }
             }
         }
     }

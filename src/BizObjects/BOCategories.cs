@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -14,8 +13,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOCategories
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOCategories));
-
         /// <summary>
         /// The area a category belongs to (column categoryType).
         /// </summary>
@@ -48,17 +45,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@mandator_id", SqlDbType.UniqueIdentifier) { Value = mandatorId }
             };
 
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1} for library entry '{2}'", sp, returnValue, libraryId);
-                    return new DataTable();
-                }
-                return dataSet.Tables[0];
-            }
+            return DbProcedures.GetTable(sp, parms, string.Format("library entry '{0}'", libraryId));
         }
     }
 }

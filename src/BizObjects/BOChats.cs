@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using log4net;
-using Veldabex.BizObjects.Exceptions;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -53,7 +53,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@teamsChatId", SqlDbType.NVarChar) { Value = string.IsNullOrEmpty(teamsChatId) ? DBNull.Value : (object)teamsChatId },
                 new SqlParameter("@webURL", SqlDbType.NVarChar) { Value = string.IsNullOrEmpty(webUrl) ? DBNull.Value : (object)webUrl }
             };
-            Execute(sp, parms);
+            DbProcedures.Execute(sp, parms);
         }
 
         /// <summary>
@@ -88,19 +88,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@chat_id", SqlDbType.UniqueIdentifier) { Value = chatId },
                 DbUtil.Param("@targetGroup_ids", targetGroupIds ?? new List<int>())
             };
-            Execute(sp, parms);
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new DatabaseException(sp, returnValue);
-                }
-            }
+            DbProcedures.Execute(sp, parms);
         }
     }
 }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -14,8 +13,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOCorrections
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOCorrections));
-
         /// <summary>
         /// The user's current status entry of the item in the status history (id, status, ...); null if the user has none.
         /// </summary>
@@ -27,18 +24,8 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@item_id", SqlDbType.UniqueIdentifier) { Value = itemId },
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userId }
             };
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1} for item {2} and user {3}", sp, returnValue, itemId, userId);
-                    return null;
-                }
-                DataTable table = dataSet.Tables[0];
-                return table.Rows.Count > 0 ? table.Rows[0] : null;
-            }
+            DataTable table = DbProcedures.GetTable(sp, parms, string.Format("item {0} and user {1}", itemId, userId));
+            return table.Rows.Count > 0 ? table.Rows[0] : null;
         }
 
         /// <summary>
@@ -51,16 +38,7 @@ namespace Veldabex.BizObjects
             {
                 new SqlParameter("@id", SqlDbType.UniqueIdentifier) { Value = statusId }
             };
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    log.WarnFormat("{0} returned {1} for status {2}", sp, returnValue, statusId);
-                    return false;
-                }
-                return true;
-            }
+            return DbProcedures.TryExecute(sp, parms, "status " + statusId);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -15,8 +15,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOCreditPoints
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOCreditPoints));
-
         /// <summary>
         /// How the period after which an item's education time can be scored again is counted (column requalificationPeriodType).
         /// </summary>
@@ -66,7 +64,7 @@ namespace Veldabex.BizObjects
                 },
                 new SqlParameter("@includeUnconfirmed", SqlDbType.Bit) { Value = includeUnconfirmed }
             };
-            return GetTable("sp_GetUsersCreditPoints", parms);
+            return DbProcedures.GetTable("sp_GetUsersCreditPoints", parms);
         }
 
         /// <summary>
@@ -82,23 +80,8 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@item_id", SqlDbType.UniqueIdentifier) { Value = itemId },
                 new SqlParameter("@version", SqlDbType.Int) { Value = (object)version ?? DBNull.Value }
             };
-            DataTable table = GetTable("sp_GetUserItemRequalificationInfo", parms);
+            DataTable table = DbProcedures.GetTable("sp_GetUserItemRequalificationInfo", parms);
             return table.Rows.Count > 0 ? table.Rows[0] : null;
-        }
-
-        private static DataTable GetTable(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1}", sp, returnValue);
-                    return new DataTable();
-                }
-                return dataSet.Tables[0];
-            }
         }
     }
 }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -14,8 +13,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BODataExchangeAreas
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BODataExchangeAreas));
-
         /// <summary>
         /// True when the information exchange area is blocked for the user (the user may not open it).
         /// </summary>
@@ -23,23 +20,7 @@ namespace Veldabex.BizObjects
         /// <param name="dataExchange_id">Id of the information exchange area</param>
         public static bool IsBlockedForUser(int user_id, Guid dataExchange_id)
         {
-            var spParams = new List<SqlParameter>
-            {
-                new SqlParameter("@user_id", user_id),
-                new SqlParameter("@dataExchange_id", dataExchange_id),
-                new SqlParameter("@isBlocked", SqlDbType.Bit) { Direction = ParameterDirection.Output }
-            };
-            using (var dbAccess = new DbAccess())
-            {
-                int result = dbAccess.Execute("sp_IsDataExchangeBlockedForUser", spParams);
-                if (result != 0)
-                {
-                    log.WarnFormat("sp_IsDataExchangeBlockedForUser returned {0} for user {1} and area {2}", result, user_id, dataExchange_id);
-                    return true;
-                }
-                object isBlocked = spParams[2].Value;
-                return isBlocked != null && isBlocked != DBNull.Value && Convert.ToBoolean(isBlocked);
-            }
+            return DbProcedures.IsBlockedForUser("sp_IsDataExchangeBlockedForUser", user_id, "@dataExchange_id", dataExchange_id, "area");
         }
 
         /// <summary>
@@ -59,19 +40,10 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@includeDownloaded", SqlDbType.Bit) { Value = includeDownloaded },
                 new SqlParameter("@count", SqlDbType.Int) { Direction = ParameterDirection.Output }
             };
-            using (var dbAccess = new DbAccess())
-            {
-                int result = dbAccess.Execute("sp_GetDataExchangeFilesForUserCount", spParams);
-                if (result != 0)
-                {
-                    log.WarnFormat("sp_GetDataExchangeFilesForUserCount returned {0} for user {1}", result, user_id);
-                    count = 0;
-                    return result;
-                }
-                object value = spParams[3].Value;
-                count = value == null || value == DBNull.Value ? 0 : Convert.ToInt32(value);
-                return result;
-            }
+            object value;
+            int result = DbProcedures.ExecuteForOutput("sp_GetDataExchangeFilesForUserCount", spParams, "@count", "user " + user_id, out value);
+            count = value == null ? 0 : Convert.ToInt32(value);
+            return result;
         }
     }
 }

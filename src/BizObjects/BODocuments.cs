@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using Dapper;
 using log4net;
@@ -60,20 +59,9 @@ namespace Veldabex.BizObjects
         {
             const string sp = "sp_GetDocument";
 
-            Document document;
             Item item;
-            using (var connection = Database.CreateConnection())
-            {
-                connection.Open();
-                using (var results = connection.QueryMultiple(sp,
-                           new { id, folderName, mandator_id = mandatorId, user_id = userId, version },
-                           commandType: CommandType.StoredProcedure,
-                           commandTimeout: Database.CommandTimeout))
-                {
-                    document = results.ReadFirstOrDefault<Document>();
-                    item = results.IsConsumed ? null : results.ReadFirstOrDefault<Item>();
-                }
-            }
+            Document document = DbProcedures.QueryWithItem<Document>(sp,
+                new { id, folderName, mandator_id = mandatorId, user_id = userId, version }, out item);
 
             if (document == null)
             {
@@ -91,8 +79,7 @@ namespace Veldabex.BizObjects
 
         public Result<Document> CreateTempVersion(Document document)
         {
-            const string sp = "sp_CreateDocumentTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateDocumentTempVersion", new
             {
                 id = document.Id,
                 mandator_id = document.MandatorId,
@@ -104,24 +91,7 @@ namespace Veldabex.BizObjects
                 readConfirmation = document.ReadConfirmation,
                 emailAddresses = document.EmailAddresses,
                 sendReadConfirmationMail = document.SendReadConfirmationMail
-            });
-            param.Add("@version", document.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<Document>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            document.Version = param.Get<int>("@version");
-            return Result.Ok(document);
+            }, document.Version, document, version => document.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

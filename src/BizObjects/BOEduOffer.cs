@@ -104,7 +104,7 @@ namespace Veldabex.BizObjects
             if (eduOfferModule == null)
                 throw new ArgumentNullException("eduOfferModule");
 
-            Execute("sp_ApplyModuleToEduOffer", new List<SqlParameter>
+            DbProcedures.Execute("sp_ApplyModuleToEduOffer", new List<SqlParameter>
             {
                 new SqlParameter("@eduOffer_id", SqlDbType.UniqueIdentifier) { Value = eduOfferModule.EduOfferId },
                 new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = eduOfferModule.ModuleId },
@@ -119,7 +119,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public void RemoveModuleFromEduOffer(Guid moduleId, Guid eduOfferId)
         {
-            Execute("sp_RemoveModuleFromEduOffer", new List<SqlParameter>
+            DbProcedures.Execute("sp_RemoveModuleFromEduOffer", new List<SqlParameter>
             {
                 new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = moduleId },
                 new SqlParameter("@eduOffer_id", SqlDbType.UniqueIdentifier) { Value = eduOfferId }
@@ -151,7 +151,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static void UpdateEduOfferModulesVersion(Guid eduOfferId)
         {
-            Execute("sp_UpdateEduOfferModulesVersion", new List<SqlParameter>
+            DbProcedures.Execute("sp_UpdateEduOfferModulesVersion", new List<SqlParameter>
             {
                 new SqlParameter("@eduOffer_id", SqlDbType.UniqueIdentifier) { Value = eduOfferId }
             });
@@ -175,37 +175,15 @@ namespace Veldabex.BizObjects
         /// </summary>
         public Result<EduOffer> CreateTempVersion(EduOffer eduOffer)
         {
-            const string sp = "sp_CreateEduOfferTempVersion";
-            var version = new SqlParameter("@version", SqlDbType.Int) { Value = eduOffer.Version, Direction = ParameterDirection.InputOutput };
             var parameters = new List<SqlParameter>
             {
                 new SqlParameter("@id", SqlDbType.UniqueIdentifier) { Value = eduOffer.Id },
                 new SqlParameter("@mandator_id", SqlDbType.UniqueIdentifier) { Value = eduOffer.MandatorId },
                 new SqlParameter("@sortOrder", SqlDbType.Int) { Value = (object)eduOffer.SortOrder ?? DBNull.Value },
                 new SqlParameter("@isMandatory", SqlDbType.Int) { Value = (int)eduOffer.IsMandatory },
-                new SqlParameter("@weight", SqlDbType.Int) { Value = (object)eduOffer.Weight ?? DBNull.Value },
-                version
+                new SqlParameter("@weight", SqlDbType.Int) { Value = (object)eduOffer.Weight ?? DBNull.Value }
             };
-
-            using (var db = new DbAccess())
-            {
-                int result;
-                try
-                {
-                    result = db.Execute(sp, parameters);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<EduOffer>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-                if (result != 0)
-                    return Result.Fail<EduOffer>($"Call to {sp} failed with return value {result}");
-            }
-
-            if (version.Value != DBNull.Value)
-                eduOffer.Version = Convert.ToInt32(version.Value);
-            return Result.Ok(eduOffer);
+            return DbVersionData.CreateTempVersion("sp_CreateEduOfferTempVersion", parameters, eduOffer.Version, eduOffer, version => eduOffer.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)
@@ -224,16 +202,6 @@ namespace Veldabex.BizObjects
                 }
             }
             return result;
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parameters)
-        {
-            using (var db = new DbAccess())
-            {
-                int result = db.Execute(sp, parameters);
-                if (result != 0)
-                    throw new DatabaseException(sp, result);
-            }
         }
 
         private static DataTable GetTable(string sp, List<SqlParameter> parameters)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using Dapper;
-using log4net;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.Constants.Database;
@@ -20,8 +19,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOExternalItems : IExternalItemData
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOExternalItems));
-
         /// <summary>
         /// The external item data of the item <paramref name="itemId"/>, null if there is none.
         /// </summary>
@@ -52,8 +49,7 @@ namespace Veldabex.BizObjects
 
         public Result<ExternalItem> CreateTempVersion(ExternalItem externalItem)
         {
-            const string sp = "sp_CreateExternalItemTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateExternalItemTempVersion", new
             {
                 id = externalItem.Id,
                 startDate = externalItem.StartDate,
@@ -63,24 +59,7 @@ namespace Veldabex.BizObjects
                 courseUnits = externalItem.CourseUnits,
                 location = externalItem.Location,
                 externalItemCategory_id = externalItem.ExternalItemCategoryId
-            });
-            param.Add("@version", externalItem.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<ExternalItem>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            externalItem.Version = param.Get<int>("@version");
-            return Result.Ok(externalItem);
+            }, externalItem.Version, externalItem, version => externalItem.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using Veldabex.BizObjects.Exceptions;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -77,12 +76,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userId }
             };
 
-            using (var db = new DbAccess())
-            {
-                int result = db.Execute(sp, parameters);
-                if (result != 0)
-                    throw new DatabaseException(sp, result);
-            }
+            DbProcedures.Execute(sp, parameters);
 
             log.DebugFormat("File '{0}' ({1} bytes) stored as {2}", name, content != null ? content.Length : 0, fileId);
             return fileId;
@@ -99,14 +93,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@id", SqlDbType.UniqueIdentifier) { Value = fileId }
             };
 
-            using (var db = new DbAccess())
-            {
-                DataSet ds;
-                int result = db.GetDataSetRows(out ds, sp, parameters);
-                if (result != 0)
-                    throw new DatabaseException(sp, result);
-                return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
-            }
+            return DbProcedures.GetFirstRow(sp, parameters);
         }
 
         /// <summary>

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -14,8 +13,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOForums
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOForums));
-
         /// <summary>
         /// Entry tag function of the menu that counts only the new topics (top level postings).
         /// </summary>
@@ -28,23 +25,7 @@ namespace Veldabex.BizObjects
         /// <param name="forum_id">Id of the forum</param>
         public static bool IsBlockedForUser(int user_id, Guid forum_id)
         {
-            var spParams = new List<SqlParameter>
-            {
-                new SqlParameter("@user_id", user_id),
-                new SqlParameter("@forum_id", forum_id),
-                new SqlParameter("@isBlocked", SqlDbType.Bit) { Direction = ParameterDirection.Output }
-            };
-            using (var dbAccess = new DbAccess())
-            {
-                int result = dbAccess.Execute("sp_IsForumBlockedForUser", spParams);
-                if (result != 0)
-                {
-                    log.WarnFormat("sp_IsForumBlockedForUser returned {0} for user {1} and forum {2}", result, user_id, forum_id);
-                    return true;
-                }
-                object isBlocked = spParams[2].Value;
-                return isBlocked != null && isBlocked != DBNull.Value && Convert.ToBoolean(isBlocked);
-            }
+            return DbProcedures.IsBlockedForUser("sp_IsForumBlockedForUser", user_id, "@forum_id", forum_id, "forum");
         }
 
         /// <summary>
@@ -75,17 +56,9 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@onlyTopics", SqlDbType.Bit) { Value = onlyTopics },
                 new SqlParameter("@count", SqlDbType.Int) { Direction = ParameterDirection.Output }
             };
-            using (var dbAccess = new DbAccess())
-            {
-                int result = dbAccess.Execute("sp_GetNewForumMessagesCount", spParams);
-                if (result != 0)
-                {
-                    log.WarnFormat("sp_GetNewForumMessagesCount returned {0} for user {1}", result, user_id);
-                    return 0;
-                }
-                object count = spParams[3].Value;
-                return count == null || count == DBNull.Value ? 0 : Convert.ToInt32(count);
-            }
+            object count;
+            DbProcedures.ExecuteForOutput("sp_GetNewForumMessagesCount", spParams, "@count", "user " + user_id, out count);
+            return count == null ? 0 : Convert.ToInt32(count);
         }
     }
 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.BizObjects.Exceptions;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -16,8 +14,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOHotels
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOHotels));
-
         /// <summary>
         /// State of a hotel (column status), like the state of a training location.
         /// </summary>
@@ -35,7 +31,7 @@ namespace Veldabex.BizObjects
         public static DataRow GetHotel(Guid hotelId)
         {
             var parms = new List<SqlParameter> { new SqlParameter("@hotel_id", SqlDbType.UniqueIdentifier) { Value = hotelId } };
-            DataTable table = GetTable("sp_GetHotel", parms);
+            DataTable table = DbProcedures.GetTable("sp_GetHotel", parms);
             return table.Rows.Count > 0 ? table.Rows[0] : null;
         }
 
@@ -50,7 +46,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@training_id", SqlDbType.UniqueIdentifier) { Value = trainingId },
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = (object)userId ?? DBNull.Value }
             };
-            return GetTable("sp_GetHotelsForTrainingEvent", parms);
+            return DbProcedures.GetTable("sp_GetHotelsForTrainingEvent", parms);
         }
 
         /// <summary>
@@ -68,7 +64,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@training_id", SqlDbType.UniqueIdentifier) { Value = trainingId.Value },
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userId.Value }
             };
-            return GetTable("sp_GetOvernightDateForTrainingUser", parms);
+            return DbProcedures.GetTable("sp_GetOvernightDateForTrainingUser", parms);
         }
 
         /// <summary>
@@ -83,16 +79,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@training_id", SqlDbType.UniqueIdentifier) { Value = trainingId },
                 new SqlParameter("@sortOrder", SqlDbType.Int) { Value = sortOrder }
             };
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    log.WarnFormat("{0} returned {1} for hotel '{2}' and training '{3}'", sp, returnValue, hotelId, trainingId);
-                    return false;
-                }
-                return true;
-            }
+            return DbProcedures.TryExecute(sp, parms, string.Format("hotel '{0}' and training '{1}'", hotelId, trainingId));
         }
 
         /// <summary>
@@ -105,7 +92,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@training_id", SqlDbType.UniqueIdentifier) { Value = trainingId },
                 new SqlParameter("@hotel_id", SqlDbType.UniqueIdentifier) { Value = hotelId }
             };
-            Execute("sp_RemoveHotelFromTrainingEvent", parms);
+            DbProcedures.Execute("sp_RemoveHotelFromTrainingEvent", parms);
         }
 
         /// <summary>
@@ -143,34 +130,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@address_id", SqlDbType.UniqueIdentifier) { Value = addressId == Guid.Empty ? DBNull.Value : (object)addressId },
                 new SqlParameter("@parkingAddress_id", SqlDbType.UniqueIdentifier) { Value = parkingAddressId == Guid.Empty ? DBNull.Value : (object)parkingAddressId }
             };
-            Execute("sp_SaveHotel", parms);
-        }
-
-        private static DataTable GetTable(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1}", sp, returnValue);
-                    return new DataTable();
-                }
-                return dataSet.Tables[0];
-            }
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new DatabaseException(sp, returnValue);
-                }
-            }
+            DbProcedures.Execute("sp_SaveHotel", parms);
         }
     }
 }

@@ -1,13 +1,8 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using Dapper;
-using log4net;
 using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -17,8 +12,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOItemContents : IItemContentData
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOItemContents));
-
         public Result<ItemContent> CreateTempVersion(ItemContent itemContent, string currentContentFolder)
         {
             if (itemContent == null)
@@ -27,8 +20,7 @@ namespace Veldabex.BizObjects
                 return Result.Ok<ItemContent>(null);
             }
 
-            const string sp = "sp_CreateItemContentTempVersion";
-            var param = new DynamicParameters(new
+            var result = DbVersionData.CreateTempVersionIfChanged("sp_CreateItemContentTempVersion", new
             {
                 item_id = itemContent.ItemId,
                 mandator_id = itemContent.MandatorId,
@@ -38,23 +30,13 @@ namespace Veldabex.BizObjects
                 contentTypeFolder = itemContent.ContentTypeFolder,
                 currentContentFolder
             });
-            param.Add("@version", dbType: DbType.Int32, direction: ParameterDirection.Output);
-
-            using (var connection = Database.CreateConnection())
+            if (result.Failure)
             {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<ItemContent>($"SqlException occurred calling {sp}, check the log for details.");
-                }
+                return Result.Fail<ItemContent>(result.Error);
             }
 
             // no new version: the content did not change
-            var version = param.Get<int?>("@version");
+            var version = result.Value;
             if (!version.HasValue)
             {
                 return Result.Ok<ItemContent>(null);

@@ -164,32 +164,16 @@ namespace Veldabex.BizObjects
 
         public Result ResetItemRequalification(Guid itemId)
         {
-            var procName = "sp_ResetItemRequalification";
-            var arguments = new
-            {
-                Id = itemId
-            };
-
-            using (IDbConnection cnn = new SqlConnection(Database.SqlConnString))
-            {
-                cnn.Open();
-                try
-                {
-                    cnn.Execute(procName, arguments, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
-                }
-                catch (Exception ex)
-                {
-                    var errorMsg = $"Failed call to '{procName}' with params {JsonConvert.SerializeObject(arguments)}";
-                    log.Error(errorMsg, ex);
-                    return Result.Fail(errorMsg);
-                }
-            }
-            return Result.Ok();
+            return ExecuteForItem("sp_ResetItemRequalification", itemId);
         }
 
         public Result ClearCalendarYearlyNotificationDates(Guid itemId)
         {
-            var procName = "sp_ClearCalendarYearlyNotificationDates";
+            return ExecuteForItem("sp_ClearCalendarYearlyNotificationDates", itemId);
+        }
+
+        private static Result ExecuteForItem(string procName, Guid itemId)
+        {
             var arguments = new
             {
                 Id = itemId

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.InteropServices;
 using log4net;
-using Veldabex.BizObjects.Exceptions;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
@@ -112,7 +112,7 @@ namespace Veldabex.BizObjects
             var parms = EntryParameters(libraryType, href, description, title, titleForLearners, mediaId, topicId, categoryIds, targetGroups,
                 mandatorId, userId, weight, languageId);
             parms.Add(new SqlParameter("@folderName", SqlDbType.NVarChar) { Value = (object)folderName ?? DBNull.Value });
-            Execute("sp_ImportLibraryEntry", parms);
+            DbProcedures.Execute("sp_ImportLibraryEntry", parms);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace Veldabex.BizObjects
             var parms = EntryParameters(libraryType, href, description, title, titleForLearners, mediaId, topicId, categoryIds, targetGroups,
                 mandatorId, userId, weight, languageId);
             parms.Add(new SqlParameter("@id", SqlDbType.UniqueIdentifier) { Value = id });
-            Execute("sp_UpdateLibraryEntry", parms);
+            DbProcedures.Execute("sp_UpdateLibraryEntry", parms);
         }
 
         private static List<SqlParameter> EntryParameters(LibraryType libraryType, string href, string description, string title,
@@ -159,18 +159,6 @@ namespace Veldabex.BizObjects
                 throw new ConfigurationErrorsException(string.Format("The setting '{0}' of mandator '{1}' is missing.", name, mandator.Name));
             }
             return value.Trim();
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new DatabaseException(sp, returnValue);
-                }
-            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using Dapper;
 using log4net;
@@ -120,26 +119,15 @@ namespace Veldabex.BizObjects
         {
             const string sp = "sp_GetLink";
 
-            Link link;
             Item item;
-            using (var connection = Database.CreateConnection())
-            {
-                connection.Open();
-                using (var results = connection.QueryMultiple(sp,
-                           new
-                           {
-                               id,
-                               version,
-                               user_id = appUser.UserId,
-                               ignoreItemRightCheck = ignoreItemRightCheck || appUser.HasFunction(Function.FcnIsAuthorizedForAllItems)
-                           },
-                           commandType: CommandType.StoredProcedure,
-                           commandTimeout: Database.CommandTimeout))
+            Link link = DbProcedures.QueryWithItem<Link>(sp,
+                new
                 {
-                    link = results.ReadFirstOrDefault<Link>();
-                    item = results.IsConsumed ? null : results.ReadFirstOrDefault<Item>();
-                }
-            }
+                    id,
+                    version,
+                    user_id = appUser.UserId,
+                    ignoreItemRightCheck = ignoreItemRightCheck || appUser.HasFunction(Function.FcnIsAuthorizedForAllItems)
+                }, out item);
 
             if (link == null)
             {
@@ -157,31 +145,13 @@ namespace Veldabex.BizObjects
 
         public Result<Link> CreateTempVersion(Link link)
         {
-            const string sp = "sp_CreateLinkTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateLinkTempVersion", new
             {
                 id = link.Id,
                 mandator_id = link.MandatorId,
                 category_id = link.CategoryId,
                 url = link.Url
-            });
-            param.Add("@version", link.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<Link>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            link.Version = param.Get<int>("@version");
-            return Result.Ok(link);
+            }, link.Version, link, version => link.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

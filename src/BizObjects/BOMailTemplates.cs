@@ -7,6 +7,7 @@ using System.Net.Mail;
 using System.Runtime.InteropServices;
 using Dapper;
 using log4net;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.BizObjects.Mail.MessageHeader;
 using Veldabex.Core.DTO;
@@ -180,7 +181,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@current_user_id", SqlDbType.Int) { Value = userId }
             };
 
-            Execute("sp_UpdateMailTemplate", parameters);
+            DbProcedures.Execute("sp_UpdateMailTemplate", parameters);
         }
 
         /// <summary>
@@ -228,7 +229,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@groupMailboxReceive", SqlDbType.SmallInt) { Value = groupMailboxReceive }
             };
 
-            Execute("sp_UpdateMailTemplateRecipients", parameters);
+            DbProcedures.Execute("sp_UpdateMailTemplateRecipients", parameters);
         }
 
         #endregion
@@ -285,7 +286,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@current_user_id", SqlDbType.Int) { Value = userId }
             };
 
-            Execute("sp_UpdateMailTemplateContents", parameters);
+            DbProcedures.Execute("sp_UpdateMailTemplateContents", parameters);
         }
 
         /// <summary>
@@ -302,7 +303,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@current_user_id", SqlDbType.Int) { Value = userId }
             };
 
-            Execute("sp_RemoveMailTemplateContents", parameters);
+            DbProcedures.Execute("sp_RemoveMailTemplateContents", parameters);
         }
 
         #endregion
@@ -435,18 +436,6 @@ namespace Veldabex.BizObjects
                 }
 
                 return dataSet.Tables[0].Rows[0];
-            }
-        }
-
-        private static void Execute(string storedName, List<SqlParameter> parameters)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                var result = dbAccess.Execute(storedName, parameters);
-                if (result != 0)
-                {
-                    throw new DatabaseException(storedName, result);
-                }
             }
         }
     }

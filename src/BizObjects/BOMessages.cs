@@ -36,22 +36,8 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static BODependencies.DependencyTypeId GetMessageType(Guid messageId)
         {
-            const string procedureName = "sp_GetMessageNonLocalized";
-            using (var conn = Database.CreateConnection())
-            {
-                conn.Open();
-                try
-                {
-                    var message = conn.QueryFirstOrDefault<Message>(procedureName, new { messageId },
-                        commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
-                    return message == null ? BODependencies.DependencyTypeId.none : (BODependencies.DependencyTypeId)message.DependencyTypeId;
-                }
-                catch (SqlException ex)
-                {
-                    Log.Error($"SQL Exception occurred when executing '{procedureName}'", ex);
-                    return BODependencies.DependencyTypeId.none;
-                }
-            }
+            var result = QueryMessage("sp_GetMessageNonLocalized", new { messageId }, null);
+            return result.Failure ? BODependencies.DependencyTypeId.none : (BODependencies.DependencyTypeId)result.Value.DependencyTypeId;
         }
 
         /// <summary>
@@ -59,25 +45,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public Result<Message> GetMessageNonLocalized(Guid messageId)
         {
-            const string procedureName = "sp_GetMessageNonLocalized";
-            using (var conn = Database.CreateConnection())
-            {
-                conn.Open();
-                try
-                {
-                    var message = conn.QueryFirstOrDefault<Message>(procedureName, new { messageId },
-                        commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
-                    return message == null
-                        ? Result.Fail<Message>($"No message with id '{messageId}'")
-                        : Result.Ok(message);
-                }
-                catch (SqlException ex)
-                {
-                    var errMsg = $"SQL Exception occurred when executing '{procedureName}'";
-                    Log.Error(errMsg, ex);
-                    return Result.Fail<Message>(errMsg);
-                }
-            }
+            return QueryMessage("sp_GetMessageNonLocalized", new { messageId }, $"No message with id '{messageId}'");
         }
 
         /// <summary>
@@ -183,6 +151,15 @@ namespace Veldabex.BizObjects
             parameters.Add("targetGroupIds", DbUtil.DapperParam(model.AssignedTargetGroups));
             parameters.Add("userId", userId);
 
+            return QueryMessage(procedureName, parameters, $"'{procedureName}' returned no message for id '{dto.Id}'");
+        }
+
+        /// <summary>
+        /// The message the stored procedure <paramref name="procedureName"/> returns; fails with <paramref name="noMessageError"/>
+        /// if it returns none.
+        /// </summary>
+        private static Result<Message> QueryMessage(string procedureName, object parameters, string noMessageError)
+        {
             using (var conn = Database.CreateConnection())
             {
                 conn.Open();
@@ -191,7 +168,7 @@ namespace Veldabex.BizObjects
                     var message = conn.QueryFirstOrDefault<Message>(procedureName, parameters,
                         commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
                     return message == null
-                        ? Result.Fail<Message>($"'{procedureName}' returned no message for id '{dto.Id}'")
+                        ? Result.Fail<Message>(noMessageError)
                         : Result.Ok(message);
                 }
                 catch (SqlException ex)

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.InteropServices;
 using log4net;
-using Veldabex.BizObjects.Exceptions;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Enums.MailTemplate;
@@ -101,7 +101,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = moduleId },
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userId }
             };
-            DataTable table = GetTable("sp_GetModuleItems", parms);
+            DataTable table = DbProcedures.GetTable("sp_GetModuleItems", parms);
             if (languageId == null)
             {
                 _moduleItemsCache[key] = table;
@@ -130,7 +130,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = currentUser.UserId },
                 new SqlParameter("@language_id", SqlDbType.Int) { Value = currentUser.LanguageId }
             };
-            DataTable table = GetTable("sp_GetModuleItemsByModule", parms);
+            DataTable table = DbProcedures.GetTable("sp_GetModuleItemsByModule", parms);
             rowCount = table.Rows.Count > 0 && table.Columns.Contains("recordsInDatabase")
                 ? Convert.ToInt32(table.Rows[0]["recordsInDatabase"])
                 : table.Rows.Count;
@@ -158,7 +158,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@isEndOfModule", SqlDbType.Bit) { Value = isEndOfModule },
                 new SqlParameter("@hasElearning", SqlDbType.Bit) { Value = hasElearning }
             };
-            Execute("sp_ApplyItemToModule", parms);
+            DbProcedures.Execute("sp_ApplyItemToModule", parms);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = moduleId },
                 new SqlParameter("@item_id", SqlDbType.UniqueIdentifier) { Value = itemId }
             };
-            Execute("sp_RemoveItemFromModule", parms);
+            DbProcedures.Execute("sp_RemoveItemFromModule", parms);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userID },
                 new SqlParameter("@moduleItem_id", SqlDbType.UniqueIdentifier) { Value = moduleItem_id }
             };
-            return GetTable("sp_GetBlockingModuleItems", parms);
+            return DbProcedures.GetTable("sp_GetBlockingModuleItems", parms);
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace Veldabex.BizObjects
         public static void UpdateModuleItemsVersion(Guid moduleId)
         {
             var parms = new List<SqlParameter> { new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = moduleId } };
-            Execute("sp_UpdateModuleItemsVersion", parms);
+            DbProcedures.Execute("sp_UpdateModuleItemsVersion", parms);
         }
 
         /// <summary>
@@ -317,35 +317,8 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@module_id", SqlDbType.UniqueIdentifier) { Value = moduleId },
                 new SqlParameter("@version", SqlDbType.Int) { Value = (object)version ?? DBNull.Value }
             };
-            DataTable table = GetTable("sp_GetModule", parms);
+            DataTable table = DbProcedures.GetTable("sp_GetModule", parms);
             return table.Rows.Count > 0 ? table.Rows[0] : null;
-        }
-
-        private static DataTable GetTable(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1}", sp, returnValue);
-                    return new DataTable();
-                }
-                return dataSet.Tables[0];
-            }
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new DatabaseException(sp, returnValue);
-                }
-            }
         }
     }
 }

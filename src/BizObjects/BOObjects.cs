@@ -159,22 +159,11 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@current_user_id", SqlDbType.Int) { Value = deletingUser.UserId }
             };
 
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    log.WarnFormat("{0} returned {1} for object '{2}'", sp, returnValue, id);
-                    return false;
-                }
-                return true;
-            }
+            return DbProcedures.TryExecute(sp, parms, string.Format("object '{0}'", id));
         }
 
         public Result<Core.DTO.Object> CreateTempVersion(Core.DTO.Object obj, int currentUserId)
         {
-            const string sp = "sp_CreateObjectTempVersion";
-            var version = new SqlParameter("version", SqlDbType.Int) { Value = obj.Version, Direction = ParameterDirection.InputOutput };
             var parms = new List<SqlParameter>
             {
                 new SqlParameter("id", SqlDbType.UniqueIdentifier) { Value = obj.Id },
@@ -183,34 +172,9 @@ namespace Veldabex.BizObjects
                 new SqlParameter("title", SqlDbType.NVarChar) { Value = (object)obj.Title ?? DBNull.Value },
                 new SqlParameter("titleForLearners", SqlDbType.NVarChar) { Value = (object)obj.TitleForLearners ?? DBNull.Value },
                 new SqlParameter("description", SqlDbType.NVarChar) { Value = (object)obj.Description ?? DBNull.Value },
-                new SqlParameter("current_user_id", SqlDbType.Int) { Value = currentUserId },
-                version
+                new SqlParameter("current_user_id", SqlDbType.Int) { Value = currentUserId }
             };
-
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue;
-                try
-                {
-                    returnValue = dbAccess.Execute(sp, parms);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error($"SqlException occurred calling {sp}", ex);
-                    return Result.Fail<Core.DTO.Object>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    return Result.Fail<Core.DTO.Object>($"Call to {sp} failed with return value {returnValue}");
-                }
-            }
-
-            if (version.Value != DBNull.Value)
-            {
-                obj.Version = int.Parse(version.Value.ToString());
-            }
-            return Result.Ok(obj);
+            return DbVersionData.CreateTempVersion("sp_CreateObjectTempVersion", parms, obj.Version, obj, version => obj.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using log4net;
-using Veldabex.BizObjects.Exceptions;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -15,8 +13,6 @@ namespace Veldabex.BizObjects
     [ComVisible(true)]
     public class BOOrganisationRoles
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(BOOrganisationRoles));
-
         private static readonly BOOrganisationRoles _instance = new BOOrganisationRoles();
 
         /// <summary>
@@ -45,17 +41,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@user_id", SqlDbType.Int) { Value = userId }
             };
 
-            using (var dbAccess = new DbAccess())
-            {
-                DataSet dataSet;
-                int returnValue = dbAccess.GetDataSetRows(out dataSet, sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK || dataSet == null || dataSet.Tables.Count == 0)
-                {
-                    log.WarnFormat("{0} returned {1} for user {2}", sp, returnValue, userId);
-                    return new DataTable();
-                }
-                return dataSet.Tables[0];
-            }
+            return DbProcedures.GetTable(sp, parms, "user " + userId);
         }
 
         /// <summary>
@@ -69,7 +55,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@hasRole", SqlDbType.Bit) { Value = hasRole },
                 new SqlParameter("@organisationRole_id", SqlDbType.UniqueIdentifier) { Value = organisationRoleId }
             };
-            Execute("sp_UpdateUserHasOrganisationRole", parms);
+            DbProcedures.Execute("sp_UpdateUserHasOrganisationRole", parms);
         }
 
         /// <summary>
@@ -85,19 +71,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@organisationRole_id", SqlDbType.UniqueIdentifier) { Value = organisationRoleId },
                 new SqlParameter("@for_user_id", SqlDbType.Int) { Value = forUserId }
             };
-            Execute("sp_UpdateUserHasOrganisationRoleFor", parms);
-        }
-
-        private static void Execute(string sp, List<SqlParameter> parms)
-        {
-            using (var dbAccess = new DbAccess())
-            {
-                int returnValue = dbAccess.Execute(sp, parms);
-                if (returnValue != (int)SP_RETURN_VALUE.OK)
-                {
-                    throw new DatabaseException(sp, returnValue);
-                }
-            }
+            DbProcedures.Execute("sp_UpdateUserHasOrganisationRoleFor", parms);
         }
     }
 }

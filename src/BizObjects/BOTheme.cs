@@ -178,38 +178,12 @@ namespace Veldabex.BizObjects
 
 		public Result<ThemeStructure> CreateTempVersion(ThemeStructure themeStructure)
 		{
-			const string sp = "sp_CreateThemeStructureTempVersion";
-			var version = new SqlParameter("@version", SqlDbType.Int) { Value = themeStructure.Version, Direction = ParameterDirection.InputOutput };
 			var parameters = new List<SqlParameter>
 			{
-				new SqlParameter("@theme_id", SqlDbType.UniqueIdentifier) { Value = themeStructure.Theme_id },
-				version
+				new SqlParameter("@theme_id", SqlDbType.UniqueIdentifier) { Value = themeStructure.Theme_id }
 			};
-
-			using (var dbAccess = new DbAccess())
-			{
-				int result;
-				try
-				{
-					result = dbAccess.Execute(sp, parameters);
-				}
-				catch (SqlException ex)
-				{
-					log.Error("Exception in CreateTempVersion: " + ex);
-					return Result.Fail<ThemeStructure>($"SqlException occurred calling {sp}, check the log for details.");
-				}
-
-				if (result != 0)
-				{
-					return Result.Fail<ThemeStructure>($"Call to {sp} failed with return value {result}");
-				}
-			}
-
-			if (version.Value != null && version.Value != DBNull.Value)
-			{
-				themeStructure.Version = (int)version.Value;
-			}
-			return Result.Ok(themeStructure);
+			return DbVersionData.CreateTempVersion("sp_CreateThemeStructureTempVersion", parameters, themeStructure.Version, themeStructure,
+				version => themeStructure.Version = version);
 		}
 
 		public bool RemoveTempVersion(Guid themeId, int version)

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Xml;
 using log4net;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Exceptions;
 using Veldabex.DataAccess;
 
@@ -201,7 +202,7 @@ namespace Veldabex.BizObjects
 				new SqlParameter("@trackable", SqlDbType.Int) { Value = trackable },
 				id
 			};
-			Execute(sp, parameters);
+			DbProcedures.Execute(sp, parameters);
 			return (Guid)id.Value;
 		}
 
@@ -228,7 +229,7 @@ namespace Veldabex.BizObjects
 				new SqlParameter("@manifesttag_id", SqlDbType.UniqueIdentifier) { Value = manifestTagId },
 				id
 			};
-			Execute(sp, parameters);
+			DbProcedures.Execute(sp, parameters);
 			return (Guid)id.Value;
 		}
 
@@ -237,7 +238,7 @@ namespace Veldabex.BizObjects
 		/// </summary>
 		public static void CreateCatalogEntry(Guid metadataId, string catalog, string entry)
 		{
-			Execute("sp_CreateCatalogEntry", new List<SqlParameter>
+			DbProcedures.Execute("sp_CreateCatalogEntry", new List<SqlParameter>
 			{
 				new SqlParameter("@metadata_id", SqlDbType.UniqueIdentifier) { Value = metadataId },
 				new SqlParameter("@catalog", SqlDbType.NVarChar) { Value = (object)catalog ?? string.Empty },
@@ -251,7 +252,7 @@ namespace Veldabex.BizObjects
 		/// <param name="trackableHandling">How the trackable flags of the nodes are to be set; null: as given by the manifest.</param>
 		public static void UpdateThemeChildCount(Guid themeId, BOTheme.TrackableHandling? trackableHandling = null)
 		{
-			Execute("sp_UpdateThemeChildCount", new List<SqlParameter>
+			DbProcedures.Execute("sp_UpdateThemeChildCount", new List<SqlParameter>
 			{
 				new SqlParameter("@theme_id", SqlDbType.UniqueIdentifier) { Value = themeId },
 				new SqlParameter("@trackableHandling", SqlDbType.Int) { Value = trackableHandling.HasValue ? (object)(int)trackableHandling.Value : DBNull.Value }
@@ -263,7 +264,7 @@ namespace Veldabex.BizObjects
 		/// </summary>
 		public static void UpdateCourseStructure(Guid themeId, string identifier, int masteryScore)
 		{
-			Execute("sp_UpdateCourseStructure", new List<SqlParameter>
+			DbProcedures.Execute("sp_UpdateCourseStructure", new List<SqlParameter>
 			{
 				new SqlParameter("@theme_id", SqlDbType.UniqueIdentifier) { Value = themeId },
 				new SqlParameter("@identifier", SqlDbType.NVarChar) { Value = (object)identifier ?? string.Empty },
@@ -284,25 +285,13 @@ namespace Veldabex.BizObjects
 			{
 				return;
 			}
-			Execute("sp_UpdateThemeStructureItemType", new List<SqlParameter>
+			DbProcedures.Execute("sp_UpdateThemeStructureItemType", new List<SqlParameter>
 			{
 				new SqlParameter("@theme_id", SqlDbType.UniqueIdentifier) { Value = themeId },
 				new SqlParameter("@identifier", SqlDbType.NVarChar) { Value = (object)identifier ?? string.Empty },
 				new SqlParameter("@isExam", SqlDbType.Int) { Value = isExam ? 1 : 0 },
 				new SqlParameter("@isExercise", SqlDbType.Int) { Value = isExercise ? 1 : 0 }
 			});
-		}
-
-		private static void Execute(string sp, List<SqlParameter> parameters)
-		{
-			using (var dbAccess = new DbAccess())
-			{
-				int result = dbAccess.Execute(sp, parameters);
-				if (result != 0)
-				{
-					throw new DatabaseException(sp, result);
-				}
-			}
 		}
 
 		private static IReadOnlyDictionary<string, Guid> LoadIdsByName(string sp)

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Veldabex.BizObjects.Exceptions;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core.Enums;
-using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -115,25 +114,17 @@ namespace Veldabex.BizObjects
                     new SqlParameter("@contactType", SqlDbType.Int) { Value = (int)_contactType }
                 };
 
-                using (var db = new DbAccess())
-                {
-                    DataSet ds;
-                    int result = db.GetDataSetRows(out ds, sp, parameters);
-                    if (result != 0)
-                        throw new DatabaseException(sp, result);
-
-                    DataRow row = ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
-                    _street = GetString(row, "street");
-                    _number = GetString(row, "number");
-                    _zipCode = GetString(row, "zipCode");
-                    _town = GetString(row, "town");
-                    _phone = GetString(row, "phone");
-                    _mobile = GetString(row, "mobile");
-                    _eMail = GetString(row, "email");
-                    string country = GetString(row, "country");
-                    Country parsed;
-                    _countryValue = !string.IsNullOrEmpty(country) && Enum.TryParse(country, true, out parsed) ? parsed : (Country?)null;
-                }
+                DataRow row = DbProcedures.GetFirstRow(sp, parameters);
+                _street = GetString(row, "street");
+                _number = GetString(row, "number");
+                _zipCode = GetString(row, "zipCode");
+                _town = GetString(row, "town");
+                _phone = GetString(row, "phone");
+                _mobile = GetString(row, "mobile");
+                _eMail = GetString(row, "email");
+                string country = GetString(row, "country");
+                Country parsed;
+                _countryValue = !string.IsNullOrEmpty(country) && Enum.TryParse(country, true, out parsed) ? parsed : (Country?)null;
                 _hasChanged = false;
             }
 
@@ -164,12 +155,7 @@ namespace Veldabex.BizObjects
                         : new SqlParameter("@current_user_id", SqlDbType.Int) { Value = DBNull.Value }
                 };
 
-                using (var db = new DbAccess())
-                {
-                    int result = db.Execute(sp, parameters);
-                    if (result != 0)
-                        throw new DatabaseException(sp, result);
-                }
+                DbProcedures.Execute(sp, parameters);
                 _hasChanged = false;
             }
 

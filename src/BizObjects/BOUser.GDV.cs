@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Veldabex.BizObjects.Exceptions;
-using Veldabex.DataAccess;
+using Veldabex.BizObjects.DataAccess;
 
 namespace Veldabex.BizObjects
 {
@@ -66,16 +65,8 @@ namespace Veldabex.BizObjects
                         new SqlParameter("@user_id", SqlDbType.Int) { Value = _userId }
                     };
 
-                    using (var db = new DbAccess())
-                    {
-                        DataSet ds;
-                        int result = db.GetDataSetRows(out ds, sp, parameters);
-                        if (result != 0)
-                            throw new DatabaseException(sp, result);
-
-                        DataRow row = ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
-                        _bdl = row != null && row.Table.Columns.Contains("bdl") && !row.IsNull("bdl") && Convert.ToBoolean(row["bdl"]);
-                    }
+                    DataRow row = DbProcedures.GetFirstRow(sp, parameters);
+                    _bdl = row != null && row.Table.Columns.Contains("bdl") && !row.IsNull("bdl") && Convert.ToBoolean(row["bdl"]);
                     _hasChanged = false;
                 }
 
@@ -98,12 +89,7 @@ namespace Veldabex.BizObjects
                             : new SqlParameter("@current_user_id", SqlDbType.Int) { Value = DBNull.Value }
                     };
 
-                    using (var db = new DbAccess())
-                    {
-                        int result = db.Execute(sp, parameters);
-                        if (result != 0)
-                            throw new DatabaseException(sp, result);
-                    }
+                    DbProcedures.Execute(sp, parameters);
                     _hasChanged = false;
                 }
             }

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Veldabex.BizObjects.Exceptions;
+using Veldabex.BizObjects.DataAccess;
 using Veldabex.Core;
 using Veldabex.DataAccess;
 
@@ -26,7 +26,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static DataRow Select(int userId)
         {
-            return GetFirstRow("sp_GetUser", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
+            return DbProcedures.GetFirstRow("sp_GetUser", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static DataRow SelectByID(int userId)
         {
-            return GetFirstRow("sp_GetUserByID", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
+            return DbProcedures.GetFirstRow("sp_GetUserByID", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Veldabex.BizObjects
             if (TrainerUserRowCache.TryGetValue(trainerId, out row))
                 return row;
 
-            row = GetFirstRow("sp_GetUserOfTrainer", new List<SqlParameter> { new SqlParameter("@trainer_id", SqlDbType.UniqueIdentifier) { Value = trainerId } });
+            row = DbProcedures.GetFirstRow("sp_GetUserOfTrainer", new List<SqlParameter> { new SqlParameter("@trainer_id", SqlDbType.UniqueIdentifier) { Value = trainerId } });
             if (row != null)
                 TrainerUserRowCache[trainerId] = row;
             return row;
@@ -135,7 +135,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static Guid? GetUserPasswordResetLinkId(int userId)
         {
-            DataRow row = GetFirstRow("sp_GetUserPasswordResetLinkId", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
+            DataRow row = DbProcedures.GetFirstRow("sp_GetUserPasswordResetLinkId", new List<SqlParameter> { new SqlParameter("@user_id", SqlDbType.Int) { Value = userId } });
             return row == null || row.IsNull(0) ? (Guid?)null : (Guid)row[0];
         }
 
@@ -152,20 +152,8 @@ namespace Veldabex.BizObjects
 
         private static int? GetUserId(string sp, List<SqlParameter> parameters)
         {
-            DataRow row = GetFirstRow(sp, parameters);
+            DataRow row = DbProcedures.GetFirstRow(sp, parameters);
             return row == null || row.IsNull(0) ? (int?)null : Convert.ToInt32(row[0]);
-        }
-
-        private static DataRow GetFirstRow(string sp, List<SqlParameter> parameters)
-        {
-            using (var db = new DbAccess())
-            {
-                DataSet ds;
-                int result = db.GetDataSetRows(out ds, sp, parameters);
-                if (result != 0)
-                    throw new DatabaseException(sp, result);
-                return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
-            }
         }
     }
 }

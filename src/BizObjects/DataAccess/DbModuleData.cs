@@ -46,8 +46,7 @@ namespace Veldabex.BizObjects.DataAccess
 
         public Result<Module> CreateTempVersion(Module module)
         {
-            const string sp = "sp_CreateModuleTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateModuleTempVersion", new
             {
                 id = module.Id,
                 mandator_id = module.MandatorId,
@@ -74,24 +73,7 @@ namespace Veldabex.BizObjects.DataAccess
                 viewMode = (int)module.ViewMode,
                 learningPathBackgroundType = (int)module.LearningPathBackgroundType,
                 chat_id = module.ChatId
-            });
-            param.Add("@version", module.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<Module>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            module.Version = param.Get<int>("@version");
-            return Result.Ok(module);
+            }, module.Version, module, version => module.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)
@@ -101,8 +83,7 @@ namespace Veldabex.BizObjects.DataAccess
 
         public Result<ModuleItem> CreateAssignedItemsTempVersion(ModuleItem moduleItem)
         {
-            const string sp = "sp_CreateModuleItemTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateModuleItemTempVersion", new
             {
                 id = moduleItem.Id,
                 module_id = moduleItem.ModuleId,
@@ -116,24 +97,7 @@ namespace Veldabex.BizObjects.DataAccess
                 isPrecondition = moduleItem.IsPrecondition,
                 dependsOnPreconditions = moduleItem.DependsOnPreconditions,
                 isOptional = moduleItem.IsOptional
-            });
-            param.Add("@version", moduleItem.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateAssignedItemsTempVersion: " + ex);
-                    return Result.Fail<ModuleItem>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            moduleItem.Version = param.Get<int>("@version");
-            return Result.Ok(moduleItem);
+            }, moduleItem.Version, moduleItem, version => moduleItem.Version = version);
         }
 
         public bool RemoveAssignedItemsTempVersion(Guid id, int version)

@@ -1,13 +1,8 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using Dapper;
-using log4net;
 using Veldabex.Core;
 using Veldabex.Core.Constants.Database;
 using Veldabex.Core.DTO;
-using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects.DataAccess
 {
@@ -17,12 +12,9 @@ namespace Veldabex.BizObjects.DataAccess
     [ComVisible(true)]
     public class DbThemeData : IThemeData
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(DbThemeData));
-
         public Result<Theme> CreateTempVersion(Theme theme)
         {
-            const string sp = "sp_CreateThemeTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateThemeTempVersion", new
             {
                 id = theme.Id,
                 mandator_id = theme.MandatorId,
@@ -51,24 +43,7 @@ namespace Veldabex.BizObjects.DataAccess
                 doPseudonymiseScormData = theme.DoPseudonymiseScormData,
                 updateNotificationMailsending = theme.UpdateNotificationMailsending,
                 updateNotificationText = theme.UpdateNotificationText
-            });
-            param.Add("@version", theme.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<Theme>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            theme.Version = param.Get<int>("@version");
-            return Result.Ok(theme);
+            }, theme.Version, theme, version => theme.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

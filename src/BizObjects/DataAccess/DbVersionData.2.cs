@@ -37,26 +37,7 @@ namespace Veldabex.BizObjects.DataAccess
                 DbUtil.Param("@commitInfo", commitTable, "dbo.typeVersionCommitInfo")
             };
 
-            using (var dbAccess = new DbAccess())
-            {
-                int retValue;
-                try
-                {
-                    retValue = dbAccess.Execute(sp, parms);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CommitVersion: " + ex);
-                    return Result.Fail($"SqlException occurred calling {sp}, check the log for details.");
-                }
-
-                if (retValue != 0)
-                {
-                    return Result.Fail($"Call to {sp} failed with return value {retValue}");
-                }
-            }
-
-            return Result.Ok();
+            return Execute(sp, parms, "CommitVersion");
         }
     }
 }

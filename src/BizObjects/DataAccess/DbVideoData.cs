@@ -1,12 +1,7 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using Dapper;
-using log4net;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
-using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects.DataAccess
 {
@@ -16,12 +11,9 @@ namespace Veldabex.BizObjects.DataAccess
     [ComVisible(true)]
     public class DbVideoData : IVideoData
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(DbVideoData));
-
         public Result<Video> CreateTempVersion(Video video)
         {
-            const string sp = "sp_CreateVideoTempVersion";
-            var param = new DynamicParameters(new
+            return DbVersionData.CreateTempVersion("sp_CreateVideoTempVersion", new
             {
                 id = video.Id,
                 mandator_id = video.MandatorId,
@@ -31,24 +23,7 @@ namespace Veldabex.BizObjects.DataAccess
                 durationSeconds = video.DurationSeconds,
                 learningObjective = video.LearningObjective,
                 customPropertiesJson = video.CustomPropertiesJson
-            });
-            param.Add("@version", video.Version, DbType.Int32, ParameterDirection.InputOutput);
-
-            using (var connection = Database.CreateConnection())
-            {
-                try
-                {
-                    connection.Execute(sp, param, commandType: CommandType.StoredProcedure, commandTimeout: Database.CommandTimeout);
-                }
-                catch (SqlException ex)
-                {
-                    log.Error("Exception in CreateTempVersion: " + ex);
-                    return Result.Fail<Video>($"SqlException occurred calling {sp}, check the log for details.");
-                }
-            }
-
-            video.Version = param.Get<int>("@version");
-            return Result.Ok(video);
+            }, video.Version, video, version => video.Version = version);
         }
 
         public bool RemoveTempVersion(Guid id, int version)

@@ -1,10 +1,8 @@
-using Dapper;
 using Microsoft.Graph;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects.MsTeams
 {
@@ -53,31 +51,9 @@ namespace Veldabex.BizObjects.MsTeams
         /// </summary>
         public static Dictionary<int, AadUserConversationMember> ConvertUsersToParticipants(IEnumerable<int> userIds)
         {
-            using (var conn = Database.CreateConnection())
-            {
-                conn.Open();
-
-                var users = conn.Query<ChatAttendee>(@"
-SELECT
-    u.intUserCn AS VeldabexId,
-    uc.email AS UserPrincipalName,
-    er.azureAD_id AS AzureAdId,
-    CAST(0 AS BIT) AS IsOwner
-FROM
-    v_Users u
-    LEFT JOIN tblUsersContacts uc
-        ON  uc.user_id = u.intUserCn
-        AND uc.contactType_id = 1
-    LEFT JOIN tblUserExternalReferences er
-        ON  er.user_id = u.intUserCn
-WHERE
-    u.intUserCn IN @userIds
-", new { userIds }, commandTimeout: Database.CommandTimeout);
-
-                return users.ToDictionary(
-                    key => key.VeldabexId.Value,
-                    val => val.GetChatParticipantInfo());
-            }
+            return OnlineMeetingAttendee.QueryUsers<ChatAttendee>(userIds).ToDictionary(
+                key => key.VeldabexId.Value,
+                val => val.GetChatParticipantInfo());
         }
     }
 }

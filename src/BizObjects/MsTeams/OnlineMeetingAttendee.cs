@@ -45,11 +45,21 @@ namespace Veldabex.BizObjects.MsTeams
 
         public static Dictionary<int, MeetingParticipantInfo> ConvertUsersToParticipants(IEnumerable<int> userIds)
         {
+            return QueryUsers<OnlineMeetingAttendee>(userIds).ToDictionary(
+                key => key.VeldabexId.Value,
+                val => val.GetMeetingParticipantInfo());
+        }
+
+        /// <summary>
+        /// The Veldabex users <paramref name="userIds"/> with their user principal name and Azure AD id (as attendees that are no trainers).
+        /// </summary>
+        internal static IEnumerable<T> QueryUsers<T>(IEnumerable<int> userIds)
+        {
             using (var conn = Database.CreateConnection())
             {
                 conn.Open();
 
-                var users = conn.Query<OnlineMeetingAttendee>(@"
+                return conn.Query<T>(@"
 SELECT
     u.intUserCn AS VeldabexId,
     uc.email AS UserPrincipalName,
@@ -65,10 +75,6 @@ FROM
 WHERE
     u.intUserCn IN @userIds
 ", new { userIds }, commandTimeout: Database.CommandTimeout);
-
-                return users.ToDictionary(
-                    key => key.VeldabexId.Value,
-                    val => val.GetMeetingParticipantInfo());
             }
         }
 
