@@ -23,9 +23,9 @@ INSERT INTO tableUsers (intUserCn, descUserCn, mandator_id, securityId, importer
 INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10), (4, 12), (5, 12);");
         }
 
-        private static string Settings(int maxMoves) =>
+        private static string Settings(int maxMoves, string cleanupGroup = "Ausgeschieden") =>
             "<add key=\"mandator\" value=\"Firma\" />" +
-            "<add key=\"cleanupTargetGroupName\" value=\"Ausgeschieden\" />" +
+            $"<add key=\"cleanupTargetGroupName\" value=\"{cleanupGroup}\" />" +
             "<add key=\"descUserCnPos\" value=\"0\" />" +
             "<add key=\"removeUsersFromAllTargetGroups\" value=\"true\" />" +
             "<add key=\"blockUnblockUsers\" value=\"true\" />" +
@@ -64,6 +64,26 @@ INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10
         }
 
         [Fact]
+        public void ReadsAnEncryptedConnectionString()
+        {
+            // a DefaultDB without the word "server" is read as encrypted with the key Database knows
+            var krypto = new Veldabex.DataAccess.Krypto { Key = "YOUR_CONNECTION_STRING_KEY", Base64 = true, KryptoServiceProvider = "TripleDES" };
+            using (var server = new SqlServerStandIn())
+            {
+                krypto.Source = server.ConnectionString;
+                krypto.EncryptStringToString();
+                using (var runner = new CleanupUsersRunner(krypto.EncryptedString, Settings(10)))
+                {
+                    Seed(server);
+
+                    runner.Run($"-c={runner.WriteFile("users.csv", "anna\ncarl\n")}");
+
+                    Assert.Equal("10", Groups(server, 3));
+                }
+            }
+        }
+
+        [Fact]
         public void MovesNobodyWhenMoreUsersThanAllowedWouldMove()
         {
             using (var server = new SqlServerStandIn())
@@ -82,18 +102,20 @@ INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10
         }
 
         [Fact]
-        public void AnUnknownMandatorEndsTheRun()
+        public void AnUnknownMandatorOrTargetGroupEndsTheRun()
         {
             using (var server = new SqlServerStandIn())
             using (var runner = new CleanupUsersRunner(server.ConnectionString, Settings(10)))
+            using (var otherGroup = new CleanupUsersRunner(server.ConnectionString, Settings(10, "Gibtsnicht")))
             {
                 Seed(server);
-                string list = runner.WriteFile("users.csv", "anna\n");
 
-                string output = runner.Run($"-c={list}", "-m=Niemand");
+                string unknownMandator = runner.Run($"-c={runner.WriteFile("users.csv", "anna\n")}", "-m=Niemand");
+                string unknownGroup = otherGroup.Run($"-c={otherGroup.WriteFile("users.csv", "anna\n")}");
 
-                Assert.Contains("Unable to find mandator Niemand", output);
-                Assert.Contains("Program stopped.", output);
+                Assert.Contains("Unable to find mandator Niemand", unknownMandator);
+                Assert.Contains("Program stopped.", unknownMandator);
+                Assert.Contains("Unable to find targetgroup Gibtsnicht", unknownGroup);
                 Assert.Equal("11", Groups(server, 3));
             }
         }
