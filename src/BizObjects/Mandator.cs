@@ -125,7 +125,15 @@ namespace Veldabex.BizObjects
 
 		private T Setting<T>(string settingKey, T defaultValue)
 		{
-			string value = GetSetting(settingKey);
+			return ConvertSetting(settingKey, GetSetting(settingKey), defaultValue, Name);
+		}
+
+		/// <summary>
+		/// A setting's text converted to <typeparamref name="T"/> (bool: "1", "true" or "yes"); <paramref name="defaultValue"/>
+		/// when it is empty or not convertible (logged as a warning).
+		/// </summary>
+		internal static T ConvertSetting<T>(string settingKey, string value, T defaultValue, string mandatorName = null)
+		{
 			if (string.IsNullOrWhiteSpace(value))
 			{
 				return defaultValue;
@@ -159,7 +167,8 @@ namespace Veldabex.BizObjects
 			}
 			catch (Exception ex)
 			{
-				log.WarnFormat("Setting '{0}' of mandator {1} has the invalid value '{2}': {3}", settingKey, Name, value, ex.Message);
+				log.WarnFormat("Setting '{0}'{1} has the invalid value '{2}': {3}", settingKey,
+					mandatorName == null ? string.Empty : " of mandator " + mandatorName, value, ex.Message);
 				return defaultValue;
 			}
 		}

@@ -32,7 +32,7 @@ namespace Veldabex.BizObjects.Configuration
 
         public LearnerDesktopSettings LearnerDesktop { get; }
 
-        /// <summary>Reads and converts the values.</summary>
+        /// <summary>Reads the values and converts them as the mandator's own settings are converted.</summary>
         public class Settings
         {
             private readonly Func<string, string> _getSetting;
@@ -50,12 +50,11 @@ namespace Veldabex.BizObjects.Configuration
                 return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
             }
 
-            public bool Flag(string name, bool defaultValue) => bool.TryParse(Text(name), out bool value) ? value : defaultValue;
+            public bool Flag(string name, bool defaultValue) => Mandator.ConvertSetting(name, Text(name), defaultValue);
 
-            public int? Number(string name) => int.TryParse(Text(name), out int value) ? value : (int?)null;
+            public int? Number(string name) => Mandator.ConvertSetting<int?>(name, Text(name), null);
 
-            public T Enum<T>(string name, T defaultValue) where T : struct =>
-                System.Enum.TryParse(Text(name), true, out T value) ? value : defaultValue;
+            public T Enum<T>(string name, T defaultValue) where T : struct => Mandator.ConvertSetting(name, Text(name), defaultValue);
         }
 
         public class FeatureSettings
