@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -10,12 +9,7 @@ namespace Veldabex.Tests
         [Fact]
         public void StartsAndEndsWithExitCodeZero()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Veldabex.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string exe = Path.Combine(root, "src", "CleanupUsersMerged", "bin", "Debug", "net48", "CleanupUsersMerged.exe");
+            string exe = Path.Combine(SqlServerStandIn.RepositoryRoot(), "src", "CleanupUsersMerged", "bin", "Debug", "net48", "CleanupUsersMerged.exe");
 
             using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\"") { UseShellExecute = false }))
             {

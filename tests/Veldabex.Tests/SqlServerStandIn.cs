@@ -20,11 +20,7 @@ namespace Veldabex.Tests
 
         public SqlServerStandIn()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Veldabex.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
+            string root = RepositoryRoot();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -54,6 +50,17 @@ namespace Veldabex.Tests
                     Thread.Sleep(100);
                 }
             }
+        }
+
+        /// <summary>The folder of Veldabex.sln, above the tests' output folder.</summary>
+        public static string RepositoryRoot()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Veldabex.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return root;
         }
 
         /// <summary>Runs statements directly, to seed data or read it back.</summary>
