@@ -371,10 +371,10 @@ namespace CleanupUsers
 
             Console.WriteLine("Application configuration file has been overridden by '{0}'", appConfigOverrideFile);
             NameValueCollection appSettings = new NameValueCollection();
-            foreach (var appSetting in prgConfiguration.AppSettings.CurrentConfiguration.AppSettings.Settings.AllKeys)
+            foreach (var appSetting in prgConfiguration.AppSettings.Settings.AllKeys)
             {
                 string key = appSetting;
-                string value = prgConfiguration.AppSettings.CurrentConfiguration.AppSettings.Settings[appSetting].Value;
+                string value = prgConfiguration.AppSettings.Settings[appSetting].Value;
                 appSettings.Add(key, value);
                 log.InfoFormat("Using Configuration Option \"{0}\"=\"{1}\"", key, value);
             }

@@ -121,6 +121,27 @@ INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10
         }
 
         [Fact]
+        public void AnOverrideFileReplacesTheSettings()
+        {
+            using (var server = new SqlServerStandIn())
+            using (var runner = new CleanupUsersRunner(server.ConnectionString, Settings(10)))
+            {
+                Seed(server);
+                string overrides = runner.WriteFile("override.config",
+                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                    Settings(10).Replace("\"blockUnblockUsers\" value=\"true\"", "\"blockUnblockUsers\" value=\"false\"") +
+                    "</appSettings></configuration>");
+
+                string output = runner.Run($"-c={runner.WriteFile("users.csv", "anna\ncarl\n")}", $"-o={overrides}");
+
+                Assert.Contains("blockUnblockUsers: False", output);
+                Assert.Equal("10", Groups(server, 3));   // ben: moved as before, but not blocked
+                Assert.Equal(0, Blocked(server, 3));
+                Assert.Equal(1, Blocked(server, 4));     // carl: listed, not unblocked
+            }
+        }
+
+        [Fact]
         public void MissingListFileIsReported()
         {
             using (var runner = new CleanupUsersRunner(NoServer, "<add key=\"mandator\" value=\"default\" />"))

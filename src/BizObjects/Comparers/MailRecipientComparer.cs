@@ -39,7 +39,8 @@ namespace Veldabex.BizObjects.Comparers
 
             public int GetHashCode(MailRecipient obj)
             {
-                return HashUtilities.CombineHashCodes(obj.UserId.GetHashCode(), HashUtilities.HashString(obj.Email));
+                // Equals matches by user id or by e-mail address: only a hash that is the same for all keeps that
+                return 0;
             }
         }
     }
