@@ -44,3 +44,30 @@ CREATE TABLE tblSearchResults (
     user_id int NULL,
     item_id uniqueidentifier NULL COLLATE NOCASE
 );
+
+-- table types: the user-defined table types of table-valued parameters. Never written: each names the columns of a
+-- parameter of that type, in the order of the caller's DataTable columns (a procedure reads the rows as FROM @param).
+CREATE TABLE typeIntList (id int);
+CREATE TABLE typeGuidList (id uniqueidentifier COLLATE NOCASE);
+CREATE TABLE typeStringList (text nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeKeyValuePairs ("key" nvarchar(-1) COLLATE NOCASE, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "value" uniqueidentifier COLLATE NOCASE);
+CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
+CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
+CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+
+-- == i17 ==
+
+-- == i18 ==
+
+-- == i19a ==
+
+-- == i19b ==
+
+-- == i20 ==
+
+-- == i21 ==
+
+-- == i22 ==
+
+-- == i23 ==
