@@ -13,8 +13,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
     /// the login names and passwords of Veldabex users in the class room, and the session code of a join URL.
     /// </summary>
     /// <remarks>
-    /// The request templates (resources "Netucate.Resources.*.xml") are not part of this repository. The members that fill them do the plainest
-    /// work their callers imply: the netucate templates carry the placeholders $loginName$ and $password$ and an attribute moreAttributes=""
+    /// The request templates are the resources "Netucate.Resources.*.xml" (folder Netucate/Resources): the netucate templates carry the placeholders $loginName$ and $password$ and an attribute moreAttributes=""
     /// that stands for the user's further attributes; the vitero templates carry the placeholders $username$, $surname$, $firstname$, $email$
     /// and an element &lt;moreParameters /&gt; that stands for the user's further elements.
     /// </remarks>
