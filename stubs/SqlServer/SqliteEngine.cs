@@ -8,8 +8,18 @@
 //     "@RETURN_VALUE" sets a procedure's return status (default 0). E.g. SELECT last_insert_rowid() AS [@newId];
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
-//   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(); @@TRANCOUNT, @@IDENTITY,
-//     @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
+//   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
+//     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
+//   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
+//     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
+//     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
+//   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
+//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x.
+//   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
+//     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
+//     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
+//     returns its first value as the return status.
+//   * A computed result column has no declared type; CAST(expr AS type) AS name gives the column name that type.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -54,6 +64,19 @@ sealed class Database
 
     public int ProcedureCount => procedures.Count;
 
+    static readonly Regex FunctionHeader = new(@"\A\s*--\s*\w+\s*\(([^)]*)\)");
+    static readonly Regex ParameterName = new(@"@\w+");
+    static readonly Regex LeadingComments = new(@"\A(?:\s+|--[^\n]*(?:\n|\z))*");
+
+    /// <summary>The parameter names (in call order) and the SELECT of the function fn_X, or null if there is none.</summary>
+    public (string[] Parameters, string Select)? Function(string name)
+    {
+        if (!procedures.TryGetValue(name, out var sql) || !name.StartsWith("fn_", StringComparison.OrdinalIgnoreCase)) return null;
+        var header = FunctionHeader.Match(sql);
+        var parameters = header.Success ? ParameterName.Matches(header.Groups[1].Value).Select(m => m.Value).ToArray() : [];
+        return (parameters, sql[LeadingComments.Match(sql).Length..].Trim().TrimEnd(';'));
+    }
+
     static void Run(SqliteConnection conn, string sql)
     {
         using var cmd = conn.CreateCommand();
@@ -65,11 +88,12 @@ sealed class Database
     public string Procedure(string name)
     {
         var key = name.Split('.')[^1].Trim().Trim('[', ']', '"').Split(';')[0];
+        if (Function(key) is { } function) return $"SELECT ({function.Select}) AS [@RETURN_VALUE];";
         return procedures.TryGetValue(key, out var sql) ? sql
             : throw new SqlErrorException(2812, $"Could not find stored procedure '{name}'.");
     }
 
-    public SqlSession Open() => new(connectionString);
+    public SqlSession Open() => new(connectionString, this);
 }
 
 /// <summary>One SQLite connection, used by one TDS connection.</summary>
@@ -77,10 +101,13 @@ sealed class SqlSession : IDisposable
 {
     readonly SqliteConnection conn;
     readonly sqlite3 db;
+    readonly Database database;
+    readonly HashSet<string> tables = new(StringComparer.OrdinalIgnoreCase); // the temp tables of table-valued parameters
     public bool NoCount; // SET NOCOUNT of the connection (batch level)
 
-    public SqlSession(string connectionString)
+    public SqlSession(string connectionString, Database database)
     {
+        this.database = database;
         conn = new SqliteConnection(connectionString);
         conn.Open();
         db = conn.Handle;
@@ -92,7 +119,55 @@ sealed class SqlSession : IDisposable
         conn.CreateFunction("scope_identity", () => raw.sqlite3_last_insert_rowid(db));
         conn.CreateFunction("trancount", () => raw.sqlite3_get_autocommit(db) == 0 ? 1L : 0L);
         conn.CreateFunction("len", (string s) => s == null ? (long?)null : s.TrimEnd(' ').Length, isDeterministic: true);
+        conn.CreateFunction("dateadd", (string part, long? n, string date) =>
+            n == null || ParseDate(date) is not { } d ? null : DateAdd(part, n.Value, d).ToString(TdsTypes.DateTimeFormat), isDeterministic: true);
+        // DATEDIFF counts the boundaries of the date part crossed between the two dates, as SQL Server does
+        conn.CreateFunction("datediff", (string part, string from, string to) => ParseDate(from) is not { } a || ParseDate(to) is not { } b ? (long?)null
+            : DatePart(part) switch
+            {
+                "year" => b.Year - a.Year,
+                "quarter" => (b.Year - a.Year) * 4 + (b.Month - 1) / 3 - (a.Month - 1) / 3,
+                "month" => (b.Year - a.Year) * 12 + b.Month - a.Month,
+                "week" => (long)((b.Date.AddDays(-(int)b.DayOfWeek) - a.Date.AddDays(-(int)a.DayOfWeek)).TotalDays / 7), // weeks start on Sunday
+                "hour" => (long)(Truncate(b, TimeSpan.TicksPerHour) - Truncate(a, TimeSpan.TicksPerHour)) / TimeSpan.TicksPerHour,
+                "minute" => (long)(Truncate(b, TimeSpan.TicksPerMinute) - Truncate(a, TimeSpan.TicksPerMinute)) / TimeSpan.TicksPerMinute,
+                "second" => (long)(Truncate(b, TimeSpan.TicksPerSecond) - Truncate(a, TimeSpan.TicksPerSecond)) / TimeSpan.TicksPerSecond,
+                "millisecond" => (long)(b - a).TotalMilliseconds,
+                _ => (long)(b.Date - a.Date).TotalDays,
+            }, isDeterministic: true);
     }
+
+    static DateTime DateAdd(string part, long n, DateTime d) => DatePart(part) switch
+    {
+        "year" => d.AddYears((int)n),
+        "quarter" => d.AddMonths(3 * (int)n),
+        "month" => d.AddMonths((int)n),
+        "week" => d.AddDays(7 * n),
+        "hour" => d.AddHours(n),
+        "minute" => d.AddMinutes(n),
+        "second" => d.AddSeconds(n),
+        "millisecond" => d.AddMilliseconds(n),
+        _ => d.AddDays(n),
+    };
+
+    static long Truncate(DateTime d, long unit) => d.Ticks - d.Ticks % unit;
+
+    static DateTime? ParseDate(string text) =>
+        DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d) ? d : null;
+
+    /// <summary>The date part of DATEADD/DATEDIFF by its name or abbreviation.</summary>
+    static string DatePart(string part) => part?.ToLowerInvariant() switch
+    {
+        "year" or "yy" or "yyyy" => "year",
+        "quarter" or "qq" or "q" => "quarter",
+        "month" or "mm" or "m" => "month",
+        "week" or "wk" or "ww" => "week",
+        "hour" or "hh" => "hour",
+        "minute" or "mi" or "n" => "minute",
+        "second" or "ss" or "s" => "second",
+        "millisecond" or "ms" => "millisecond",
+        _ => "day", // day, dd, d, dayofyear, dy, y, weekday, dw
+    };
 
     public void Dispose() => conn.Dispose();
 
@@ -121,6 +196,120 @@ sealed class SqlSession : IDisposable
     /// (names with '@', case-insensitive) and receives assignments; each statement's result goes to <paramref name="onResult"/>.</summary>
     public void Execute(string sql, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
     {
+        try
+        {
+            foreach (var (name, table) in vars.Where(v => v.Value is TableValue).Select(v => (v.Key, (TableValue)v.Value)).ToList())
+            {
+                FillTable(name, table);
+                vars[name] = null;
+            }
+            Run(Translate(sql), vars, scope, onResult);
+        }
+        finally
+        {
+            foreach (var table in tables) Exec($"DROP TABLE IF EXISTS temp.\"{table}\";");
+            tables.Clear();
+        }
+    }
+
+    /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.</summary>
+    void FillTable(string name, TableValue value)
+    {
+        string type = value.TypeName.Split('.')[^1].Trim('[', ']');
+        var columns = new List<(string Name, string Type)>();
+        using (var info = conn.CreateCommand())
+        {
+            info.CommandText = "SELECT name, type FROM pragma_table_info($type) ORDER BY cid";
+            info.Parameters.AddWithValue("$type", type);
+            using var reader = info.ExecuteReader();
+            while (reader.Read()) columns.Add((reader.GetString(0), reader.GetString(1)));
+        }
+        if (columns.Count == 0) throw new SqlErrorException(2715, $"Column, parameter, or variable {name}: Cannot find data type {value.TypeName}.");
+        string table = name.Replace("\"", "");
+        tables.Add(table);
+        Exec($"DROP TABLE IF EXISTS temp.\"{table}\"; CREATE TEMP TABLE \"{table}\" ({string.Join(", ", columns.Select(c => $"\"{c.Name}\" {c.Type} COLLATE NOCASE"))});");
+        using var insert = conn.CreateCommand();
+        insert.CommandText = $"INSERT INTO temp.\"{table}\" VALUES ({string.Join(", ", columns.Select((c, i) => "$p" + i))})";
+        foreach (var row in value.Rows)
+        {
+            insert.Parameters.Clear();
+            for (int i = 0; i < columns.Count; i++) insert.Parameters.AddWithValue("$p" + i, i < row.Length && row[i] != null ? row[i] : DBNull.Value);
+            insert.ExecuteNonQuery();
+        }
+    }
+
+    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
+    static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
+    static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
+    static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
+    static readonly Regex DateFunction = new(@"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
+    static readonly Regex Top = new(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+|@\w+)\s*\)|(\d+|@\w+))", RegexOptions.IgnoreCase);
+    static readonly Regex FunctionCall = new(@"\[?\b(fn_\w+)\]?\s*\(", RegexOptions.IgnoreCase);
+    static readonly Regex TableParameter = new(@"\b(FROM|JOIN)\s+(@\w+)", RegexOptions.IgnoreCase);
+
+    /// <summary>Translates the T-SQL that callers send into SQLite (see the top of this file); string literals stay as they are.</summary>
+    string Translate(string sql)
+    {
+        var literals = new List<string>();
+        string text = Literal.Replace(sql, m => { literals.Add(m.Value.TrimStart('N', 'n')); return $"\u0001{literals.Count - 1}\u0001"; });
+        text = SchemaPrefix.Replace(text, "");
+        text = IsNull.Replace(text, "ifnull(");
+        text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
+        for (int depth = 0; depth < 20 && InlineFunction(ref text); depth++) { }
+        for (Match top; (top = Top.Match(text)).Success;)
+        {
+            int end = EndOfSelect(text, top.Index + top.Length);
+            string limit = top.Groups[2].Success ? top.Groups[2].Value : top.Groups[3].Value;
+            text = text[..top.Index] + "SELECT" + top.Groups[1].Value + text[(top.Index + top.Length)..end] + " LIMIT " + limit + text[end..];
+        }
+        if (tables.Count > 0)
+            text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\"" : m.Value);
+        return Masked.Replace(text, m => literals[int.Parse(m.Groups[1].Value)]);
+    }
+
+    /// <summary>Where the SELECT that starts before <paramref name="from"/> ends: at the ')' that closes its parentheses,
+    /// a ';' or the end of the text.</summary>
+    static int EndOfSelect(string text, int from)
+    {
+        int depth = 0;
+        for (int i = from; i < text.Length; i++)
+        {
+            if (text[i] == '(') depth++;
+            else if (text[i] == ')' && --depth < 0) return i;
+            else if (text[i] == ';' && depth == 0) return i;
+        }
+        return text.TrimEnd().Length;
+    }
+
+    /// <summary>Replaces the first call of a function of db/procedures by its SELECT; false when there is none.</summary>
+    bool InlineFunction(ref string text)
+    {
+        foreach (Match call in FunctionCall.Matches(text))
+        {
+            if (database.Function(call.Groups[1].Value) is not { } function) continue;
+            var args = new List<string>();
+            int depth = 0, start = call.Index + call.Length, i = start;
+            for (; i < text.Length; i++)
+            {
+                if (text[i] == '(') depth++;
+                else if (text[i] == ')' && depth-- == 0) break;
+                else if (text[i] == ',' && depth == 0) { args.Add(text[start..i]); start = i + 1; }
+            }
+            if (i >= text.Length) return false;
+            if (text[start..i].Trim().Length > 0 || args.Count > 0) args.Add(text[start..i]);
+            string select = ParameterName.Replace(function.Select, m =>
+                Array.FindIndex(function.Parameters, p => p.Equals(m.Value, StringComparison.OrdinalIgnoreCase)) is var n and >= 0
+                    ? n < args.Count ? $"({args[n].Trim()})" : "NULL" : m.Value);
+            text = text[..call.Index] + "(" + select + ")" + text[(i + 1)..];
+            return true;
+        }
+        return false;
+    }
+
+    static readonly Regex ParameterName = new(@"(?<!@)@\w+");
+
+    void Run(string sql, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
+    {
         // SqlClient appends " SET FMTONLY OFF;" to a statement without a ';' (CommandBehavior.SchemaOnly)
         string rest = TrailingSet.Match(sql) is { Success: true } trailer ? sql[..trailer.Index] + ";" + trailer.Groups[1].Value : sql;
         while ((rest = rest[Trivia.Match(rest).Length..]).Length > 0)
@@ -131,7 +320,7 @@ sealed class SqlSession : IDisposable
                 rest = rest[set.Length..];
                 string body = set.Groups[1].Value.Trim();
                 if (SetVariable.Match(body) is { Success: true } v)
-                    Execute($"SELECT {v.Groups[2].Value} AS [{v.Groups[1].Value}]", vars, scope, onResult);
+                    Run($"SELECT {v.Groups[2].Value} AS [{v.Groups[1].Value}]", vars, scope, onResult);
                 else if (SetOption.Match(body) is { Success: true } o)
                 {
                     bool on = o.Groups[2].Value.Equals("ON", StringComparison.OrdinalIgnoreCase);
@@ -151,14 +340,15 @@ sealed class SqlSession : IDisposable
             using (stmt)
             {
                 bool isDml = Dml.IsMatch(rest);
+                string statement = rest[..(rest.Length - (tail ?? "").Length)];
                 rest = tail ?? "";
                 if (stmt.IsInvalid) continue;
-                Run(stmt, isDml, vars, scope, onResult);
+                Step(stmt, statement, isDml, vars, scope, onResult);
             }
         }
     }
 
-    void Run(sqlite3_stmt stmt, bool isDml, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
+    void Step(sqlite3_stmt stmt, string statement, bool isDml, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
     {
         for (int i = 1, n = raw.sqlite3_bind_parameter_count(stmt); i <= n; i++)
         {
@@ -210,8 +400,31 @@ sealed class SqlSession : IDisposable
                 for (int c = 0; c < cols; c++) vars[names[c]] = rows[^1][c];
             return;
         }
-        var declTypes = Enumerable.Range(0, cols).Select(c => raw.sqlite3_column_decltype(stmt, c).utf8_to_string()).ToArray();
+        var casts = DeclTypesOfCasts(statement);
+        var declTypes = Enumerable.Range(0, cols).Select(c => raw.sqlite3_column_decltype(stmt, c).utf8_to_string()
+            ?? (casts.TryGetValue(names[c], out var cast) ? cast : null)).ToArray();
         onResult(new StatementResult(names, declTypes, rows, scope.NoCount ? null : rows.Count));
+    }
+
+    static readonly Regex CastStart = new(@"\bCAST\s*\(", RegexOptions.IgnoreCase);
+    static readonly Regex CastType = new(@"\s+AS\s+([\w\s]+(?:\(\s*[\w-]+\s*(?:,\s*\d+\s*)?\))?)\s*\z", RegexOptions.IgnoreCase);
+    static readonly Regex Alias = new(@"\A\s*\)\s*(?:AS\s+)?[\[""]?(\w+)[\]""]?", RegexOptions.IgnoreCase);
+
+    /// <summary>The result columns of a statement named after a CAST: CAST(expr AS type) AS name gives name that type.</summary>
+    static Dictionary<string, string> DeclTypesOfCasts(string statement)
+    {
+        var types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (Match cast in CastStart.Matches(statement))
+        {
+            int depth = 0, i = cast.Index + cast.Length;
+            for (; i < statement.Length && !(statement[i] == ')' && depth-- == 0); i++)
+                if (statement[i] == '(') depth++;
+            if (i >= statement.Length) break;
+            var type = CastType.Match(statement[(cast.Index + cast.Length)..i]);
+            var alias = Alias.Match(statement[i..]);
+            if (type.Success && alias.Success) types[alias.Groups[1].Value] = type.Groups[1].Value.Trim();
+        }
+        return types;
     }
 
     /// <summary>The current SQLite error as a SQL Server error, with the number SQL Server would use where there is one.</summary>

@@ -22,6 +22,8 @@ sealed class SqlErrorException(int number, string message, byte severity = 16) :
 /// <summary>TYPE_INFO: the TDS type byte plus length, precision, scale and collation where the type has them.</summary>
 sealed record TypeInfo(byte Type, int Length = 0, byte Precision = 0, byte Scale = 0, byte[] Collation = null)
 {
+    /// <summary>A table-valued parameter's type name and column types (TDS type 0xF3); null for other types.</summary>
+    public (string Name, List<TypeInfo> Columns, List<bool> Defaults) Table { get; init; }
     public bool IsPlp => Length == 0xFFFF && Type is T.BigVarBin or T.BigVarChar or T.NVarChar || Type == T.Xml;
 }
 
@@ -32,8 +34,11 @@ static class T
         DateTime = 0x3D, Flt8 = 0x3E, Money4 = 0x7A, Int8 = 0x7F, Guid = 0x24, IntN = 0x26, Decimal = 0x37, Numeric = 0x3F,
         BitN = 0x68, DecimalN = 0x6A, NumericN = 0x6C, FltN = 0x6D, MoneyN = 0x6E, DateTimN = 0x6F, Date = 0x28, Time = 0x29,
         DateTime2 = 0x2A, DateTimeOffset = 0x2B, Image = 0x22, Text = 0x23, NText = 0x63, BigVarBin = 0xA5, BigVarChar = 0xA7,
-        BigBinary = 0xAD, BigChar = 0xAF, NVarChar = 0xE7, NChar = 0xEF, Xml = 0xF1, Variant = 0x62;
+        BigBinary = 0xAD, BigChar = 0xAF, NVarChar = 0xE7, NChar = 0xEF, Xml = 0xF1, Variant = 0x62, Tvp = 0xF3;
 }
+
+/// <summary>The value of a table-valued parameter: the name of its user-defined table type and its rows.</summary>
+sealed record TableValue(string TypeName, List<object[]> Rows);
 
 static class TdsTypes
 {
@@ -67,6 +72,26 @@ static class TdsTypes
             case T.Xml:
                 if (r.Byte() != 0) { r.BVarChar(); r.BVarChar(); r.UsVarChar(); }
                 return new TypeInfo(t, 0xFFFF);
+            case T.Tvp:
+                r.BVarChar(); r.BVarChar(); // database, schema
+                string typeName = r.BVarChar();
+                var columns = new List<TypeInfo>();
+                var defaults = new List<bool>();
+                int count = r.UShort();
+                for (int i = 0; count != 0xFFFF && i < count; i++)
+                {
+                    r.UInt(); // user type
+                    int flags = r.UShort();
+                    columns.Add(ReadTypeInfo(r));
+                    defaults.Add((flags & 0x200) != 0); // fDefault: the column is sent without values
+                    r.BVarChar(); // column name (SqlClient sends none)
+                }
+                for (byte token; (token = r.Byte()) != 0;) // TVP_ORDER_UNIQUE, TVP_COLUMN_ORDERING
+                {
+                    int n = r.UShort();
+                    r.Bytes(token == 0x10 ? n * 3 : n * 2);
+                }
+                return new TypeInfo(t) { Table = (typeName, columns, defaults) };
             default: throw new SqlErrorException(8009, $"The TDS type 0x{t:X2} is not supported by the SQL Server stand-in.");
         }
     }
@@ -77,6 +102,11 @@ static class TdsTypes
         switch (ti.Type)
         {
             case T.Null: return null;
+            case T.Tvp:
+                var rows = new List<object[]>();
+                while (r.Byte() == 0x01) // TVP_ROW_TOKEN; TVP_END_TOKEN ends the rows
+                    rows.Add(ti.Table.Columns.Select((c, i) => ti.Table.Defaults[i] ? null : ReadValue(r, c)).ToArray());
+                return new TableValue(ti.Table.Name, rows);
             case T.Int1: case T.Bit: case T.Int2: case T.Int4: case T.Int8: case T.DateTim4: case T.Flt4: case T.Flt8:
             case T.Money: case T.Money4: case T.DateTime:
                 return Decode(ti, r.Bytes(ti.Length));
