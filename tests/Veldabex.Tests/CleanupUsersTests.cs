@@ -15,7 +15,7 @@ namespace Veldabex.Tests
         {
             server.Execute($@"
 INSERT INTO tableMandators (id, name) VALUES ('{Firma}', 'Firma'), ('{Andere}', 'Andere');
-INSERT INTO tableTargetGroups (id, name, mandator_id) VALUES
+INSERT INTO tblTargetGroups (id, title, mandator_id) VALUES
     (10, 'Ausgeschieden', '{Firma}'), (11, 'Vertrieb', '{Firma}'), (12, 'Technik', '{Firma}'), (20, 'Ausgeschieden', '{Andere}');
 INSERT INTO tableUsers (intUserCn, descUserCn, mandator_id, securityId, importer_id, blocked) VALUES
     (1, 'administrator', '{Firma}', 50, 0, 0), (2, 'anna', '{Firma}', 10, 0, 0), (3, 'ben', '{Firma}', 10, 0, 0),
