@@ -8,6 +8,7 @@
 //     "@RETURN_VALUE" sets a procedure's return status (default 0). E.g. SELECT last_insert_rowid() AS [@newId];
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
+//   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(); @@TRANCOUNT, @@IDENTITY,
 //     @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 using System.Text.RegularExpressions;
@@ -109,6 +110,9 @@ sealed class SqlSession : IDisposable
     static readonly Regex SetVariable = new(@"\A(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
     static readonly Regex SetOption = new(@"\A(NOCOUNT|FMTONLY)\s+(ON|OFF)\s*\z", RegexOptions.IgnoreCase);
     static readonly Regex TrailingSet = new(@"\s(SET\s+\w+\s+(ON|OFF)\s*;?\s*)\z", RegexOptions.IgnoreCase);
+    // DECLARE @x <type> [= <expr>] (one variable, up to ';' or the end of the line), as BOTraining.11.cs sends before
+    // SET @x = ... and an UPDATE: the variable starts as NULL, or as <expr> (then it is SELECT <expr> AS [@x]).
+    static readonly Regex DeclareStatement = new(@"\ADECLARE\s+(@\w+)\s+(?:AS\s+)?\w+(?:\s*\([^)]*\))?(?:\s*=\s*([^;\r\n]+))?[^\S\r\n]*;?", RegexOptions.IgnoreCase);
     static readonly Regex Dml = new(@"\A(INSERT|UPDATE|DELETE|REPLACE|WITH)\b", RegexOptions.IgnoreCase);
     static readonly Regex Ddl = new(@"\A(CREATE|ALTER)\b", RegexOptions.IgnoreCase);
     static readonly Regex Global = new(@"@@(TRANCOUNT|IDENTITY|ROWCOUNT|VERSION)\b", RegexOptions.IgnoreCase);
@@ -137,6 +141,15 @@ sealed class SqlSession : IDisposable
                     bool on = o.Groups[2].Value.Equals("ON", StringComparison.OrdinalIgnoreCase);
                     if (o.Groups[1].Value.Equals("NOCOUNT", StringComparison.OrdinalIgnoreCase)) scope.NoCount = on; else scope.FmtOnly = on;
                 }
+                continue;
+            }
+            var declare = DeclareStatement.Match(rest);
+            if (declare.Success)
+            {
+                rest = rest[declare.Length..];
+                vars[declare.Groups[1].Value] = null;
+                if (declare.Groups[2].Success)
+                    Execute($"SELECT {declare.Groups[2].Value.Trim()} AS [{declare.Groups[1].Value}]", vars, scope, onResult);
                 continue;
             }
             if (Ddl.IsMatch(rest)) rest = DdlTypeNames(rest);
