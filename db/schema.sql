@@ -68,6 +68,35 @@ CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE)
 
 -- == i21 ==
 
+-- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
+-- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
+-- 2 error, 42 testing, 200 sent)
+CREATE TABLE tblMails (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    codekey nvarchar(256) NULL COLLATE NOCASE,
+    language_id int NULL,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    user_id int NULL,
+    mailTo nvarchar(512) NULL COLLATE NOCASE,
+    mailCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailBCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailFrom nvarchar(128) NULL COLLATE NOCASE,
+    mailFromFriendlyName nvarchar(128) NULL COLLATE NOCASE,
+    subject nvarchar(256) NULL COLLATE NOCASE,
+    body ntext NULL,
+    dateToSend datetime NULL,
+    state int NOT NULL DEFAULT 0,
+    resultMessage nvarchar(-1) NULL,
+    context_id uniqueidentifier NULL COLLATE NOCASE,
+    attachmentIds nvarchar(-1) NULL COLLATE NOCASE,
+    alternateViewMIME nvarchar(100) NULL COLLATE NOCASE,
+    alternateViewContents nvarchar(2048) NULL,
+    additionalHeaders nvarchar(-1) NULL,
+    processId int NULL,
+    sent datetime NULL
+);
+
 -- == i22 ==
 
 -- == i23 ==
