@@ -66,6 +66,402 @@ CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE)
 
 -- == i20 ==
 
+-- training titles (seminar types; the item part is in tblItems, same id)
+CREATE TABLE tblTrainingTitles (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    workflow int NULL,
+    contents nvarchar(-1) NULL,
+    target nvarchar(-1) NULL,
+    approach nvarchar(-1) NULL,
+    participants nvarchar(-1) NULL,
+    participantCount nvarchar(255) NULL,
+    duration nvarchar(255) NULL,
+    durationMinutes int NULL,
+    trainers nvarchar(-1) NULL,
+    test_id uniqueidentifier NULL COLLATE NOCASE,
+    department nvarchar(255) NULL COLLATE NOCASE,
+    showInCurriculum bit NOT NULL DEFAULT 0,
+    invitationMailTemplate_id uniqueidentifier NULL COLLATE NOCASE,
+    onlyQualifiedTrainersAllowed bit NOT NULL DEFAULT 0,
+    maxEventDurationDays int NULL,
+    protocolType_id uniqueidentifier NULL COLLATE NOCASE,
+    notificationMailAddresses nvarchar(-1) NULL,
+    isWaitingListAutomaticallyAdvanced bit NOT NULL DEFAULT 0,
+    allowReservation bit NOT NULL DEFAULT 0,
+    eventFeedback_id uniqueidentifier NULL COLLATE NOCASE,
+    eventFeedbackStartWeeks int NULL,
+    eventFeedbackRepeatWeeks int NULL,
+    eventFeedbackEndMonths int NULL,
+    trainingType_id int NULL,
+    calendarColor int NULL,
+    isArchived bit NOT NULL DEFAULT 0,
+    neededSeatsClosed bit NOT NULL DEFAULT 0,
+    endFeedbackReminderMonths int NULL,
+    objective nvarchar(-1) NULL,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+-- mandators that may use a title, with their needed seats (up to 6 tranches)
+CREATE TABLE tblTrainingTitlesMandators (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    notes nvarchar(-1) NULL,
+    neededSeats1 int NULL, neededSeats2 int NULL, neededSeats3 int NULL,
+    neededSeats4 int NULL, neededSeats5 int NULL, neededSeats6 int NULL,
+    PRIMARY KEY (trainingTitle_id, mandator_id)
+);
+
+-- training events (the item part is in tblItems, same id)
+CREATE TABLE tblTrainings (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    trainingTitle_id uniqueidentifier NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    courseUnits nvarchar(50) NULL,
+    directory nvarchar(255) NULL,
+    file nvarchar(255) NULL,
+    startDate datetime NULL,
+    endDate datetime NULL,
+    latestBookingDate datetime NULL,
+    latestCancellation datetime NULL,
+    visibleUntil datetime NULL,
+    notificationMailAddresses nvarchar(-1) NULL,
+    expectationMandatory bit NOT NULL DEFAULT 0,
+    showInAppointments bit NOT NULL DEFAULT 0,
+    minParticipants int NULL,
+    maxParticipants int NULL,
+    maxWaitList int NULL,
+    autoReleaseWeeks int NULL,
+    isPublished bit NOT NULL DEFAULT 0,
+    isHiddenFromLearners bit NOT NULL DEFAULT 0,
+    isArchived bit NOT NULL DEFAULT 0,
+    isCancelled bit NOT NULL DEFAULT 0,
+    isClosed bit NOT NULL DEFAULT 0,
+    isMicroTraining bit NOT NULL DEFAULT 0,
+    organizer_id uniqueidentifier NULL COLLATE NOCASE,
+    inheritCreditPoints bit NULL,
+    isVirtual bit NOT NULL DEFAULT 0,
+    isMsTeams bit NOT NULL DEFAULT 0,
+    isHybrid bit NOT NULL DEFAULT 0,
+    bufferBefore int NULL,
+    bufferAfter int NULL,
+    roomSize int NULL,
+    virtualSessionCode nvarchar(255) NULL,
+    activity_id int NULL,
+    group_id int NULL,
+    trainingLocation_id uniqueidentifier NULL COLLATE NOCASE,
+    autoInvitationWeeks int NULL,
+    emailReminderHours int NULL,
+    hintsForParticipants nvarchar(-1) NULL,
+    organizationalInfo nvarchar(-1) NULL,
+    participants nvarchar(-1) NULL,
+    mainFocus_id uniqueidentifier NULL COLLATE NOCASE,
+    hasOvernightInformation bit NOT NULL DEFAULT 0,
+    externalLink nvarchar(-1) NULL,
+    externalLinkLabel nvarchar(255) NULL,
+    isWaitingListAutomaticallyAdvanced bit NOT NULL DEFAULT 0,
+    durationMinutes int NULL,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+-- seats of an event per organisation unit (assigned by the admin, released for others)
+CREATE TABLE tblTrainingsOrgUnitSeats (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    seatCount int NOT NULL DEFAULT 0,
+    releasedSeatCount int NOT NULL DEFAULT 0,
+    PRIMARY KEY (training_id, organisationUnit_id)
+);
+
+-- booking history: one row per training action of a user (the last row is the user's status in the event)
+CREATE TABLE tblUserTrainingStatus (
+    id INTEGER PRIMARY KEY,
+    identifier uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    actionCodeKey nvarchar(50) NOT NULL COLLATE NOCASE,
+    statusCode nvarchar(50) NOT NULL COLLATE NOCASE,
+    actionTime datetime NOT NULL,
+    actionBy_user_id int NULL,
+    reason nvarchar(-1) NULL,
+    expectations nvarchar(-1) NULL,
+    noCreditpoints bit NOT NULL DEFAULT 0,
+    educationTime int NULL,
+    viteroSessionCode nvarchar(255) NULL,
+    organisationUnit_id uniqueidentifier NULL COLLATE NOCASE,
+    hybridParticipation int NULL,
+    createdReason_id int NULL,
+    note nvarchar(-1) NULL,
+    sessionCode nvarchar(255) NULL
+);
+
+-- users who reserved a seat of a title (no event yet)
+CREATE TABLE tblTrainingTitleUserReservations (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    created datetime NOT NULL,
+    PRIMARY KEY (trainingTitle_id, user_id)
+);
+
+-- overnight stays of participants
+CREATE TABLE tblTrainingsUsersOvernight (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    overnightOption int NOT NULL,
+    startDate datetime NULL,
+    endDate datetime NULL,
+    PRIMARY KEY (training_id, user_id)
+);
+
+-- training notifications (reminders) waiting to be sent
+CREATE TABLE tblTrainingNotifications (
+    id INTEGER PRIMARY KEY,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    notificationType int NOT NULL,
+    dueDate datetime NULL,
+    handled datetime NULL
+);
+
+-- feedback of participants (the poll is a test: test_id of the title)
+CREATE TABLE tblTrainingFeedback (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    trainer_id uniqueidentifier NULL COLLATE NOCASE,
+    finished datetime NULL,
+    score int NULL,
+    PRIMARY KEY (training_id, user_id)
+);
+
+-- trainers: external ones with their data, internal ones point at a user
+CREATE TABLE tblTrainers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    multiMandator bit NOT NULL DEFAULT 0,
+    user_id int NULL,
+    lastName nvarchar(255) NULL COLLATE NOCASE,
+    firstName nvarchar(255) NULL COLLATE NOCASE,
+    telephoneNumber nvarchar(100) NULL,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    company nvarchar(255) NULL,
+    street nvarchar(255) NULL,
+    zip nvarchar(20) NULL,
+    city nvarchar(255) NULL,
+    fee nvarchar(255) NULL,
+    description nvarchar(-1) NULL,
+    contactPersonID int NULL,
+    isQualifiedTrainer bit NOT NULL DEFAULT 0,
+    teamsLink nvarchar(-1) NULL,
+    isDeleted bit NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblTrainingsTrainers (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    trainer_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 1,
+    virtualSessionCode nvarchar(255) NULL,
+    PRIMARY KEY (training_id, trainer_id)
+);
+
+-- contact persons (users) of an event
+CREATE TABLE tblTrainingsContactPersons (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    PRIMARY KEY (training_id, user_id)
+);
+
+-- locations, their rooms, room bookings and media
+CREATE TABLE tblTrainingLocations (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    lockbox nvarchar(255) NULL,
+    phoneNumber nvarchar(100) NULL,
+    faxNumber nvarchar(100) NULL,
+    email nvarchar(255) NULL,
+    homepage nvarchar(255) NULL,
+    contactPerson nvarchar(255) NULL,
+    info nvarchar(-1) NULL,
+    comment nvarchar(-1) NULL,
+    timeToCancel int NOT NULL DEFAULT 0,
+    status int NOT NULL DEFAULT 0,
+    sortOrder int NULL,
+    address_id uniqueidentifier NULL COLLATE NOCASE,
+    parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+CREATE TABLE tblTrainingLocationRooms (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    location_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    maxParticipants int NULL,
+    roomNumber nvarchar(50) NULL,
+    seatingType nvarchar(100) NULL,
+    status int NOT NULL DEFAULT 0,
+    contactPerson nvarchar(255) NULL,
+    roomCosts decimal(18, 2) NULL,
+    sortOrder int NOT NULL DEFAULT 0,
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+CREATE TABLE tblTrainingLocationRoomBookings (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    room_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    startDate datetime NULL,
+    endDate datetime NULL
+);
+
+CREATE TABLE tblTrainingLocationMedia (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    location_id uniqueidentifier NULL COLLATE NOCASE,
+    mediaType_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    quantity int NOT NULL DEFAULT 1,
+    isDeleted bit NOT NULL DEFAULT 0
+);
+
+-- media types a room offers
+CREATE TABLE tblTrainingLocationRoomMediaTypes (
+    room_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mediaType_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    quantity int NOT NULL DEFAULT 1,
+    PRIMARY KEY (room_id, mediaType_id)
+);
+
+-- media booked for an item (event)
+CREATE TABLE tblItemsMedia (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    media_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    quantity int NOT NULL DEFAULT 1,
+    PRIMARY KEY (item_id, media_id)
+);
+
+-- hotels and the hotels of an event
+CREATE TABLE tblHotels (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    phoneNumber nvarchar(100) NULL,
+    email nvarchar(255) NULL,
+    homepage nvarchar(255) NULL,
+    contactPerson nvarchar(255) NULL,
+    info nvarchar(-1) NULL,
+    address_id uniqueidentifier NULL COLLATE NOCASE,
+    parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
+    isDeleted bit NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblTrainingsHotels (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    hotel_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (training_id, hotel_id)
+);
+
+CREATE TABLE tblTrainingsHotelsUsers (
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    hotel_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    PRIMARY KEY (training_id, hotel_id, user_id)
+);
+
+-- costs of events and budgets
+CREATE TABLE tblTrainingEventCosts (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    trainingEvent_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NULL,
+    trainingEventCostType_id int NOT NULL,
+    amount decimal(18, 2) NOT NULL,
+    created datetime NULL
+);
+
+CREATE TABLE tblUserBudgets (
+    user_id int NOT NULL,
+    year int NOT NULL,
+    amount decimal(18, 2) NULL,
+    PRIMARY KEY (user_id, year)
+);
+
+CREATE TABLE tblDepartmentBudgets (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    department nvarchar(255) NOT NULL COLLATE NOCASE,
+    year int NOT NULL,
+    amount decimal(18, 2) NULL,
+    PRIMARY KEY (mandator_id, department, year)
+);
+
+-- agenda of an event: days and their entries
+CREATE TABLE tblTrainingAgendaDays (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    training_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    active bit NOT NULL DEFAULT 1,
+    startTime time NULL,
+    orderId int NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+CREATE TABLE tblTrainingAgendaDayEntries (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    agendaDay_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    orderId int NOT NULL DEFAULT 0,
+    duration int NOT NULL DEFAULT 0,
+    type int NOT NULL DEFAULT 0,
+    topic_id uniqueidentifier NULL COLLATE NOCASE,
+    topic nvarchar(-1) NULL,
+    content_id uniqueidentifier NULL COLLATE NOCASE,
+    content nvarchar(-1) NULL,
+    target nvarchar(-1) NULL,
+    method_codeKey nvarchar(255) NULL,
+    competence nvarchar(-1) NULL,
+    media nvarchar(-1) NULL,
+    isScoreable bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
+-- the last booking row of each user in each event: the user's status there
+CREATE VIEW vUserTrainingLastStatus AS
+SELECT s.* FROM tblUserTrainingStatus s
+WHERE s.id = (SELECT MAX(s2.id) FROM tblUserTrainingStatus s2 WHERE s2.user_id = s.user_id AND s2.training_id = s.training_id);
+
+-- per event: seats (the OU seats if set, else maxParticipants), booked and waiting users
+CREATE VIEW vTrainingSeats AS
+SELECT t.id AS training_id,
+    ifnull((SELECT SUM(o.seatCount) FROM tblTrainingsOrgUnitSeats o WHERE o.training_id = t.id), t.maxParticipants) AS seatCount,
+    (SELECT COUNT(*) FROM vUserTrainingLastStatus s WHERE s.training_id = t.id
+        AND s.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED')) AS bookedUserCount,
+    (SELECT COUNT(*) FROM vUserTrainingLastStatus s WHERE s.training_id = t.id AND s.statusCode = 'S27_IS_WAITING') AS waitingCount
+FROM tblTrainings t;
+
+-- Talnonia seminars (external seminar catalogue)
+CREATE TABLE tblTalnoniaSeminars (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
 -- == i21 ==
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with

@@ -1,0 +1,2 @@
+-- sp_DeleteTrainingEventCostByIdPhysical @id: deletes a cost entry
+DELETE FROM tblTrainingEventCosts WHERE id = @id;

@@ -1,0 +1,4 @@
+-- sp_GetTrainingAgendaDayEntry @id: the agenda entry
+SELECT e.id, e.agendaDay_id, e.orderId, e.duration, e.type, e.topic_id, e.topic, e.content_id, e.content, e.target, e.method_codeKey,
+    e.competence, e.media, e.isScoreable
+FROM tblTrainingAgendaDayEntries e WHERE e.id = @id;

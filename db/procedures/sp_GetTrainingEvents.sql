@@ -1,0 +1,34 @@
+-- sp_GetTrainingEvents @mandator_id, @multiMandator, @current_user_id, @workflow, @year, @module_id, @trainingType_id, @trainingTitle_id, @state, @trainer_id, @filter, @tagFilter, @locationFilter, @organizer_id, @department, @targetGroup_id, @onlyWithFreeSeats, @onlyWithMandatorSeats, @onlyWithReservedSeats, @onlyWithReleasedSeats, @onlyWithUsers, @onlyWithTest, @onlyWithUserFeedback, @fromDate, @untilDate, @onlyPublished, @onlyArchived, @onlyArchivedTitles, @onlyMicroTrainings, @sortOrder, @onlyVirtualTrainings, @onlyMSTeamsTrainings, @onlyHybridTrainings, @recordsPerPage, @trainingLocation_id, @cursorPos, @anonymisedUserName: a page of the training events matching the filters (each row with TotalCount, the number of all matches), by start date (sortOrder odd: descending)
+SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, i.title, i.titleForLearners, i.tag, ti.title AS trainingTitle,
+    t.location, t.startDate, t.endDate, t.latestBookingDate, t.maxParticipants, t.maxWaitList, t.isPublished, t.isArchived,
+    t.isCancelled, t.isClosed, t.isMicroTraining, t.isVirtual, t.isMsTeams, t.isHybrid, t.organizer_id, t.trainingLocation_id,
+    s.seatCount, s.bookedUserCount, s.waitingCount, COUNT(*) OVER () AS TotalCount
+FROM tblTrainings t JOIN vTrainingSeats s ON s.training_id = t.id
+LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
+LEFT JOIN tblItems i ON i.id = t.id LEFT JOIN tblItems ti ON ti.id = t.trainingTitle_id
+WHERE (@mandator_id IS NULL OR t.mandator_id = @mandator_id OR ifnull(@multiMandator, 0) = 1)
+    AND (@workflow IS NULL OR tt.workflow = @workflow)
+    AND (@year IS NULL OR CAST(strftime('%Y', t.startDate) AS int) = @year)
+    AND (@trainingType_id IS NULL OR tt.trainingType_id = @trainingType_id)
+    AND (@trainingTitle_id IS NULL OR t.trainingTitle_id = @trainingTitle_id)
+    AND (@trainer_id IS NULL OR EXISTS (SELECT 1 FROM tblTrainingsTrainers tr WHERE tr.training_id = t.id AND tr.trainer_id = @trainer_id))
+    AND (@filter IS NULL OR i.title LIKE '%' || @filter || '%' OR ti.title LIKE '%' || @filter || '%')
+    AND (@tagFilter IS NULL OR i.tag LIKE '%' || @tagFilter || '%')
+    AND (@locationFilter IS NULL OR t.location LIKE '%' || @locationFilter || '%')
+    AND (@organizer_id IS NULL OR t.organizer_id = @organizer_id)
+    AND (@department IS NULL OR tt.department = @department)
+    AND (ifnull(@onlyWithFreeSeats, 0) = 0 OR s.seatCount IS NULL OR s.bookedUserCount < s.seatCount)
+    AND (ifnull(@onlyWithUsers, 0) = 0 OR EXISTS (SELECT 1 FROM tblUserTrainingStatus u WHERE u.training_id = t.id))
+    AND (@state IS NULL OR EXISTS (SELECT 1 FROM vUserTrainingLastStatus u WHERE u.training_id = t.id AND u.statusCode = @state))
+    AND (@fromDate IS NULL OR t.startDate >= @fromDate)
+    AND (@untilDate IS NULL OR t.startDate <= @untilDate)
+    AND (@onlyPublished IS NULL OR t.isPublished = @onlyPublished)
+    AND (@onlyArchived IS NULL OR t.isArchived = @onlyArchived)
+    AND (@onlyArchivedTitles IS NULL OR tt.isArchived = @onlyArchivedTitles)
+    AND (@onlyMicroTrainings IS NULL OR t.isMicroTraining = @onlyMicroTrainings)
+    AND (@onlyVirtualTrainings IS NULL OR t.isVirtual = @onlyVirtualTrainings)
+    AND (@onlyMSTeamsTrainings IS NULL OR t.isMsTeams = @onlyMSTeamsTrainings)
+    AND (@onlyHybridTrainings IS NULL OR t.isHybrid = @onlyHybridTrainings)
+    AND (@trainingLocation_id IS NULL OR t.trainingLocation_id = @trainingLocation_id)
+ORDER BY CASE WHEN ifnull(@sortOrder, 0) % 2 = 0 THEN t.startDate END ASC, CASE WHEN @sortOrder % 2 = 1 THEN t.startDate END DESC
+LIMIT ifnull(@recordsPerPage, -1) OFFSET ifnull(@cursorPos, 1) - 1;
