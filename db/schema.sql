@@ -97,6 +97,49 @@ CREATE TABLE tblMails (
     sent datetime NULL
 );
 
+-- exchangers of a qualification (BOExchanger): activation, running state, log of their runs
+CREATE TABLE tblQualificationsExchangers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codeKey nvarchar(100) NOT NULL COLLATE NOCASE,
+    isActive bit NOT NULL DEFAULT 0,
+    exchangerState int NOT NULL DEFAULT 0,
+    UNIQUE (qualification_id, codeKey)
+);
+
+CREATE TABLE tblExchangersLog (
+    id INTEGER PRIMARY KEY,
+    qualificationExchanger_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblQualificationsExchangers (id),
+    actionLog_id uniqueidentifier NULL COLLATE NOCASE,
+    file_id uniqueidentifier NULL COLLATE NOCASE,
+    logFile_id uniqueidentifier NULL COLLATE NOCASE,
+    errorlogFile_id uniqueidentifier NULL COLLATE NOCASE,
+    hasErrors bit NOT NULL DEFAULT 0,
+    timestamp datetime NOT NULL DEFAULT (getdate())
+);
+
+-- jobs of the job scheduler (BOJobs, JobModel)
+CREATE TABLE tblJobs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    enabled smallint NOT NULL DEFAULT 1,
+    jobType int NOT NULL,
+    imageName nvarchar(512) NULL COLLATE NOCASE,
+    typeName nvarchar(512) NULL COLLATE NOCASE,
+    parameters nvarchar(-1) NULL COLLATE NOCASE,
+    repeatType int NOT NULL DEFAULT 0,
+    repeatSeconds int NULL,
+    repeatTime time NULL,
+    repeatDayOfMonth int NULL,
+    warnTimeSpan int NULL,
+    errorTimeSpan int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
 -- == i22 ==
 
 -- == i23 ==
