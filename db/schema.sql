@@ -68,6 +68,49 @@ CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE)
 
 -- == i21 ==
 
+-- localized texts of messages, rating categories, ...: one row per language of a text id (sp_GetResources)
+CREATE TABLE tblResources (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    text nvarchar(-1) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, language_id)
+);
+
+-- rating categories (BORating), the item types they apply to, and the users' ratings of items (overall: category_id NULL)
+CREATE TABLE tblRatingCategories (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    titleId uniqueidentifier NULL COLLATE NOCASE,
+    titleForLearnersId uniqueidentifier NULL COLLATE NOCASE,
+    descriptionId uniqueidentifier NULL COLLATE NOCASE,
+    isCommentPossible bit NOT NULL DEFAULT 0,
+    sortOrder int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
+CREATE TABLE tblRatingCategoriesItemTypes (
+    category_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblRatingCategories (id),
+    itemType_id int NOT NULL,
+    PRIMARY KEY (category_id, itemType_id)
+);
+
+CREATE TABLE tblUsersItemsRatings (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    rating int NOT NULL,
+    comment nvarchar(-1) NULL COLLATE NOCASE,
+    lastModified datetime NOT NULL DEFAULT (getdate()),
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
 -- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
 -- 2 error, 42 testing, 200 sent)
