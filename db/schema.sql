@@ -419,6 +419,121 @@ CREATE TABLE tblEduOfferSeminars (
 
 -- == i21 ==
 
+-- localized texts of messages, rating categories, ...: one row per language of a text id (sp_GetResources)
+CREATE TABLE tblResources (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    text nvarchar(-1) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, language_id)
+);
+
+-- rating categories (BORating), the item types they apply to, and the users' ratings of items (overall: category_id NULL)
+CREATE TABLE tblRatingCategories (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    titleId uniqueidentifier NULL COLLATE NOCASE,
+    titleForLearnersId uniqueidentifier NULL COLLATE NOCASE,
+    descriptionId uniqueidentifier NULL COLLATE NOCASE,
+    isCommentPossible bit NOT NULL DEFAULT 0,
+    sortOrder int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
+CREATE TABLE tblRatingCategoriesItemTypes (
+    category_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblRatingCategories (id),
+    itemType_id int NOT NULL,
+    PRIMARY KEY (category_id, itemType_id)
+);
+
+CREATE TABLE tblUsersItemsRatings (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    rating int NOT NULL,
+    comment nvarchar(-1) NULL COLLATE NOCASE,
+    lastModified datetime NOT NULL DEFAULT (getdate()),
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
+-- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
+-- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
+-- 2 error, 42 testing, 200 sent)
+CREATE TABLE tblMails (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    codekey nvarchar(256) NULL COLLATE NOCASE,
+    language_id int NULL,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    user_id int NULL,
+    mailTo nvarchar(512) NULL COLLATE NOCASE,
+    mailCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailBCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailFrom nvarchar(128) NULL COLLATE NOCASE,
+    mailFromFriendlyName nvarchar(128) NULL COLLATE NOCASE,
+    subject nvarchar(256) NULL COLLATE NOCASE,
+    body ntext NULL,
+    dateToSend datetime NULL,
+    state int NOT NULL DEFAULT 0,
+    resultMessage nvarchar(-1) NULL,
+    context_id uniqueidentifier NULL COLLATE NOCASE,
+    attachmentIds nvarchar(-1) NULL COLLATE NOCASE,
+    alternateViewMIME nvarchar(100) NULL COLLATE NOCASE,
+    alternateViewContents nvarchar(2048) NULL,
+    additionalHeaders nvarchar(-1) NULL,
+    processId int NULL,
+    sent datetime NULL
+);
+
+-- exchangers of a qualification (BOExchanger): activation, running state, log of their runs
+CREATE TABLE tblQualificationsExchangers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codeKey nvarchar(100) NOT NULL COLLATE NOCASE,
+    isActive bit NOT NULL DEFAULT 0,
+    exchangerState int NOT NULL DEFAULT 0,
+    UNIQUE (qualification_id, codeKey)
+);
+
+CREATE TABLE tblExchangersLog (
+    id INTEGER PRIMARY KEY,
+    qualificationExchanger_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblQualificationsExchangers (id),
+    actionLog_id uniqueidentifier NULL COLLATE NOCASE,
+    file_id uniqueidentifier NULL COLLATE NOCASE,
+    logFile_id uniqueidentifier NULL COLLATE NOCASE,
+    errorlogFile_id uniqueidentifier NULL COLLATE NOCASE,
+    hasErrors bit NOT NULL DEFAULT 0,
+    timestamp datetime NOT NULL DEFAULT (getdate())
+);
+
+-- jobs of the job scheduler (BOJobs, JobModel)
+CREATE TABLE tblJobs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    enabled smallint NOT NULL DEFAULT 1,
+    jobType int NOT NULL,
+    imageName nvarchar(512) NULL COLLATE NOCASE,
+    typeName nvarchar(512) NULL COLLATE NOCASE,
+    parameters nvarchar(-1) NULL COLLATE NOCASE,
+    repeatType int NOT NULL DEFAULT 0,
+    repeatSeconds int NULL,
+    repeatTime time NULL,
+    repeatDayOfMonth int NULL,
+    warnTimeSpan int NULL,
+    errorTimeSpan int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
 -- == i22 ==
 
 -- == i23 ==
