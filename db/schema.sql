@@ -323,27 +323,24 @@ CREATE TABLE tblModuleItems (
     hasElearning bit NOT NULL DEFAULT 0
 );
 
--- topic areas (catalogue structure), their texts per language, their items and curriculum education offers
+-- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
 CREATE TABLE tblTopicAreas (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     tag nvarchar(100) NULL COLLATE NOCASE,
     sortOrder int NOT NULL DEFAULT 0,
-    isCurriculum bit NOT NULL DEFAULT 0,
+    isLinkGenerated bit NOT NULL DEFAULT 0,
     image_file_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedTitle_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedTitleForLearners_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedDescription_id uniqueidentifier NULL COLLATE NOCASE,
     contact_id uniqueidentifier NULL COLLATE NOCASE,
     created datetime NULL,
     createdBy_user_id int NULL,
     modified datetime NULL,
     modifiedBy_user_id int NULL,
-    deleted datetime NULL
-);
-CREATE TABLE tblTopicAreaTexts (
-    topicArea_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    language_id int NOT NULL,
-    title nvarchar(255) NULL COLLATE NOCASE,
-    description nvarchar(-1) NULL COLLATE NOCASE,
-    PRIMARY KEY (topicArea_id, language_id)
+    deleted datetime NULL,
+    deletedBy_user_id int NULL
 );
 CREATE TABLE tblTopicAreaItems (
     topicArea_id uniqueidentifier NOT NULL COLLATE NOCASE,
