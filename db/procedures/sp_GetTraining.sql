@@ -7,5 +7,5 @@ SELECT t.*, t.id AS training_id, t.organizer_id AS organizer, i.title, i.titleFo
     (SELECT u.statusCode FROM vUserTrainingLastStatus u WHERE u.training_id = t.id AND u.user_id = @user_id) AS statusCode
 FROM tblTrainings t JOIN vTrainingSeats s ON s.training_id = t.id
 LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
-LEFT JOIN tblItems i ON i.id = t.id LEFT JOIN tblItems ti ON ti.id = t.trainingTitle_id
+LEFT JOIN vItemsCurrent i ON i.id = t.id LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
 WHERE t.id = @training_id;

@@ -5,5 +5,5 @@ SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, i.title, i.
     t.isClosed, t.isMicroTraining, t.isVirtual, t.isMsTeams, t.isHybrid, t.organizer_id, t.organizer_id AS organizer,
     t.trainingLocation_id, t.externalLink, t.externalLinkLabel, t.isWaitingListAutomaticallyAdvanced, t.durationMinutes,
     t.courseUnits, t.bufferBefore, t.bufferAfter
-FROM tblTrainings t LEFT JOIN tblItems i ON i.id = t.id LEFT JOIN tblItems ti ON ti.id = t.trainingTitle_id
+FROM tblTrainings t LEFT JOIN vItemsCurrent i ON i.id = t.id LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
 WHERE t.id = @training_id;

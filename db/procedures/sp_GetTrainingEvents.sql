@@ -5,7 +5,7 @@ SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, i.title, i.
     s.seatCount, s.bookedUserCount, s.waitingCount, COUNT(*) OVER () AS TotalCount
 FROM tblTrainings t JOIN vTrainingSeats s ON s.training_id = t.id
 LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
-LEFT JOIN tblItems i ON i.id = t.id LEFT JOIN tblItems ti ON ti.id = t.trainingTitle_id
+LEFT JOIN vItemsCurrent i ON i.id = t.id LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
 WHERE (@mandator_id IS NULL OR t.mandator_id = @mandator_id OR ifnull(@multiMandator, 0) = 1)
     AND (@workflow IS NULL OR tt.workflow = @workflow)
     AND (@year IS NULL OR CAST(strftime('%Y', t.startDate) AS int) = @year)

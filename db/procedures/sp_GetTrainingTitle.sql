@@ -7,5 +7,5 @@ SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLear
     tt.trainingType_id, tt.trainingType_id AS trainingTypeId, tt.calendarColor, tt.isArchived, tt.neededSeatsClosed,
     tt.endFeedbackReminderMonths, tt.objective, tt.created, tt.createdBy_user_id, tt.changed, tt.changedBy_user_id,
     CAST((SELECT COUNT(*) FROM tblTrainings t WHERE t.trainingTitle_id = tt.id) AS int) AS trainingEvents
-FROM tblTrainingTitles tt LEFT JOIN tblItems i ON i.id = tt.id
+FROM tblTrainingTitles tt LEFT JOIN vItemsCurrent i ON i.id = tt.id
 WHERE tt.id = @id;

@@ -1,6 +1,6 @@
 -- sp_GetTrainingTitles @mandator_id, @multiMandator, @filter, @filterWorkflow, @filterDepartment, @tagFilter, @orgUnitIds, @targetGroupIds, @eventsFromDate, @eventsUntilDate, @module_id, @trainer_id, @withUsersOnly, @withParticipatedUsersOnly, @withFeedbackOnly, @onlyArchived, @sortOrder, @recordsPerPage, @cursorPos, @currentUserId, @hasFullItemRight, @childManagersOnly, @isAuthorizedForAllTgsContent, @recordsInDatabase OUTPUT: a page of the training titles (of the mandator, or all with multiMandator) matching the filters, by title (sortOrder odd: descending)
 SELECT COUNT(*) AS [@recordsInDatabase]
-FROM tblTrainingTitles tt LEFT JOIN tblItems i ON i.id = tt.id
+FROM tblTrainingTitles tt LEFT JOIN vItemsCurrent i ON i.id = tt.id
 WHERE (@mandator_id IS NULL OR tt.mandator_id = @mandator_id OR ifnull(@multiMandator, 0) = 1
         OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = tt.id AND m.mandator_id = @mandator_id))
     AND (@filter IS NULL OR i.title LIKE '%' || @filter || '%' OR i.tag LIKE '%' || @filter || '%')
@@ -13,7 +13,7 @@ WHERE (@mandator_id IS NULL OR tt.mandator_id = @mandator_id OR ifnull(@multiMan
 SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLearners, i.tag, tt.workflow, tt.department, tt.isArchived,
     tt.trainingType_id, tt.calendarColor, tt.protocolType_id, tt.allowReservation,
     CAST((SELECT COUNT(*) FROM tblTrainings t WHERE t.trainingTitle_id = tt.id) AS int) AS trainingEvents
-FROM tblTrainingTitles tt LEFT JOIN tblItems i ON i.id = tt.id
+FROM tblTrainingTitles tt LEFT JOIN vItemsCurrent i ON i.id = tt.id
 WHERE (@mandator_id IS NULL OR tt.mandator_id = @mandator_id OR ifnull(@multiMandator, 0) = 1
         OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = tt.id AND m.mandator_id = @mandator_id))
     AND (@filter IS NULL OR i.title LIKE '%' || @filter || '%' OR i.tag LIKE '%' || @filter || '%')
