@@ -1,0 +1,13 @@
+-- sp_UpdateUserHasOrganisationRole @user_id, @hasRole, @organisationRole_id: gives the user the organisation role
+-- (@hasRole = 1, once) or takes it from the user. Return status 0; 1 when there is no such user or role.
+SELECT CASE WHEN EXISTS (SELECT 1 FROM tableUsers WHERE intUserCn = @user_id)
+             AND EXISTS (SELECT 1 FROM tblOrganisationRoles WHERE id = @organisationRole_id) THEN 0 ELSE 1 END AS [@RETURN_VALUE];
+
+DELETE FROM tblUsersOrganisationRoles
+WHERE user_id = @user_id AND organisationRole_id = @organisationRole_id AND for_user_id IS NULL AND @hasRole = 0;
+
+INSERT INTO tblUsersOrganisationRoles (user_id, organisationRole_id, for_user_id)
+SELECT @user_id, @organisationRole_id, NULL
+WHERE @hasRole = 1 AND @RETURN_VALUE = 0
+  AND NOT EXISTS (SELECT 1 FROM tblUsersOrganisationRoles
+                  WHERE user_id = @user_id AND organisationRole_id = @organisationRole_id AND for_user_id IS NULL);
