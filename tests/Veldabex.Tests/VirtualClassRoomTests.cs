@@ -1,10 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Xml.Linq;
 using Veldabex.BizObjects;
+using Veldabex.Core;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
 using Veldabex.BizObjects.User;
 using Veldabex.BizObjects.VirtualClassRoom;
 using Veldabex.BizObjects.VirtualClassRoom.Netucate;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -34,6 +40,73 @@ namespace Veldabex.Tests
                 { "VirtualClassRoom.RegistrarName", VirtualClassRoomStandIn.Registrar },
                 { "VirtualClassRoom.RegistrarPassword", VirtualClassRoomStandIn.Password }
             });
+        }
+
+        /// <summary>A user of the mandator with a business e-mail address (vitero takes no user without one).</summary>
+        private int CreateUser(Mandator mandator, string prefix, string role, string firstName, string lastName)
+        {
+            int userId = _database.CreateUser(mandator, DatabaseFixture.UniqueName(prefix), role: role, firstName: firstName, lastName: lastName);
+            new BOUser.ContactData(mandator.Id, userId, BOUser.ContactType.business) { EMail = firstName.ToLowerInvariant() + "@example.org" }.SaveDataToDatabase(null);
+            return userId;
+        }
+
+        /// <summary>
+        /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with its
+        /// trainers (Save).
+        /// </summary>
+        private TrainingEventModel SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, params Guid[] trainers)
+        {
+            string title = DatabaseFixture.UniqueName("Online-Seminar ");
+            Guid titleId = BOTraining.CreateTitle(admin.MandantId, BOTraining.WorkflowType.Pull, new Item { Title = title, ItemTypeId = (int)ItemType.TrainingTitle },
+                "Inhalte", "Ziel", null, null, null, "2 Stunden", null, null, "Vertrieb", null, null, true, false, admin.UserId, "Lernziel");
+            var model = new TrainingEventModel
+            {
+                TrainingTitleID = titleId, Title = title, StartDate = start, EndDate = start.AddHours(2), IsVirtual = true,
+                RoomSize = roomSize, BufferBefore = 15, BufferAfter = 15, Trainers = trainers.ToList()
+            };
+            Result result = model.SaveVirtualTrainingData(admin);
+            Assert.True(result.Success && string.IsNullOrEmpty(result.Warning), result.Error + result.Warning);
+            model.Save(admin);
+            return model;
+        }
+
+        [Fact]
+        public void VirtualTrainingEventIsBookedInViteroWithItsTrainers()
+        {
+            Mandator mandator = CreateMandator(Providers.vitero);
+            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
+            int[] trainerUsers = { CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel"), CreateUser(mandator, "trainer", "Trainer", "Tom", "Kreide") };
+            Guid[] trainers = trainerUsers.Select(u => BOTrainers.Create(mandator.Id, false, u, null, null, null, null, null, null, null, null, null, null, null)).ToArray();
+            DateTime start = DateTime.Today.AddDays(10).AddHours(9);
+
+            TrainingEventModel model = SaveVirtualEvent(admin, start, 10, trainers);
+
+            DataRow saved = BOTraining.Select(mandator.Id, model.Id.Value);
+            Assert.Equal(model.VirtualSessionCode, saved["virtualSessionCode"]);
+            Assert.Equal(model.ActivityId, saved["activity_id"]);
+            Assert.Equal(model.GroupId, saved["group_id"]);
+            IVirtualClassRoomAPI api = VirtualClassRoomAPIFactory.CreateAPI(mandator, admin);
+            IVirtualClassRoomActivity booking = api.GetActivity(model.ActivityId.ToString());
+            Assert.Equal(model.Title, booking.Title);
+            Assert.Equal(start, booking.Start);
+            Assert.Equal(model.GroupId, booking.GroupID);
+            XElement stored = _classRoom.State().Element("vitero").Elements("booking").Single(b => (int)b.Attribute("id") == model.ActivityId);
+            Assert.Equal(10, (int)stored.Attribute("roomsize"));
+            Assert.Equal(model.VirtualSessionCode, (string)stored.Attribute("code"));
+            Assert.Equal(new[] { "Presentation", "Agenda", "Welcome" }, api.GetGroupFolders(model.GroupId.ToString()).Descendants(XName.Get("folder", "http://www.vitero.de/schema/cms"))
+                .Select(f => f.Element(XName.Get("name", "http://www.vitero.de/schema/cms")).Value));
+
+            // both trainers are instructors of the booking, each with a personal session code saved with the event
+            string[] viteroIds = trainerUsers.Select(u => AppUser.Get(u, false).VirtualClassroomId).ToArray();
+            Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
+                .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.instructor).Select(u => u.UserID).OrderBy(i => i));
+            DataTable savedTrainers = BOTrainers.SelectForTraining(model.Id.Value);
+            for (int i = 0; i < trainers.Length; i++)
+            {
+                string code = savedTrainers.Rows.Cast<DataRow>().Single(r => (Guid)r["id"] == trainers[i])["virtualSessionCode"].ToString();
+                Assert.Equal(model.TrainersVirtualSessionCodes[trainers[i]], code);
+                Assert.Contains("for user " + viteroIds[i], _classRoom.Open(ViteroHelper.GetViteroSessionUrl(code, mandator, admin)));
+            }
         }
 
         [Fact]
