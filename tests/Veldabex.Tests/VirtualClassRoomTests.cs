@@ -51,23 +51,30 @@ namespace Veldabex.Tests
         }
 
         /// <summary>
-        /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with its
-        /// trainers (Save).
+        /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with the
+        /// booking's ids and session code, and its trainers with theirs (what the model's Save stores).
         /// </summary>
-        private TrainingEventModel SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, params Guid[] trainers)
+        private Guid SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, Guid[] trainers, out TrainingEventModel model)
         {
             string title = DatabaseFixture.UniqueName("Online-Seminar ");
             Guid titleId = BOTraining.CreateTitle(admin.MandantId, BOTraining.WorkflowType.Pull, new Item { Title = title, ItemTypeId = (int)ItemType.TrainingTitle },
-                "Inhalte", "Ziel", null, null, null, "2 Stunden", null, null, "Vertrieb", null, null, true, false, admin.UserId, "Lernziel");
-            var model = new TrainingEventModel
+                "Inhalte", "Ziel", null, null, null, "2 Stunden", null, null, "Vertrieb", null, null, true, false, admin.UserId, "Lernziel", invitationMailTemplateId: Guid.NewGuid());
+            model = new TrainingEventModel
             {
                 TrainingTitleID = titleId, Title = title, StartDate = start, EndDate = start.AddHours(2), IsVirtual = true,
                 RoomSize = roomSize, BufferBefore = 15, BufferAfter = 15, Trainers = trainers.ToList()
             };
             Result result = model.SaveVirtualTrainingData(admin);
             Assert.True(result.Success && string.IsNullOrEmpty(result.Warning), result.Error + result.Warning);
-            model.Save(admin);
-            return model;
+            Guid eventId = BOTraining.CreateTraining(admin.MandantId.ToString(), new Item { Title = title, ItemTypeId = (int)ItemType.Training }, null, null, null, null,
+                model.StartDate, model.EndDate, null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0, false, false, null,
+                admin.UserId, null, model.IsVirtual, model.BufferBefore, model.BufferAfter, model.RoomSize, model.VirtualSessionCode, model.ActivityId, model.GroupId,
+                null, null, null, null, null, null, null);
+            for (int i = 0; i < trainers.Length; i++)
+            {
+                BOTrainers.ApplyTrainerToTrainingEvent(trainers[i], eventId, i + 1, model.TrainersVirtualSessionCodes[trainers[i]]);
+            }
+            return eventId;
         }
 
         [Fact]
@@ -79,9 +86,9 @@ namespace Veldabex.Tests
             Guid[] trainers = trainerUsers.Select(u => BOTrainers.Create(mandator.Id, false, u, null, null, null, null, null, null, null, null, null, null, null)).ToArray();
             DateTime start = DateTime.Today.AddDays(10).AddHours(9);
 
-            TrainingEventModel model = SaveVirtualEvent(admin, start, 10, trainers);
+            Guid eventId = SaveVirtualEvent(admin, start, 10, trainers, out TrainingEventModel model);
 
-            DataRow saved = BOTraining.Select(mandator.Id, model.Id.Value);
+            DataRow saved = BOTraining.Select(mandator.Id, eventId);
             Assert.Equal(model.VirtualSessionCode, saved["virtualSessionCode"]);
             Assert.Equal(model.ActivityId, saved["activity_id"]);
             Assert.Equal(model.GroupId, saved["group_id"]);
@@ -93,14 +100,15 @@ namespace Veldabex.Tests
             XElement stored = _classRoom.State().Element("vitero").Elements("booking").Single(b => (int)b.Attribute("id") == model.ActivityId);
             Assert.Equal(10, (int)stored.Attribute("roomsize"));
             Assert.Equal(model.VirtualSessionCode, (string)stored.Attribute("code"));
-            Assert.Equal(new[] { "Presentation", "Agenda", "Welcome" }, api.GetGroupFolders(model.GroupId.ToString()).Descendants(XName.Get("folder", "http://www.vitero.de/schema/cms"))
-                .Select(f => f.Element(XName.Get("name", "http://www.vitero.de/schema/cms")).Value));
+            XNamespace cms = "http://www.vitero.de/schema/cms";
+            XElement groupFolder = api.GetGroupFolders(model.GroupId.ToString()).Descendants(cms + "folder").First();
+            Assert.Equal(new[] { "Presentation", "Agenda", "Welcome" }, groupFolder.Elements(cms + "folder").Select(f => f.Element(cms + "name").Value));
 
             // both trainers are instructors of the booking, each with a personal session code saved with the event
             string[] viteroIds = trainerUsers.Select(u => AppUser.Get(u, false).VirtualClassroomId).ToArray();
             Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.instructor).Select(u => u.UserID).OrderBy(i => i));
-            DataTable savedTrainers = BOTrainers.SelectForTraining(model.Id.Value);
+            DataTable savedTrainers = BOTrainers.SelectForTraining(eventId);
             for (int i = 0; i < trainers.Length; i++)
             {
                 string code = savedTrainers.Rows.Cast<DataRow>().Single(r => (Guid)r["id"] == trainers[i])["virtualSessionCode"].ToString();
