@@ -7,6 +7,9 @@ using Veldabex.BizObjects;
 using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
+using Veldabex.BizObjects.ItemBooking;
+using Veldabex.BizObjects.TrainingActions;
+using Veldabex.BizObjects.TrainingActions.Actions;
 using Veldabex.BizObjects.User;
 using Veldabex.BizObjects.VirtualClassRoom;
 using Veldabex.BizObjects.VirtualClassRoom.Netucate;
@@ -115,6 +118,39 @@ namespace Veldabex.Tests
                 Assert.Equal(model.TrainersVirtualSessionCodes[trainers[i]], code);
                 Assert.Contains("for user " + viteroIds[i], _classRoom.Open(ViteroHelper.GetViteroSessionUrl(code, mandator, admin)));
             }
+        }
+
+        /// <summary>The context of a training action of the admin on the learners of an event, as the participant list builds it.</summary>
+        private static TrainingActionContext ActionContext(AppUser admin, Guid eventId, params int[] learners)
+        {
+            DataTable users = BOTraining.GetUsersForTrainingForValidation(eventId, learners.ToList(), admin.Mandator.TrainingsMultiMandator).Value.ConvertToDataTable();
+            return new TrainingActionContext(eventId, () => users, admin.UserId, admin.LogonName, admin.MandantId, trainingId: eventId) { SkipNotification = true };
+        }
+
+        [Fact]
+        public void LearnersAreBookedIntoAndCancelledFromTheVirtualEvent()
+        {
+            Mandator mandator = CreateMandator(Providers.vitero);
+            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"));
+            Guid trainer = BOTrainers.Create(mandator.Id, false, CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel"), null, null, null, null, null, null, null, null, null, null, null);
+            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(12).AddHours(14), 10, new[] { trainer }, out TrainingEventModel model);
+            int[] learners = { CreateUser(mandator, "learner", "Learner", "Lea", "Lernt"), CreateUser(mandator, "learner", "Learner", "Leo", "Liest") };
+
+            Result<ItemBookingActionResult> booked = new TrainingActionAdminBooking(ActionContext(admin, eventId, learners)).Execute();
+
+            Assert.True(booked.Success, booked.Error);
+            IVirtualClassRoomAPI api = VirtualClassRoomAPIFactory.CreateAPI(mandator, admin);
+            string[] viteroIds = learners.Select(l => AppUser.Get(l, false).VirtualClassroomId).ToArray();
+            Assert.All(viteroIds, id => Assert.False(string.IsNullOrEmpty(id)));
+            Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
+                .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID).OrderBy(i => i));
+            Assert.All(learners, l => Assert.False(string.IsNullOrEmpty(BOTraining.GetTrainingEventUserSessionCode(l, eventId))));
+
+            Result<ItemBookingActionResult> cancelled = new TrainingActionAdminCancelBooking(ActionContext(admin, eventId, learners[0])).Execute();
+
+            Assert.True(cancelled.Success, cancelled.Error);
+            Assert.Equal(new[] { viteroIds[1] }, api.GetRegisteredUsers(model.ActivityId.ToString())
+                .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID));
         }
 
         [Fact]
