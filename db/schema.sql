@@ -809,25 +809,27 @@ CREATE TABLE tblTrainingTitleUserReservations (
     PRIMARY KEY (trainingTitle_id, user_id)
 );
 
--- overnight stays of participants
-CREATE TABLE tblTrainingsUsersOvernight (
+-- overnight stays of participants and trainers (night dates, hotel)
+CREATE TABLE tblTrainingHostNightDates (
     training_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    user_id int NOT NULL,
-    overnightOption int NOT NULL,
-    startDate datetime NULL,
-    endDate datetime NULL,
-    PRIMARY KEY (training_id, user_id)
+    user_id int NULL,
+    trainer_id uniqueidentifier NULL COLLATE NOCASE,
+    required bit NOT NULL DEFAULT 0,
+    nightStartDate datetime NULL,
+    nightEndDate datetime NULL,
+    hotel_id uniqueidentifier NULL COLLATE NOCASE
 );
 
--- training notifications (reminders) waiting to be sent
+-- training notifications (reminders) of an event per mandator and type (BOTraining.NotificationType): initialized by the
+-- notification job, handled (notified or skipped: BOTraining.NotificationAction) when sent
 CREATE TABLE tblTrainingNotifications (
-    id INTEGER PRIMARY KEY,
-    mandator_id uniqueidentifier NULL COLLATE NOCASE,
     training_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    user_id int NOT NULL,
-    notificationType int NOT NULL,
-    dueDate datetime NULL,
-    handled datetime NULL
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    notificationType_id int NOT NULL,
+    initialized datetime NOT NULL,
+    handled datetime NULL,
+    notificationAction int NULL,
+    PRIMARY KEY (training_id, mandator_id, notificationType_id)
 );
 
 -- feedback of participants (the poll is a test: test_id of the title)

@@ -38,7 +38,9 @@ namespace Veldabex.Tests
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false";
+            // Enlist=false: a TransactionScope (training actions) spans several connections, which would need a distributed
+            // transaction coordinator; Mono has none, so the connections do not join the scope's transaction
+            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false;Enlist=false";
             for (int i = 0; ; i++)
             {
                 try
