@@ -57,7 +57,7 @@ namespace Veldabex.Tests
         /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with the
         /// booking's ids and session code, and its trainers with theirs (what the model's Save stores).
         /// </summary>
-        private Guid SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, Guid[] trainers, out TrainingEventModel model)
+        private Guid SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, Guid[] trainers, out TrainingEventModel model, Guid? organizer = null)
         {
             string title = DatabaseFixture.UniqueName("Online-Seminar ");
             Guid titleId = BOTraining.CreateTitle(admin.MandantId, BOTraining.WorkflowType.Pull, new Item { Title = title, ItemTypeId = (int)ItemType.TrainingTitle },
@@ -70,7 +70,7 @@ namespace Veldabex.Tests
             Result result = model.SaveVirtualTrainingData(admin);
             Assert.True(result.Success && string.IsNullOrEmpty(result.Warning), result.Error + result.Warning);
             Guid eventId = BOTraining.CreateTraining(admin.MandantId.ToString(), new Item { Title = title, ItemTypeId = (int)ItemType.Training }, null, null, null, null,
-                model.StartDate, model.EndDate, null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0, false, false, null,
+                model.StartDate, model.EndDate, null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0, false, false, organizer,
                 admin.UserId, null, model.IsVirtual, model.BufferBefore, model.BufferAfter, model.RoomSize, model.VirtualSessionCode, model.ActivityId, model.GroupId,
                 null, null, null, null, null, null, null);
             for (int i = 0; i < trainers.Length; i++)
@@ -131,9 +131,10 @@ namespace Veldabex.Tests
         public void LearnersAreBookedIntoAndCancelledFromTheVirtualEvent()
         {
             Mandator mandator = CreateMandator(Providers.vitero);
-            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"));
+            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
+            BORole.ApplyRoleFunction(admin.SecurityId, (int)Function.FcnTrainingChangeStatus, mandator.Id);
             Guid trainer = BOTrainers.Create(mandator.Id, false, CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel"), null, null, null, null, null, null, null, null, null, null, null);
-            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(12).AddHours(14), 10, new[] { trainer }, out TrainingEventModel model);
+            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(12).AddHours(14), 10, new[] { trainer }, out TrainingEventModel model, Guid.NewGuid());
             int[] learners = { CreateUser(mandator, "learner", "Learner", "Lea", "Lernt"), CreateUser(mandator, "learner", "Learner", "Leo", "Liest") };
 
             Result<ItemBookingActionResult> booked = new TrainingActionAdminBooking(ActionContext(admin, eventId, learners)).Execute();
