@@ -22,7 +22,8 @@ CREATE TABLE tableMandators (
 );
 
 -- users; intUserCn is the user id, descUserCn the login (unique per mandator), securityId the role (tblRoles.id),
--- password the one-way encrypted password; deleted users stay as rows with deleted = 1
+-- password the one-way encrypted password, userType 1/2 the mandator's script/system user (enum UserType), NULL for
+-- all others; deleted users stay as rows with deleted = 1
 CREATE TABLE tableUsers (
     intUserCn INTEGER PRIMARY KEY,
     descUserCn nvarchar(255) NOT NULL COLLATE NOCASE,
@@ -34,6 +35,7 @@ CREATE TABLE tableUsers (
     securityId int NULL,
     importer_id int NULL,
     blocked tinyint NOT NULL DEFAULT 0,
+    userType int NULL,
     language_id int NULL,
     gender int NULL,
     birthday datetime NULL,
@@ -154,7 +156,8 @@ INSERT INTO tblLanguages (id, threeLetterName, name) VALUES
     (1031, 'DEU', 'Deutsch'), (1033, 'ENU', 'English'), (1036, 'FRA', 'Français'), (1040, 'ITA', 'Italiano'),
     (1034, 'ESN', 'Español'), (1043, 'NLD', 'Nederlands'), (1045, 'PLK', 'Polski');
 
--- roles (tableUsers.securityId): the levels the code names in BORole.ROLE_ID_*; a user has the roles up to its level
+-- roles (tableUsers.securityId): the levels the code names in BORole.ROLE_ID_*; a user has its role and those below it
+-- from the learner up
 CREATE TABLE tblRoles (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(100) NOT NULL COLLATE NOCASE
