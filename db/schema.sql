@@ -81,7 +81,19 @@ CREATE TABLE tblTargetGroups (
     title nvarchar(255) NOT NULL COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
     description nvarchar(1000) NULL COLLATE NOCASE,
-    defaultforlibrary bit NOT NULL DEFAULT 0
+    defaultforlibrary bit NOT NULL DEFAULT 0,
+    -- versioned (i18: see db/procedures/sp_CommitVersion.sql; temporary versions in tblTargetGroups_temp)
+    versioning_id uniqueidentifier NULL UNIQUE COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    visibleOnStartPage bit NOT NULL DEFAULT 0,
+    noTestExpirationAlert bit NOT NULL DEFAULT 0,
+    owner_id int NULL,
+    right_global int NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
 );
 
 CREATE TABLE tblUsersTargetGroups (
@@ -108,6 +120,8 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
+    isRelationTable bit, hasRelations bit, hasTempVersions bit);
 
 -- == i17 ==
 
@@ -310,6 +324,205 @@ CREATE TABLE tblActionLog (
 );
 
 -- == i18 ==
+
+-- temporary versions of target groups (versioned tables: see db/procedures/sp_CommitVersion.sql)
+CREATE TABLE tblTargetGroups_temp AS SELECT * FROM tblTargetGroups WHERE 0;
+
+-- the organisation units a target group is visible for, with the right (Right: 0 none, 1 read, 2 write); versioned
+-- with the target group (targetGroupVersioning_id = tblTargetGroups.versioning_id)
+CREATE TABLE tblTargetGroupsOUPermissions (
+    targetGroupVersioning_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    permission int NOT NULL,
+    version int NOT NULL,
+    PRIMARY KEY (targetGroupVersioning_id, organisationUnit_id)
+);
+CREATE TABLE tblTargetGroupsOUPermissions_temp AS SELECT * FROM tblTargetGroupsOUPermissions WHERE 0;
+
+-- target group managers: the users authorized to manage a target group
+CREATE TABLE tblTargetGroupManagers (
+    user_id int NOT NULL,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (user_id, targetGroup_id)
+);
+
+-- target group assignment rules: a rule assigns the users its query (QueryTree.GetSql, run over the users with their
+-- organisation units) matches to the target groups whose titles its target groups' conditions give
+CREATE TABLE tblTargetGroupAssignmentRules (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    isEnabled bit NOT NULL DEFAULT 0,
+    exclusive bit NOT NULL DEFAULT 0,
+    query_id uniqueidentifier NULL COLLATE NOCASE,
+    sqlQuery nvarchar(-1) NULL,
+    sortOrder int NOT NULL DEFAULT 0,
+    lastExecuted datetime NULL,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the query tree of a rule: nodes (logicalOperator AND/OR, parent_id NULL at the root) and their user conditions
+CREATE TABLE tblTargetGroupAssignmentQueries (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    logicalOperator nvarchar(10) NULL COLLATE NOCASE
+);
+CREATE TABLE tblTargetGroupAssignmentUserConditions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    query_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    fieldName nvarchar(255) NULL COLLATE NOCASE,
+    fieldType int NULL,
+    fieldStart int NULL,
+    fieldEnd int NULL,
+    operator nvarchar(50) NULL COLLATE NOCASE,
+    value nvarchar(1000) NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+-- the target groups of a rule, each named by its conditions (a fixed title, or a user field, optionally a part of it)
+CREATE TABLE tblTargetGroupAssignmentTargetGroups (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    rule_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblTargetGroupAssignmentTargetGroupConditions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    group_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    fieldName nvarchar(255) NULL COLLATE NOCASE,
+    fieldStart int NULL,
+    fieldEnd int NULL,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+-- the options of the rule job per mandator
+CREATE TABLE tblTargetGroupAssignmentOptions (
+    mandator_id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    createTargetGroups bit NOT NULL DEFAULT 0,
+    assignUsers bit NOT NULL DEFAULT 1,
+    unAssignUsers bit NOT NULL DEFAULT 0,
+    executionFrequency int NOT NULL DEFAULT 0,
+    eachTime nvarchar(50) NULL,
+    dayOfWeek int NULL,
+    dayOfMonth int NULL,
+    firstLast int NULL,
+    overrideUserImport bit NOT NULL DEFAULT 0,
+    overrideManual bit NOT NULL DEFAULT 0
+);
+
+-- addresses (of organisation units)
+CREATE TABLE tblAddresses (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    country nvarchar(100) NULL COLLATE NOCASE,
+    zipcode nvarchar(20) NULL COLLATE NOCASE,
+    town nvarchar(255) NULL COLLATE NOCASE,
+    streetname nvarchar(255) NULL COLLATE NOCASE,
+    streetnumber nvarchar(20) NULL COLLATE NOCASE,
+    latitude float NULL,
+    longitude float NULL
+);
+
+-- organisation units: a tree per mandator; its root has the mandator's id (nodeType 1 root, 10 normal, 100 the node
+-- of the users not assigned); codekey is unique per mandator
+CREATE TABLE tblOrganisationUnits (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    codekey nvarchar(255) NULL COLLATE NOCASE,
+    costcentre nvarchar(255) NULL COLLATE NOCASE,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    nodeType int NOT NULL DEFAULT 10,
+    address_id uniqueidentifier NULL COLLATE NOCASE,
+    senderEmail nvarchar(255) NULL COLLATE NOCASE,
+    senderFriendlyName nvarchar(255) NULL COLLATE NOCASE,
+    groupMailbox nvarchar(255) NULL COLLATE NOCASE,
+    mailSignature nvarchar(-1) NULL,
+    reportLevel nvarchar(50) NULL COLLATE NOCASE,
+    deleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the organisation units of the users, with the position (OrganisationUnitPosition: 0 employee, 1 manager, 2 delegate)
+CREATE TABLE tblUsersOrganisationUnits (
+    user_id int NOT NULL,
+    organisationunit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    position int NOT NULL DEFAULT 0,
+    isManualAssignment bit NOT NULL DEFAULT 1,
+    PRIMARY KEY (user_id, organisationunit_id, position)
+);
+
+-- self-registration links: what a user who registers through a link gets (target groups) and who is notified (users)
+CREATE TABLE tblSelfRegistrationLinks (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    isGlobal bit NOT NULL DEFAULT 0,
+    isAnonymousLoginAllowed bit NOT NULL DEFAULT 0,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    isActive bit NOT NULL DEFAULT 0,
+    requirePassword bit NOT NULL DEFAULT 0,
+    password nvarchar(255) NULL,
+    requireIPRange bit NOT NULL DEFAULT 0,
+    ipRange nvarchar(1000) NULL,
+    requirePrivacyConfirm bit NOT NULL DEFAULT 0,
+    requireDataConfirm bit NOT NULL DEFAULT 0,
+    requireLicenseAndTermsConfirm bit NOT NULL DEFAULT 0,
+    activationType int NOT NULL DEFAULT 0,
+    deleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+CREATE TABLE tblSelfRegistrationLinksTargetGroups (
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (selfRegistrationLink_id, targetGroup_id)
+);
+CREATE TABLE tblSelfRegistrationLinksUsers (
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    PRIMARY KEY (selfRegistrationLink_id, user_id)
+);
+
+-- self-registered users (ActivationStatus: 0 registered, 1 rejected, 2 activated, 3 deleted); user_id is the user
+-- created on activation; password is one-way encrypted
+CREATE TABLE tblSelfRegisteredUsers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    login nvarchar(255) NOT NULL COLLATE NOCASE,
+    password nvarchar(255) NULL,
+    title nvarchar(100) NULL COLLATE NOCASE,
+    firstname nvarchar(100) NULL COLLATE NOCASE,
+    lastname nvarchar(100) NULL COLLATE NOCASE,
+    streetname nvarchar(255) NULL COLLATE NOCASE,
+    streetnumber nvarchar(20) NULL COLLATE NOCASE,
+    zipcode nvarchar(20) NULL COLLATE NOCASE,
+    town nvarchar(255) NULL COLLATE NOCASE,
+    company nvarchar(255) NULL COLLATE NOCASE,
+    department nvarchar(255) NULL COLLATE NOCASE,
+    agency nvarchar(255) NULL COLLATE NOCASE,
+    phone nvarchar(100) NULL COLLATE NOCASE,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    registernumber nvarchar(100) NULL COLLATE NOCASE,
+    status int NOT NULL DEFAULT 0,
+    statusReason nvarchar(1000) NULL COLLATE NOCASE,
+    statusModified datetime NULL,
+    statusModifiedBy int NULL,
+    user_id int NULL,
+    created datetime NULL
+);
 
 -- == i19a ==
 

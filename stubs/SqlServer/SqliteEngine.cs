@@ -8,6 +8,8 @@
 //     "@RETURN_VALUE" sets a procedure's return status (default 0). E.g. SELECT last_insert_rowid() AS [@newId];
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
+//   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
+//     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 //   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
@@ -180,6 +182,7 @@ sealed class SqlSession : IDisposable
     }
 
     static readonly Regex Trivia = new(@"\A(?:\s+|;|--[^\n]*(?:\n|\z)|/\*.*?\*/)*", RegexOptions.Singleline);
+    static readonly Regex ExecVariable = new(@"\AEXEC(?:UTE)?\s*\(\s*(@\w+)\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex SetStatement = new(@"\ASET\s+([^;\r\n]*)", RegexOptions.IgnoreCase);
     static readonly Regex SetVariable = new(@"\A(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
     static readonly Regex SetOption = new(@"\A(NOCOUNT|FMTONLY)\s+(ON|OFF)\s*\z", RegexOptions.IgnoreCase);
@@ -314,6 +317,13 @@ sealed class SqlSession : IDisposable
         string rest = TrailingSet.Match(sql) is { Success: true } trailer ? sql[..trailer.Index] + ";" + trailer.Groups[1].Value : sql;
         while ((rest = rest[Trivia.Match(rest).Length..]).Length > 0)
         {
+            // EXEC (@x): dynamic SQL, the text of the variable @x
+            if (ExecVariable.Match(rest) is { Success: true } exec)
+            {
+                rest = rest[exec.Length..];
+                if (vars.TryGetValue(exec.Groups[1].Value, out var dynamicSql) && dynamicSql is string text) Run(Translate(text), vars, scope, onResult);
+                continue;
+            }
             var set = SetStatement.Match(rest);
             if (set.Success)
             {

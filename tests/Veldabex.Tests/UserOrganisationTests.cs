@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Veldabex.BizObjects;
+using Veldabex.BizObjects.DataAccess;
+using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
+using Veldabex.BizObjects.Model.AdminTool.UserManagement;
+using Veldabex.BizObjects.Versioning;
+using Veldabex.Core.Constants.Database;
+using Veldabex.Core.Enums;
+using Veldabex.Utils;
+using Xunit;
+using OrganisationUnit = Veldabex.BizObjects.BOOrganisationUnits.OrganisationUnit;
+using RuleTargetGroup = Veldabex.BizObjects.Model.AdminTool.ContentManagement.TargetGroup;
+
+namespace Veldabex.Tests
+{
+    /// <summary>
+    /// A mandator of its own with an administrator, and the target groups and organisation units the tests need, made
+    /// through the library as the admin tool makes them.
+    /// </summary>
+    internal sealed class Organisation
+    {
+        public Mandator Mandator { get; }
+
+        public AppUser Admin { get; }
+
+        public Organisation(DatabaseFixture db, string name)
+        {
+            Mandator = db.CreateMandator(DatabaseFixture.UniqueName(name));
+            Admin = AppUser.Get(db.CreateUser(Mandator, "admin", role: "Administrator"));
+        }
+
+        /// <summary>A new target group saved through TargetGroupModel; its id.</summary>
+        public int CreateTargetGroup(string title, params int[] managers)
+        {
+            var model = new TargetGroupModel { Title = title, Description = "about " + title, AuthorizedUsersIds = managers.ToList() };
+            model.Save(Admin);
+            return model.Id.Value;
+        }
+
+        /// <summary>A new organisation unit below <paramref name="parentId"/> (the mandator's root when null); its id.</summary>
+        public Guid CreateUnit(string title, string codeKey, Guid? parentId = null)
+        {
+            var unit = new OrganisationUnit(Admin, Guid.Empty, parentId ?? Mandator.Id) { Title = title, CodeKey = codeKey };
+            unit.SaveDataToDatabase(Admin);
+            return unit.Id;
+        }
+
+        public int[] TargetGroupsOf(int userId)
+        {
+            return BOTargetGroup.SelectByUserID(userId, Admin, true).AsEnumerable().Select(row => row.Field<int>("TargetGroupID")).ToArray();
+        }
+    }
+
+    [Collection("Database")]
+    public class SelfRegistrationTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public SelfRegistrationTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        private static Guid SaveLink(Organisation org, Guid? id, string title, bool isActive)
+        {
+            return BOSelfRegistration.UpdateSelfRegistrationLink(id, org.Mandator.Id, false, false, title, "registration of " + title,
+                isActive, false, null, false, null, true, false, false, BOSelfRegistration.ActivationType.Manually, org.Admin.UserId);
+        }
+
+        private static Guid Register(Organisation org, Guid linkId, string login, string lastName)
+        {
+            return BOSelfRegistration.CreateSelfRegisteredUser(org.Mandator.Id, linkId, login, "Sommer#2026", null, "Erika", lastName,
+                "Hauptstr.", "1", "10115", "Berlin", "Firma", "Vertrieb", "Nord", "030 1", login + "@example.org", null);
+        }
+
+        [Fact]
+        public void UsersRegisterThroughALinkAndAnActivatedOneGetsItsTargetGroups()
+        {
+            var org = new Organisation(_db, "SelfReg");
+            int sales = org.CreateTargetGroup("Sales");
+            int north = org.CreateTargetGroup("North");
+            Guid linkId = SaveLink(org, null, "Trade fair", true);
+            BOSelfRegistration.ApplyTargetGroupsToSelfRegistrationLink(linkId, null, sales + "," + north);
+            Guid anna = Register(org, linkId, "anna.self", "Anders");
+            Guid ben = Register(org, linkId, "ben.self", "Bauer");
+
+            int count = 0;
+            DataRow link = BOSelfRegistration.GetSelfRegistrationLinks(org.Mandator.Id, BOSelfRegistration.SortSpec.TitleAsc, 1, null, ref count).Rows.Cast<DataRow>().Single();
+            Assert.Equal(("Trade fair", 2), ((string)link["title"], (int)link["pendingUsers"]));
+            var waiting = BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count);
+            Assert.Equal(new[] { "anna.self", "ben.self" }, waiting.AsEnumerable().Select(r => (string)r["login"]));
+
+            SaveLink(org, linkId, "Trade fair 2027", true);
+            BOSelfRegistration.ApplyTargetGroupsToSelfRegistrationLink(linkId, north.ToString(), null);
+            int userId = BOSelfRegistration.ActivateSelfRegisteredUser(anna, org.Admin.UserId, "https://lms.example.org", false);
+            BOSelfRegistration.UpdateSelfRegisteredUser(org.Mandator, ben, null, BOSelfRegistration.ActivationStatus.Deleted, "twice", org.Admin.UserId, 1);
+
+            Assert.Equal("Trade fair 2027", BOSelfRegistration.GetSelfRegistrationLink(linkId, org.Mandator.Id)["title"]);
+            DataRow activated = BOSelfRegistration.GetSelfRegisteredUser(anna);
+            Assert.Equal((int)BOSelfRegistration.ActivationStatus.Activated, (int)activated["status"]);
+            Assert.Equal(userId, (int)activated["user_id"]);
+            Assert.Equal("anna.self", AppUser.Get(userId).UserName);
+            Assert.Equal(new[] { sales }, org.TargetGroupsOf(userId));
+            Assert.Empty(BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count).Rows);
+        }
+
+        [Fact]
+        public void ADeletedLinkIsNotFound()
+        {
+            var org = new Organisation(_db, "SelfRegGone");
+            Guid linkId = SaveLink(org, null, "Old campaign", true);
+            BOSelfRegistration.DeleteSelfRegistrationLink(linkId, org.Admin.UserId);
+
+            Assert.Null(BOSelfRegistration.GetSelfRegistrationLink(linkId, org.Mandator.Id));
+        }
+    }
+
+    [Collection("Database")]
+    public class TargetGroupTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public TargetGroupTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        [Fact]
+        public void TargetGroupsAreSavedInVersionsFoundAssignedAndDeleted()
+        {
+            var org = new Organisation(_db, "Groups");
+            int anna = _db.CreateUser(org.Mandator, "anna");
+            int ben = _db.CreateUser(org.Mandator, "ben");
+            Guid unit = org.CreateUnit("Berlin", "BER");
+            var model = new TargetGroupModel { Title = "Trainees", AuthorizedUsersIds = new List<int> { anna } };
+            model.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { unit, Right.read } };
+            model.Save(org.Admin);
+            int other = org.CreateTargetGroup("Interns");
+
+            var loaded = new TargetGroupModel { VersioningId = model.VersioningId };
+            loaded.InitPageData(org.Admin);
+            Assert.Equal((model.Id, "Trainees", 1), (loaded.Id, loaded.Title, loaded.Version));
+            Assert.Equal(new[] { anna }, loaded.AuthorizedUsersIds);
+            Assert.Equal(Right.read, loaded.Authorization.OrganisationUnitsPermissions[unit]);
+
+            loaded.Title = "Apprentices";
+            loaded.AuthorizedUsersIds = new List<int> { ben };
+            loaded.Save(org.Admin);
+            BOUser.AssignZielgruppe(anna, loaded.Id.ToString());
+            BOUser.AssignZielgruppe(ben, loaded.Id.ToString());
+            BOUser.AssignZielgruppe(ben, other.ToString());
+            BOUser.ResignZielgruppe(anna, loaded.Id.ToString());
+
+            DataRow byName = BOTargetGroup.SelectByName("Apprentices", org.Mandator.Id);
+            Assert.Equal(model.Id, Convert.ToInt32(byName["id"]));
+            Assert.Equal(2, new BOTargetGroup().GetTargetGroup(model.VersioningId.Value, org.Admin, null).Version);
+            Assert.Equal(new[] { ben }, BOTargetGroup.GetTargetGroupManagersList(model.Id.Value).Select(m => m.Id));
+            Assert.Equal(new[] { "Apprentices", "Interns" }, BOTargetGroup.Select(true, org.Mandator.Id, org.Admin).AsEnumerable().Select(r => (string)r["title"]));
+            Assert.Equal(1, BOTargetGroup.GetNumberOfAssignedUsers(model.Id.Value));
+            Assert.Empty(org.TargetGroupsOf(anna));
+
+            Assert.True(BOTargetGroup.DeleteTargetGroupPhysical(other));
+            Assert.Equal(new[] { model.Id.Value }, org.TargetGroupsOf(ben));
+            Assert.Equal(new[] { "Apprentices" }, BOTargetGroup.Select(true, org.Mandator.Id, org.Admin).AsEnumerable().Select(r => (string)r["title"]));
+        }
+
+        [Fact]
+        public void ASecondTargetGroupWithTheSameTitleIsReported()
+        {
+            var org = new Organisation(_db, "GroupsTwice");
+            org.CreateTargetGroup("Managers");
+
+            var second = new TargetGroupModel { Title = "Managers" };
+            Assert.Single(second.Validate(null, org.Admin));
+            Assert.Empty(new TargetGroupModel { Title = "Team leads" }.Validate(null, org.Admin));
+        }
+    }
+
+    [Collection("Database")]
+    public class VersioningTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public VersioningTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        private static List<VersionCommitInfo> TargetGroupTable()
+        {
+            return new List<VersionCommitInfo> { new VersionCommitInfo(TableConstants.TargetGroup, "versioning_id") };
+        }
+
+        [Fact]
+        public void ATempVersionIsCommittedOrDeleted()
+        {
+            var org = new Organisation(_db, "Versions");
+            int id = org.CreateTargetGroup("Drivers");
+            var data = new BOTargetGroup();
+            var group = data.GetTargetGroup(BOTargetGroup.SelectByID(id).VersioningId.Value, org.Admin, null);
+            var commits = new VersionCommitManager(new DbVersionData());
+
+            group.Title = "Truck drivers";
+            int tempVersion = data.CreateTempVersion(group).Value.Version;
+            Assert.True(DbVersionData.DeleteTempVersion(group.VersioningId.Value, tempVersion, TableConstants.TargetGroup, "versioning_id").Success);
+            Assert.True(commits.CommitVersion(group.VersioningId.Value, TargetGroupTable()).Success);
+            Assert.Equal(("Drivers", 1), (BOTargetGroup.SelectByID(id).Title, BOTargetGroup.SelectByID(id).Version));
+
+            group.Title = "Bus drivers";
+            Assert.Equal(2, data.CreateTempVersion(group).Value.Version);
+            Assert.True(commits.CommitVersion(group.VersioningId.Value, TargetGroupTable()).Success);
+            Assert.Equal(("Bus drivers", 2, id), (BOTargetGroup.SelectByID(id).Title, BOTargetGroup.SelectByID(id).Version, BOTargetGroup.SelectByID(id).Id.Value));
+        }
+
+        [Fact]
+        public void ACommitOfATableThatIsNotVersionedFails()
+        {
+            var commits = new VersionCommitManager(new DbVersionData());
+
+            var result = commits.CommitVersion(Guid.NewGuid(), new List<VersionCommitInfo> { new VersionCommitInfo("tblNoSuchTable", "id") });
+
+            Assert.True(result.Failure);
+        }
+    }
+
+    [Collection("Database")]
+    public class AssignmentRuleTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public AssignmentRuleTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        private static AssignmentRuleModel Rule(string title, string targetGroup, params UserCondition[] conditions)
+        {
+            var rule = new AssignmentRuleModel { Title = title, Description = "rule " + title, IsEnabled = true };
+            rule.RootQuery = new QueryTree(conditions.ToList(), Guid.NewGuid(), LogicOperator.AND);
+            rule.TargetGroups.Add(new RuleTargetGroup(new List<TargetGroupCondition> { new TargetGroupCondition(Guid.NewGuid(), targetGroup, null, null, null) }, Guid.NewGuid()));
+            return rule;
+        }
+
+        [Fact]
+        public void ARuleAssignsTheUsersItsQueryMatches()
+        {
+            var org = new Organisation(_db, "Rules");
+            Guid sales = org.CreateUnit("Sales", "S");
+            Guid salesNorth = org.CreateUnit("Sales north", "S-N", sales);
+            Guid service = org.CreateUnit("Service", "SV");
+            int anna = _db.CreateUser(org.Mandator, "ext.anna");
+            int ben = _db.CreateUser(org.Mandator, "ext.ben");
+            int carl = _db.CreateUser(org.Mandator, "carl");
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { anna, carl }, new Dictionary<Guid, OrganisationUnitPosition> { { salesNorth, OrganisationUnitPosition.Employee } });
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { ben }, new Dictionary<Guid, OrganisationUnitPosition> { { service, OrganisationUnitPosition.Employee } });
+            int externals = org.CreateTargetGroup("External sales");
+
+            var rule = Rule("External sales staff", "External sales",
+                new UserCondition(Guid.NewGuid(), "descusercn", FieldType.String, "like", "ext.", null, null),
+                new UserCondition(Guid.NewGuid(), "codekey", FieldType.String, "like", "S", null, null));
+            rule.Save(org.Admin);
+            var loaded = new AssignmentRuleModel { Id = rule.Id };
+            loaded.InitPageData(org.Admin);
+            Assert.Equal(("External sales staff", true), (loaded.Title, loaded.IsEnabled));
+            Assert.Equal(new[] { "descusercn", "codekey" }, loaded.RootQuery.Conditions.Select(c => c.FieldName));
+            Assert.Equal("External sales", loaded.TargetGroups.Single().Conditions.Single().Title);
+
+            BOTargetGroup.ExecuteJobTargetGroupAssignmentRules(org.Mandator.Id);
+            Assert.Equal(new[] { externals }, org.TargetGroupsOf(anna));
+            Assert.Empty(org.TargetGroupsOf(ben));
+            Assert.Empty(org.TargetGroupsOf(carl));
+
+            loaded.RootQuery.Conditions[1].Value = "SV";
+            loaded.Title = "External service staff";
+            loaded.ChangeDetected();
+            loaded.Save(org.Admin);
+            BOTargetGroup.ExecuteJobTargetGroupAssignmentRules(org.Mandator.Id);
+            Assert.Equal(new[] { externals }, org.TargetGroupsOf(ben));
+            int count = 0;
+            DataRow listed = BOTargetGroup.GetTargetGroupAssignmentRules(null, org.Mandator.Id, null, true, 1, null, ref count).Rows.Cast<DataRow>().Single();
+            Assert.Equal("External service staff", listed["title"]);
+        }
+
+        [Fact]
+        public void ARuleOnAFieldUsersDoNotHaveFailsItsCheck()
+        {
+            var org = new Organisation(_db, "RulesCheck");
+            var rule = Rule("Shoe size", "Big feet", new UserCondition(Guid.NewGuid(), "shoesize", FieldType.Number, ">", "44", null, null));
+
+            Assert.False(rule.CheckQuery(org.Mandator.Id));
+            Assert.True(Rule("Logins", "All", new UserCondition(Guid.NewGuid(), "descusercn", FieldType.String, "like", "a", null, null)).CheckQuery(org.Mandator.Id));
+        }
+    }
+
+    [Collection("Database")]
+    public class OrganisationUnitTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public OrganisationUnitTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        [Fact]
+        public void UnitsFormATreeAndUsersAreAssignedToThem()
+        {
+            var org = new Organisation(_db, "Units");
+            Guid head = org.CreateUnit("Head office", "HO");
+            Guid finance = org.CreateUnit("Finance", "HO-F", head);
+            Guid it = org.CreateUnit("IT", "HO-IT", head);
+            Guid helpdesk = org.CreateUnit("Helpdesk", "HO-IT-H", it);
+            int anna = _db.CreateUser(org.Mandator, "anna");
+            int ben = _db.CreateUser(org.Mandator, "ben");
+
+            Assert.Equal(2, BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { anna, ben },
+                new Dictionary<Guid, OrganisationUnitPosition> { { helpdesk, OrganisationUnitPosition.Employee } }));
+            new BOUsersOrganisations().AssignOrgUnitsToUser(anna, new Dictionary<Guid, OrganisationUnitPosition> { { finance, OrganisationUnitPosition.Manager } },
+                org.Admin.UserId, org.Mandator.Id, true);
+            var unit = new OrganisationUnit(org.Mandator.Id, it);
+            unit.LoadDataFromDatabase(org.Admin);
+            unit.Title = "IT services";
+            unit.SaveDataToDatabase(org.Admin);
+
+            var top = new OrganisationUnit(org.Mandator.Id, head);
+            top.LoadDataFromDatabase(org.Admin);
+            Assert.Equal(("Head office", "HO", true, 2), (top.Title, top.CodeKey, top.HasChildren, top.AllAssignedUsers));
+            Assert.Equal(new[] { finance, helpdesk, it }.OrderBy(g => g), top.AllChildNodes.OrderBy(g => g));
+            var reloaded = new OrganisationUnit(org.Mandator.Id, it);
+            reloaded.LoadDataFromDatabase(org.Admin);
+            Assert.Equal(("IT services", head, 0), (reloaded.Title, reloaded.ParentNode, reloaded.DirectAssignedUsers));
+            Assert.Equal(new Dictionary<Guid, OrganisationUnitPosition> { { finance, OrganisationUnitPosition.Manager } },
+                new BOUsersOrganisations().GetAssignedOrgUnitsByRequestor(anna, org.Admin.UserId, org.Mandator.Id, true));
+            Assert.Equal(new[] { helpdesk }, new BOUsersOrganisations().GetAssignedOrgUnitsByRequestor(ben, org.Admin.UserId, org.Mandator.Id, true).Keys);
+        }
+
+        [Fact]
+        public void AUnitWithACodeKeyThatExistsIsNotSaved()
+        {
+            var org = new Organisation(_db, "UnitsTwice");
+            org.CreateUnit("Warehouse", "WH");
+
+            var second = new OrganisationUnit(org.Admin, Guid.Empty, org.Mandator.Id) { Title = "Second warehouse", CodeKey = "WH" };
+            var error = Assert.Throws<Exception>(() => second.SaveDataToDatabase(org.Admin));
+            Assert.Contains("Duplicate CodeKey 'WH'", error.Message);
+            Assert.Single(BOOrganisationUnits.GetOrganisationUnitChildNodes(org.Mandator.Id, org.Mandator.Id).Rows);
+        }
+    }
+}
