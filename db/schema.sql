@@ -265,7 +265,8 @@ CREATE TABLE tblObjectsAnnotations (
     PRIMARY KEY (annotation_id, object_id)
 );
 
--- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id)
+-- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id; the flags the
+-- module designer reads as numbers are int)
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
@@ -309,15 +310,15 @@ CREATE TABLE tblModuleItems (
     expirationDate datetime NULL,
     beginDate datetime NULL,
     hasExamBeginDate bit NOT NULL DEFAULT 0,
-    hidden bit NOT NULL DEFAULT 0,
-    manualStart bit NOT NULL DEFAULT 0,
+    hidden int NOT NULL DEFAULT 0,
+    manualStart int NOT NULL DEFAULT 0,
     availableFrom datetime NULL,
     availableTo datetime NULL,
-    showInAppointments bit NOT NULL DEFAULT 0,
+    showInAppointments int NOT NULL DEFAULT 0,
     sortOrder int NOT NULL DEFAULT 0,
-    isPrecondition bit NOT NULL DEFAULT 0,
-    dependsOnPreconditions bit NOT NULL DEFAULT 0,
-    isOptional bit NOT NULL DEFAULT 0,
+    isPrecondition int NOT NULL DEFAULT 0,
+    dependsOnPreconditions int NOT NULL DEFAULT 0,
+    isOptional int NOT NULL DEFAULT 0,
     isStartOfModule bit NOT NULL DEFAULT 0,
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
@@ -376,8 +377,8 @@ CREATE TABLE tblUserItemBookings (
     PRIMARY KEY (user_id, item_id)
 );
 
--- education offers (items of type 1000; versioned), their modules (relation table, versioned by eduOffer_id),
--- target groups and seminars (training titles)
+-- education offers (items of type 1000; versioned), their modules ("seminars" in the procedures' parameters;
+-- relation table, versioned by eduOffer_id) and target groups
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
@@ -402,12 +403,6 @@ CREATE TABLE tblEduOfferTargetGroups (
     eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
     PRIMARY KEY (eduOffer_id, targetGroup_id)
-);
-CREATE TABLE tblEduOfferSeminars (
-    eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    seminar_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    sortOrder int NOT NULL DEFAULT 0,
-    PRIMARY KEY (eduOffer_id, seminar_id)
 );
 
 -- == i19b ==
