@@ -405,6 +405,132 @@ CREATE TABLE tblEduOfferTargetGroups (
     PRIMARY KEY (eduOffer_id, targetGroup_id)
 );
 
+-- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
+-- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
+-- names of the LOM elements and manifest tags
+CREATE TABLE tblThemes (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    published int NOT NULL DEFAULT 0,
+    importedDate datetime NULL,
+    displayInEducationOffer_old bit NOT NULL DEFAULT 0,
+    isExercise bit NOT NULL DEFAULT 0,
+    themeViewerOptions int NOT NULL DEFAULT 0,
+    themeVersion nvarchar(100) NULL COLLATE NOCASE,
+    keepScormDataDays int NULL,
+    calcStatusIncludeCompleted int NOT NULL DEFAULT 0,
+    calcStatusIncludeExercises int NOT NULL DEFAULT 0,
+    calcStatusIncludeExams int NOT NULL DEFAULT 0,
+    calcStatusUseBestValues int NOT NULL DEFAULT 0,
+    statusThreshold float NULL,
+    manifest_id nvarchar(255) NULL COLLATE NOCASE,
+    player_id nvarchar(255) NULL COLLATE NOCASE,
+    importPath nvarchar(1000) NULL COLLATE NOCASE,
+    importedBy_user_id int NULL,
+    targetDevice int NOT NULL DEFAULT 0,
+    learningObjective nvarchar(-1) NULL COLLATE NOCASE,
+    learningDuration float NULL,
+    themeWidth int NULL,
+    themeHeight int NULL,
+    doPseudonymiseScormData bit NOT NULL DEFAULT 0,
+    updateNotificationMailsending bit NULL,
+    updateNotificationText nvarchar(-1) NULL COLLATE NOCASE,
+    childCount int NOT NULL DEFAULT 0,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblThemeStructures (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(1000) NULL COLLATE NOCASE,
+    identifier nvarchar(1000) NULL COLLATE NOCASE,
+    visible int NOT NULL DEFAULT 1,
+    href nvarchar(2000) NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    countVisibleChildren int NOT NULL DEFAULT 0,
+    trackable int NOT NULL DEFAULT 0,
+    masteryscore int NOT NULL DEFAULT 0,
+    isExam int NOT NULL DEFAULT 0,
+    isExercise int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblLOMs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblLOMs (id, name) VALUES
+    ('8fd9af39-f95c-5aca-981f-17cd49b51710', 'aggregationlevel'),
+    ('4671d6fc-465a-5162-8af0-71065a162e75', 'author'),
+    ('ec5d3e6c-d241-542f-8922-27eb4037d79a', 'catalog'),
+    ('0c6b5c4a-8180-58cb-b602-c530eea836b2', 'catalogentry'),
+    ('357ee1bf-f630-594f-880a-6d81c9fe3525', 'centity'),
+    ('b654f34a-c3d8-57c3-8c5b-81ba7d4a763e', 'contribute'),
+    ('2055ef68-0a26-597f-a59a-098df52aa1ae', 'coverage'),
+    ('9d6a54a0-1795-5e90-94c1-5df707ba22b5', 'datafromlms'),
+    ('3fc61b5c-6caa-586d-a721-fbb503099fbd', 'date'),
+    ('372e7ada-0176-56d7-83eb-bd7e72375523', 'datetime'),
+    ('2eea08de-4168-57dd-9783-37719b921bcc', 'description'),
+    ('a718b8c7-d8cb-5c19-9333-9ffd3db8630a', 'difficulty'),
+    ('7f7888eb-7ac0-5e03-8598-7e3038a7eef7', 'educational'),
+    ('00892595-65cd-5ac1-a70f-d3d45a90b355', 'general'),
+    ('6407518f-57dd-5d16-bc29-87be8c0b6465', 'identifier'),
+    ('54a2e166-05ec-5455-b619-d0de5ae84307', 'intendedenduserrole'),
+    ('325af4c3-2107-529c-a544-5d87524b6569', 'item'),
+    ('fffb217d-faf6-53f3-9e58-75a966ad4a77', 'keyword'),
+    ('8220ecd6-ccc3-51b2-a1bf-ab180e7caca9', 'language'),
+    ('ff3464d3-9e70-5d83-a2e0-50441aedb54c', 'learningresourcetype'),
+    ('50b333c7-cf22-59df-9c32-c5a9f1824c6a', 'lifecycle'),
+    ('b7efe78b-9c31-5d00-ad96-3d64cfd45dc1', 'masteryscore'),
+    ('443d262c-1536-5e59-b8c1-8fcfab6bd7f7', 'maxtimeallowed'),
+    ('f39c8692-320f-5c72-b717-80ddfd300e13', 'metadatascheme'),
+    ('44b04c99-680c-5ead-b858-b26708a9ac1e', 'metametadata'),
+    ('ab7d8e3b-911f-53dd-ab1a-73b1cd6af1a0', 'prerequisites'),
+    ('0bd382c4-4381-556d-b5e1-511aa8e0eec9', 'resource'),
+    ('e0cd61d1-9edc-5e13-9077-c203fc859add', 'rights'),
+    ('8da70681-88bd-56bb-bad8-06a011eaae78', 'role'),
+    ('d6424a1f-6ad0-5ef6-ab9f-f87f9d5809ac', 'scormitemtype'),
+    ('c6f93e87-7589-5bb5-bb41-774d8291ac2f', 'scormresourcetype'),
+    ('ffc4bb9e-32de-522a-acba-006eca2b53a2', 'status'),
+    ('8113143b-c093-5b67-9aed-c8e0eac3d666', 'structure'),
+    ('8d7a2f90-c6b3-5f9b-9417-49b58ec838ce', 'timelimitaction'),
+    ('97089d21-3ced-50db-bc2e-3d511e5bea8a', 'title'),
+    ('8755fe1c-3355-53f5-b585-5a27add69caa', 'typicallearningtime'),
+    ('fb556670-8c7f-5688-a0eb-8018ac7d92cf', 'vcard'),
+    ('5ce8f383-5ef6-5813-ab3c-0057251c577f', 'version'),
+    ('0db2c005-d0ab-56bf-9329-147128584fea', 'classification'),
+    ('b1e105c6-283c-56bc-b0f0-04fb149daea5', 'purpose'),
+    ('dcc06941-6f64-5e47-8943-2c5fbbd6232f', 'source'),
+    ('9ec08f5f-f538-510a-bf74-c86c7d0bafff', 'value'),
+    ('09f074c9-aacb-58ac-8264-f919fa7b197f', 'entry');
+CREATE TABLE tblManifestTags (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblManifestTags (id, name) VALUES
+    ('3ebcbb3e-49cc-5e97-ae09-09f010279c0f', 'general'),
+    ('da7179ba-3b88-5438-b1f9-60dcce72695c', 'item'),
+    ('724d97fb-a211-54c3-8462-a3b9302b1e2a', 'resource');
+CREATE TABLE tblLOMMetadata (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    themestructure_id uniqueidentifier NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    lom_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NULL,
+    data nvarchar(-1) NULL COLLATE NOCASE,
+    ref_id nvarchar(1024) NULL COLLATE NOCASE,
+    manifesttag_id uniqueidentifier NULL COLLATE NOCASE
+);
+CREATE TABLE tblCatalogEntries (
+    metadata_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    catalog nvarchar(1000) NULL COLLATE NOCASE,
+    entry nvarchar(1000) NULL COLLATE NOCASE
+);
+
 -- == i19b ==
 
 -- == i20 ==
