@@ -14,7 +14,8 @@
 //     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
 //     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
-//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x.
+//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
+//     the call leaves out reads as no rows).
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
@@ -238,7 +239,7 @@ sealed class SqlSession : IDisposable
         }
     }
 
-    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
+    static readonly Regex LiteralOrComment = new(@"--[^\n]*|N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
     static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
     static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
@@ -251,7 +252,13 @@ sealed class SqlSession : IDisposable
     string Translate(string sql)
     {
         var literals = new List<string>();
-        string text = Literal.Replace(sql, m => { literals.Add(m.Value.TrimStart('N', 'n')); return $"\u0001{literals.Count - 1}\u0001"; });
+        // line comments go first, so that an apostrophe in a comment starts no literal
+        string text = LiteralOrComment.Replace(sql, m =>
+        {
+            if (m.Value.StartsWith("--")) return "";
+            literals.Add(m.Value.TrimStart('N', 'n'));
+            return $"\u0001{literals.Count - 1}\u0001";
+        });
         text = SchemaPrefix.Replace(text, "");
         text = IsNull.Replace(text, "ifnull(");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
@@ -262,8 +269,10 @@ sealed class SqlSession : IDisposable
             string limit = top.Groups[2].Success ? top.Groups[2].Value : top.Groups[3].Value;
             text = text[..top.Index] + "SELECT" + top.Groups[1].Value + text[(top.Index + top.Length)..end] + " LIMIT " + limit + text[end..];
         }
-        if (tables.Count > 0)
-            text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\"" : m.Value);
+        // a table-valued parameter the call leaves out is an empty table (SQL Server's default for it): read as no rows
+        // with the columns of the table types (id, key, value, text)
+        text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\""
+            : $"{m.Groups[1].Value} (SELECT NULL AS id, NULL AS \"key\", NULL AS \"value\", NULL AS text WHERE 0)");
         return Masked.Replace(text, m => literals[int.Parse(m.Groups[1].Value)]);
     }
 
