@@ -528,12 +528,596 @@ CREATE TABLE tblSelfRegisteredUsers (
 );
 
 -- == i19a ==
+-- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
+-- a temporary version is a row with isTempVersion = 1 (created by sp_Create*TempVersion, version = highest + 1);
+-- sp_CommitVersion turns the temp rows of the committed id into committed ones (isTempVersion = 0). Main tables keep
+-- their committed versions (the current row is the committed one with the highest version, vItemsCurrent for
+-- tblItems); relation tables (isRelationTable, e.g. tblItemsOUPermissions, tblModuleItems) keep only the current set:
+-- on commit their committed rows of that id are replaced by the temp rows.
+CREATE TABLE tblItemTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(50) NOT NULL COLLATE NOCASE,
+    isScorable tinyint NOT NULL DEFAULT 0,
+    isExpirable tinyint NOT NULL DEFAULT 0,
+    isCertifiable tinyint NOT NULL DEFAULT 0,
+    isSearchable tinyint NOT NULL DEFAULT 0
+);
+INSERT INTO tblItemTypes (id, name, isScorable, isExpirable, isCertifiable, isSearchable) VALUES
+    (0, 'Test', 1, 1, 1, 1), (1, 'Theme', 1, 1, 1, 1), (2, 'Training', 1, 1, 1, 1), (3, 'Poll', 0, 0, 0, 0),
+    (4, 'Forum', 0, 0, 0, 0), (5, 'DataExchangeArea', 0, 0, 0, 0), (6, 'Document', 1, 1, 1, 1), (7, 'Link', 1, 1, 1, 1),
+    (8, 'TrainingTitle', 1, 1, 1, 1), (9, 'Video', 1, 1, 1, 1), (15, 'Feedback', 0, 0, 0, 0),
+    (1000, 'EduOffer', 1, 0, 0, 1), (1001, 'Module', 1, 1, 1, 1);
+
+CREATE TABLE tblLearningTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+
+-- items: the common part of all learning objects (one row per committed or temporary version)
+CREATE TABLE tblItems (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mainVersion int NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    itemType_id int NOT NULL,
+    isExternal tinyint NOT NULL DEFAULT 0,
+    language_id int NULL,
+    learningType_id int NULL,
+    learningContent nvarchar(-1) NULL COLLATE NOCASE,
+    certificate_id uniqueidentifier NULL COLLATE NOCASE,
+    isAvailableForLearners tinyint NOT NULL DEFAULT 1,
+    isVisibleInEducationCard tinyint NOT NULL DEFAULT 1,
+    title nvarchar(255) NOT NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    tag nvarchar(100) NULL COLLATE NOCASE,
+    tag2 nvarchar(100) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    educationTime int NOT NULL DEFAULT 0,
+    canRescore tinyint NOT NULL DEFAULT 0,
+    canRescoreAfterExpiration tinyint NOT NULL DEFAULT 0,
+    hasEducationTimePrecondition tinyint NOT NULL DEFAULT 0,
+    firstReminderVariantTemplate_id uniqueidentifier NULL COLLATE NOCASE,
+    secondReminderVariantTemplate_id uniqueidentifier NULL COLLATE NOCASE,
+    expirationReminderVariantTemplate_id uniqueidentifier NULL COLLATE NOCASE,
+    beginReminderVariantTemplate_id uniqueidentifier NULL COLLATE NOCASE,
+    overrideInitialMonths int NULL,
+    overrideSpanMonths int NULL,
+    overrideAlertSpanMonths int NULL,
+    override2ndAlertSpanWeeks tinyint NULL,
+    requalificationPeriodType int NULL,
+    newCreditPointsSpanMonths int NULL,
+    owner_id int NOT NULL DEFAULT -1,
+    rightGlobal int NOT NULL DEFAULT 2,
+    isReadonly tinyint NOT NULL DEFAULT 0,
+    isLinkGenerated bit NOT NULL DEFAULT 0,
+    isInfoLinkGenerated bit NOT NULL DEFAULT 0,
+    image_file_id uniqueidentifier NULL COLLATE NOCASE,
+    trainerInfo nvarchar(-1) NULL COLLATE NOCASE,
+    isRateable tinyint NOT NULL DEFAULT 0,
+    showRatingFromOthers tinyint NOT NULL DEFAULT 0,
+    ratingReminderWeeks int NULL,
+    isAvailableForEduCatalog bit NOT NULL DEFAULT 0,
+    isRestrictedByTargetGroup bit NOT NULL DEFAULT 0,
+    costs decimal(18, 2) NULL,
+    cancellationPolicy nvarchar(-1) NULL COLLATE NOCASE,
+    requirements nvarchar(-1) NULL COLLATE NOCASE,
+    contact_id uniqueidentifier NULL COLLATE NOCASE,
+    isPermissionRequired bit NOT NULL DEFAULT 0,
+    maximumParticipants int NULL,
+    deleteAfterYears int NULL,
+    certificationType int NULL,
+    certYearlyInterval tinyint NULL,
+    certYearlyStartYear smallint NULL,
+    managerFirstReminderNotificationVariant_id uniqueidentifier NULL COLLATE NOCASE,
+    managerFirstReminderNotificationRecipients int NULL,
+    managerSecondReminderNotificationVariant_id uniqueidentifier NULL COLLATE NOCASE,
+    managerSecondReminderNotificationRecipients int NULL,
+    contentOwner nvarchar(255) NULL COLLATE NOCASE,
+    infoUrl nvarchar(2048) NULL COLLATE NOCASE,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    versionCreated datetime NULL,
+    versionCreatedBy_user_id int NULL,
+    deleted datetime NULL,
+    deletedBy_user_id int NULL,
+    PRIMARY KEY (id, version)
+);
+
+-- the current row of each item: its committed version with the highest number
+CREATE VIEW vItemsCurrent AS
+SELECT i.* FROM tblItems i
+WHERE i.isTempVersion = 0
+  AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0);
+
+-- rights of organisation units on an item (relation table, versioned by item_id)
+CREATE TABLE tblItemsOUPermissions (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    permission int NOT NULL,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+
+-- the uploaded content of an item (zip folder of a theme, file of a document, ...)
+CREATE TABLE tblItemContents (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    size bigint NULL,
+    checksum nvarchar(100) NULL COLLATE NOCASE,
+    contentTypeFolder nvarchar(255) NULL COLLATE NOCASE,
+    currentContentFolder nvarchar(255) NULL COLLATE NOCASE,
+    PRIMARY KEY (item_id, version)
+);
+
+-- simple versioned objects (qualifications, main focuses, chats, protocol types, ...)
+CREATE TABLE tblObjects (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    objectType int NOT NULL,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    modified datetime NULL,
+    modifiedBy_user_id int NULL,
+    deleted datetime NULL,
+    deletedBy_user_id int NULL,
+    PRIMARY KEY (id, version)
+);
+
+-- education catalog availability of an item
+CREATE TABLE tblItemEduCatalogTargetGroups (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (item_id, targetGroup_id)
+);
+CREATE TABLE tblItemEduCatalogOrganisationUnits (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (item_id, organisationUnit_id)
+);
+
+-- rating categories left out of the rating of an item
+CREATE TABLE tblItemExcludedRatingCategories (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    ratingCategory_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (item_id, ratingCategory_id)
+);
+
+-- target groups left out of the recertification of an item (relation table, versioned by item_id)
+CREATE TABLE tblRecertificationExcludedTargetGroups (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+
+-- contacts of items and topic areas (and the mandator's list of contacts)
+CREATE TABLE tblContacts (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    telephoneNumber nvarchar(100) NULL COLLATE NOCASE,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    foto_file_id uniqueidentifier NULL COLLATE NOCASE,
+    item_id uniqueidentifier NULL COLLATE NOCASE,
+    topicArea_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+-- annotations (notes with an optional file) and the objects they are applied to
+CREATE TABLE tblAnnotations (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    annotationType_id int NOT NULL DEFAULT 0,
+    file_id uniqueidentifier NULL COLLATE NOCASE,
+    node_id int NULL,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    modified datetime NULL,
+    modifiedBy_user_id int NULL
+);
+CREATE TABLE tblObjectsAnnotations (
+    annotation_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    object_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (annotation_id, object_id)
+);
+
+-- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id; the flags the
+-- module designer reads as numbers are int)
+CREATE TABLE tblModules (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    timeRestrictionType int NOT NULL DEFAULT 0,
+    availableFromWeeks int NULL,
+    availableToWeeks int NULL,
+    availableFrom datetime NULL,
+    availableTo datetime NULL,
+    scoringMode int NULL,
+    sortOrder int NOT NULL DEFAULT 0,
+    addItemScoreToModuleScore bit NOT NULL DEFAULT 0,
+    participants nvarchar(-1) NULL COLLATE NOCASE,
+    courseUnits nvarchar(-1) NULL COLLATE NOCASE,
+    trainers nvarchar(-1) NULL COLLATE NOCASE,
+    isCurriculum bit NOT NULL DEFAULT 0,
+    target nvarchar(-1) NULL COLLATE NOCASE,
+    showInAppointments bit NOT NULL DEFAULT 0,
+    notificationEnabled bit NOT NULL DEFAULT 0,
+    notificationStartWeeks int NULL,
+    notificationEndWeeks int NULL,
+    repeatNotificationInWeeks int NULL,
+    availabilityNotificationEnabled bit NOT NULL DEFAULT 0,
+    countAllTrainingTitlesForStatus bit NOT NULL DEFAULT 0,
+    viewMode int NOT NULL DEFAULT 0,
+    learningPathBackgroundType int NOT NULL DEFAULT 0,
+    chat_id uniqueidentifier NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblModuleItems (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    module_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    itemType_id int NULL,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    itemVersion int NULL,
+    forceCompletion bit NOT NULL DEFAULT 0,
+    isMandatory bit NOT NULL DEFAULT 0,
+    expirationDate datetime NULL,
+    beginDate datetime NULL,
+    hasExamBeginDate bit NOT NULL DEFAULT 0,
+    hidden int NOT NULL DEFAULT 0,
+    manualStart int NOT NULL DEFAULT 0,
+    availableFrom datetime NULL,
+    availableTo datetime NULL,
+    showInAppointments int NOT NULL DEFAULT 0,
+    sortOrder int NOT NULL DEFAULT 0,
+    isPrecondition int NOT NULL DEFAULT 0,
+    dependsOnPreconditions int NOT NULL DEFAULT 0,
+    isOptional int NOT NULL DEFAULT 0,
+    isStartOfModule bit NOT NULL DEFAULT 0,
+    isEndOfModule bit NOT NULL DEFAULT 0,
+    hasElearning bit NOT NULL DEFAULT 0
+);
+
+-- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
+CREATE TABLE tblTopicAreas (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    tag nvarchar(100) NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    isLinkGenerated bit NOT NULL DEFAULT 0,
+    image_file_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedTitle_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedTitleForLearners_id uniqueidentifier NULL COLLATE NOCASE,
+    localizedDescription_id uniqueidentifier NULL COLLATE NOCASE,
+    contact_id uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    modified datetime NULL,
+    modifiedBy_user_id int NULL,
+    deleted datetime NULL,
+    deletedBy_user_id int NULL
+);
+CREATE TABLE tblTopicAreaItems (
+    topicArea_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    PRIMARY KEY (topicArea_id, item_id)
+);
+CREATE TABLE tblTopicAreaEduOffers (
+    topicArea_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    PRIMARY KEY (topicArea_id, eduOffer_id)
+);
+
+
+-- item assignment and booking of users (non-training items, curricula)
+CREATE TABLE tblUserItemAssignments (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    assigned datetime NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+CREATE TABLE tblUserItemBookings (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    bookingState nvarchar(50) NOT NULL COLLATE NOCASE,
+    reason nvarchar(-1) NULL COLLATE NOCASE,
+    expectations nvarchar(-1) NULL COLLATE NOCASE,
+    overnightOption int NULL,
+    requested datetime NULL,
+    modified datetime NULL,
+    modifiedBy_user_id int NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
+-- education offers (items of type 1000; versioned), their modules ("seminars" in the procedures' parameters;
+-- relation table, versioned by eduOffer_id) and target groups
+CREATE TABLE tblEduOffers (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NULL,
+    isMandatory int NOT NULL DEFAULT 0,
+    weight int NULL,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblEduOfferModules (
+    eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    module_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    moduleVersion int NULL,
+    sortOrder int NOT NULL DEFAULT 0,
+    isPrecondition bit NOT NULL DEFAULT 0,
+    dependsOnPreconditions bit NOT NULL DEFAULT 0
+);
+CREATE TABLE tblEduOfferTargetGroups (
+    eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (eduOffer_id, targetGroup_id)
+);
+
+-- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
+-- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
+-- names of the LOM elements and manifest tags
+CREATE TABLE tblThemes (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    published int NOT NULL DEFAULT 0,
+    importedDate datetime NULL,
+    displayInEducationOffer_old bit NOT NULL DEFAULT 0,
+    isExercise bit NOT NULL DEFAULT 0,
+    themeViewerOptions int NOT NULL DEFAULT 0,
+    themeVersion nvarchar(100) NULL COLLATE NOCASE,
+    keepScormDataDays int NULL,
+    calcStatusIncludeCompleted int NOT NULL DEFAULT 0,
+    calcStatusIncludeExercises int NOT NULL DEFAULT 0,
+    calcStatusIncludeExams int NOT NULL DEFAULT 0,
+    calcStatusUseBestValues int NOT NULL DEFAULT 0,
+    statusThreshold float NULL,
+    manifest_id nvarchar(255) NULL COLLATE NOCASE,
+    player_id nvarchar(255) NULL COLLATE NOCASE,
+    importPath nvarchar(1000) NULL COLLATE NOCASE,
+    importedBy_user_id int NULL,
+    targetDevice int NOT NULL DEFAULT 0,
+    learningObjective nvarchar(-1) NULL COLLATE NOCASE,
+    learningDuration float NULL,
+    themeWidth int NULL,
+    themeHeight int NULL,
+    doPseudonymiseScormData bit NOT NULL DEFAULT 0,
+    updateNotificationMailsending bit NULL,
+    updateNotificationText nvarchar(-1) NULL COLLATE NOCASE,
+    childCount int NOT NULL DEFAULT 0,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblThemeStructures (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(1000) NULL COLLATE NOCASE,
+    identifier nvarchar(1000) NULL COLLATE NOCASE,
+    visible int NOT NULL DEFAULT 1,
+    href nvarchar(2000) NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    countVisibleChildren int NOT NULL DEFAULT 0,
+    trackable int NOT NULL DEFAULT 0,
+    masteryscore int NOT NULL DEFAULT 0,
+    isExam int NOT NULL DEFAULT 0,
+    isExercise int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblLOMs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblLOMs (id, name) VALUES
+    ('8fd9af39-f95c-5aca-981f-17cd49b51710', 'aggregationlevel'),
+    ('4671d6fc-465a-5162-8af0-71065a162e75', 'author'),
+    ('ec5d3e6c-d241-542f-8922-27eb4037d79a', 'catalog'),
+    ('0c6b5c4a-8180-58cb-b602-c530eea836b2', 'catalogentry'),
+    ('357ee1bf-f630-594f-880a-6d81c9fe3525', 'centity'),
+    ('b654f34a-c3d8-57c3-8c5b-81ba7d4a763e', 'contribute'),
+    ('2055ef68-0a26-597f-a59a-098df52aa1ae', 'coverage'),
+    ('9d6a54a0-1795-5e90-94c1-5df707ba22b5', 'datafromlms'),
+    ('3fc61b5c-6caa-586d-a721-fbb503099fbd', 'date'),
+    ('372e7ada-0176-56d7-83eb-bd7e72375523', 'datetime'),
+    ('2eea08de-4168-57dd-9783-37719b921bcc', 'description'),
+    ('a718b8c7-d8cb-5c19-9333-9ffd3db8630a', 'difficulty'),
+    ('7f7888eb-7ac0-5e03-8598-7e3038a7eef7', 'educational'),
+    ('00892595-65cd-5ac1-a70f-d3d45a90b355', 'general'),
+    ('6407518f-57dd-5d16-bc29-87be8c0b6465', 'identifier'),
+    ('54a2e166-05ec-5455-b619-d0de5ae84307', 'intendedenduserrole'),
+    ('325af4c3-2107-529c-a544-5d87524b6569', 'item'),
+    ('fffb217d-faf6-53f3-9e58-75a966ad4a77', 'keyword'),
+    ('8220ecd6-ccc3-51b2-a1bf-ab180e7caca9', 'language'),
+    ('ff3464d3-9e70-5d83-a2e0-50441aedb54c', 'learningresourcetype'),
+    ('50b333c7-cf22-59df-9c32-c5a9f1824c6a', 'lifecycle'),
+    ('b7efe78b-9c31-5d00-ad96-3d64cfd45dc1', 'masteryscore'),
+    ('443d262c-1536-5e59-b8c1-8fcfab6bd7f7', 'maxtimeallowed'),
+    ('f39c8692-320f-5c72-b717-80ddfd300e13', 'metadatascheme'),
+    ('44b04c99-680c-5ead-b858-b26708a9ac1e', 'metametadata'),
+    ('ab7d8e3b-911f-53dd-ab1a-73b1cd6af1a0', 'prerequisites'),
+    ('0bd382c4-4381-556d-b5e1-511aa8e0eec9', 'resource'),
+    ('e0cd61d1-9edc-5e13-9077-c203fc859add', 'rights'),
+    ('8da70681-88bd-56bb-bad8-06a011eaae78', 'role'),
+    ('d6424a1f-6ad0-5ef6-ab9f-f87f9d5809ac', 'scormitemtype'),
+    ('c6f93e87-7589-5bb5-bb41-774d8291ac2f', 'scormresourcetype'),
+    ('ffc4bb9e-32de-522a-acba-006eca2b53a2', 'status'),
+    ('8113143b-c093-5b67-9aed-c8e0eac3d666', 'structure'),
+    ('8d7a2f90-c6b3-5f9b-9417-49b58ec838ce', 'timelimitaction'),
+    ('97089d21-3ced-50db-bc2e-3d511e5bea8a', 'title'),
+    ('8755fe1c-3355-53f5-b585-5a27add69caa', 'typicallearningtime'),
+    ('fb556670-8c7f-5688-a0eb-8018ac7d92cf', 'vcard'),
+    ('5ce8f383-5ef6-5813-ab3c-0057251c577f', 'version'),
+    ('0db2c005-d0ab-56bf-9329-147128584fea', 'classification'),
+    ('b1e105c6-283c-56bc-b0f0-04fb149daea5', 'purpose'),
+    ('dcc06941-6f64-5e47-8943-2c5fbbd6232f', 'source'),
+    ('9ec08f5f-f538-510a-bf74-c86c7d0bafff', 'value'),
+    ('09f074c9-aacb-58ac-8264-f919fa7b197f', 'entry');
+CREATE TABLE tblManifestTags (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblManifestTags (id, name) VALUES
+    ('3ebcbb3e-49cc-5e97-ae09-09f010279c0f', 'general'),
+    ('da7179ba-3b88-5438-b1f9-60dcce72695c', 'item'),
+    ('724d97fb-a211-54c3-8462-a3b9302b1e2a', 'resource');
+CREATE TABLE tblLOMMetadata (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    themestructure_id uniqueidentifier NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    lom_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NULL,
+    data nvarchar(-1) NULL COLLATE NOCASE,
+    ref_id nvarchar(1024) NULL COLLATE NOCASE,
+    manifesttag_id uniqueidentifier NULL COLLATE NOCASE
+);
+CREATE TABLE tblCatalogEntries (
+    metadata_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    catalog nvarchar(1000) NULL COLLATE NOCASE,
+    entry nvarchar(1000) NULL COLLATE NOCASE
+);
 
 -- == i19b ==
 
 -- == i20 ==
 
 -- == i21 ==
+
+-- localized texts of messages, rating categories, ...: one row per language of a text id (sp_GetResources)
+CREATE TABLE tblResources (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    text nvarchar(-1) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, language_id)
+);
+
+-- rating categories (BORating), the item types they apply to, and the users' ratings of items (overall: category_id NULL)
+CREATE TABLE tblRatingCategories (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    titleId uniqueidentifier NULL COLLATE NOCASE,
+    titleForLearnersId uniqueidentifier NULL COLLATE NOCASE,
+    descriptionId uniqueidentifier NULL COLLATE NOCASE,
+    isCommentPossible bit NOT NULL DEFAULT 0,
+    sortOrder int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
+CREATE TABLE tblRatingCategoriesItemTypes (
+    category_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblRatingCategories (id),
+    itemType_id int NOT NULL,
+    PRIMARY KEY (category_id, itemType_id)
+);
+
+CREATE TABLE tblUsersItemsRatings (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    rating int NOT NULL,
+    comment nvarchar(-1) NULL COLLATE NOCASE,
+    lastModified datetime NOT NULL DEFAULT (getdate()),
+    deleted datetime NULL,
+    deletedBy int NULL
+);
+
+-- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
+-- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
+-- 2 error, 42 testing, 200 sent)
+CREATE TABLE tblMails (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    codekey nvarchar(256) NULL COLLATE NOCASE,
+    language_id int NULL,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    user_id int NULL,
+    mailTo nvarchar(512) NULL COLLATE NOCASE,
+    mailCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailBCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailFrom nvarchar(128) NULL COLLATE NOCASE,
+    mailFromFriendlyName nvarchar(128) NULL COLLATE NOCASE,
+    subject nvarchar(256) NULL COLLATE NOCASE,
+    body ntext NULL,
+    dateToSend datetime NULL,
+    state int NOT NULL DEFAULT 0,
+    resultMessage nvarchar(-1) NULL,
+    context_id uniqueidentifier NULL COLLATE NOCASE,
+    attachmentIds nvarchar(-1) NULL COLLATE NOCASE,
+    alternateViewMIME nvarchar(100) NULL COLLATE NOCASE,
+    alternateViewContents nvarchar(2048) NULL,
+    additionalHeaders nvarchar(-1) NULL,
+    processId int NULL,
+    sent datetime NULL
+);
+
+-- exchangers of a qualification (BOExchanger): activation, running state, log of their runs
+CREATE TABLE tblQualificationsExchangers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codeKey nvarchar(100) NOT NULL COLLATE NOCASE,
+    isActive bit NOT NULL DEFAULT 0,
+    exchangerState int NOT NULL DEFAULT 0,
+    UNIQUE (qualification_id, codeKey)
+);
+
+CREATE TABLE tblExchangersLog (
+    id INTEGER PRIMARY KEY,
+    qualificationExchanger_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblQualificationsExchangers (id),
+    actionLog_id uniqueidentifier NULL COLLATE NOCASE,
+    file_id uniqueidentifier NULL COLLATE NOCASE,
+    logFile_id uniqueidentifier NULL COLLATE NOCASE,
+    errorlogFile_id uniqueidentifier NULL COLLATE NOCASE,
+    hasErrors bit NOT NULL DEFAULT 0,
+    timestamp datetime NOT NULL DEFAULT (getdate())
+);
+
+-- jobs of the job scheduler (BOJobs, JobModel)
+CREATE TABLE tblJobs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    enabled smallint NOT NULL DEFAULT 1,
+    jobType int NOT NULL,
+    imageName nvarchar(512) NULL COLLATE NOCASE,
+    typeName nvarchar(512) NULL COLLATE NOCASE,
+    parameters nvarchar(-1) NULL COLLATE NOCASE,
+    repeatType int NOT NULL DEFAULT 0,
+    repeatSeconds int NULL,
+    repeatTime time NULL,
+    repeatDayOfMonth int NULL,
+    warnTimeSpan int NULL,
+    errorTimeSpan int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
 
 -- == i22 ==
 
