@@ -310,7 +310,9 @@ sealed class Session(TcpClient client, Database database, int spid, Action<strin
             {
                 rs.Int(0).UShort(0x0001 | 0x0008); // user type; flags: nullable, updatable
                 TdsTypes.WriteTypeInfo(rs, types[i]);
-                rs.BVarChar(s.Names[i]);
+                // SQLite names a column without alias after its expression text (an inlined function's whole SELECT):
+                // longer than an identifier may be (128), it is sent unnamed, as SQL Server sends such a column
+                rs.BVarChar(s.Names[i].Length > 128 ? "" : s.Names[i]);
             }
             foreach (var row in s.Rows)
             {

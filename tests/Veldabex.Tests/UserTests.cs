@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Data;
+using System.Linq;
+using Veldabex.BizObjects;
+using Veldabex.BizObjects.Model.AdminTool;
+using Veldabex.Core.Enums;
+using Xunit;
+
+namespace Veldabex.Tests
+{
+    [Collection("Database")]
+    public class UserTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public UserTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        /// <summary>An organisation whose administrators may assign roles and see all target groups and units.</summary>
+        private Organisation Organisation(string name)
+        {
+            var org = new Organisation(_db, name);
+            foreach (Function function in new[] { Function.FcnAssignRoles2Users, Function.FcnIsAuthorizedForAllTGs, Function.FcnIsAuthorizedForAllOrgUnits })
+            {
+                BORole.ApplyRoleFunction(BORole.ROLE_ID_ADMINISTRATOR, (int)function, org.Mandator.Id);
+            }
+            AppUser.ClearCaches();
+            return org;
+        }
+
+        /// <summary>A new user as the admin tool starts one: initialised for the administrator's mandator.</summary>
+        private static UserModel NewUser(AppUser admin, string logon, string lastName)
+        {
+            var user = new UserModel();
+            user.InitPageData(admin);
+            user.Logon = logon;
+            user.Password = "Sommer#2026";
+            user.FirstName = char.ToUpperInvariant(logon[0]) + logon.Substring(1);
+            user.LastName = lastName;
+            return user;
+        }
+
+        private static string[] LastNames(DataTable users) => users.AsEnumerable().Select(r => (string)r["nachname"]).ToArray();
+
+        [Fact]
+        public void ImportsUsersEditsOneFindsAndDeletesThem()
+        {
+            Organisation org = Organisation("Versicherung");
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            int anna = _db.CreateUser(org.Mandator, "anna", firstName: "Anna", lastName: "Albers");
+            _db.CreateUser(org.Mandator, "bert", firstName: "Bert", lastName: "Brandt");
+
+            UserModel carla = NewUser(admin, "carla", "Conrad");
+            carla.Role = BORole.ROLE_ID_TRAINER;
+            carla.Office = "Hamburg";
+            carla.InternalID = "P-17";
+            carla.BusinessContact.EMail = "carla@example.org";
+            carla.BusinessContact.Town = "Hamburg";
+            carla.Save(admin);
+
+            var loaded = new UserModel { UserID = carla.UserID };
+            loaded.InitPageData(admin);
+            Assert.Equal(("carla", "Carla Conrad", BORole.ROLE_ID_TRAINER, "Hamburg", "P-17"), (loaded.Logon, loaded.FirstName + " " + loaded.LastName, loaded.Role, loaded.Office, loaded.InternalID));
+            Assert.Equal(("carla@example.org", "Hamburg"), (loaded.BusinessContact.EMail, loaded.BusinessContact.Town));
+            loaded.LastName = "Conrad-Meyer";
+            loaded.Office = "Bremen";
+            loaded.Role = BORole.ROLE_ID_AUTHOR;
+            loaded.Save(admin);
+
+            AppUser changed = AppUser.Get(org.Mandator.Name + "\\carla");
+            Assert.Equal(("Carla Conrad-Meyer", BORole.ROLE_ID_AUTHOR, "Bremen"), (changed.Name, changed.SecurityId, (string)BOUser.Select(carla.UserID)["office"]));
+
+            int count = 0;
+            DataTable all = BOUser.SelectUsersByFilter(admin, null, null, null, null, false, null, null, org.Mandator.Id, null, null, null, null, BOUser.SortSpec.LastNameAsc, 1, 10, ref count);
+            Assert.Equal(new[] { "Albers", "Brandt", "Conrad-Meyer", "Muster" }, LastNames(all));
+            DataTable page = BOUser.SelectUsersByFilter(admin, "r", null, null, null, false, null, null, org.Mandator.Id, null, null, null, null, BOUser.SortSpec.LastNameDesc, 3, 2, ref count);
+            Assert.Equal(new[] { "Brandt", "Albers" }, LastNames(page));
+            Assert.Equal(4, count);
+
+            var deleted = new BOUser().Delete(anna, admin.UserId);
+            Assert.True(deleted.Success, deleted.Error);
+            Assert.Equal(new[] { "Brandt", "Conrad-Meyer", "Muster" }, LastNames(BOUser.SelectUsersByFilter(admin, null, null, null, null, false, null, null, org.Mandator.Id, null, null, null, null, BOUser.SortSpec.LastNameAsc, 1, 10, ref count)));
+        }
+
+        [Fact]
+        public void SelectsTheUsersOfTheTargetGroupsGiven()
+        {
+            Organisation org = Organisation("Spedition");
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            int north = org.CreateTargetGroup("Nord"), south = org.CreateTargetGroup("Sued"), west = org.CreateTargetGroup("West");
+            var members = new[] { ("dirk", "Dorn", north), ("eva", "Engel", south), ("finn", "Fuchs", west) };
+            foreach (var (logon, lastName, group) in members)
+            {
+                UserModel user = NewUser(admin, logon, lastName);
+                user.AssignedTargetGroups.Add(group);
+                user.Save(admin);
+            }
+
+            int count = 0;
+            DataTable found = BOUser.SelectUsersByFilter(admin, null, null, new List<int> { north, west }, null, false, null, null, org.Mandator.Id, null, null, null, null, BOUser.SortSpec.LastNameAsc, 1, 10, ref count);
+
+            Assert.Equal(new[] { "Dorn", "Fuchs" }, LastNames(found));
+        }
+
+        [Fact]
+        public void RefusesAnEmployeeIdAnotherUserHas()
+        {
+            Organisation org = Organisation("Handel");
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            UserModel first = NewUser(admin, "gina", "Graf");
+            first.InternalID = "P-1";
+            first.Save(admin);
+
+            UserModel second = NewUser(admin, "hans", "Horn");
+            second.InternalID = "P-1";
+            var results = second.Validate(new ValidationContext(second)).ToList();
+
+            // UserModel.Validate asks dbo.fn_UniqueUserAttribute in its own SQL text
+            Assert.Single(results);
+            second.InternalID = "P-2";
+            Assert.Empty(second.Validate(new ValidationContext(second)));
+        }
+    }
+}
