@@ -8,6 +8,8 @@
 //     "@RETURN_VALUE" sets a procedure's return status (default 0). E.g. SELECT last_insert_rowid() AS [@newId];
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
+//   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
+//     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
 //   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
@@ -15,7 +17,8 @@
 //     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
 //     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
-//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x.
+//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
+//     the call leaves out reads as no rows).
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
@@ -181,6 +184,7 @@ sealed class SqlSession : IDisposable
     }
 
     static readonly Regex Trivia = new(@"\A(?:\s+|;|--[^\n]*(?:\n|\z)|/\*.*?\*/)*", RegexOptions.Singleline);
+    static readonly Regex ExecVariable = new(@"\AEXEC(?:UTE)?\s*\(\s*(@\w+)\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex SetStatement = new(@"\ASET\s+([^;\r\n]*)", RegexOptions.IgnoreCase);
     static readonly Regex SetVariable = new(@"\A(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
     static readonly Regex SetOption = new(@"\A(NOCOUNT|FMTONLY)\s+(ON|OFF)\s*\z", RegexOptions.IgnoreCase);
@@ -207,7 +211,6 @@ sealed class SqlSession : IDisposable
                 FillTable(name, table);
                 vars[name] = null;
             }
-            FillLeftOutTables(sql);
             Run(Translate(sql), vars, scope, onResult);
         }
         finally
@@ -215,19 +218,6 @@ sealed class SqlSession : IDisposable
             foreach (var table in tables) Exec($"DROP TABLE IF EXISTS temp.\"{table}\";");
             tables.Clear();
         }
-    }
-
-    static readonly Regex DeclaredTableParameter = new(@"(@\w+)\s+(type\w+)\b");
-
-    /// <summary>A table-valued parameter that the call leaves out is an empty table, as in SQL Server. A procedure file
-    /// names the type of each of its table-valued parameters in its first line ("-- sp_X @a, @ids typeIntList: ...");
-    /// those the call did not pass are read as empty tables of that type.</summary>
-    void FillLeftOutTables(string sql)
-    {
-        var header = Regex.Match(sql, @"\A\s*--[^\n]*");
-        foreach (Match declared in DeclaredTableParameter.Matches(header.Value))
-            if (!tables.Contains(declared.Groups[1].Value))
-                FillTable(declared.Groups[1].Value, new TableValue(declared.Groups[2].Value, new List<object[]>()));
     }
 
     /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.</summary>
@@ -256,7 +246,7 @@ sealed class SqlSession : IDisposable
         }
     }
 
-    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
+    static readonly Regex LiteralOrComment = new(@"--[^\n]*|N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
     static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
     static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
@@ -269,7 +259,13 @@ sealed class SqlSession : IDisposable
     string Translate(string sql)
     {
         var literals = new List<string>();
-        string text = Literal.Replace(sql, m => { literals.Add(m.Value.TrimStart('N', 'n')); return $"\u0001{literals.Count - 1}\u0001"; });
+        // line comments go first, so that an apostrophe in a comment starts no literal
+        string text = LiteralOrComment.Replace(sql, m =>
+        {
+            if (m.Value.StartsWith("--")) return "";
+            literals.Add(m.Value.TrimStart('N', 'n'));
+            return $"\u0001{literals.Count - 1}\u0001";
+        });
         text = SchemaPrefix.Replace(text, "");
         text = IsNull.Replace(text, "ifnull(");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
@@ -280,8 +276,10 @@ sealed class SqlSession : IDisposable
             string limit = top.Groups[2].Success ? top.Groups[2].Value : top.Groups[3].Value;
             text = text[..top.Index] + "SELECT" + top.Groups[1].Value + text[(top.Index + top.Length)..end] + " LIMIT " + limit + text[end..];
         }
-        if (tables.Count > 0)
-            text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\"" : m.Value);
+        // a table-valued parameter the call leaves out is an empty table (SQL Server's default for it): read as no rows
+        // with the columns of the table types (id, key, value, text)
+        text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\""
+            : $"{m.Groups[1].Value} (SELECT NULL AS id, NULL AS \"key\", NULL AS \"value\", NULL AS text WHERE 0)");
         return Masked.Replace(text, m => literals[int.Parse(m.Groups[1].Value)]);
     }
 
@@ -332,6 +330,13 @@ sealed class SqlSession : IDisposable
         string rest = TrailingSet.Match(sql) is { Success: true } trailer ? sql[..trailer.Index] + ";" + trailer.Groups[1].Value : sql;
         while ((rest = rest[Trivia.Match(rest).Length..]).Length > 0)
         {
+            // EXEC (@x): dynamic SQL, the text of the variable @x
+            if (ExecVariable.Match(rest) is { Success: true } exec)
+            {
+                rest = rest[exec.Length..];
+                if (vars.TryGetValue(exec.Groups[1].Value, out var dynamicSql) && dynamicSql is string text) Run(Translate(text), vars, scope, onResult);
+                continue;
+            }
             var set = SetStatement.Match(rest);
             if (set.Success)
             {
