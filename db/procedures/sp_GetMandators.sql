@@ -1,4 +1,4 @@
--- sp_GetMandators @sortOrder, @current_user_id, @onlyOwnMandator, @cursorPos, @recordsPerPage, @pattern1, @pattern2, @includeDeleted, @withStatistics, @mandator_ids typeGuidList:
+-- sp_GetMandators @sortOrder, @current_user_id, @onlyOwnMandator, @cursorPos, @recordsPerPage, @pattern1, @pattern2, @includeDeleted, @withStatistics, @mandator_ids (typeGuidList):
 -- one page (from record @cursorPos, @recordsPerPage records; all when NULL) of the mandators whose name or description
 -- is like @pattern1 (and @pattern2), not deleted ones unless @includeDeleted, only those of @mandator_ids when it has
 -- rows, only the mandator of @current_user_id when @onlyOwnMandator; sorted by @sortOrder (0/1 name, 2/3 description,

@@ -207,7 +207,6 @@ sealed class SqlSession : IDisposable
                 FillTable(name, table);
                 vars[name] = null;
             }
-            FillLeftOutTables(sql);
             Run(Translate(sql), vars, scope, onResult);
         }
         finally
@@ -215,19 +214,6 @@ sealed class SqlSession : IDisposable
             foreach (var table in tables) Exec($"DROP TABLE IF EXISTS temp.\"{table}\";");
             tables.Clear();
         }
-    }
-
-    static readonly Regex DeclaredTableParameter = new(@"(@\w+)\s+(type\w+)\b");
-
-    /// <summary>A table-valued parameter that the call leaves out is an empty table, as in SQL Server. A procedure file
-    /// names the type of each of its table-valued parameters in its first line ("-- sp_X @a, @ids typeIntList: ...");
-    /// those the call did not pass are read as empty tables of that type.</summary>
-    void FillLeftOutTables(string sql)
-    {
-        var header = Regex.Match(sql, @"\A\s*--[^\n]*");
-        foreach (Match declared in DeclaredTableParameter.Matches(header.Value))
-            if (!tables.Contains(declared.Groups[1].Value))
-                FillTable(declared.Groups[1].Value, new TableValue(declared.Groups[2].Value, new List<object[]>()));
     }
 
     /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.</summary>

@@ -4,15 +4,21 @@ using Xunit;
 
 namespace Veldabex.Tests
 {
+    [Collection("Database")]
     public class ScriptExecuterTests
     {
+        private readonly DatabaseFixture _database;
+
+        public ScriptExecuterTests(DatabaseFixture database)
+        {
+            _database = database;
+        }
+
         [Fact]
         public void RunsTheBatchesOfAScriptAndRollsAllBackWhenOneFails()
         {
-            using (var server = new SqlServerStandIn())
+            var server = _database.Server;
             {
-                Database.SetSqlConnectionStringForTesting(server.ConnectionString);
-
                 new ScriptExecuter().ProcessBatch(
                     "CREATE TABLE tblScriptRun (id int, name nvarchar(50))\r\nGO\r\n" +
                     "INSERT INTO tblScriptRun VALUES (1, 'eins')\r\ngo\r\n" +
