@@ -139,7 +139,7 @@ namespace Veldabex.Tests
 
             Result<ItemBookingActionResult> booked = new TrainingActionAdminBooking(ActionContext(admin, eventId, learners)).Execute();
 
-            Assert.True(booked.Success, booked.Error);
+            Assert.True(booked.Success, booked.Error + booked.Value?.Description);
             IVirtualClassRoomAPI api = VirtualClassRoomAPIFactory.CreateAPI(mandator, admin);
             string[] viteroIds = learners.Select(l => AppUser.Get(l, false).VirtualClassroomId).ToArray();
             Assert.All(viteroIds, id => Assert.False(string.IsNullOrEmpty(id)));
@@ -149,7 +149,7 @@ namespace Veldabex.Tests
 
             Result<ItemBookingActionResult> cancelled = new TrainingActionAdminCancelBooking(ActionContext(admin, eventId, learners[0])).Execute();
 
-            Assert.True(cancelled.Success, cancelled.Error);
+            Assert.True(cancelled.Success, cancelled.Error + cancelled.Value?.Description);
             Assert.Equal(new[] { viteroIds[1] }, api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID));
         }
