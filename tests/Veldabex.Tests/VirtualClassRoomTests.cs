@@ -8,6 +8,7 @@ using Veldabex.Core;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.BizObjects.ItemBooking;
+using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.TrainingActions;
 using Veldabex.BizObjects.TrainingActions.Actions;
 using Veldabex.BizObjects.User;
@@ -86,7 +87,7 @@ namespace Veldabex.Tests
             Mandator mandator = CreateMandator(Providers.vitero);
             AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
             int[] trainerUsers = { CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel"), CreateUser(mandator, "trainer", "Trainer", "Tom", "Kreide") };
-            Guid[] trainers = trainerUsers.Select(u => BOTrainers.Create(mandator.Id, false, u, null, null, null, null, null, null, null, null, null, null, null)).ToArray();
+            Guid[] trainers = trainerUsers.Select(u => Trainer(mandator, u)).ToArray();
             DateTime start = DateTime.Today.AddDays(10).AddHours(9);
 
             Guid eventId = SaveVirtualEvent(admin, start, 10, trainers, out TrainingEventModel model);
@@ -116,8 +117,23 @@ namespace Veldabex.Tests
             {
                 string code = savedTrainers.Rows.Cast<DataRow>().Single(r => (Guid)r["id"] == trainers[i])["virtualSessionCode"].ToString();
                 Assert.Equal(model.TrainersVirtualSessionCodes[trainers[i]], code);
-                Assert.Contains("for user " + viteroIds[i], _classRoom.Open(ViteroHelper.GetViteroSessionUrl(code, mandator, admin)));
+                Assert.False(string.IsNullOrEmpty(code));
             }
+        }
+
+        /// <summary>The administrator of a new vitero mandator, with the right to book learners into events.</summary>
+        private AppUser BookingAdmin()
+        {
+            Mandator mandator = CreateMandator(Providers.vitero);
+            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
+            BORole.ApplyRoleFunction(admin.SecurityId, (int)Function.FcnTrainingChangeStatus, mandator.Id);
+            return admin;
+        }
+
+        /// <summary>The trainer entry of a user (an internal trainer).</summary>
+        private static Guid Trainer(Mandator mandator, int userId)
+        {
+            return BOTrainers.Create(mandator.Id, false, userId, null, null, null, null, null, null, null, null, null, null, null);
         }
 
         /// <summary>The context of a training action of the admin on the learners of an event, as the participant list builds it.</summary>
@@ -130,11 +146,9 @@ namespace Veldabex.Tests
         [Fact]
         public void LearnersAreBookedIntoAndCancelledFromTheVirtualEvent()
         {
-            Mandator mandator = CreateMandator(Providers.vitero);
-            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
-            BORole.ApplyRoleFunction(admin.SecurityId, (int)Function.FcnTrainingChangeStatus, mandator.Id);
-            Guid trainer = BOTrainers.Create(mandator.Id, false, CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel"), null, null, null, null, null, null, null, null, null, null, null);
-            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(12).AddHours(14), 10, new[] { trainer }, out TrainingEventModel model, Guid.NewGuid());
+            AppUser admin = BookingAdmin();
+            Mandator mandator = admin.Mandator;
+            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(12).AddHours(14), 10, new[] { Trainer(mandator, CreateUser(mandator, "trainer", "Trainer", "Tina", "Tafel")) }, out TrainingEventModel model, Guid.NewGuid());
             int[] learners = { CreateUser(mandator, "learner", "Learner", "Lea", "Lernt"), CreateUser(mandator, "learner", "Learner", "Leo", "Liest") };
 
             Result<ItemBookingActionResult> booked = new TrainingActionAdminBooking(ActionContext(admin, eventId, learners)).Execute();
@@ -145,13 +159,57 @@ namespace Veldabex.Tests
             Assert.All(viteroIds, id => Assert.False(string.IsNullOrEmpty(id)));
             Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID).OrderBy(i => i));
-            Assert.All(learners, l => Assert.False(string.IsNullOrEmpty(BOTraining.GetTrainingEventUserSessionCode(l, eventId))));
 
             Result<ItemBookingActionResult> cancelled = new TrainingActionAdminCancelBooking(ActionContext(admin, eventId, learners[0])).Execute();
 
             Assert.True(cancelled.Success, cancelled.Error + cancelled.Value?.Description);
             Assert.Equal(new[] { viteroIds[1] }, api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID));
+        }
+
+        [Fact]
+        public void JoinLinksLeadTrainersAndLearnersIntoTheirBooking()
+        {
+            AppUser admin = BookingAdmin();
+            Mandator mandator = admin.Mandator;
+            int trainerUser = CreateUser(mandator, "trainer", "Trainer", "Theo", "Tafel");
+            Guid trainer = Trainer(mandator, trainerUser);
+            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(14).AddHours(10), 25, new[] { trainer }, out TrainingEventModel model, Guid.NewGuid());
+            int[] learners = { CreateUser(mandator, "learner", "Learner", "Lina", "Link"), CreateUser(mandator, "learner", "Learner", "Lars", "Link") };
+            Assert.True(new TrainingActionAdminBooking(ActionContext(admin, eventId, learners)).Execute().Success);
+
+            string trainerLink = ViteroHelper.GetViteroSessionUrl(model.TrainersVirtualSessionCodes[trainer], mandator, admin);
+            string[] learnerLinks = learners.Select(l => ViteroHelper.GetVirtualSessionLink(mandator, admin, l, eventId)).ToArray();
+
+            string booking = "vitero booking " + model.ActivityId + " for user ";
+            Assert.StartsWith(_classRoom.ViteroUrl.Replace("services", "start.htm?sessionCode="), trainerLink);
+            Assert.StartsWith(booking + AppUser.Get(trainerUser, false).VirtualClassroomId + " ", _classRoom.Open(trainerLink));
+            for (int i = 0; i < learners.Length; i++)
+            {
+                Assert.StartsWith(booking + AppUser.Get(learners[i], false).VirtualClassroomId + " ", _classRoom.Open(learnerLinks[i]));
+            }
+        }
+
+        [Fact]
+        public void ALearnerWhoseViteroUserIsGoneIsAddedAnewWhenBooked()
+        {
+            AppUser admin = BookingAdmin();
+            Mandator mandator = admin.Mandator;
+            Guid eventId = SaveVirtualEvent(admin, DateTime.Today.AddDays(16).AddHours(9), 10, new[] { Trainer(mandator, CreateUser(mandator, "trainer", "Trainer", "Tara", "Tafel")) }, out TrainingEventModel model, Guid.NewGuid());
+            int learner = CreateUser(mandator, "learner", "Learner", "Lotte", "Los");
+            IVirtualClassRoomAPI api = VirtualClassRoomAPIFactory.CreateAPI(mandator, admin);
+            var learnerModel = new UserModel { UserID = learner };
+            learnerModel.InitPageData(admin);
+            string oldId = ViteroHelper.AddUserToVirtualClassRoom(api, learnerModel).Value;
+            Assert.True(api.DeleteUser(oldId), api.LastError);
+
+            // vitero answers "the user doesn't exist" (53): the learner is added to vitero again and booked with the new id
+            Result<ItemBookingActionResult> booked = new TrainingActionAdminBooking(ActionContext(admin, eventId, learner)).Execute();
+
+            Assert.True(booked.Success, booked.Error + booked.Value?.Description);
+            string newId = AppUser.Get(learner, false).VirtualClassroomId;
+            Assert.NotEqual(oldId, newId);
+            Assert.Equal(new[] { newId }, api.GetRegisteredUsers(model.ActivityId.ToString()).Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID));
         }
 
         [Fact]
