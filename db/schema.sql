@@ -782,6 +782,14 @@ CREATE TABLE tblCatalogEntries (
     entry nvarchar(1000) NULL COLLATE NOCASE
 );
 
+-- items a learner marked as favorites
+CREATE TABLE tblLearnerFavorites (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
 -- == i19b ==
 
 -- == i20 ==
