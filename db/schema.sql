@@ -1025,9 +1025,9 @@ CREATE TABLE tblTrainingTitles (
     trainers nvarchar(-1) NULL,
     test_id uniqueidentifier NULL COLLATE NOCASE,
     department nvarchar(255) NULL COLLATE NOCASE,
-    showInCurriculum bit NOT NULL DEFAULT 0,
+    showInCurriculum int NOT NULL DEFAULT 0,
     invitationMailTemplate_id uniqueidentifier NULL COLLATE NOCASE,
-    onlyQualifiedTrainersAllowed bit NOT NULL DEFAULT 0,
+    onlyQualifiedTrainersAllowed int NOT NULL DEFAULT 0,
     maxEventDurationDays int NULL,
     protocolType_id uniqueidentifier NULL COLLATE NOCASE,
     notificationMailAddresses nvarchar(-1) NULL,
@@ -1039,7 +1039,7 @@ CREATE TABLE tblTrainingTitles (
     eventFeedbackEndMonths int NULL,
     trainingType_id int NULL,
     calendarColor int NULL,
-    isArchived bit NOT NULL DEFAULT 0,
+    isArchived int NOT NULL DEFAULT 0,
     neededSeatsClosed bit NOT NULL DEFAULT 0,
     endFeedbackReminderMonths int NULL,
     objective nvarchar(-1) NULL,
@@ -1057,6 +1057,19 @@ CREATE TABLE tblTrainingTitlesMandators (
     neededSeats1 int NULL, neededSeats2 int NULL, neededSeats3 int NULL,
     neededSeats4 int NULL, neededSeats5 int NULL, neededSeats6 int NULL,
     PRIMARY KEY (trainingTitle_id, mandator_id)
+);
+
+-- main focuses (objects of type MainFocus) and subjects (objects of type Subject) of a title
+CREATE TABLE tblTrainingTitlesMainFocuses (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mainFocus_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, mainFocus_id)
+);
+
+CREATE TABLE tblTrainingTitlesSubjects (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    subject_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, subject_id)
 );
 
 -- training events (the item part is in tblItems, same id)

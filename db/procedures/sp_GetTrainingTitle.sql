@@ -1,11 +1,11 @@
--- sp_GetTrainingTitle @id, @version: the training title with its item data and the number of its events
-SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLearners, i.tag, i.description, tt.workflow, tt.contents,
+-- sp_GetTrainingTitle @id, @version: the training title with its item data and the number of its events (no costs of the old kind: oldCosts NULL; protocol types are not versioned: protocolType_version NULL)
+SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLearners, i.tag, i.description, i.isAvailableForEduCatalog, tt.workflow, tt.contents,
     tt.target, tt.approach, tt.participants, tt.participantCount, tt.duration, tt.durationMinutes, tt.trainers, tt.test_id,
     tt.test_id AS testId, tt.department, tt.showInCurriculum, tt.invitationMailTemplate_id, tt.onlyQualifiedTrainersAllowed,
     tt.maxEventDurationDays, tt.protocolType_id, tt.notificationMailAddresses, tt.isWaitingListAutomaticallyAdvanced,
     tt.allowReservation, tt.eventFeedback_id, tt.eventFeedbackStartWeeks, tt.eventFeedbackRepeatWeeks, tt.eventFeedbackEndMonths,
     tt.trainingType_id, tt.trainingType_id AS trainingTypeId, tt.calendarColor, tt.isArchived, tt.neededSeatsClosed,
-    tt.endFeedbackReminderMonths, tt.objective, tt.created, tt.createdBy_user_id, tt.changed, tt.changedBy_user_id,
+    tt.endFeedbackReminderMonths, tt.objective, NULL AS oldCosts, NULL AS protocolType_version, tt.created, tt.createdBy_user_id, tt.changed, tt.changedBy_user_id,
     CAST((SELECT COUNT(*) FROM tblTrainings t WHERE t.trainingTitle_id = tt.id) AS int) AS trainingEvents
 FROM tblTrainingTitles tt LEFT JOIN vItemsCurrent i ON i.id = tt.id
 WHERE tt.id = @id;
