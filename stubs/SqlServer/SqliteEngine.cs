@@ -8,9 +8,9 @@
 //     "@RETURN_VALUE" sets a procedure's return status (default 0). E.g. SELECT last_insert_rowid() AS [@newId];
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
+//   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
 //     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
-//   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 //   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
