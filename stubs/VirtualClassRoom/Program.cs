@@ -135,20 +135,28 @@ static class Program
                 log($"{request.HttpMethod} {path}: {Describe(document)} -> {status}");
             }
         }
-        catch (Exception e) when (e is System.Xml.XmlException or FormatException or InvalidOperationException)
+        catch (Exception e)
         {
-            status = 400;
+            // a request the stand-in cannot read is the caller's mistake (400); anything else is its own (500)
+            status = e is System.Xml.XmlException or FormatException ? 400 : 500;
             contentType = "text/plain; charset=utf-8";
-            body = "bad request: " + e.Message;
+            body = (status == 400 ? "bad request: " : "internal error: ") + e.Message;
             log(body);
         }
 
-        byte[] bytes = Encoding.UTF8.GetBytes(body);
-        context.Response.StatusCode = status;
-        context.Response.ContentType = contentType;
-        context.Response.ContentLength64 = bytes.Length;
-        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        context.Response.Close();
+        try
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(body);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = contentType;
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+        catch (Exception e) when (e is HttpListenerException or IOException or ObjectDisposedException)
+        {
+            log("answer not sent: " + e.Message); // the caller went away
+        }
     }
 
     static string Describe(XDocument document)

@@ -160,7 +160,10 @@ namespace Veldabex.Tests
             Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID).OrderBy(i => i));
 
-            Result<ItemBookingActionResult> cancelled = new TrainingActionAdminCancelBooking(ActionContext(admin, eventId, learners[0])).Execute();
+            AppUser lea = AppUser.Get(learners[0], false);
+            Result<ItemBookingActionResult> cancelled = new TrainingActionUserCancelSelfBooking(
+                new TrainingActionContext(eventId, () => BOTraining.GetUsersForTrainingForValidation(eventId, new List<int> { lea.UserId }, false).Value.ConvertToDataTable(),
+                    lea.UserId, lea.LogonName, lea.MandantId) { SkipNotification = true }).Execute();
 
             Assert.True(cancelled.Success, cancelled.Error + cancelled.Value?.Description);
             Assert.Equal(new[] { viteroIds[1] }, api.GetRegisteredUsers(model.ActivityId.ToString())
