@@ -54,6 +54,28 @@ namespace Veldabex.Tests
             return userId;
         }
 
+        /// <summary>The administrator of a new vitero mandator, with the right to book learners into events.</summary>
+        private AppUser BookingAdmin()
+        {
+            Mandator mandator = CreateMandator(Providers.vitero);
+            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
+            BORole.ApplyRoleFunction(admin.SecurityId, (int)Function.FcnTrainingChangeStatus, mandator.Id);
+            return admin;
+        }
+
+        /// <summary>The trainer entry of a user (an internal trainer).</summary>
+        private static Guid Trainer(Mandator mandator, int userId)
+        {
+            return BOTrainers.Create(mandator.Id, false, userId, null, null, null, null, null, null, null, null, null, null, null);
+        }
+
+        /// <summary>The context of a training action of the admin on the learners of an event, as the participant list builds it.</summary>
+        private static TrainingActionContext ActionContext(AppUser admin, Guid eventId, params int[] learners)
+        {
+            DataTable users = BOTraining.GetUsersForTrainingForValidation(eventId, learners.ToList(), admin.Mandator.TrainingsMultiMandator).Value.ConvertToDataTable();
+            return new TrainingActionContext(eventId, () => users, admin.UserId, admin.LogonName, admin.MandantId, trainingId: eventId) { SkipNotification = true };
+        }
+
         /// <summary>
         /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with the
         /// booking's ids and session code, and its trainers with theirs (what the model's Save stores).
@@ -119,28 +141,6 @@ namespace Veldabex.Tests
                 Assert.Equal(model.TrainersVirtualSessionCodes[trainers[i]], code);
                 Assert.False(string.IsNullOrEmpty(code));
             }
-        }
-
-        /// <summary>The administrator of a new vitero mandator, with the right to book learners into events.</summary>
-        private AppUser BookingAdmin()
-        {
-            Mandator mandator = CreateMandator(Providers.vitero);
-            AppUser admin = AppUser.Get(CreateUser(mandator, "admin", "Administrator", "Ada", "Admin"), false);
-            BORole.ApplyRoleFunction(admin.SecurityId, (int)Function.FcnTrainingChangeStatus, mandator.Id);
-            return admin;
-        }
-
-        /// <summary>The trainer entry of a user (an internal trainer).</summary>
-        private static Guid Trainer(Mandator mandator, int userId)
-        {
-            return BOTrainers.Create(mandator.Id, false, userId, null, null, null, null, null, null, null, null, null, null, null);
-        }
-
-        /// <summary>The context of a training action of the admin on the learners of an event, as the participant list builds it.</summary>
-        private static TrainingActionContext ActionContext(AppUser admin, Guid eventId, params int[] learners)
-        {
-            DataTable users = BOTraining.GetUsersForTrainingForValidation(eventId, learners.ToList(), admin.Mandator.TrainingsMultiMandator).Value.ConvertToDataTable();
-            return new TrainingActionContext(eventId, () => users, admin.UserId, admin.LogonName, admin.MandantId, trainingId: eventId) { SkipNotification = true };
         }
 
         [Fact]
@@ -225,6 +225,7 @@ namespace Veldabex.Tests
             string netucateId = api.AddUser(new NetucateUserV3(string.Empty, login, "Nora", "Netz", "nora@example.org", VirtualClassRoomUserRoleType.user) { Password = "Anfang#2026" }, mandator.Name);
             Assert.False(string.IsNullOrEmpty(netucateId), api.LastError);
 
+            // the user's password in netucate is the class room password of the login (users enter through links), not the new Veldabex one
             PasswordManager.UpdateNetucatePassword(user, "Sommer#2027");
 
             XElement netucateUser = _classRoom.State().Element("netucate").Elements("user").Single(u => (string)u.Attribute("id") == netucateId);
