@@ -1156,7 +1156,11 @@ CREATE TABLE tblUserTrainingStatus (
     hybridParticipation int NULL,
     createdReason_id int NULL,
     note nvarchar(-1) NULL,
-    sessionCode nvarchar(255) NULL
+    sessionCode nvarchar(255) NULL,
+    -- (i22) the action class of the status, as the MS Teams code reads it (OnlineMeetingManager.GetAttendees):
+    -- 20 booked, 30 invited, 60 invitation acknowledged
+    actionclass_id int GENERATED ALWAYS AS (CASE statusCode WHEN 'S30_BOOKED' THEN 20 WHEN 'S50_INVITED' THEN 30
+        WHEN 'S55_INVITATION_ACKNOWLEDGED' THEN 60 END) VIRTUAL
 );
 
 -- users who reserved a seat of a title (no event yet)
@@ -1219,7 +1223,9 @@ CREATE TABLE tblTrainers (
     contactPersonID int NULL,
     isQualifiedTrainer bit NOT NULL DEFAULT 0,
     teamsLink nvarchar(-1) NULL,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    -- (i22) when the trainer was deleted, as the MS Teams code (OnlineMeetingAttendee) and the trainer readers read it
+    deleted datetime NULL
 );
 
 CREATE TABLE tblTrainingsTrainers (
@@ -1289,11 +1295,23 @@ CREATE TABLE tblTrainingLocationRoomBookings (
 
 CREATE TABLE tblTrainingLocationMedia (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
     location_id uniqueidentifier NULL COLLATE NOCASE,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
     mediaType_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL,
     quantity int NOT NULL DEFAULT 1,
-    isDeleted bit NOT NULL DEFAULT 0
+    manufacturer nvarchar(255) NULL,
+    serialNumber nvarchar(255) NULL,
+    supplier nvarchar(255) NULL,
+    purchaseYear int NULL,
+    purchaseCost decimal(18, 2) NULL,
+    inventoryNumber nvarchar(255) NULL,
+    otherLocation nvarchar(255) NULL,
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 -- media types a room offers
@@ -1317,19 +1335,35 @@ CREATE TABLE tblHotels (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    lockbox nvarchar(255) NULL,
     phoneNumber nvarchar(100) NULL,
+    faxNumber nvarchar(100) NULL,
     email nvarchar(255) NULL,
     homepage nvarchar(255) NULL,
     contactPerson nvarchar(255) NULL,
+    status int NOT NULL DEFAULT 0,
     info nvarchar(-1) NULL,
+    comment nvarchar(-1) NULL,
+    package decimal(18, 2) NULL,
+    singleRoom decimal(18, 2) NULL,
+    doubleRoom decimal(18, 2) NULL,
+    lunchPackage decimal(18, 2) NULL,
+    dinnerPackage decimal(18, 2) NULL,
+    iban nvarchar(50) NULL,
+    swift nvarchar(50) NULL,
+    timeToCancel int NOT NULL DEFAULT 0,
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 CREATE TABLE tblTrainingsHotels (
     training_id uniqueidentifier NOT NULL COLLATE NOCASE,
     hotel_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 1,
     PRIMARY KEY (training_id, hotel_id)
 );
 
@@ -1408,6 +1442,20 @@ SELECT t.id AS training_id,
         AND s.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED')) AS bookedUserCount,
     (SELECT COUNT(*) FROM vUserTrainingLastStatus s WHERE s.training_id = t.id AND s.statusCode = 'S27_IS_WAITING') AS waitingCount
 FROM tblTrainings t;
+
+-- protocol types (their title and texts are the object rows of tblObjects, objectType 4, same id)
+CREATE TABLE tblProtocolTypes (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    displayCompetencies bit NOT NULL DEFAULT 0,
+    methodEntryRequired bit NOT NULL DEFAULT 0,
+    mediaEntryRequired bit NOT NULL DEFAULT 0,
+    manualAgendaPointScorable bit NOT NULL DEFAULT 0,
+    mandatoryMainFocus bit NOT NULL DEFAULT 0,
+    pattern nvarchar(255) NULL,
+    agendaRequired bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
 
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (

@@ -2,7 +2,7 @@
 SELECT tr.id, tr.id AS trainer_id, tt.training_id, tt.sortOrder, tt.virtualSessionCode, tr.user_id,
     CAST(CASE WHEN tr.user_id IS NULL THEN 0 ELSE 1 END AS bit) AS isInternal,
     CAST(ifnull(u.lastname, tr.lastName) AS nvarchar) AS lastName, CAST(ifnull(u.firstname, tr.firstName) AS nvarchar) AS firstName,
-    u.descUserCn AS login, tr.email, tr.telephoneNumber, tr.company
+    u.descUserCn AS login, tr.email, tr.telephoneNumber, tr.company, tr.deleted
 FROM tblTrainingsTrainers tt JOIN tblTrainers tr ON tr.id = tt.trainer_id LEFT JOIN v_Users u ON u.intUserCn = tr.user_id
 WHERE tt.training_id = @trainingId
     AND (@pattern1 IS NULL OR ifnull(u.lastname, tr.lastName) LIKE @pattern1 OR ifnull(u.firstname, tr.firstName) LIKE @pattern1)
