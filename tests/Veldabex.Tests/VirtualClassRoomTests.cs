@@ -77,8 +77,8 @@ namespace Veldabex.Tests
         }
 
         /// <summary>
-        /// A virtual training event as the admin tool saves it: its vitero booking (SaveVirtualTrainingData), then the event with the
-        /// booking's ids and session code, and its trainers with theirs (what the model's Save stores).
+        /// A new virtual training event as the admin tool's event page saves it: its vitero booking (SaveVirtualTrainingData), then the
+        /// event with its trainers (Save).
         /// </summary>
         private Guid SaveVirtualEvent(AppUser admin, DateTime start, int roomSize, Guid[] trainers, out TrainingEventModel model, Guid? organizer = null)
         {
@@ -87,20 +87,13 @@ namespace Veldabex.Tests
                 "Inhalte", "Ziel", null, null, null, "2 Stunden", null, null, "Vertrieb", null, null, true, false, admin.UserId, "Lernziel", invitationMailTemplateId: Guid.NewGuid());
             model = new TrainingEventModel
             {
-                TrainingTitleID = titleId, Title = title, StartDate = start, EndDate = start.AddHours(2), IsVirtual = true,
-                RoomSize = roomSize, BufferBefore = 15, BufferAfter = 15, Trainers = trainers.ToList()
+                TrainingTitleID = titleId, Title = title, StartDate = start, EndDate = start.AddHours(2), IsVirtual = true, IsPublished = true,
+                RoomSize = roomSize, BufferBefore = 15, BufferAfter = 15, Trainers = trainers.ToList(), OrganizerId = organizer
             };
             Result result = model.SaveVirtualTrainingData(admin);
             Assert.True(result.Success && string.IsNullOrEmpty(result.Warning), result.Error + result.Warning);
-            Guid eventId = BOTraining.CreateTraining(admin.MandantId.ToString(), new Item { Title = title, ItemTypeId = (int)ItemType.Training }, null, null, null, null,
-                model.StartDate, model.EndDate, null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0, false, false, organizer,
-                admin.UserId, null, model.IsVirtual, model.BufferBefore, model.BufferAfter, model.RoomSize, model.VirtualSessionCode, model.ActivityId, model.GroupId,
-                null, null, null, null, null, null, null);
-            for (int i = 0; i < trainers.Length; i++)
-            {
-                BOTrainers.ApplyTrainerToTrainingEvent(trainers[i], eventId, i + 1, model.TrainersVirtualSessionCodes[trainers[i]]);
-            }
-            return eventId;
+            model.Save(admin);
+            return model.Id.Value;
         }
 
         [Fact]
@@ -114,10 +107,13 @@ namespace Veldabex.Tests
 
             Guid eventId = SaveVirtualEvent(admin, start, 10, trainers, out TrainingEventModel model);
 
-            DataRow saved = BOTraining.Select(mandator.Id, eventId);
-            Assert.Equal(model.VirtualSessionCode, saved["virtualSessionCode"]);
-            Assert.Equal(model.ActivityId, saved["activity_id"]);
-            Assert.Equal(model.GroupId, saved["group_id"]);
+            var loaded = new TrainingEventModel { Id = eventId };
+            loaded.InitPageData(admin);
+            Assert.True(loaded.IsVirtual);
+            Assert.False(string.IsNullOrEmpty(loaded.VirtualSessionCode));
+            Assert.Equal(model.VirtualSessionCode, loaded.VirtualSessionCode);
+            Assert.Equal(model.ActivityId, loaded.ActivityId);
+            Assert.Equal(model.GroupId, loaded.GroupId);
             IVirtualClassRoomAPI api = VirtualClassRoomAPIFactory.CreateAPI(mandator, admin);
             IVirtualClassRoomActivity booking = api.GetActivity(model.ActivityId.ToString());
             Assert.Equal(model.Title, booking.Title);
@@ -134,13 +130,9 @@ namespace Veldabex.Tests
             string[] viteroIds = trainerUsers.Select(u => AppUser.Get(u, false).VirtualClassroomId).ToArray();
             Assert.Equal(viteroIds.OrderBy(i => i), api.GetRegisteredUsers(model.ActivityId.ToString())
                 .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.instructor).Select(u => u.UserID).OrderBy(i => i));
-            DataTable savedTrainers = BOTrainers.SelectForTraining(eventId);
-            for (int i = 0; i < trainers.Length; i++)
-            {
-                string code = savedTrainers.Rows.Cast<DataRow>().Single(r => (Guid)r["id"] == trainers[i])["virtualSessionCode"].ToString();
-                Assert.Equal(model.TrainersVirtualSessionCodes[trainers[i]], code);
-                Assert.False(string.IsNullOrEmpty(code));
-            }
+            Assert.Equal(trainers, loaded.Trainers);
+            Assert.All(trainers, t => Assert.False(string.IsNullOrEmpty(loaded.TrainersVirtualSessionCodes[t])));
+            Assert.Equal(model.TrainersVirtualSessionCodes.OrderBy(c => c.Key), loaded.TrainersVirtualSessionCodes.OrderBy(c => c.Key));
         }
 
         [Fact]
