@@ -1,4 +1,4 @@
--- sp_RegisterTrainingAction @user_id, @training_id, @actionCodeKey, @actionBy_user_id, @noCreditpoints, @educationTime, @reason, @expectations, @viteroSessionCode, @createdReason_id, @organisationUnit_id, @hybridParticipation: records a training action of a user; the user's status in the event follows from the action (BOOK: booked, WAIT: waiting, CANCEL: cancelled, ...); returns the action's Identifier
+-- sp_RegisterTrainingAction @user_id, @training_id, @actionCodeKey, @actionBy_user_id, @noCreditpoints, @educationTime, @reason, @expectations, @viteroSessionCode, @createdReason_id, @organisationUnit_id, @hybridParticipation: records a training action of a user; the user's status in the event follows from the action (BOOK: booked, WAIT: waiting, CANCEL: cancelled, ...): a booking (BOOK, USER_SELF_BOOKING) assigns the event to the user directly (tblUserItemAssignments), as cancelling expects; returns the action's Identifier
 SELECT newid() AS [@identifier];
 INSERT INTO tblUserTrainingStatus (identifier, user_id, training_id, actionCodeKey, statusCode, actionTime, actionBy_user_id, reason,
     expectations, noCreditpoints, educationTime, viteroSessionCode, organisationUnit_id, hybridParticipation, createdReason_id)
@@ -15,4 +15,6 @@ SELECT @identifier, @user_id, @training_id, @actionCodeKey,
     getdate(), @actionBy_user_id, @reason, @expectations, ifnull(@noCreditpoints, 0), @educationTime, @viteroSessionCode,
     ifnull(@organisationUnit_id, last.organisationUnit_id), @hybridParticipation, @createdReason_id
 FROM (SELECT 1) one LEFT JOIN vUserTrainingLastStatus last ON last.training_id = @training_id AND last.user_id = @user_id;
+INSERT OR IGNORE INTO tblUserItemAssignments (user_id, item_id, assigned)
+SELECT @user_id, @training_id, getdate() WHERE upper(@actionCodeKey) IN ('BOOK', 'USER_SELF_BOOKING');
 SELECT identifier AS Identifier FROM tblUserTrainingStatus WHERE identifier = @identifier;
