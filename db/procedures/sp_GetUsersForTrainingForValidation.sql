@@ -1,6 +1,7 @@
--- sp_GetUsersForTrainingForValidation @training_id, @userIds, @multimandator: the given users (of the event's mandator, or all with multimandator) with their booking status in the event: their last action's status, else whether a seat or the waiting list is free (S20_BOOKABLE, S68_HAS_WAITLIST, S70_FULL); bookingOrganisationUnit_id is the organisation unit that gives the seat (the one with seats in the event, else the organizer)
+-- sp_GetUsersForTrainingForValidation @training_id, @userIds, @multimandator: the given users (of the event's mandator, or all with multimandator) with their booking status in the event: in a closed event the booked ones S83_CLOSED (participation to be confirmed), else their last action's status, else whether a seat or the waiting list is free (S20_BOOKABLE, S68_HAS_WAITLIST, S70_FULL); bookingOrganisationUnit_id is the organisation unit that gives the seat (the one with seats in the event, else the organizer)
 SELECT u.intUserCn AS user_id, c.email, u.descUserCn AS logon, u.firstname, u.lastname, c.phone,
-    CASE WHEN s.statusCode IS NOT NULL AND s.statusCode <> 'S20_BOOKABLE' THEN s.statusCode
+    CASE WHEN t.isClosed = 1 AND s.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT') THEN 'S83_CLOSED'
+        WHEN s.statusCode IS NOT NULL AND s.statusCode <> 'S20_BOOKABLE' THEN s.statusCode
         WHEN t.isCancelled = 1 THEN 'S65_TRAINING_CANCELLED'
         WHEN t.isClosed = 1 THEN 'S83_CLOSED'
         WHEN seats.seatCount IS NULL OR seats.bookedUserCount < seats.seatCount THEN 'S20_BOOKABLE'
