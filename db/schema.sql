@@ -1221,7 +1221,7 @@ CREATE TABLE tblTrainers (
     fee nvarchar(255) NULL,
     description nvarchar(-1) NULL,
     contactPersonID int NULL,
-    isQualifiedTrainer bit NOT NULL DEFAULT 0,
+    isQualifiedTrainer int NOT NULL DEFAULT 0,
     teamsLink nvarchar(-1) NULL,
     isDeleted bit NOT NULL DEFAULT 0,
     -- (i22) when the trainer was deleted, as the MS Teams code (OnlineMeetingAttendee) and the trainer readers read it
