@@ -111,6 +111,54 @@ CREATE TABLE tblUsersItemsRatings (
     deletedBy int NULL
 );
 
+-- reports (BOReports): definitions with their SQL command, their parameters and the parameters' assignment
+CREATE TABLE tblReports (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandatorMode int NOT NULL DEFAULT 0,
+    mandatorName nvarchar(100) NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    parameters nvarchar(-1) NULL COLLATE NOCASE,
+    commandType_id int NOT NULL DEFAULT 0,
+    command nvarchar(-1) NULL,
+    exportHandler nvarchar(255) NULL COLLATE NOCASE,
+    adminControl nvarchar(255) NULL COLLATE NOCASE,
+    extraParams nvarchar(-1) NULL COLLATE NOCASE,
+    format_id int NOT NULL DEFAULT 0,
+    exportMultipleTablesToSheets int NOT NULL DEFAULT 0,
+    datesWithTime int NOT NULL DEFAULT 0,
+    categoryCodekey nvarchar(255) NULL COLLATE NOCASE,
+    isUsedByMenu int NOT NULL DEFAULT 0,
+    isStandard int NOT NULL DEFAULT 0,
+    isImport int NOT NULL DEFAULT 0,
+    importedFromFileName nvarchar(255) NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblReportParameters (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    isSystemParameter int NOT NULL DEFAULT 0,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    queryParameterName nvarchar(255) NOT NULL COLLATE NOCASE,
+    type int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblReportsReportParameters (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameters (id),
+    sortOrder int NOT NULL DEFAULT 0,
+    isRequired int NOT NULL DEFAULT 0,
+    defaultValue nvarchar(-1) NULL COLLATE NOCASE,
+    allowMultiSelect int NOT NULL DEFAULT 0,
+    PRIMARY KEY (report_id, reportParameter_id)
+);
+
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
 -- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
 -- 2 error, 42 testing, 200 sent)
