@@ -1,4 +1,4 @@
--- sp_ExchangersGetId @exchangerCodeKey, @qualification_id: the id of a qualification's exchanger and the qualification's title
+-- sp_ExchangersGetId @exchangerCodeKey, @qualification_id: the id of a qualification’s exchanger and the qualification’s title
 SELECT qe.id, q.title
 FROM tblQualificationsExchangers qe
 LEFT JOIN tblQualifications q ON q.id = qe.qualification_id

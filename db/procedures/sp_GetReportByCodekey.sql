@@ -1,4 +1,4 @@
--- sp_GetReportByCodekey @codekey, @mandator_id: the report of that codekey: the mandator's own first, else one shared with it (mandatorMode 1), else any when no mandator is given
+-- sp_GetReportByCodekey @codekey, @mandator_id: the report of that codekey: the mandator’s own first, else one shared with it (mandatorMode 1), else any when no mandator is given
 SELECT r.id, r.mandator_id, r.mandatorMode, r.mandatorName, r.codekey, r.name, r.description, r.parameters, r.commandType_id,
     r.command, r.exportHandler, r.adminControl, r.extraParams, r.format_id, r.exportMultipleTablesToSheets, r.datesWithTime,
     r.categoryCodekey, r.isUsedByMenu, r.isStandard, r.isImport, r.importedFromFileName, r.created, r.createdBy, r.modified, r.modifiedBy

@@ -1,4 +1,4 @@
--- sp_NewRatingCategory @localizedTitles, @localizedTitlesForLearners, @localizedDescriptions, @isCommentPossible, @itemTypes, @excludeCategoryFromRelatedItems, @isMultiMandator, @creatingUser_id, @RatingCategoryId OUTPUT: creates a rating category of the creating user's mandator (none when multi-mandator) with its texts and item types, sorted last
+-- sp_NewRatingCategory @localizedTitles, @localizedTitlesForLearners, @localizedDescriptions, @isCommentPossible, @itemTypes, @excludeCategoryFromRelatedItems, @isMultiMandator, @creatingUser_id, @RatingCategoryId OUTPUT: creates a rating category of the creating user’s mandator (none when multi-mandator) with its texts and item types, sorted last
 SET @RatingCategoryId = newid();
 SET @titleId = newid();
 SET @titleForLearnersId = CASE WHEN EXISTS (SELECT 1 FROM @localizedTitlesForLearners) THEN newid() END;

@@ -1,5 +1,5 @@
--- sp_SelectRatingCategories @mandatorId, @isMultiMandator, @languageId, @fallbackLanguageId, @pageIndex, @recordsPerPage, @itemTypeFilter, @globalFilter1, @globalFilter2, @lastModifiedByFilter1, @lastModifiedByFilter2, @totalRecords OUTPUT: one page of the mandator's rating categories (all when multi-mandator) in sort order, titled in the language (else the fallback)
-SET @totalRecords = (SELECT count(*) FROM (
+-- sp_SelectRatingCategories @mandatorId, @isMultiMandator, @languageId, @fallbackLanguageId, @pageIndex, @recordsPerPage, @itemTypeFilter, @globalFilter1, @globalFilter2, @lastModifiedByFilter1, @lastModifiedByFilter2, @totalRecords OUTPUT: one page of the mandator’s rating categories (all when multi-mandator) in sort order, titled in the language (else the fallback)
+SELECT (SELECT count(*) FROM (
     SELECT c.id,
         ifnull((SELECT text FROM tblResources WHERE id = c.titleId AND language_id = @languageId),
                (SELECT text FROM tblResources WHERE id = c.titleId AND language_id = @fallbackLanguageId)) AS title,
@@ -11,7 +11,7 @@ SET @totalRecords = (SELECT count(*) FROM (
       AND (NOT EXISTS (SELECT 1 FROM @itemTypeFilter) OR EXISTS (SELECT 1 FROM tblRatingCategoriesItemTypes t JOIN @itemTypeFilter f ON f.id = t.itemType_id WHERE t.category_id = c.id))
 ) x WHERE (@globalFilter1 IS NULL OR x.title LIKE @globalFilter1) AND (@globalFilter2 IS NULL OR x.title LIKE @globalFilter2)
       AND (@lastModifiedByFilter1 IS NULL OR x.lastModifiedBy LIKE @lastModifiedByFilter1)
-      AND (@lastModifiedByFilter2 IS NULL OR x.lastModifiedBy LIKE @lastModifiedByFilter2));
+      AND (@lastModifiedByFilter2 IS NULL OR x.lastModifiedBy LIKE @lastModifiedByFilter2)) AS [@totalRecords];
 SELECT * FROM (
     SELECT c.id,
         ifnull((SELECT text FROM tblResources WHERE id = c.titleId AND language_id = @languageId),

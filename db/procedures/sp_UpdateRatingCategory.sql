@@ -1,4 +1,4 @@
--- sp_UpdateRatingCategory @categoryId, @titleId, @localizedTitles, @titleIdForLearners, @localizedTitlesForLearners, @descriptionId, @localizedDescriptions, @isCommentPossible, @itemTypes, @updatingUser_id: changes a rating category's texts, comment option and item types; returns the category
+-- sp_UpdateRatingCategory @categoryId, @titleId, @localizedTitles, @titleIdForLearners, @localizedTitlesForLearners, @descriptionId, @localizedDescriptions, @isCommentPossible, @itemTypes, @updatingUser_id: changes a rating category’s texts, comment option and item types; returns the category
 SET @titleId = ifnull(@titleId, ifnull((SELECT titleId FROM tblRatingCategories WHERE id = @categoryId), newid()));
 SET @titleIdForLearners = ifnull(@titleIdForLearners, ifnull((SELECT titleForLearnersId FROM tblRatingCategories WHERE id = @categoryId), newid()));
 SET @descriptionId = ifnull(@descriptionId, ifnull((SELECT descriptionId FROM tblRatingCategories WHERE id = @categoryId), newid()));
