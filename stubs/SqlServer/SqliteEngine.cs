@@ -114,6 +114,19 @@ sealed class SqlSession : IDisposable
     static readonly Regex Global = new(@"@@(TRANCOUNT|IDENTITY|ROWCOUNT|VERSION)\b", RegexOptions.IgnoreCase);
     static readonly Regex MaxLength = new(@"\(\s*max\s*\)", RegexOptions.IgnoreCase);
 
+    // T-SQL that the SCORM run-time (src/Scorm/ScormData.cs, ScormValue.cs) sends in its own statements:
+    //   "CREATE TABLE [dbo].[tblSCORMSessions] (...) ON [PRIMARY]": the filegroup clause is dropped;
+    //   "delete tblScormSessions where SessionID=@SessionID": DELETE without FROM becomes DELETE FROM.
+    static readonly Regex OnFileGroup = new(@"\)\s*ON\s+\[PRIMARY\]", RegexOptions.IgnoreCase);
+    static readonly Regex DeleteWithoutFrom = new(@"\ADELETE\s+(?!FROM\b)(?=[\w\[])", RegexOptions.IgnoreCase);
+
+    /// <summary>The statement at the start of <paramref name="sql"/> in the form SQLite takes, for the T-SQL forms the SCORM run-time sends.</summary>
+    static string ScormStatements(string sql)
+    {
+        if (Ddl.IsMatch(sql)) sql = OnFileGroup.Replace(sql, ")", 1);
+        return DeleteWithoutFrom.Replace(sql, "DELETE FROM ", 1);
+    }
+
     /// <summary>SQLite takes no "(max)" in a type name: nvarchar(max) and varbinary(max) are declared as nvarchar(-1), varbinary(-1).</summary>
     public static string DdlTypeNames(string sql) => MaxLength.Replace(sql, "(-1)");
 
@@ -140,6 +153,7 @@ sealed class SqlSession : IDisposable
                 continue;
             }
             if (Ddl.IsMatch(rest)) rest = DdlTypeNames(rest);
+            rest = ScormStatements(rest);
             if (rest.Contains("@@")) rest = Global.Replace(rest, m => m.Groups[1].Value.ToUpperInvariant() switch
             {
                 "TRANCOUNT" => "trancount()",
