@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Reflection;
@@ -19,8 +18,6 @@ namespace Veldabex.Tests
         public ScormTests(DatabaseFixture db)
         {
             _db = db;
-            // sessions and their values kept in the database, as on several web servers
-            ConfigurationManager.AppSettings["Scorm.UseLoadBalancer"] = "true";
         }
 
         [Fact]
@@ -132,7 +129,7 @@ namespace Veldabex.Tests
             }
         }
 
-        /// <summary>The user-item locks the SCORM API hands the run-time: the library's own (BOItems).</summary>
+        /// <summary>The user-item lock the SCORM API hands the run-time, always granted here (one caller at a time).</summary>
         private sealed class ItemLocks : IUserItemLockManager
         {
             public bool LockUserItem(int userId, int lockTimeoutMilliseconds, params Guid[] itemIds) => true;
