@@ -865,6 +865,74 @@ CREATE TABLE tblSCORMPseudonyms (
     pseudonym nvarchar(36) NOT NULL UNIQUE COLLATE NOCASE
 );
 
+-- files stored in the database (images, media library files, exports); fileClass 1: temporary
+CREATE TABLE tblFiles (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    originalFileName nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    mimeType nvarchar(255) NULL COLLATE NOCASE,
+    fileClass int NOT NULL DEFAULT 0,
+    content varbinary(-1) NULL,
+    size bigint NOT NULL DEFAULT 0,
+    folder nvarchar(255) NULL COLLATE NOCASE,
+    created datetime NOT NULL,
+    createdBy_user_id int NULL
+);
+-- the media library of a mandator: folders and files by path; top-level entries have the empty guid as parent
+CREATE TABLE tblMedia (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    mimeType nvarchar(255) NULL COLLATE NOCASE,
+    isDirectory int NOT NULL DEFAULT 0,
+    size bigint NOT NULL DEFAULT 0,
+    file_id uniqueidentifier NULL COLLATE NOCASE REFERENCES tblFiles (id),
+    created datetime NOT NULL,
+    modified datetime NULL,
+    UNIQUE (mandator_id, parent_id, name)
+);
+-- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
+-- (libraryType 0: library, 1: documents), found by the folder their material is in
+CREATE TABLE tblDocuments (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    libraryType int NOT NULL DEFAULT 1,
+    folderName nvarchar(255) NULL COLLATE NOCASE,
+    href nvarchar(2048) NULL COLLATE NOCASE,
+    weight int NOT NULL DEFAULT 0,
+    importedDate datetime NULL,
+    importedBy_user_id int NULL,
+    readConfirmation bit NOT NULL DEFAULT 0,
+    emailAddresses nvarchar(-1) NULL COLLATE NOCASE,
+    sendReadConfirmationMail bit NOT NULL DEFAULT 0,
+    PRIMARY KEY (id, version)
+);
+-- the categories (topics, media devices) library entries are sorted in, and the categories and target groups of an entry
+CREATE TABLE tblCategories (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    categoryType int NOT NULL,
+    categoryContentType int NOT NULL,
+    language_id int NOT NULL,
+    title nvarchar(255) NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblLibraryCategories (
+    library_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblCategories (id),
+    PRIMARY KEY (library_id, category_id)
+);
+CREATE TABLE tblLibraryTargetGroups (
+    library_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL REFERENCES tblTargetGroups (id),
+    PRIMARY KEY (library_id, targetGroup_id)
+);
+
 -- == i20 ==
 
 -- == i21 ==
