@@ -933,6 +933,50 @@ CREATE TABLE tblLibraryTargetGroups (
     PRIMARY KEY (library_id, targetGroup_id)
 );
 
+-- tests of the TAS test system (item type 0: the item part in tblItems); TAS writes the test sessions and results
+CREATE TABLE tblTasTests (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    internalName nvarchar(255) NOT NULL COLLATE NOCASE,
+    player_id int NOT NULL DEFAULT 0,
+    isGroupTest bit NOT NULL DEFAULT 0,
+    questionCount int NOT NULL DEFAULT 0,
+    passingScore decimal(5, 2) NULL
+);
+CREATE TABLE tblTasTestSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    test_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    module_id uniqueidentifier NULL COLLATE NOCASE,
+    startDate datetime NOT NULL,
+    endDate datetime NULL,
+    score decimal(5, 2) NULL,
+    passed bit NOT NULL DEFAULT 0,
+    state int NOT NULL DEFAULT 0,
+    webPlayerClientAction int NOT NULL DEFAULT 0
+);
+-- the state of a group test (one test run by a trainer for the participants of a module)
+CREATE TABLE tblTasGroupTestStates (
+    test_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    module_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    testSessionState int NULL,
+    testPartIndex int NULL,
+    questionIndex int NULL,
+    action_id int NOT NULL DEFAULT 0,
+    changed datetime NOT NULL,
+    PRIMARY KEY (test_id, module_id)
+);
+-- the history of the users' statuses in items (status 1 open, 2 passed, 3 failed, ...), session_id: the session that set it
+CREATE TABLE tblStatusUserItemHistory (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    status int NOT NULL,
+    score decimal(5, 2) NULL,
+    statusDate datetime NOT NULL,
+    session_id uniqueidentifier NULL COLLATE NOCASE,
+    createdReason int NULL
+);
+
 -- == i20 ==
 
 -- == i21 ==

@@ -1,0 +1,70 @@
+using System;
+using System.Data;
+using System.Linq;
+using Veldabex.BizObjects;
+using Xunit;
+
+namespace Veldabex.Tests
+{
+    /// <summary>Tests of the TAS test system: TAS writes tests, sessions and results (seeded here); Veldabex reads them and steers group tests.</summary>
+    [Collection("Database")]
+    public class TestsystemTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public TestsystemTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        [Fact]
+        public void GroupTestStateIsSavedAndChangedAndTheResultsOfTheTestAreRead()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Pruefung"));
+            int trainerId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("trainer"), role: "Administrator");
+            int learnerId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("lerner"));
+            Guid moduleId = Guid.NewGuid(), testId = Test(mandator.Id, "Erste Hilfe", 2, true), otherTestId = Test(mandator.Id, "Brandschutz", 1, false);
+            _db.Server.Execute(string.Format("INSERT INTO tblModuleItems (id, module_id, item_id, itemType_id) VALUES ('{0}', '{1}', '{2}', 0), ('{3}', '{1}', '{4}', 0)",
+                Guid.NewGuid(), moduleId, testId, Guid.NewGuid(), otherTestId));
+            Guid sessionId = Guid.NewGuid(), statusId = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblTasTestSessions (id, test_id, user_id, module_id, startDate, score, passed) VALUES ('{0}', '{1}', {2}, '{3}', getdate(), 80, 1);" +
+                "INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, statusDate, session_id) VALUES ('{4}', {2}, '{1}', 2, 80, getdate(), '{0}')",
+                sessionId, testId, learnerId, moduleId, statusId));
+            AppUser trainer = AppUser.Get(trainerId);
+
+            BOTests.UpdateGroupTestState(testId, moduleId, 1, 0, 0, BOTests.WebPlayerClientAction.Refresh);
+            BOTests.UpdateGroupTestState(testId, moduleId, 1, 1, 4, null);
+
+            DataRow groupTest = BOTests.GetGroupTestsForModule(mandator.Id, moduleId, trainer).Rows.Cast<DataRow>().Single();
+            Assert.Equal((testId, 1, 4, (int)BOTests.WebPlayerClientAction.Refresh),
+                ((Guid)groupTest["test_id"], Convert.ToInt32(groupTest["testPartIndex"]), Convert.ToInt32(groupTest["questionIndex"]), Convert.ToInt32(groupTest["action_id"])));
+            Assert.Equal(2, BOTests.Select(testId, 1031)["player_id"]);
+            Assert.Equal(new[] { "Brandschutz", "Erste Hilfe" }, BOTests.Select(trainer).Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+
+            BOTests.SetTasWebPlayerClientAction(sessionId, BOTests.WebPlayerClientAction.Close);
+            Assert.Equal(BOTests.WebPlayerClientAction.Close, BOTests.GetTasWebPlayerClientAction(sessionId));
+            DataRow history = BOTests.GetTestHistoryByUserId(learnerId, 1031).Rows.Cast<DataRow>().Single();
+            Assert.Equal(("Erste Hilfe", 80m), ((string)history["title"], Convert.ToDecimal(history["score"])));
+
+            // an administrator corrects the learner's status in the test
+            Assert.Equal(statusId, (Guid)BOCorrections.GetUserItemHistoryStatus(testId, learnerId)["id"]);
+            Assert.True(BOCorrections.RemoveUserItemStatus(statusId));
+            Assert.Null(BOCorrections.GetUserItemHistoryStatus(testId, learnerId));
+        }
+
+        [Fact]
+        public void RemovingAStatusEntryThatIsGoneIsRefused()
+        {
+            Assert.False(BOCorrections.RemoveUserItemStatus(Guid.NewGuid()));
+        }
+
+        private Guid Test(Guid mandatorId, string title, int playerId, bool isGroupTest)
+        {
+            Guid id = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblItems (id, mandator_id, itemType_id, language_id, title) VALUES ('{0}', '{1}', 0, 1031, '{2}');" +
+                "INSERT INTO tblTasTests (id, internalName, player_id, isGroupTest, questionCount) VALUES ('{0}', '{2}', {3}, {4}, 10)",
+                id, mandatorId, title, playerId, isGroupTest ? 1 : 0));
+            return id;
+        }
+    }
+}
