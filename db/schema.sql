@@ -977,6 +977,37 @@ CREATE TABLE tblStatusUserItemHistory (
     createdReason int NULL
 );
 
+-- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
+CREATE TABLE tblLinks (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    url nvarchar(2048) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblExternalItems (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    startDate datetime NULL,
+    endDate datetime NULL,
+    target nvarchar(-1) NULL COLLATE NOCASE,
+    organizer nvarchar(255) NULL COLLATE NOCASE,
+    courseUnits nvarchar(255) NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    externalItemCategory_id uniqueidentifier NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+-- the users' confirmations that they have read a document
+CREATE TABLE tblDocumentReadConfirmations (
+    document_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    confirmed datetime NOT NULL,
+    PRIMARY KEY (document_id, user_id)
+);
+
 -- == i20 ==
 
 -- == i21 ==
