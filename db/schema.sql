@@ -1129,6 +1129,41 @@ CREATE TABLE tblDocumentReadConfirmations (
     PRIMARY KEY (document_id, user_id)
 );
 
+-- videos (item type 9), versioned like the items, on a platform (embedded: the platform plays it; else served by Veldabex)
+CREATE TABLE tblVideoPlatformTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(100) NOT NULL COLLATE NOCASE,
+    isEmbeddedSource bit NOT NULL DEFAULT 0
+);
+INSERT INTO tblVideoPlatformTypes (id, name, isEmbeddedSource) VALUES (1, 'YouTube', 1), (2, 'Microsoft Stream', 1), (3, 'Veldabex', 0), (4, '3Q', 1);
+CREATE TABLE tblVideos (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    platformType int NOT NULL REFERENCES tblVideoPlatformTypes (id),
+    embeddingCode nvarchar(-1) NULL COLLATE NOCASE,
+    thresholdPercent decimal(5, 2) NOT NULL DEFAULT 100,
+    durationSeconds int NOT NULL DEFAULT 0,
+    learningObjective nvarchar(-1) NULL COLLATE NOCASE,
+    customPropertiesJson nvarchar(-1) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+-- what a user watched: one segment per playback from its start to its end, advanced by the player's heartbeats
+CREATE TABLE tblVideoPlaybackSegments (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    video_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    startPosition int NOT NULL DEFAULT 0,
+    lastPosition int NOT NULL DEFAULT 0,
+    started datetime NOT NULL,
+    lastHeartbeat datetime NULL,
+    ended datetime NULL,
+    startedBy_user_id int NULL,
+    endedBy_user_id int NULL,
+    changeReason int NULL
+);
+
 -- == i20 ==
 
 -- == i21 ==
