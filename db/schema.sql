@@ -108,6 +108,7 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeQualificationMailTemplate (id uniqueidentifier COLLATE NOCASE, qualification_id uniqueidentifier COLLATE NOCASE, mailTemplate_id uniqueidentifier COLLATE NOCASE, lastModifiedBy int, lastModified datetime, notificationType int, notificationReccuringDate datetime, notificationWeeks int);
 
 -- == i17 ==
 
@@ -1095,7 +1096,8 @@ CREATE TABLE tblStatusUserItemHistory (
     score decimal(5, 2) NULL,
     statusDate datetime NOT NULL,
     session_id uniqueidentifier NULL COLLATE NOCASE,
-    createdReason int NULL
+    createdReason int NULL,
+    confirmed bit NOT NULL DEFAULT 1
 );
 
 -- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
@@ -1162,6 +1164,57 @@ CREATE TABLE tblVideoPlaybackSegments (
     startedBy_user_id int NULL,
     endedBy_user_id int NULL,
     changeReason int NULL
+);
+
+-- qualifications (objects of type 1: the object part in tblObjects): education time to acquire per period, versioned like
+-- the objects; their items and target groups (relation tables versioned by qualification_id)
+CREATE TABLE tblQualifications (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    minTime int NOT NULL DEFAULT 0,
+    minTimeYearly int NOT NULL DEFAULT 0,
+    periodDurationMonths int NOT NULL DEFAULT 0,
+    periodStepMonths int NOT NULL DEFAULT 0,
+    periodBeginning tinyint NOT NULL DEFAULT 0,
+    saveEducationTimeFromTransitionalYear tinyint NOT NULL DEFAULT 0,
+    referenceKey nvarchar(100) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblQualificationsItems (
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+CREATE TABLE tblQualificationsTargetGroups (
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+-- the periods in which a user acquires a qualification's education time
+CREATE TABLE tblUserQualificationPeriods (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    startDate datetime NOT NULL,
+    endDate datetime NOT NULL,
+    year int NULL,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+-- the notifications (mail templates) of a qualification
+CREATE TABLE tblQualificationsMailTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mailTemplate_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    notificationType int NOT NULL DEFAULT 0,
+    notificationReccuringDate datetime NULL,
+    notificationWeeks int NULL,
+    lastModified datetime NOT NULL,
+    lastModifiedBy_user_id int NULL
 );
 
 -- == i20 ==
