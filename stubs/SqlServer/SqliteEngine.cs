@@ -15,7 +15,8 @@
 //     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
 //     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
-//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x.
+//     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
+//     the call leaves out reads as no rows).
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
@@ -193,6 +194,19 @@ sealed class SqlSession : IDisposable
     static readonly Regex Global = new(@"@@(TRANCOUNT|IDENTITY|ROWCOUNT|VERSION)\b", RegexOptions.IgnoreCase);
     static readonly Regex MaxLength = new(@"\(\s*max\s*\)", RegexOptions.IgnoreCase);
 
+    // T-SQL that the SCORM run-time (src/Scorm/ScormData.cs, ScormValue.cs) sends in its own statements:
+    //   "CREATE TABLE [dbo].[tblSCORMSessions] (...) ON [PRIMARY]": the filegroup clause is dropped;
+    //   "delete tblScormSessions where SessionID=@SessionID": DELETE without FROM becomes DELETE FROM.
+    static readonly Regex OnFileGroup = new(@"\)\s*ON\s+\[PRIMARY\]", RegexOptions.IgnoreCase);
+    static readonly Regex DeleteWithoutFrom = new(@"\ADELETE\s+(?!FROM\b)(?=[\w\[])", RegexOptions.IgnoreCase);
+
+    /// <summary>The statement at the start of <paramref name="sql"/> in the form SQLite takes, for the T-SQL forms the SCORM run-time sends.</summary>
+    static string ScormStatements(string sql)
+    {
+        if (Ddl.IsMatch(sql)) sql = OnFileGroup.Replace(sql, ")", 1);
+        return DeleteWithoutFrom.Replace(sql, "DELETE FROM ", 1);
+    }
+
     /// <summary>SQLite takes no "(max)" in a type name: nvarchar(max) and varbinary(max) are declared as nvarchar(-1), varbinary(-1).</summary>
     public static string DdlTypeNames(string sql) => MaxLength.Replace(sql, "(-1)");
 
@@ -207,6 +221,7 @@ sealed class SqlSession : IDisposable
                 FillTable(name, table);
                 vars[name] = null;
             }
+            FillLeftOutTables(sql);
             Run(Translate(sql), vars, scope, onResult);
         }
         finally
@@ -214,6 +229,19 @@ sealed class SqlSession : IDisposable
             foreach (var table in tables) Exec($"DROP TABLE IF EXISTS temp.\"{table}\";");
             tables.Clear();
         }
+    }
+
+    static readonly Regex DeclaredTableParameter = new(@"(@\w+)\s+(type\w+)\b");
+
+    /// <summary>A table-valued parameter that the call leaves out is an empty table, as in SQL Server. A procedure file
+    /// names the type of each of its table-valued parameters in its first line ("-- sp_X @a, @ids typeIntList: ...");
+    /// those the call did not pass are read as empty tables of that type.</summary>
+    void FillLeftOutTables(string sql)
+    {
+        var header = Regex.Match(sql, @"\A\s*--[^\n]*");
+        foreach (Match declared in DeclaredTableParameter.Matches(header.Value))
+            if (!tables.Contains(declared.Groups[1].Value))
+                FillTable(declared.Groups[1].Value, new TableValue(declared.Groups[2].Value, new List<object[]>()));
     }
 
     /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.</summary>
@@ -242,7 +270,7 @@ sealed class SqlSession : IDisposable
         }
     }
 
-    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
+    static readonly Regex LiteralOrComment = new(@"--[^\n]*|N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
     static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
     static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
@@ -255,7 +283,13 @@ sealed class SqlSession : IDisposable
     string Translate(string sql)
     {
         var literals = new List<string>();
-        string text = Literal.Replace(sql, m => { literals.Add(m.Value.TrimStart('N', 'n')); return $"\u0001{literals.Count - 1}\u0001"; });
+        // line comments go first, so that an apostrophe in a comment starts no literal
+        string text = LiteralOrComment.Replace(sql, m =>
+        {
+            if (m.Value.StartsWith("--")) return "";
+            literals.Add(m.Value.TrimStart('N', 'n'));
+            return $"\u0001{literals.Count - 1}\u0001";
+        });
         text = SchemaPrefix.Replace(text, "");
         text = IsNull.Replace(text, "ifnull(");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
@@ -266,8 +300,10 @@ sealed class SqlSession : IDisposable
             string limit = top.Groups[2].Success ? top.Groups[2].Value : top.Groups[3].Value;
             text = text[..top.Index] + "SELECT" + top.Groups[1].Value + text[(top.Index + top.Length)..end] + " LIMIT " + limit + text[end..];
         }
-        if (tables.Count > 0)
-            text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\"" : m.Value);
+        // a table-valued parameter the call leaves out is an empty table (SQL Server's default for it): read as no rows
+        // with the columns of the table types (id, key, value, text)
+        text = TableParameter.Replace(text, m => tables.Contains(m.Groups[2].Value) ? $"{m.Groups[1].Value} temp.\"{m.Groups[2].Value}\""
+            : $"{m.Groups[1].Value} (SELECT NULL AS id, NULL AS \"key\", NULL AS \"value\", NULL AS text WHERE 0)");
         return Masked.Replace(text, m => literals[int.Parse(m.Groups[1].Value)]);
     }
 
@@ -342,6 +378,7 @@ sealed class SqlSession : IDisposable
                 continue;
             }
             if (Ddl.IsMatch(rest)) rest = DdlTypeNames(rest);
+            rest = ScormStatements(rest);
             if (rest.Contains("@@")) rest = Global.Replace(rest, m => m.Groups[1].Value.ToUpperInvariant() switch
             {
                 "TRANCOUNT" => "trancount()",
