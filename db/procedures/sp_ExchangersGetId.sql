@@ -1,5 +1,6 @@
--- sp_ExchangersGetId @exchangerCodeKey, @qualification_id: the id of a qualification’s exchanger and the qualification’s title
-SELECT qe.id, q.title
+-- sp_ExchangersGetId @exchangerCodeKey, @qualification_id: the id of an exchanger of a qualification and the title of the qualification (its current object)
+SELECT qe.id, o.title
 FROM tblQualificationsExchangers qe
-LEFT JOIN tblQualifications q ON q.id = qe.qualification_id
+LEFT JOIN tblObjects o ON o.id = qe.qualification_id AND o.isTempVersion = 0
+    AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id AND x.isTempVersion = 0)
 WHERE qe.qualification_id = @qualification_id AND qe.codeKey = @exchangerCodeKey;
