@@ -255,7 +255,8 @@ sealed class SqlSession : IDisposable
         }
     }
 
-    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'", RegexOptions.IgnoreCase);
+    // string literals, and -- comments (an apostrophe in a comment starts no literal), are kept as they are
+    static readonly Regex Literal = new(@"N?'(?:[^']|'')*'|--[^\n]*", RegexOptions.IgnoreCase);
     static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
     static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
