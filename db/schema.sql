@@ -406,7 +406,7 @@ CREATE TABLE tblTargetGroupAssignmentOptions (
     assignUsers bit NOT NULL DEFAULT 1,
     unAssignUsers bit NOT NULL DEFAULT 0,
     executionFrequency int NOT NULL DEFAULT 0,
-    eachTime nvarchar(50) NULL,
+    eachTime int NULL,
     dayOfWeek int NULL,
     dayOfMonth int NULL,
     firstLast int NULL,

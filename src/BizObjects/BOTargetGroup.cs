@@ -1986,7 +1986,7 @@ namespace Veldabex.BizObjects
 
         public bool RemoveOUPermissionsTempVersion(Guid id, int version)
         {
-            return DataAccess.DbVersionData.DeleteTempVersion(id, version, TableConstants.TargetGroupsOUPermissions, "versioning_id")
+            return DataAccess.DbVersionData.DeleteTempVersion(id, version, TableConstants.TargetGroupsOUPermissions, "targetGroupVersioning_id")
                    .Success;
         }
 
