@@ -999,6 +999,14 @@ CREATE TABLE tblCatalogEntries (
     entry nvarchar(1000) NULL COLLATE NOCASE
 );
 
+-- items a learner marked as favorites
+CREATE TABLE tblLearnerFavorites (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
 -- == i19b ==
 
 -- SCORM 1.2 run-time (src/Scorm): the data types of the data model, their values (vocabulary words, or further types a
