@@ -1441,6 +1441,23 @@ CREATE TABLE tblQualificationsMailTemplates (
     lastModifiedBy_user_id int NULL
 );
 
+-- scores (education time) and certificates of users in items: the columns status maintenance moves between users
+CREATE TABLE tblUserItemScores (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    referenceScore_id uniqueidentifier NULL COLLATE NOCASE,
+    educationTime int NOT NULL DEFAULT 0,
+    scoreDate datetime NULL
+);
+
+CREATE TABLE tblUserItemCertificate (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    certificateDate datetime NULL
+);
+
 -- == i20 ==
 
 -- training titles (seminar types; the item part is in tblItems, same id)
@@ -1932,6 +1949,30 @@ CREATE TABLE tblReportsReportParameters (
     defaultValue nvarchar(-1) NULL COLLATE NOCASE,
     allowMultiSelect int NOT NULL DEFAULT 0,
     PRIMARY KEY (report_id, reportParameter_id)
+);
+
+-- status maintenance (BOStatusMaintenance): the archived (anonymous) user that holds the pre-deleted statuses of a user,
+-- the log of each clean-up run and the statuses a pre-deletion run handed to archived users
+CREATE TABLE tblArchivedUsers (
+    user_id int NOT NULL PRIMARY KEY REFERENCES tableUsers (intUserCn),
+    archivedUser_id int NOT NULL UNIQUE REFERENCES tableUsers (intUserCn)
+);
+
+CREATE TABLE tblCleanUpDailyLog (
+    id INTEGER PRIMARY KEY,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    type int NOT NULL,
+    deleteStart datetime NOT NULL,
+    deleteEnd datetime NULL,
+    countDeleted int NOT NULL DEFAULT 0,
+    message nvarchar(-1) NULL,
+    result int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblPreDeletionDetail (
+    id INTEGER PRIMARY KEY,
+    dailyLog_id int NOT NULL REFERENCES tblCleanUpDailyLog (id),
+    status_id uniqueidentifier NOT NULL COLLATE NOCASE
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with

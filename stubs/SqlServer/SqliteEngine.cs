@@ -351,6 +351,87 @@ sealed class SqlSession : IDisposable
 
     static readonly Regex ParameterName = new(@"(?<!@)@\w+");
 
+    // T-SQL that the status deletion sends in its entry actions (src/BizObjects/StatusDeletion/Items/*StatusActions.cs,
+    // run by Deletion/Database/DbEntryActionExecutor.cs):
+    //   IF <condition> BEGIN <statements> END [ELSE BEGIN <statements> END]: the condition is evaluated as
+    //   SELECT CASE WHEN <condition> THEN 1 ELSE 0 END, then the statements of the branch it chooses run;
+    //   EXEC sp_X <argument>, ...: the procedure of db/procedures runs, its parameters taken in the order its first line
+    //   names them ("-- sp_X @a, @b: ..."; an argument "@p = <value>" names its parameter).
+    static readonly Regex IfStatement = new(@"\AIF\s", RegexOptions.IgnoreCase);
+    static readonly Regex ElseBegin = new(@"\A\s*ELSE\s+BEGIN\b", RegexOptions.IgnoreCase);
+    static readonly Regex BlockWord = new(@"'(?:[^']|'')*'|--[^\n]*|\b(BEGIN|CASE|END)\b", RegexOptions.IgnoreCase);
+    static readonly Regex ExecProcedure = new(@"\AEXEC(?:UTE)?\s+(\[?\w+\]?(?:\.\[?\w+\]?)?)[^\S\r\n]*([^;\r\n]*);?", RegexOptions.IgnoreCase);
+    static readonly Regex ProcedureHeader = new(@"\A\s*--\s*[\w\.\[\]]+\s+([^:\n]*)");
+    static readonly Regex NamedArgument = new(@"\A\s*(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
+
+    /// <summary>Runs an IF or EXEC statement at the start of <paramref name="rest"/> and moves past it; false when it starts with neither.</summary>
+    bool StatusDeletionStatement(ref string rest, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
+    {
+        if (IfStatement.IsMatch(rest))
+        {
+            var begin = BlockWord.Match(rest, 2);
+            while (begin.Success && !begin.Groups[1].Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) begin = begin.NextMatch();
+            if (!begin.Success) throw new SqlErrorException(102, "Incorrect syntax: IF without BEGIN.");
+            int thenStart = begin.Index + begin.Length, thenEnd = MatchingEnd(rest, thenStart), after = thenEnd + 3;
+            string thenBody = rest[thenStart..thenEnd], elseBody = null;
+            if (ElseBegin.Match(rest[after..]) is { Success: true } otherwise)
+            {
+                int elseStart = after + otherwise.Length, elseEnd = MatchingEnd(rest, elseStart);
+                elseBody = rest[elseStart..elseEnd];
+                after = elseEnd + 3;
+            }
+            Run($"SELECT CASE WHEN {rest[2..begin.Index]} THEN 1 ELSE 0 END AS [@__condition]", vars, scope, onResult);
+            string chosen = vars["@__condition"] is 1L ? thenBody : elseBody;
+            vars.Remove("@__condition");
+            rest = rest[after..];
+            if (chosen != null) Run(chosen, vars, scope, onResult);
+            return true;
+        }
+        if (ExecProcedure.Match(rest) is { Success: true } exec)
+        {
+            rest = rest[exec.Length..];
+            string text = database.Procedure(exec.Groups[1].Value);
+            var parameters = ParameterName.Matches(ProcedureHeader.Match(text).Groups[1].Value).Select(m => m.Value).ToList();
+            var arguments = new List<string>();
+            int depth = 0, start = 0;
+            string list = exec.Groups[2].Value;
+            for (int i = 0; i <= list.Length; i++)
+            {
+                if (i == list.Length || (list[i] == ',' && depth == 0)) { if (list[start..i].Trim().Length > 0) arguments.Add(list[start..i]); start = i + 1; }
+                else if (list[i] == '(') depth++;
+                else if (list[i] == ')') depth--;
+            }
+            var names = arguments.Select((a, i) => NamedArgument.Match(a) is { Success: true } named ? named.Groups[1].Value : i < parameters.Count ? parameters[i] : null).ToList();
+            var values = arguments.Select(a => NamedArgument.Match(a) is { Success: true } named ? named.Groups[2].Value : a).ToList();
+            var inner = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            if (values.Count > 0)
+            {
+                Run("SELECT " + string.Join(", ", values.Select((v, i) => $"{v.Trim()} AS [@__argument{i}]")), vars, scope, onResult);
+                for (int i = 0; i < values.Count; i++)
+                {
+                    if (names[i] != null) inner[names[i]] = vars["@__argument" + i];
+                    vars.Remove("@__argument" + i);
+                }
+            }
+            Run(Translate(text), inner, scope, onResult);
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>The index of the END that closes the BEGIN before <paramref name="from"/> (BEGIN/CASE ... END nest).</summary>
+    static int MatchingEnd(string text, int from)
+    {
+        int depth = 1;
+        for (var word = BlockWord.Match(text, from); word.Success; word = word.NextMatch())
+        {
+            string keyword = word.Groups[1].Value.ToUpperInvariant();
+            if (keyword is "BEGIN" or "CASE") depth++;
+            else if (keyword == "END" && --depth == 0) return word.Index;
+        }
+        throw new SqlErrorException(102, "Incorrect syntax: BEGIN without END.");
+    }
+
     void Run(string sql, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
     {
         // SqlClient appends " SET FMTONLY OFF;" to a statement without a ';' (CommandBehavior.SchemaOnly)
@@ -364,6 +445,7 @@ sealed class SqlSession : IDisposable
                 if (vars.TryGetValue(exec.Groups[1].Value, out var dynamicSql) && dynamicSql is string text) Run(Translate(text), vars, scope, onResult);
                 continue;
             }
+            if (StatusDeletionStatement(ref rest, vars, scope, onResult)) continue;
             var set = SetStatement.Match(rest);
             if (set.Success)
             {

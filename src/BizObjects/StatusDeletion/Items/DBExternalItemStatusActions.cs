@@ -62,7 +62,7 @@ namespace Veldabex.BizObjects.StatusDeletion.Items
 				new PreDeleteTableEntryAction("tblUserItemScores", "user_id", userParameterName, new Dictionary<string, string> { { "referenceScore_id", "@educationTime_id" } }),
 				new PreDeleteTableEntryAction("tblUserItemCertificate", "user_id", userParameterName, new Dictionary<string, string> { { "id", "@certificate_id" } }),
 				new PreDeleteTableEntryAction("tblStatusUserItemHistory", "user_id", userParameterName, new Dictionary<string, string> { { "id", "@status_id" } }),
-				new PreDeleteTableEntryAction("tblUsersItemsRatings", "user_id", userParameterName, new Dictionary<string, string> { { "item_id", "@item_id" } }),
+				new PreDeleteTableEntryAction("tblUsersItemsRatings", "user_id", userParameterName, new Dictionary<string, string> { { "user_id", userParameterName == "@user_id" ? "@originalUser_id" : "@user_id" }, { "item_id", "@item_id" } }),
 			};
 		}
 	}
