@@ -104,7 +104,8 @@ namespace Veldabex.Tests
             Assert.Equal(userId, (int)activated["user_id"]);
             Assert.Equal("anna.self", AppUser.Get(userId).UserName);
             Assert.Equal(new[] { sales }, org.TargetGroupsOf(userId));
-            Assert.Empty(BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count).Rows);
+            DataRow listed = BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count).Rows.Cast<DataRow>().Single();
+            Assert.Equal(("anna.self", (int)BOSelfRegistration.ActivationStatus.Activated), ((string)listed["login"], (int)listed["status"]));
         }
 
         [Fact]

@@ -1,0 +1,14 @@
+-- sp_RemoveUsersFromOrganisationUnits @user_ids (typeIntList), @organisationunit_ids (typeGuidList), @defaultOrgUnit: removes
+-- the users from the organisation units; a user left without any goes to @defaultOrgUnit as employee. Return status: the
+-- number of assignments removed.
+DELETE FROM tblUsersOrganisationUnits
+WHERE user_id IN (SELECT id FROM @user_ids) AND organisationunit_id IN (SELECT id FROM @organisationunit_ids);
+
+SELECT changes() AS [@removed];
+
+INSERT INTO tblUsersOrganisationUnits (user_id, organisationunit_id, position, isManualAssignment)
+SELECT DISTINCT u.id, lower(@defaultOrgUnit), 0, 1
+FROM @user_ids u
+WHERE @defaultOrgUnit IS NOT NULL AND NOT EXISTS (SELECT 1 FROM tblUsersOrganisationUnits x WHERE x.user_id = u.id);
+
+SELECT @removed AS [@RETURN_VALUE];
