@@ -1975,6 +1975,77 @@ CREATE TABLE tblPreDeletionDetail (
     status_id uniqueidentifier NOT NULL COLLATE NOCASE
 );
 
+-- mail templates of a mandator (BOMailTemplates): who receives a template’s mails and how (MailRecipientType: 0 none,
+-- 1 to, 2 cc, 3 bcc), the mandator’s own subject and body per language, the placeholders a template uses, and the
+-- organisation units of an organisation unit variant (variant_id: the variant, parentCodekey: the template it varies);
+-- a template that supports recipient assignment sends to the recipients it is assigned (isMessageForEffectedUser 1)
+CREATE TABLE tblMailTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    parentCodekey nvarchar(255) NULL COLLATE NOCASE,
+    variant_id uniqueidentifier NULL COLLATE NOCASE,
+    variantType int NULL,
+    isSysMessage bit NOT NULL DEFAULT 0,
+    category_id int NOT NULL DEFAULT 0,
+    activated int NOT NULL DEFAULT 1,
+    supportsRecipientAssignment bit NOT NULL DEFAULT 1,
+    isMessageForEffectedUser bit NOT NULL DEFAULT 1,
+    currentUserReceive int NOT NULL DEFAULT 0,
+    effectedUserReceive int NOT NULL DEFAULT 0,
+    specificUsersReceive int NOT NULL DEFAULT 0,
+    specificUsersGroup_id int NULL,
+    notificationMailAddressesReceive int NOT NULL DEFAULT 0,
+    notificationMailAddresses nvarchar(-1) NULL COLLATE NOCASE,
+    roleReceive int NOT NULL DEFAULT 0,
+    role_id int NULL,
+    organisationRolesReceive int NOT NULL DEFAULT 0,
+    targetGroupManagersReceive int NOT NULL DEFAULT 0,
+    usersByItemReceive int NOT NULL DEFAULT 0,
+    usersBySelfRegistrationLinkReceive int NOT NULL DEFAULT 0,
+    trainingNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    documentNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    trainersReceive int NOT NULL DEFAULT 0,
+    trainerBossesReceive int NOT NULL DEFAULT 0,
+    trainingOrganizerReceive int NOT NULL DEFAULT 0,
+    trainingLocation int NOT NULL DEFAULT 0,
+    hotelReceive int NOT NULL DEFAULT 0,
+    organisationUnitManagersReceive int NOT NULL DEFAULT 0,
+    organisationUnitDelegatesReceive int NOT NULL DEFAULT 0,
+    groupMailboxReceive int NOT NULL DEFAULT 0,
+    senderType int NOT NULL DEFAULT 0,
+    signatureType int NOT NULL DEFAULT 0,
+    messageSensitivityHeader int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    UNIQUE (mandator_id, codekey)
+);
+
+CREATE TABLE tblMailTemplateContents (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    subject nvarchar(-1) NULL COLLATE NOCASE,
+    body nvarchar(-1) NULL COLLATE NOCASE,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    PRIMARY KEY (mandator_id, codekey, language_id)
+);
+
+CREATE TABLE tblMailTemplatePlaceholders (
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    placeholder nvarchar(255) NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (codekey, placeholder)
+);
+
+CREATE TABLE tblMailTemplateVariantOrgUnits (
+    variant_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (variant_id, organisationUnit_id)
+);
+
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
 -- sp_GetNextMailToSend and reports with sp_SetMailResult; state: QueuedMailState (0 to send, -1 template deactivated,
 -- 2 error, 42 testing, 200 sent)

@@ -26,9 +26,9 @@ namespace Veldabex.Tests
 
         public AppUser Admin { get; }
 
-        public Organisation(DatabaseFixture db, string name)
+        public Organisation(DatabaseFixture db, string name, IDictionary<string, string> settings = null)
         {
-            Mandator = db.CreateMandator(DatabaseFixture.UniqueName(name));
+            Mandator = db.CreateMandator(DatabaseFixture.UniqueName(name), settings);
             Admin = AppUser.Get(db.CreateUser(Mandator, "admin", role: "Administrator"));
         }
 
