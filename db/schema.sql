@@ -2023,6 +2023,21 @@ CREATE TABLE tblMailTemplates (
     UNIQUE (mandator_id, codekey)
 );
 
+-- the mail templates with the names of who created and changed them (the readers of a template read these columns)
+CREATE VIEW vMailTemplates AS
+SELECT t.id, t.mandator_id, t.codekey, t.parentCodekey, t.variant_id, t.variantType, t.isSysMessage, t.category_id, t.activated,
+    t.supportsRecipientAssignment, t.isMessageForEffectedUser, t.currentUserReceive, t.effectedUserReceive, t.specificUsersReceive,
+    t.specificUsersGroup_id, t.notificationMailAddressesReceive, t.notificationMailAddresses, t.roleReceive, t.role_id,
+    t.organisationRolesReceive, t.targetGroupManagersReceive, t.usersByItemReceive, t.usersBySelfRegistrationLinkReceive,
+    t.trainingNotificationAddressesReceive, t.documentNotificationAddressesReceive, t.trainersReceive, t.trainerBossesReceive,
+    t.trainingOrganizerReceive, t.trainingLocation, t.hotelReceive, t.organisationUnitManagersReceive,
+    t.organisationUnitDelegatesReceive, t.groupMailboxReceive, t.senderType, t.signatureType, t.messageSensitivityHeader,
+    t.created, t.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    t.modified, t.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMailTemplates t
+LEFT JOIN tableUsers cu ON cu.intUserCn = t.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = t.modifiedBy;
+
 CREATE TABLE tblMailTemplateContents (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     codekey nvarchar(255) NOT NULL COLLATE NOCASE,
