@@ -26,9 +26,9 @@ namespace Veldabex.Tests
 
         public AppUser Admin { get; }
 
-        public Organisation(DatabaseFixture db, string name)
+        public Organisation(DatabaseFixture db, string name, IDictionary<string, string> settings = null)
         {
-            Mandator = db.CreateMandator(DatabaseFixture.UniqueName(name));
+            Mandator = db.CreateMandator(DatabaseFixture.UniqueName(name), settings);
             Admin = AppUser.Get(db.CreateUser(Mandator, "admin", role: "Administrator"));
         }
 
@@ -104,7 +104,8 @@ namespace Veldabex.Tests
             Assert.Equal(userId, (int)activated["user_id"]);
             Assert.Equal("anna.self", AppUser.Get(userId).UserName);
             Assert.Equal(new[] { sales }, org.TargetGroupsOf(userId));
-            Assert.Empty(BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count).Rows);
+            DataRow listed = BOSelfRegistration.GetSelfRegisteredUsers(linkId, BOSelfRegistration.SortSpecUsers.LastnameAsc, 1, null, ref count).Rows.Cast<DataRow>().Single();
+            Assert.Equal(("anna.self", (int)BOSelfRegistration.ActivationStatus.Activated), ((string)listed["login"], (int)listed["status"]));
         }
 
         [Fact]
