@@ -23,11 +23,12 @@ namespace Veldabex.Tests
         [Fact]
         public void LibraryEntryIsImportedFoundByItsFolderAndChanged()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Bibliothek"));
-            AppUser admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("bib"), role: "Administrator"));
+            var org = new Organisation(_db, "Bibliothek");
+            Mandator mandator = org.Mandator;
+            AppUser admin = org.Admin;
             // the categories and target groups the entry is sorted in (no writer in the library: seeded)
             Guid topic = Category(mandator.Id, 1, "Sicherheit"), otherTopic = Category(mandator.Id, 1, "Brandschutz"), device = Category(mandator.Id, 2, "PDF");
-            int staff = TargetGroup(mandator.Id, "Mitarbeiter"), trainees = TargetGroup(mandator.Id, "Azubis");
+            int staff = org.CreateTargetGroup("Mitarbeiter", admin.UserId), trainees = org.CreateTargetGroup("Azubis", admin.UserId);
             string folder = DatabaseFixture.UniqueName("handbuch");
 
             var entry = new LibraryEntryModel { Title = "Handbuch", TitleForLearners = "Das Handbuch", Description = "Regeln", FolderName = folder,
@@ -92,12 +93,6 @@ namespace Veldabex.Tests
             _db.Server.Execute(string.Format("INSERT INTO tblCategories (id, mandator_id, categoryType, categoryContentType, language_id, title) VALUES ('{0}', '{1}', 1, {2}, 1031, '{3}')",
                 id, mandatorId, contentType, title));
             return id;
-        }
-
-        private int TargetGroup(Guid mandatorId, string title)
-        {
-            _db.Server.Execute(string.Format("INSERT INTO tblTargetGroups (title, mandator_id) VALUES ('{0}', '{1}')", title, mandatorId));
-            return Convert.ToInt32(_db.Server.Scalar(string.Format("SELECT id FROM tblTargetGroups WHERE title = '{0}' AND mandator_id = '{1}'", title, mandatorId)));
         }
     }
 }

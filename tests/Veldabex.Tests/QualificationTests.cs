@@ -20,10 +20,11 @@ namespace Veldabex.Tests
         [Fact]
         public void QualificationIsCreatedChangedAndCountsTheEducationTimeOfItsLearners()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Quali"));
-            AppUser admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("qadmin"), role: "Administrator"));
-            int learnerId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("qlerner"));
-            int advisers = TargetGroup(mandator.Id, "Berater");
+            var org = new Organisation(_db, "Quali");
+            Mandator mandator = org.Mandator;
+            AppUser admin = org.Admin;
+            int learnerId = _db.CreateUser(mandator, "lerner");
+            int advisers = org.CreateTargetGroup("Berater");
             BOUser.AssignZielgruppe(learnerId, advisers, TgAssignmentType.Unknown, admin.UserId);
             Guid law = Item(mandator.Id, "Versicherungsrecht", 90), sales = Item(mandator.Id, "Beratung", 60);
             string key = DatabaseFixture.UniqueName("IDD");
@@ -72,12 +73,6 @@ namespace Veldabex.Tests
             Guid id = Guid.NewGuid();
             _db.Server.Execute(string.Format("INSERT INTO tblItems (id, mandator_id, itemType_id, title, educationTime) VALUES ('{0}', '{1}', 6, '{2}', {3})", id, mandatorId, title, educationTime));
             return id;
-        }
-
-        private int TargetGroup(Guid mandatorId, string title)
-        {
-            _db.Server.Execute(string.Format("INSERT INTO tblTargetGroups (title, mandator_id) VALUES ('{0}', '{1}')", title, mandatorId));
-            return Convert.ToInt32(_db.Server.Scalar(string.Format("SELECT id FROM tblTargetGroups WHERE title = '{0}' AND mandator_id = '{1}'", title, mandatorId)));
         }
     }
 }
