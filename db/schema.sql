@@ -1240,6 +1240,8 @@ CREATE TABLE tblMedia (
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)
 );
+-- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X (isTempVersion
+-- always 0 there), the temporary ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
 -- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
 -- (libraryType 0: library, 1: documents), found by the folder their material is in
 CREATE TABLE tblDocuments (
@@ -1258,6 +1260,7 @@ CREATE TABLE tblDocuments (
     sendReadConfirmationMail bit NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblDocuments_temp AS SELECT * FROM tblDocuments WHERE 0;
 -- the categories (topics, media devices) library entries are sorted in, and the categories and target groups of an entry
 CREATE TABLE tblCategories (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -1334,6 +1337,7 @@ CREATE TABLE tblLinks (
     url nvarchar(2048) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblLinks_temp AS SELECT * FROM tblLinks WHERE 0;
 CREATE TABLE tblExternalItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
@@ -1347,6 +1351,7 @@ CREATE TABLE tblExternalItems (
     externalItemCategory_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblExternalItems_temp AS SELECT * FROM tblExternalItems WHERE 0;
 -- the users' confirmations that they have read a document
 CREATE TABLE tblDocumentReadConfirmations (
     document_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -1375,6 +1380,7 @@ CREATE TABLE tblVideos (
     customPropertiesJson nvarchar(-1) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblVideos_temp AS SELECT * FROM tblVideos WHERE 0;
 -- what a user watched: one segment per playback from its start to its end, advanced by the player's heartbeats
 CREATE TABLE tblVideoPlaybackSegments (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -1405,6 +1411,7 @@ CREATE TABLE tblQualifications (
     referenceKey nvarchar(100) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblQualifications_temp AS SELECT * FROM tblQualifications WHERE 0;
 CREATE TABLE tblQualificationsItems (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -1412,12 +1419,14 @@ CREATE TABLE tblQualificationsItems (
     version int NOT NULL DEFAULT 1,
     isTempVersion bit NOT NULL DEFAULT 0
 );
+CREATE TABLE tblQualificationsItems_temp AS SELECT * FROM tblQualificationsItems WHERE 0;
 CREATE TABLE tblQualificationsTargetGroups (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
     version int NOT NULL DEFAULT 1,
     isTempVersion bit NOT NULL DEFAULT 0
 );
+CREATE TABLE tblQualificationsTargetGroups_temp AS SELECT * FROM tblQualificationsTargetGroups WHERE 0;
 -- the periods in which a user acquires a qualification's education time
 CREATE TABLE tblUserQualificationPeriods (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
