@@ -1,24 +1,34 @@
 -- sp_CommitVersion @id, @commitInfo (typeVersionCommitInfo: tableName, tableIdentifier, isRelationTable, hasRelations,
 -- hasTempVersions): commits the temporary versions of the versioned object @id in each table the rows name.
--- Versioned tables: a table X holds the committed version of each object (its identifier column, e.g. id, item_id,
--- versioning_id, and a column version); its temporary versions wait in X_temp, declared in db/schema.sql right after X
--- as CREATE TABLE X_temp AS SELECT * FROM X WHERE 0 (same columns in the same order). A sp_CreateXTempVersion inserts
--- the rows of a new version into X_temp with version = the highest version of the object in X and X_temp + 1.
--- Commit, per table: a main table (isRelationTable 0) takes the newest temporary row of the object in place of its
--- row (INSERT OR REPLACE on its key, so rows referring to it stay); a relation table with a temporary version
--- (hasTempVersions 1) drops the object's rows and takes those of its newest temporary version (none when hasRelations
--- is 0). Then the object's rows in X_temp are removed.
-SELECT group_concat(
-    CASE WHEN isRelationTable = 1 AND hasTempVersions = 1 THEN
-        'DELETE FROM ' || tableName || ' WHERE ' || tableIdentifier || ' = @id COLLATE NOCASE; '
-    ELSE '' END
-    || CASE WHEN isRelationTable = 0 OR hasTempVersions = 1 THEN
-        'INSERT OR REPLACE INTO ' || tableName || ' SELECT * FROM ' || tableName || '_temp WHERE ' || tableIdentifier
-        || ' = @id COLLATE NOCASE AND version = (SELECT MAX(version) FROM ' || tableName || '_temp WHERE ' || tableIdentifier
+-- A versioned table X has the object's identifier column (e.g. id, item_id, versioning_id) and a column version; a
+-- sp_CreateXTempVersion writes a new version numbered the highest version of the object + 1. The temporary rows wait
+-- either in X itself, marked isTempVersion = 1 (tables with that column, e.g. those of the shared item base), or in
+-- X_temp, declared in db/schema.sql right after X as CREATE TABLE X_temp AS SELECT * FROM X WHERE 0 (tables without it,
+-- e.g. tblTargetGroups, whose rows others refer to by key).
+-- Commit, per table: a relation table (isRelationTable 1) with a temporary version (hasTempVersions 1, or temporary rows
+-- present) drops the committed rows of the object and takes those of the temporary version (none when hasRelations is 0).
+-- A main table: with isTempVersion its temporary rows become committed ones (its older versions stay); with X_temp the
+-- newest temporary row takes the place of the row of the object (INSERT OR REPLACE on its key, so rows referring to it
+-- stay). Then no temporary rows of the object are left.
+SELECT group_concat(CASE WHEN EXISTS (SELECT 1 FROM pragma_table_info(c.tableName) p WHERE p.name = 'isTempVersion') THEN
+        CASE WHEN c.isRelationTable = 1 THEN
+            'DELETE FROM ' || c.tableName || ' WHERE ' || c.tableIdentifier || ' = @id COLLATE NOCASE AND isTempVersion = 0'
+            || CASE WHEN c.hasTempVersions = 1 THEN '; ' ELSE ' AND EXISTS (SELECT 1 FROM ' || c.tableName || ' WHERE '
+                || c.tableIdentifier || ' = @id COLLATE NOCASE AND isTempVersion = 1); ' END
+        ELSE '' END
+        || 'UPDATE ' || c.tableName || ' SET isTempVersion = 0 WHERE ' || c.tableIdentifier || ' = @id COLLATE NOCASE AND isTempVersion = 1;'
+    ELSE
+        CASE WHEN c.isRelationTable = 1 THEN
+            'DELETE FROM ' || c.tableName || ' WHERE ' || c.tableIdentifier || ' = @id COLLATE NOCASE'
+            || CASE WHEN c.hasTempVersions = 1 THEN '; ' ELSE ' AND EXISTS (SELECT 1 FROM ' || c.tableName || '_temp WHERE '
+                || c.tableIdentifier || ' = @id COLLATE NOCASE); ' END
+        ELSE '' END
+        || 'INSERT OR REPLACE INTO ' || c.tableName || ' SELECT * FROM ' || c.tableName || '_temp WHERE ' || c.tableIdentifier
+        || ' = @id COLLATE NOCASE AND version = (SELECT MAX(version) FROM ' || c.tableName || '_temp WHERE ' || c.tableIdentifier
         || ' = @id COLLATE NOCASE); '
-    ELSE '' END
-    || 'DELETE FROM ' || tableName || '_temp WHERE ' || tableIdentifier || ' = @id COLLATE NOCASE;', ' ') AS [@sql]
-FROM @commitInfo;
+        || 'DELETE FROM ' || c.tableName || '_temp WHERE ' || c.tableIdentifier || ' = @id COLLATE NOCASE;'
+    END, ' ') AS [@sql]
+FROM @commitInfo c;
 
 EXEC (@sql);
 
