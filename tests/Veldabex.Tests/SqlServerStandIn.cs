@@ -38,7 +38,7 @@ namespace Veldabex.Tests
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false";
+            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false;Enlist=false";
             for (int i = 0; ; i++)
             {
                 try
