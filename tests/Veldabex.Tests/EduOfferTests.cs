@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Data;
+using System.Linq;
+using Veldabex.BizObjects;
+using Veldabex.Core.Enums;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
+using Xunit;
+
+namespace Veldabex.Tests
+{
+    /// <summary>
+    /// Education offers and modules (purpose 13): versioned saves of ModuleModel and EduOfferModel through the item
+    /// base, the items of a module and the modules of an education offer.
+    /// </summary>
+    [Collection("Database")]
+    public class EduOfferTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public EduOfferTests(DatabaseFixture db) => _db = db;
+
+        private AppUser NewAuthor(out Mandator mandator)
+        {
+            mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Offers"));
+            return AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("author"), role: "Administrator"), false);
+        }
+
+        private static Guid NewItem(AppUser author, string title)
+        {
+            var item = new ItemModel { ItemType = ItemType.Document, Title = title };
+            item.Save(author);
+            return item.Id.Value;
+        }
+
+        [Fact]
+        public void AModuleWithTwoItemsIsPutIntoAnEducationOfferReadBackAndChanged()
+        {
+            AppUser author = NewAuthor(out Mandator mandator);
+            Guid rules = NewItem(author, "Safety rules"), drill = NewItem(author, "Fire drill");
+            var module = new ModuleModel { Title = "Safety basics", Participants = "All staff" };
+            module.Save(author);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(author);
+            designed.ItemsAssigned = new List<ModuleItem>
+            {
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = rules, SortOrder = 1 },
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = drill, SortOrder = 2 }
+            };
+            designed.Save(author);
+
+            var loaded = new ModuleModel { Id = module.Id };
+            loaded.InitPageData(author);
+            Assert.Equal("Safety basics", loaded.Title);
+            Assert.Equal("All staff", loaded.Participants);
+            Assert.Equal(new[] { rules, drill }, loaded.ItemsAssigned.Select(i => i.ItemId));
+
+            loaded.Title = "Safety basics 2026";
+            loaded.ItemsAssigned = loaded.ItemsAssigned.Where(i => i.ItemId == drill).ToList();
+            loaded.Save(author);
+            DataTable items = BOModules.Instance.GetModuleItems(mandator.Id, false, 1033, false, module.Id.Value, author.UserId);
+            Assert.Equal(new[] { drill }, items.Rows.Cast<DataRow>().Select(r => (Guid)r["item_id"]));
+            Assert.Equal("Safety basics 2026", BOItems.GetItemTitleById(module.Id.Value));
+
+            var offer = new EduOfferModel { Title = "Safety programme" };
+            offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Safety basics 2026" } };
+            offer.Save(author);
+            var loadedOffer = new EduOfferModel { Id = offer.Id };
+            loadedOffer.InitPageData(author);
+            Assert.Equal("Safety programme", loadedOffer.Title);
+            Assert.Equal(new[] { module.Id.Value }, loadedOffer.ModulesAssigned.Keys);
+        }
+
+        [Fact]
+        public void ACurriculumModuleOutsideTheCatalogueIsRefused()
+        {
+            AppUser author = NewAuthor(out _);
+            var module = new ModuleModel { Title = "Onboarding", IsCurriculum = true };
+
+            List<ValidationResult> errors = module.Validate(new ValidationContext(module), author).ToList();
+
+            Assert.Contains(errors, e => e.ErrorMessage == author.ResourceString("AdminTool.AdminModuleEdit.Warning.CombiningCurriculumWithoutCatalogAvailability"));
+        }
+    }
+}
