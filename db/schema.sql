@@ -1237,14 +1237,13 @@ CREATE TABLE tblMedia (
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)
 );
--- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X (isTempVersion
--- always 0 there), the temporary ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
+-- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X, the temporary
+-- ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
 -- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
 -- (libraryType 0: library, 1: documents), found by the folder their material is in
 CREATE TABLE tblDocuments (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     libraryType int NOT NULL DEFAULT 1,
     folderName nvarchar(255) NULL COLLATE NOCASE,
@@ -1328,7 +1327,6 @@ CREATE TABLE tblStatusUserItemHistory (
 CREATE TABLE tblLinks (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     category_id uniqueidentifier NULL COLLATE NOCASE,
     url nvarchar(2048) NULL COLLATE NOCASE,
@@ -1338,7 +1336,6 @@ CREATE TABLE tblLinks_temp AS SELECT * FROM tblLinks WHERE 0;
 CREATE TABLE tblExternalItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     startDate datetime NULL,
     endDate datetime NULL,
     target nvarchar(-1) NULL COLLATE NOCASE,
@@ -1367,7 +1364,6 @@ INSERT INTO tblVideoPlatformTypes (id, name, isEmbeddedSource) VALUES (1, 'YouTu
 CREATE TABLE tblVideos (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     platformType int NOT NULL REFERENCES tblVideoPlatformTypes (id),
     embeddingCode nvarchar(-1) NULL COLLATE NOCASE,
@@ -1398,7 +1394,6 @@ CREATE TABLE tblVideoPlaybackSegments (
 CREATE TABLE tblQualifications (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     minTime int NOT NULL DEFAULT 0,
     minTimeYearly int NOT NULL DEFAULT 0,
     periodDurationMonths int NOT NULL DEFAULT 0,
@@ -1413,15 +1408,13 @@ CREATE TABLE tblQualificationsItems (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NOT NULL DEFAULT 0,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
 CREATE TABLE tblQualificationsItems_temp AS SELECT * FROM tblQualificationsItems WHERE 0;
 CREATE TABLE tblQualificationsTargetGroups (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
 CREATE TABLE tblQualificationsTargetGroups_temp AS SELECT * FROM tblQualificationsTargetGroups WHERE 0;
 -- the periods in which a user acquires a qualification's education time

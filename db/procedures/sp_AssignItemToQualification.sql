@@ -1,5 +1,5 @@
 -- sp_AssignItemToQualification @id, @itemId, @sortOrder: adds the item to the qualification's committed set (at the end without @sortOrder)
-INSERT INTO tblQualificationsItems (qualification_id, item_id, sortOrder, version, isTempVersion)
-SELECT @id, @itemId, ifnull(@sortOrder, (SELECT COUNT(*) FROM tblQualificationsItems WHERE qualification_id = @id AND isTempVersion = 0)),
-       ifnull((SELECT MAX(version) FROM tblQualificationsItems WHERE qualification_id = @id AND isTempVersion = 0), 1), 0
-WHERE NOT EXISTS (SELECT 1 FROM tblQualificationsItems WHERE qualification_id = @id AND item_id = @itemId AND isTempVersion = 0);
+INSERT INTO tblQualificationsItems (qualification_id, item_id, sortOrder, version)
+SELECT @id, @itemId, ifnull(@sortOrder, (SELECT COUNT(*) FROM tblQualificationsItems WHERE qualification_id = @id)),
+       ifnull((SELECT MAX(version) FROM tblQualificationsItems WHERE qualification_id = @id), 1)
+WHERE NOT EXISTS (SELECT 1 FROM tblQualificationsItems WHERE qualification_id = @id AND item_id = @itemId);

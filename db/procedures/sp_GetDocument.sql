@@ -4,10 +4,10 @@ WHERE d.mandator_id = @mandator_id AND ((@id IS NOT NULL AND d.id = @id) OR (@id
 SELECT d.id, d.mandator_id, d.folderName, d.href, d.weight, d.version, d.importedDate, d.importedBy_user_id,
        d.readConfirmation, d.emailAddresses, d.sendReadConfirmationMail
 FROM tblDocuments d
-WHERE d.id = @document_id AND d.isTempVersion = 0
-  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id AND x.isTempVersion = 0)
+WHERE d.id = @document_id
+  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id)
   AND EXISTS (SELECT 1 FROM vItemsCurrent i WHERE i.id = d.id AND (i.deleted IS NULL OR i.createdBy_user_id = @user_id));
 SELECT i.* FROM tblItems i
 WHERE i.id = @document_id
-  AND ((@version IS NULL AND i.isTempVersion = 0 AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
+  AND ((@version IS NULL AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
        OR i.version = @version);

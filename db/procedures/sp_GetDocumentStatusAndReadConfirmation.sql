@@ -3,5 +3,5 @@ SELECT CAST(d.readConfirmation AS bit) AS readConfirmation,
        CAST(ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = d.id AND h.user_id = @user_id ORDER BY h.statusDate DESC LIMIT 1),
                    CASE WHEN EXISTS (SELECT 1 FROM tblDocumentReadConfirmations c WHERE c.document_id = d.id AND c.user_id = @user_id) THEN 2 ELSE 0 END) AS int) AS itemStatus
 FROM tblDocuments d
-WHERE d.id = @document_id AND d.isTempVersion = 0
-  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id AND x.isTempVersion = 0);
+WHERE d.id = @document_id
+  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id);

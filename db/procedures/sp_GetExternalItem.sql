@@ -2,5 +2,5 @@
 SELECT e.id, e.id AS item_id, i.title, e.version, e.startDate, e.endDate, e.target, e.organizer, e.courseUnits, e.location, e.externalItemCategory_id
 FROM tblExternalItems e
 JOIN vItemsCurrent i ON i.id = e.id
-WHERE e.id = @item_id AND e.isTempVersion = 0
-  AND e.version = (SELECT MAX(x.version) FROM tblExternalItems x WHERE x.id = e.id AND x.isTempVersion = 0);
+WHERE e.id = @item_id
+  AND e.version = (SELECT MAX(x.version) FROM tblExternalItems x WHERE x.id = e.id);

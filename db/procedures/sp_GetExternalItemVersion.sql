@@ -2,7 +2,7 @@
 SELECT e.id, e.version, e.startDate, e.endDate, e.target, e.organizer, e.courseUnits, e.location, e.externalItemCategory_id
 FROM tblExternalItems e
 WHERE e.id = @id
-  AND ((@version IS NULL AND e.isTempVersion = 0) OR e.version <= @version)
+  AND (@version IS NULL OR e.version <= @version)
   AND EXISTS (SELECT 1 FROM tblItems i WHERE i.id = e.id AND i.mandator_id = (SELECT mandator_id FROM v_Users WHERE intUserCn = @user_id))
 ORDER BY e.version DESC
 LIMIT 1;

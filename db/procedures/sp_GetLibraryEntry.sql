@@ -3,5 +3,5 @@ SELECT d.id, d.libraryType, i.language_id, i.title, ifnull(i.titleForLearners, i
        i.description, d.folderName, d.href, d.weight, d.importedDate, d.importedBy_user_id, i.versionCreated AS changed
 FROM tblDocuments d
 JOIN vItemsCurrent i ON i.id = d.id
-WHERE d.id = @id AND d.mandator_id = @mandator_id AND d.isTempVersion = 0
-  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id AND x.isTempVersion = 0);
+WHERE d.id = @id AND d.mandator_id = @mandator_id
+  AND d.version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = d.id);

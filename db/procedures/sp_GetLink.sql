@@ -2,10 +2,10 @@
 SELECT l.id, l.mandator_id, l.category_id, l.url, l.version
 FROM tblLinks l
 JOIN vItemsCurrent i ON i.id = l.id
-WHERE l.id = @id AND l.isTempVersion = 0
-  AND l.version = (SELECT MAX(x.version) FROM tblLinks x WHERE x.id = l.id AND x.isTempVersion = 0)
+WHERE l.id = @id
+  AND l.version = (SELECT MAX(x.version) FROM tblLinks x WHERE x.id = l.id)
   AND (@ignoreItemRightCheck = 1 OR (i.deleted IS NULL AND i.mandator_id = (SELECT mandator_id FROM v_Users WHERE intUserCn = @user_id)));
 SELECT i.* FROM tblItems i
 WHERE i.id = @id
-  AND ((@version IS NULL AND i.isTempVersion = 0 AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
+  AND ((@version IS NULL AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
        OR i.version = @version);

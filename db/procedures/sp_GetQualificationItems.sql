@@ -2,5 +2,5 @@
 SELECT i.id, i.title, i.itemType_id, i.educationTime, qi.sortOrder
 FROM tblQualificationsItems qi
 JOIN vItemsCurrent i ON i.id = qi.item_id
-WHERE qi.qualification_id = @id AND qi.isTempVersion = 0
+WHERE qi.qualification_id = @id
 ORDER BY qi.sortOrder, i.title;

@@ -2,5 +2,5 @@
 SELECT t.id, t.title
 FROM tblQualificationsTargetGroups qt
 JOIN tblTargetGroups t ON t.id = qt.targetGroup_id
-WHERE qt.qualification_id = @id AND qt.isTempVersion = 0
+WHERE qt.qualification_id = @id
 ORDER BY t.title;

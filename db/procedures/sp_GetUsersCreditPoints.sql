@@ -4,5 +4,5 @@ FROM tblStatusUserItemHistory h
 JOIN vItemsCurrent i ON i.id = h.item_id
 WHERE h.user_id = @user_id AND h.status = 2 AND h.statusDate >= @from AND h.statusDate <= @to
   AND (@includeUnconfirmed = 1 OR h.confirmed = 1)
-  AND (@qualification_id IS NULL OR EXISTS (SELECT 1 FROM tblQualificationsItems qi WHERE qi.qualification_id = @qualification_id AND qi.item_id = i.id AND qi.isTempVersion = 0))
+  AND (@qualification_id IS NULL OR EXISTS (SELECT 1 FROM tblQualificationsItems qi WHERE qi.qualification_id = @qualification_id AND qi.item_id = i.id))
 ORDER BY h.statusDate;

@@ -3,7 +3,7 @@ SELECT v.id AS [@video_id], v.version AS [@video_version], v.durationSeconds AS 
 FROM tblVideos v
 JOIN vItemsCurrent i ON i.id = v.id
 WHERE v.id = @id
-  AND ((@version IS NULL AND v.isTempVersion = 0) OR v.version <= @version)
+  AND (@version IS NULL OR v.version <= @version)
   AND (@ignoreItemRightCheck = 1 OR (i.deleted IS NULL AND i.mandator_id = (SELECT mandator_id FROM v_Users WHERE intUserCn = @userId)))
 ORDER BY v.version;
 SELECT CAST(CASE WHEN ifnull(@durationSeconds, 0) = 0 THEN 0

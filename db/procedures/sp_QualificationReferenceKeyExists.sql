@@ -2,4 +2,4 @@
 SELECT DISTINCT q.id
 FROM tblQualifications q
 JOIN tblObjects o ON o.id = q.id AND o.mandator_id = @mandator_id AND o.deleted IS NULL
-WHERE q.referenceKey = @referenceKey AND q.isTempVersion = 0 AND (@qualification_id IS NULL OR q.id <> @qualification_id);
+WHERE q.referenceKey = @referenceKey AND (@qualification_id IS NULL OR q.id <> @qualification_id);

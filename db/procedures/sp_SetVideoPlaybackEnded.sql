@@ -7,7 +7,7 @@ SELECT CASE WHEN changes() = 0 THEN 1 ELSE 0 END AS [@RETURN_VALUE];
 INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, statusDate, session_id, createdReason)
 SELECT newid(), @UserId, @VideoId, 2, 100, ifnull(@eventDate, getdate()), @SegmentId, @changeReason
 FROM tblVideos v
-WHERE @RETURN_VALUE = 0 AND v.id = @VideoId AND v.isTempVersion = 0 AND v.durationSeconds > 0
-  AND v.version = (SELECT MAX(x.version) FROM tblVideos x WHERE x.id = v.id AND x.isTempVersion = 0)
+WHERE @RETURN_VALUE = 0 AND v.id = @VideoId AND v.durationSeconds > 0
+  AND v.version = (SELECT MAX(x.version) FROM tblVideos x WHERE x.id = v.id)
   AND (SELECT SUM(s.lastPosition - s.startPosition) FROM tblVideoPlaybackSegments s WHERE s.video_id = v.id AND s.user_id = @UserId) * 100.0 / v.durationSeconds >= v.thresholdPercent
   AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory h WHERE h.user_id = @UserId AND h.item_id = @VideoId AND h.status = 2);
