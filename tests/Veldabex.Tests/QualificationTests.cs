@@ -2,7 +2,9 @@ using System;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.Core.Enums;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -26,20 +28,27 @@ namespace Veldabex.Tests
             int learnerId = _db.CreateUser(mandator, "lerner");
             int advisers = org.CreateTargetGroup("Berater");
             BOUser.AssignZielgruppe(learnerId, advisers, TgAssignmentType.Unknown, admin.UserId);
-            Guid law = Item(mandator.Id, "Versicherungsrecht", 90), sales = Item(mandator.Id, "Beratung", 60);
+            Guid law = Item(admin, "Versicherungsrecht", 90), sales = Item(admin, "Beratung", 60);
             string key = DatabaseFixture.UniqueName("IDD");
 
-            Guid id = BOQualifications.Create(mandator.Id, 1031, "IDD Weiterbildung", "Weiterbildung", "15 Stunden im Jahr", 900, 900, 12, 12,
-                BOQualifications.QualificationPeriodBeginning.Immediately, false, key, admin.UserId);
-            Assert.True(BOQualifications.AssignTargetGroupToQualification(id, advisers));
-            Assert.True(BOQualifications.AssignItemToQualification(id, law, null));
-            Assert.True(BOQualifications.AssignItemToQualification(id, sales, null));
-            BOQualifications.Update(id, mandator.Id, 1031, "IDD Weiterbildung 2027", "Weiterbildung", "15 Stunden im Jahr", 900, 900, 24, 12,
-                BOQualifications.QualificationPeriodBeginning.Immediately, false, key, admin.UserId);
+            var model = new QualificationModel { Title = "IDD Weiterbildung", Description = "15 Stunden im Jahr", MinTime = 900, MinTimeYearly = 900,
+                QualificationPeriodMonths = 12, RollingPeriodMonths = 12, CodeKey = key };
+            model.AssignedTargetGroups.Add(advisers);
+            model.ItemsAssigned.Add(law, "Versicherungsrecht");
+            model.Save(admin);
+            Guid id = model.Id.Value;
+
+            var loaded = new QualificationModel { Id = id };
+            loaded.InitPageData(admin);
+            Assert.Equal(("IDD Weiterbildung", 12, key), (loaded.Title, loaded.QualificationPeriodMonths, loaded.CodeKey));
+            Assert.Equal(new[] { advisers }, loaded.AssignedTargetGroups);
+            loaded.Title = "IDD Weiterbildung 2027";
+            loaded.QualificationPeriodMonths = 24;
+            loaded.ItemsAssigned.Add(sales, "Beratung");
+            loaded.Save(admin);
 
             DataRow row = BOQualifications.Select(id);
             Assert.Equal(("IDD Weiterbildung 2027", 24, key), ((string)row["title"], Convert.ToInt32(row["periodDurationMonths"]), (string)row["referenceKey"]));
-            Assert.Equal(new[] { advisers }, BOQualifications.SelectTargetGroups(id).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])));
             Assert.Equal(new[] { law, sales }, BOQualifications.SelectItems(id).Rows.Cast<DataRow>().Select(r => (Guid)r["id"]));
 
             // the learner passed one of the items within the period (written by the items' status job)
@@ -68,11 +77,11 @@ namespace Veldabex.Tests
             Assert.Single(BOQualifications.SelectAll(mandator.Id).Rows);
         }
 
-        private Guid Item(Guid mandatorId, string title, int educationTime)
+        private static Guid Item(AppUser author, string title, int educationTime)
         {
-            Guid id = Guid.NewGuid();
-            _db.Server.Execute(string.Format("INSERT INTO tblItems (id, mandator_id, itemType_id, title, educationTime) VALUES ('{0}', '{1}', 6, '{2}', {3})", id, mandatorId, title, educationTime));
-            return id;
+            var item = new ItemModel { ItemType = ItemType.Document, Title = title, EducationTime = educationTime, LearningContent = title };
+            item.Save(author);
+            return item.Id.Value;
         }
     }
 }
