@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.Core.Enums;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -23,14 +26,23 @@ namespace Veldabex.Tests
             var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Pruefung"));
             int trainerId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("trainer"), role: "Administrator");
             int learnerId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("lerner"));
-            Guid moduleId = Guid.NewGuid(), testId = Test(mandator.Id, "Erste Hilfe", 2, true), otherTestId = Test(mandator.Id, "Brandschutz", 1, false);
-            _db.Server.Execute(string.Format("INSERT INTO tblModuleItems (id, module_id, item_id, itemType_id) VALUES ('{0}', '{1}', '{2}', 0), ('{3}', '{1}', '{4}', 0)",
-                Guid.NewGuid(), moduleId, testId, Guid.NewGuid(), otherTestId));
+            AppUser trainer = AppUser.Get(trainerId);
+            Guid testId = Test(trainer, "Erste Hilfe", 2, true), otherTestId = Test(trainer, "Brandschutz", 1, false);
+            var module = new ModuleModel { Title = "Ersthelfer" };
+            module.Save(trainer);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(trainer);
+            designed.ItemsAssigned = new List<ModuleItem>
+            {
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = testId, SortOrder = 1 },
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = otherTestId, SortOrder = 2 }
+            };
+            designed.Save(trainer);
+            Guid moduleId = module.Id.Value;
             Guid sessionId = Guid.NewGuid(), statusId = Guid.NewGuid();
             _db.Server.Execute(string.Format("INSERT INTO tblTasTestSessions (id, test_id, user_id, module_id, startDate, score, passed) VALUES ('{0}', '{1}', {2}, '{3}', getdate(), 80, 1);" +
                 "INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, statusDate, session_id) VALUES ('{4}', {2}, '{1}', 2, 80, getdate(), '{0}')",
                 sessionId, testId, learnerId, moduleId, statusId));
-            AppUser trainer = AppUser.Get(trainerId);
 
             BOTests.UpdateGroupTestState(testId, moduleId, 1, 0, 0, BOTests.WebPlayerClientAction.Refresh);
             BOTests.UpdateGroupTestState(testId, moduleId, 1, 1, 4, null);
@@ -58,13 +70,14 @@ namespace Veldabex.Tests
             Assert.False(BOCorrections.RemoveUserItemStatus(Guid.NewGuid()));
         }
 
-        private Guid Test(Guid mandatorId, string title, int playerId, bool isGroupTest)
+        /// <summary>A test: its item made in Veldabex, its test data as TAS writes it.</summary>
+        private Guid Test(AppUser author, string title, int playerId, bool isGroupTest)
         {
-            Guid id = Guid.NewGuid();
-            _db.Server.Execute(string.Format("INSERT INTO tblItems (id, mandator_id, itemType_id, language_id, title) VALUES ('{0}', '{1}', 0, 1031, '{2}');" +
-                "INSERT INTO tblTasTests (id, internalName, player_id, isGroupTest, questionCount) VALUES ('{0}', '{2}', {3}, {4}, 10)",
-                id, mandatorId, title, playerId, isGroupTest ? 1 : 0));
-            return id;
+            var item = new ItemModel { ItemType = ItemType.Test, Title = title };
+            item.Save(author);
+            _db.Server.Execute(string.Format("INSERT INTO tblTasTests (id, internalName, player_id, isGroupTest, questionCount) VALUES ('{0}', '{1}', {2}, {3}, 10)",
+                item.Id, title, playerId, isGroupTest ? 1 : 0));
+            return item.Id.Value;
         }
     }
 }
