@@ -529,12 +529,11 @@ CREATE TABLE tblSelfRegisteredUsers (
 );
 
 -- == i19a ==
--- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
--- a temporary version is a row with isTempVersion = 1 (created by sp_Create*TempVersion, version = highest + 1);
--- sp_CommitVersion turns the temp rows of the committed id into committed ones (isTempVersion = 0). Main tables keep
--- their committed versions (the current row is the committed one with the highest version, vItemsCurrent for
--- tblItems); relation tables (isRelationTable, e.g. tblItemsOUPermissions, tblModuleItems) keep only the current set:
--- on commit their committed rows of that id are replaced by the temp rows.
+-- The shared item base (purposes 9-14 and every content type). Versioned tables (see sp_CommitVersion) carry a
+-- column version; their temporary versions wait in X_temp (same columns) until sp_CommitVersion takes them over. Main
+-- tables keep their committed versions (the current row of an object is the one with the highest version, vItemsCurrent
+-- for tblItems); relation tables (tblItemsOUPermissions, tblModuleItems, tblThemeStructures,
+-- tblRecertificationExcludedTargetGroups) hold only the current set of rows of an object.
 CREATE TABLE tblItemTypes (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(50) NOT NULL COLLATE NOCASE,
@@ -558,7 +557,6 @@ CREATE TABLE tblLearningTypes (
 CREATE TABLE tblItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mainVersion int NULL,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NOT NULL,
@@ -624,27 +622,26 @@ CREATE TABLE tblItems (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblItems_temp AS SELECT * FROM tblItems WHERE 0;
 
 -- the current row of each item: its committed version with the highest number
 CREATE VIEW vItemsCurrent AS
 SELECT i.* FROM tblItems i
-WHERE i.isTempVersion = 0
-  AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0);
+WHERE i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id);
 
 -- rights of organisation units on an item (relation table, versioned by item_id)
 CREATE TABLE tblItemsOUPermissions (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     permission int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblItemsOUPermissions_temp AS SELECT * FROM tblItemsOUPermissions WHERE 0;
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
 CREATE TABLE tblItemContents (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     name nvarchar(255) NULL COLLATE NOCASE,
     size bigint NULL,
@@ -653,12 +650,12 @@ CREATE TABLE tblItemContents (
     currentContentFolder nvarchar(255) NULL COLLATE NOCASE,
     PRIMARY KEY (item_id, version)
 );
+CREATE TABLE tblItemContents_temp AS SELECT * FROM tblItemContents WHERE 0;
 
 -- simple versioned objects (qualifications, main focuses, chats, protocol types, ...)
 CREATE TABLE tblObjects (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     objectType int NOT NULL,
     title nvarchar(255) NULL COLLATE NOCASE,
@@ -672,6 +669,7 @@ CREATE TABLE tblObjects (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblObjects_temp AS SELECT * FROM tblObjects WHERE 0;
 
 -- education catalog availability of an item
 CREATE TABLE tblItemEduCatalogTargetGroups (
@@ -696,9 +694,9 @@ CREATE TABLE tblItemExcludedRatingCategories (
 CREATE TABLE tblRecertificationExcludedTargetGroups (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblRecertificationExcludedTargetGroups_temp AS SELECT * FROM tblRecertificationExcludedTargetGroups WHERE 0;
 
 -- contacts of items and topic areas (and the mandator's list of contacts)
 CREATE TABLE tblContacts (
@@ -738,7 +736,6 @@ CREATE TABLE tblObjectsAnnotations (
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     timeRestrictionType int NOT NULL DEFAULT 0,
     availableFromWeeks int NULL,
@@ -765,13 +762,13 @@ CREATE TABLE tblModules (
     chat_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblModules_temp AS SELECT * FROM tblModules WHERE 0;
 CREATE TABLE tblModuleItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NULL,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     itemVersion int NULL,
     forceCompletion bit NOT NULL DEFAULT 0,
     isMandatory bit NOT NULL DEFAULT 0,
@@ -791,6 +788,7 @@ CREATE TABLE tblModuleItems (
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
 );
+CREATE TABLE tblModuleItems_temp AS SELECT * FROM tblModuleItems WHERE 0;
 
 -- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
 CREATE TABLE tblTopicAreas (
@@ -850,18 +848,17 @@ CREATE TABLE tblUserItemBookings (
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NULL,
     isMandatory int NOT NULL DEFAULT 0,
     weight int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblEduOffers_temp AS SELECT * FROM tblEduOffers WHERE 0;
 CREATE TABLE tblEduOfferModules (
     eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     moduleVersion int NULL,
     sortOrder int NOT NULL DEFAULT 0,
     isPrecondition bit NOT NULL DEFAULT 0,
@@ -879,7 +876,6 @@ CREATE TABLE tblEduOfferTargetGroups (
 CREATE TABLE tblThemes (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     url nvarchar(1000) NULL COLLATE NOCASE,
     published int NOT NULL DEFAULT 0,
@@ -909,11 +905,11 @@ CREATE TABLE tblThemes (
     childCount int NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblThemes_temp AS SELECT * FROM tblThemes WHERE 0;
 CREATE TABLE tblThemeStructures (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     parent_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(1000) NULL COLLATE NOCASE,
     identifier nvarchar(1000) NULL COLLATE NOCASE,
@@ -926,6 +922,7 @@ CREATE TABLE tblThemeStructures (
     isExam int NOT NULL DEFAULT 0,
     isExercise int NOT NULL DEFAULT 0
 );
+CREATE TABLE tblThemeStructures_temp AS SELECT * FROM tblThemeStructures WHERE 0;
 CREATE TABLE tblLOMs (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     name nvarchar(100) NOT NULL COLLATE NOCASE
@@ -1240,12 +1237,13 @@ CREATE TABLE tblMedia (
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)
 );
+-- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X, the temporary
+-- ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
 -- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
 -- (libraryType 0: library, 1: documents), found by the folder their material is in
 CREATE TABLE tblDocuments (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     libraryType int NOT NULL DEFAULT 1,
     folderName nvarchar(255) NULL COLLATE NOCASE,
@@ -1258,6 +1256,7 @@ CREATE TABLE tblDocuments (
     sendReadConfirmationMail bit NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblDocuments_temp AS SELECT * FROM tblDocuments WHERE 0;
 -- the categories (topics, media devices) library entries are sorted in, and the categories and target groups of an entry
 CREATE TABLE tblCategories (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -1328,16 +1327,15 @@ CREATE TABLE tblStatusUserItemHistory (
 CREATE TABLE tblLinks (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     category_id uniqueidentifier NULL COLLATE NOCASE,
     url nvarchar(2048) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblLinks_temp AS SELECT * FROM tblLinks WHERE 0;
 CREATE TABLE tblExternalItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     startDate datetime NULL,
     endDate datetime NULL,
     target nvarchar(-1) NULL COLLATE NOCASE,
@@ -1347,6 +1345,7 @@ CREATE TABLE tblExternalItems (
     externalItemCategory_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblExternalItems_temp AS SELECT * FROM tblExternalItems WHERE 0;
 -- the users' confirmations that they have read a document
 CREATE TABLE tblDocumentReadConfirmations (
     document_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -1365,7 +1364,6 @@ INSERT INTO tblVideoPlatformTypes (id, name, isEmbeddedSource) VALUES (1, 'YouTu
 CREATE TABLE tblVideos (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     platformType int NOT NULL REFERENCES tblVideoPlatformTypes (id),
     embeddingCode nvarchar(-1) NULL COLLATE NOCASE,
@@ -1375,6 +1373,7 @@ CREATE TABLE tblVideos (
     customPropertiesJson nvarchar(-1) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblVideos_temp AS SELECT * FROM tblVideos WHERE 0;
 -- what a user watched: one segment per playback from its start to its end, advanced by the player's heartbeats
 CREATE TABLE tblVideoPlaybackSegments (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -1395,7 +1394,6 @@ CREATE TABLE tblVideoPlaybackSegments (
 CREATE TABLE tblQualifications (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     minTime int NOT NULL DEFAULT 0,
     minTimeYearly int NOT NULL DEFAULT 0,
     periodDurationMonths int NOT NULL DEFAULT 0,
@@ -1405,19 +1403,20 @@ CREATE TABLE tblQualifications (
     referenceKey nvarchar(100) NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblQualifications_temp AS SELECT * FROM tblQualifications WHERE 0;
 CREATE TABLE tblQualificationsItems (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NOT NULL DEFAULT 0,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblQualificationsItems_temp AS SELECT * FROM tblQualificationsItems WHERE 0;
 CREATE TABLE tblQualificationsTargetGroups (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblQualificationsTargetGroups_temp AS SELECT * FROM tblQualificationsTargetGroups WHERE 0;
 -- the periods in which a user acquires a qualification's education time
 CREATE TABLE tblUserQualificationPeriods (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
