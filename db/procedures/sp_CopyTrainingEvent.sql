@@ -1,11 +1,11 @@
 -- sp_CopyTrainingEvent @training_id, @current_user_id, @template4Title, @template4TitleForLearners, @template4tag, @defaultGlobalRight, @defaultOrgUnitsRight, @dest_training_id OUTPUT: copies an event (item row with the new title, tag and global right; event data; trainers, hotels, media, contact persons, agenda; the organisation units' rights, defaultOrgUnitsRight where one is 0) as a new event without participants and room bookings; dest_training_id stays NULL when there is no such event
 SELECT newid() AS [@dest_training_id] FROM tblTrainings WHERE id = @training_id;
-INSERT INTO tblItems (id, version, isTempVersion, mainVersion, mandator_id, itemType_id, isExternal, language_id, learningType_id,
+INSERT INTO tblItems (id, version, mainVersion, mandator_id, itemType_id, isExternal, language_id, learningType_id,
     learningContent, certificate_id, isAvailableForLearners, isVisibleInEducationCard, title, titleForLearners, tag, tag2, description,
     educationTime, canRescore, canRescoreAfterExpiration, owner_id, rightGlobal, isReadonly, trainerInfo, isRateable, showRatingFromOthers,
     isAvailableForEduCatalog, isRestrictedByTargetGroup, costs, cancellationPolicy, requirements, contact_id, isPermissionRequired,
     maximumParticipants, certificationType, created, createdBy_user_id, versionCreated, versionCreatedBy_user_id)
-SELECT @dest_training_id, 1, 0, 1, i.mandator_id, i.itemType_id, i.isExternal, i.language_id, i.learningType_id,
+SELECT @dest_training_id, 1, 1, i.mandator_id, i.itemType_id, i.isExternal, i.language_id, i.learningType_id,
     i.learningContent, i.certificate_id, i.isAvailableForLearners, i.isVisibleInEducationCard, @template4Title, @template4TitleForLearners,
     @template4tag, i.tag2, i.description, i.educationTime, i.canRescore, i.canRescoreAfterExpiration, @current_user_id,
     ifnull(@defaultGlobalRight, i.rightGlobal), i.isReadonly, i.trainerInfo, i.isRateable, i.showRatingFromOthers,
@@ -30,9 +30,10 @@ INSERT INTO tblTrainingsHotels (training_id, hotel_id, sortOrder) SELECT @dest_t
 INSERT INTO tblItemsMedia (item_id, media_id, quantity) SELECT @dest_training_id, media_id, quantity FROM tblItemsMedia WHERE item_id = @training_id AND @dest_training_id IS NOT NULL;
 INSERT INTO tblTrainingsContactPersons (training_id, user_id) SELECT @dest_training_id, user_id FROM tblTrainingsContactPersons WHERE training_id = @training_id AND @dest_training_id IS NOT NULL;
 INSERT INTO tblTrainingsOrgUnitSeats (training_id, organisationUnit_id, seatCount) SELECT @dest_training_id, organisationUnit_id, seatCount FROM tblTrainingsOrgUnitSeats WHERE training_id = @training_id AND @dest_training_id IS NOT NULL;
-INSERT INTO tblItemsOUPermissions (item_id, organisationUnit_id, permission, version, isTempVersion)
-SELECT @dest_training_id, organisationUnit_id, CASE WHEN permission = 0 THEN ifnull(@defaultOrgUnitsRight, 0) ELSE permission END, 1, 0
-FROM tblItemsOUPermissions WHERE item_id = @training_id AND isTempVersion = 0 AND @dest_training_id IS NOT NULL;
+INSERT INTO tblItemsOUPermissions (item_id, organisationUnit_id, permission, version)
+SELECT @dest_training_id, organisationUnit_id, CASE WHEN permission = 0 THEN ifnull(@defaultOrgUnitsRight, 0) ELSE permission END, 1
+FROM tblItemsOUPermissions WHERE item_id = @training_id AND @dest_training_id IS NOT NULL
+    AND version = (SELECT MAX(version) FROM tblItemsOUPermissions WHERE item_id = @training_id);
 INSERT INTO tblTrainingAgendaDays (id, training_id, active, startTime, orderId, changed, changedBy_user_id)
 SELECT newid(), @dest_training_id, active, startTime, orderId, getdate(), @current_user_id
 FROM tblTrainingAgendaDays WHERE training_id = @training_id AND @dest_training_id IS NOT NULL;

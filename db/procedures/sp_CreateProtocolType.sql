@@ -3,4 +3,4 @@ INSERT INTO tblProtocolTypes (id, displayCompetencies, methodEntryRequired, medi
     pattern, agendaRequired, changed, changedBy_user_id)
 VALUES (@Id, ifnull(@displayCompetencies, 0), ifnull(@methodEntryRequired, 0), ifnull(@mediaEntryRequired, 0), ifnull(@manualAgendaPointScorable, 0),
     ifnull(@mandatoryMainFocus, 0), @pattern, ifnull(@agendaRequired, 0), getdate(), @userId);
-SELECT ifnull((SELECT MAX(version) FROM tblObjects WHERE id = @Id AND isTempVersion = 0), 1) AS [@mainVersion];
+SELECT ifnull((SELECT MAX(version) FROM tblObjects WHERE id = @Id), 1) AS [@mainVersion];

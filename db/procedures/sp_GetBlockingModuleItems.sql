@@ -4,8 +4,8 @@ SELECT mi.module_id, m.titleForLearners AS moduleTitleForLearners, m.title AS mo
 FROM tblModuleItems mi
 JOIN vItemsCurrent m ON m.id = mi.module_id
 JOIN vItemsCurrent i ON i.id = mi.item_id
-WHERE mi.isTempVersion = 0 AND mi.isPrecondition = 1 AND mi.item_id <> @moduleItem_id
-    AND (mi.module_id = @module_id OR EXISTS (SELECT 1 FROM tblModuleItems d WHERE d.module_id = mi.module_id AND d.isTempVersion = 0
+WHERE mi.isPrecondition = 1 AND mi.item_id <> @moduleItem_id
+    AND (mi.module_id = @module_id OR EXISTS (SELECT 1 FROM tblModuleItems d WHERE d.module_id = mi.module_id
         AND d.item_id = @moduleItem_id AND d.dependsOnPreconditions = 1))
     AND m.mandator_id = @mandator_id
     AND NOT EXISTS (SELECT 1 FROM vUserTrainingLastStatus s WHERE s.training_id = mi.item_id AND s.user_id = @user_id

@@ -4,4 +4,4 @@ UPDATE tblProtocolTypes SET displayCompetencies = ifnull(@displayCompetencies, 0
     mandatoryMainFocus = ifnull(@mandatoryMainFocus, 0), pattern = @pattern, agendaRequired = ifnull(@agendaRequired, 0),
     changed = getdate(), changedBy_user_id = @userId
 WHERE id = @Id;
-SELECT ifnull((SELECT MAX(version) FROM tblObjects WHERE id = @Id AND isTempVersion = 0), 1) AS [@mainVersion];
+SELECT ifnull((SELECT MAX(version) FROM tblObjects WHERE id = @Id), 1) AS [@mainVersion];
