@@ -1712,6 +1712,8 @@ CREATE TABLE tblTrainingLocations (
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
     isDeleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy_user_id int NULL,
     changed datetime NULL,
     changedBy_user_id int NULL
 );
@@ -1904,6 +1906,17 @@ CREATE TABLE tblProtocolTypes (
     agendaRequired bit NOT NULL DEFAULT 0,
     changed datetime NULL,
     changedBy_user_id int NULL
+);
+
+-- print templates (purpose 32, reports: here because the training mails' PDF attachments are rendered from them): the
+-- XHTML of a template per mandator and code (BOPrintTemplates.RenderTemplate binds data-bind attributes to a print model)
+CREATE TABLE tblPrintTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    code nvarchar(255) NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    html nvarchar(-1) NOT NULL,
+    UNIQUE (mandator_id, code)
 );
 
 -- Talnonia seminars (external seminar catalogue)

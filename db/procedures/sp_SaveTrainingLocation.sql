@@ -1,5 +1,5 @@
 -- sp_SaveTrainingLocation @location_id, @mandator_id, @title, @titleForLearners, @lockbox, @phoneNumber, @faxNumber, @email, @homepage, @contactPerson, @info, @comment, @timeToCancel, @status, @sortOrder, @addressId, @parkingAddressId, @current_user_id: creates or changes a training location
-INSERT OR IGNORE INTO tblTrainingLocations (id, mandator_id) VALUES (@location_id, @mandator_id);
+INSERT OR IGNORE INTO tblTrainingLocations (id, mandator_id, created, createdBy_user_id) VALUES (@location_id, @mandator_id, getdate(), @current_user_id);
 UPDATE tblTrainingLocations SET mandator_id = @mandator_id, title = @title, titleForLearners = @titleForLearners, lockbox = @lockbox,
     phoneNumber = @phoneNumber, faxNumber = @faxNumber, email = @email, homepage = @homepage, contactPerson = @contactPerson,
     info = @info, comment = @comment, timeToCancel = ifnull(@timeToCancel, 0), status = ifnull(@status, 0),
