@@ -1,5 +1,5 @@
--- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event with its item data, its title's data, its seats (seatCount, bookedUserCount, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
-SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location, t.courseUnits, t.directory, t.file, t.startDate, t.endDate,
+-- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event (the location also as veranstaltungsort, as the calendar mails read it) with its item data, its title's data, its seats (seatCount, bookedUserCount, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
+SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location, t.location AS veranstaltungsort, t.courseUnits, t.directory, t.file, t.startDate, t.endDate,
     t.latestBookingDate, t.latestCancellation, t.visibleUntil, t.notificationMailAddresses, t.expectationMandatory, t.showInAppointments,
     t.minParticipants, t.maxParticipants, t.maxWaitList, t.autoReleaseWeeks, t.isPublished, t.isHiddenFromLearners, t.isArchived,
     t.isCancelled, t.isClosed, t.isMicroTraining, t.organizer_id, t.organizer_id AS organizer, ifnull(t.inheritCreditPoints, 0) AS inheritCreditPoints,
