@@ -24,9 +24,11 @@ namespace Veldabex.Tests
         public void ScoValuesAreCommittedReadBackAndChangedUntilTheSessionFinishes()
         {
             Guid themeId = Guid.NewGuid();
-            const int userId = 91501;
+            string logon = DatabaseFixture.UniqueName("scorm");
+            int userId = _db.CreateUser(_db.DefaultMandator, logon, firstName: "Erika", lastName: "Muster");
 
             var sco = new ScormSco(userId, themeId, "SCO_1");
+            Assert.Equal((logon, "Muster, Erika"), (sco.GetValue("cmi.core.student_id"), sco.GetValue("cmi.core.student_name")));
             sco.SetValue("cmi.core.lesson_status", "incomplete");
             sco.SetValue("cmi.core.score.raw", "75");
             sco.SetValue("cmi.suspend_data", "page=3");
