@@ -55,7 +55,7 @@ namespace Veldabex.Tests
 
             BOTests.SetTasWebPlayerClientAction(sessionId, BOTests.WebPlayerClientAction.Close);
             Assert.Equal(BOTests.WebPlayerClientAction.Close, BOTests.GetTasWebPlayerClientAction(sessionId));
-            DataRow history = BOTests.GetTestHistoryByUserId(learnerId, 1031).Rows.Cast<DataRow>().Single();
+            DataRow history = BOTests.GetTestHistoryForUser(AppUser.Get(learnerId)).Rows.Cast<DataRow>().Single();
             Assert.Equal(("Erste Hilfe", 80m), ((string)history["title"], Convert.ToDecimal(history["score"])));
 
             // an administrator corrects the learner's status in the test
