@@ -122,6 +122,7 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeQualificationMailTemplate (id uniqueidentifier COLLATE NOCASE, qualification_id uniqueidentifier COLLATE NOCASE, mailTemplate_id uniqueidentifier COLLATE NOCASE, lastModifiedBy int, lastModified datetime, notificationType int, notificationReccuringDate datetime, notificationWeeks int);
 CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
     isRelationTable bit, hasRelations bit, hasTempVersions bit);
 
@@ -409,7 +410,7 @@ CREATE TABLE tblTargetGroupAssignmentOptions (
     assignUsers bit NOT NULL DEFAULT 1,
     unAssignUsers bit NOT NULL DEFAULT 0,
     executionFrequency int NOT NULL DEFAULT 0,
-    eachTime nvarchar(50) NULL,
+    eachTime int NULL,
     dayOfWeek int NULL,
     dayOfMonth int NULL,
     firstLast int NULL,
@@ -528,12 +529,11 @@ CREATE TABLE tblSelfRegisteredUsers (
 );
 
 -- == i19a ==
--- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
--- a temporary version is a row with isTempVersion = 1 (created by sp_Create*TempVersion, version = highest + 1);
--- sp_CommitVersion turns the temp rows of the committed id into committed ones (isTempVersion = 0). Main tables keep
--- their committed versions (the current row is the committed one with the highest version, vItemsCurrent for
--- tblItems); relation tables (isRelationTable, e.g. tblItemsOUPermissions, tblModuleItems) keep only the current set:
--- on commit their committed rows of that id are replaced by the temp rows.
+-- The shared item base (purposes 9-14 and every content type). Versioned tables (see sp_CommitVersion) carry a
+-- column version; their temporary versions wait in X_temp (same columns) until sp_CommitVersion takes them over. Main
+-- tables keep their committed versions (the current row of an object is the one with the highest version, vItemsCurrent
+-- for tblItems); relation tables (tblItemsOUPermissions, tblModuleItems, tblThemeStructures,
+-- tblRecertificationExcludedTargetGroups) hold only the current set of rows of an object.
 CREATE TABLE tblItemTypes (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(50) NOT NULL COLLATE NOCASE,
@@ -557,7 +557,6 @@ CREATE TABLE tblLearningTypes (
 CREATE TABLE tblItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mainVersion int NULL,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NOT NULL,
@@ -623,27 +622,26 @@ CREATE TABLE tblItems (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblItems_temp AS SELECT * FROM tblItems WHERE 0;
 
 -- the current row of each item: its committed version with the highest number
 CREATE VIEW vItemsCurrent AS
 SELECT i.* FROM tblItems i
-WHERE i.isTempVersion = 0
-  AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0);
+WHERE i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id);
 
 -- rights of organisation units on an item (relation table, versioned by item_id)
 CREATE TABLE tblItemsOUPermissions (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     permission int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblItemsOUPermissions_temp AS SELECT * FROM tblItemsOUPermissions WHERE 0;
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
 CREATE TABLE tblItemContents (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     name nvarchar(255) NULL COLLATE NOCASE,
     size bigint NULL,
@@ -652,12 +650,12 @@ CREATE TABLE tblItemContents (
     currentContentFolder nvarchar(255) NULL COLLATE NOCASE,
     PRIMARY KEY (item_id, version)
 );
+CREATE TABLE tblItemContents_temp AS SELECT * FROM tblItemContents WHERE 0;
 
 -- simple versioned objects (qualifications, main focuses, chats, protocol types, ...)
 CREATE TABLE tblObjects (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     objectType int NOT NULL,
     title nvarchar(255) NULL COLLATE NOCASE,
@@ -671,6 +669,7 @@ CREATE TABLE tblObjects (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblObjects_temp AS SELECT * FROM tblObjects WHERE 0;
 
 -- education catalog availability of an item
 CREATE TABLE tblItemEduCatalogTargetGroups (
@@ -695,9 +694,9 @@ CREATE TABLE tblItemExcludedRatingCategories (
 CREATE TABLE tblRecertificationExcludedTargetGroups (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
+CREATE TABLE tblRecertificationExcludedTargetGroups_temp AS SELECT * FROM tblRecertificationExcludedTargetGroups WHERE 0;
 
 -- contacts of items and topic areas (and the mandator's list of contacts)
 CREATE TABLE tblContacts (
@@ -737,7 +736,6 @@ CREATE TABLE tblObjectsAnnotations (
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     timeRestrictionType int NOT NULL DEFAULT 0,
     availableFromWeeks int NULL,
@@ -764,13 +762,13 @@ CREATE TABLE tblModules (
     chat_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblModules_temp AS SELECT * FROM tblModules WHERE 0;
 CREATE TABLE tblModuleItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NULL,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     itemVersion int NULL,
     forceCompletion bit NOT NULL DEFAULT 0,
     isMandatory bit NOT NULL DEFAULT 0,
@@ -790,6 +788,7 @@ CREATE TABLE tblModuleItems (
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
 );
+CREATE TABLE tblModuleItems_temp AS SELECT * FROM tblModuleItems WHERE 0;
 
 -- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
 CREATE TABLE tblTopicAreas (
@@ -849,18 +848,17 @@ CREATE TABLE tblUserItemBookings (
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NULL,
     isMandatory int NOT NULL DEFAULT 0,
     weight int NULL,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblEduOffers_temp AS SELECT * FROM tblEduOffers WHERE 0;
 CREATE TABLE tblEduOfferModules (
     eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     moduleVersion int NULL,
     sortOrder int NOT NULL DEFAULT 0,
     isPrecondition bit NOT NULL DEFAULT 0,
@@ -878,7 +876,6 @@ CREATE TABLE tblEduOfferTargetGroups (
 CREATE TABLE tblThemes (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     url nvarchar(1000) NULL COLLATE NOCASE,
     published int NOT NULL DEFAULT 0,
@@ -908,11 +905,11 @@ CREATE TABLE tblThemes (
     childCount int NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
+CREATE TABLE tblThemes_temp AS SELECT * FROM tblThemes WHERE 0;
 CREATE TABLE tblThemeStructures (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     parent_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(1000) NULL COLLATE NOCASE,
     identifier nvarchar(1000) NULL COLLATE NOCASE,
@@ -925,6 +922,7 @@ CREATE TABLE tblThemeStructures (
     isExam int NOT NULL DEFAULT 0,
     isExercise int NOT NULL DEFAULT 0
 );
+CREATE TABLE tblThemeStructures_temp AS SELECT * FROM tblThemeStructures WHERE 0;
 CREATE TABLE tblLOMs (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     name nvarchar(100) NOT NULL COLLATE NOCASE
@@ -998,7 +996,456 @@ CREATE TABLE tblCatalogEntries (
     entry nvarchar(1000) NULL COLLATE NOCASE
 );
 
+-- items a learner marked as favorites
+CREATE TABLE tblLearnerFavorites (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
 -- == i19b ==
+
+-- SCORM 1.2 run-time (src/Scorm): the data types of the data model, their values (vocabulary words, or further types a
+-- value may also have: ValueID groups the rows of one type), and the data model elements with their rules
+CREATE TABLE tblSCORMDataType (
+    ID uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    Type nvarchar(50) NOT NULL COLLATE NOCASE
+);
+CREATE TABLE tblSCORMValue (
+    ID uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    ValueID uniqueidentifier NULL COLLATE NOCASE,
+    Data nvarchar(255) NULL COLLATE NOCASE,
+    TypeID uniqueidentifier NULL COLLATE NOCASE REFERENCES tblSCORMDataType (ID)
+);
+CREATE TABLE tblSCORMVariable (
+    ID uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    Name nvarchar(255) NOT NULL UNIQUE COLLATE NOCASE,
+    TypeID uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblSCORMDataType (ID),
+    ValueID uniqueidentifier NULL COLLATE NOCASE,
+    Array tinyint NOT NULL DEFAULT 0,
+    AllowEmpty tinyint NOT NULL DEFAULT 0,
+    AllowRead tinyint NOT NULL DEFAULT 1,
+    AllowWrite tinyint NOT NULL DEFAULT 0,
+    ScopeIsTheme tinyint NOT NULL DEFAULT 0,
+    LOMID uniqueidentifier NULL COLLATE NOCASE,
+    ValueInitial uniqueidentifier NULL COLLATE NOCASE REFERENCES tblSCORMValue (ID)
+);
+INSERT INTO tblSCORMDataType (ID, Type) VALUES
+    ('5c0a7e00-0000-0000-0000-000000000001', 'CMIBlank'),
+    ('5c0a7e00-0000-0000-0000-000000000002', 'CMIBoolean'),
+    ('5c0a7e00-0000-0000-0000-000000000003', 'CMIDecimal'),
+    ('5c0a7e00-0000-0000-0000-000000000004', 'CMIFeedBack'),
+    ('5c0a7e00-0000-0000-0000-000000000005', 'CMIIdentifier'),
+    ('5c0a7e00-0000-0000-0000-000000000006', 'CMIInteger'),
+    ('5c0a7e00-0000-0000-0000-000000000007', 'CMISInteger'),
+    ('5c0a7e00-0000-0000-0000-000000000008', 'CMIString255'),
+    ('5c0a7e00-0000-0000-0000-000000000009', 'CMIString4096'),
+    ('5c0a7e00-0000-0000-0000-000000000010', 'CMITime'),
+    ('5c0a7e00-0000-0000-0000-000000000011', 'CMITimespan'),
+    ('5c0a7e00-0000-0000-0000-000000000012', 'CMIVocabulary');
+INSERT INTO tblSCORMValue (ID, ValueID, Data, TypeID) VALUES
+    ('5c0a7b00-0000-0000-0000-000000000001', '5c0a7a00-0000-0000-0000-000000000001', 'passed', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000002', '5c0a7a00-0000-0000-0000-000000000001', 'completed', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000001', 'failed', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000004', '5c0a7a00-0000-0000-0000-000000000001', 'incomplete', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000005', '5c0a7a00-0000-0000-0000-000000000001', 'browsed', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000006', '5c0a7a00-0000-0000-0000-000000000001', 'not attempted', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000007', '5c0a7a00-0000-0000-0000-000000000002', 'time-out', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000008', '5c0a7a00-0000-0000-0000-000000000002', 'suspend', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000009', '5c0a7a00-0000-0000-0000-000000000002', 'logout', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000010', '5c0a7a00-0000-0000-0000-000000000002', '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000011', '5c0a7a00-0000-0000-0000-000000000003', 'credit', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000003', 'no-credit', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000013', '5c0a7a00-0000-0000-0000-000000000004', 'ab-initio', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000014', '5c0a7a00-0000-0000-0000-000000000004', 'resume', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000015', '5c0a7a00-0000-0000-0000-000000000004', '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000016', '5c0a7a00-0000-0000-0000-000000000005', 'normal', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000017', '5c0a7a00-0000-0000-0000-000000000005', 'review', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000018', '5c0a7a00-0000-0000-0000-000000000005', 'browse', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000019', '5c0a7a00-0000-0000-0000-000000000006', '', '5c0a7e00-0000-0000-0000-000000000001'),
+    ('5c0a7b00-0000-0000-0000-000000000020', '5c0a7a00-0000-0000-0000-000000000007', 'true-false', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000021', '5c0a7a00-0000-0000-0000-000000000007', 'choice', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000022', '5c0a7a00-0000-0000-0000-000000000007', 'fill-in', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000023', '5c0a7a00-0000-0000-0000-000000000007', 'matching', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000024', '5c0a7a00-0000-0000-0000-000000000007', 'performance', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000025', '5c0a7a00-0000-0000-0000-000000000007', 'sequencing', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000026', '5c0a7a00-0000-0000-0000-000000000007', 'likert', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000027', '5c0a7a00-0000-0000-0000-000000000007', 'numeric', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000028', '5c0a7a00-0000-0000-0000-000000000008', 'correct', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000029', '5c0a7a00-0000-0000-0000-000000000008', 'wrong', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000030', '5c0a7a00-0000-0000-0000-000000000008', 'unanticipated', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000031', '5c0a7a00-0000-0000-0000-000000000008', 'neutral', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000032', '5c0a7a00-0000-0000-0000-000000000008', '', '5c0a7e00-0000-0000-0000-000000000003'),
+    ('5c0a7b00-0000-0000-0000-000000000033', '5c0a7a00-0000-0000-0000-000000000009', 'exit,message', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000034', '5c0a7a00-0000-0000-0000-000000000009', 'exit,no message', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000035', '5c0a7a00-0000-0000-0000-000000000009', 'continue,message', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000036', '5c0a7a00-0000-0000-0000-000000000009', 'continue,no message', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000037', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000038', NULL, 'credit', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000039', NULL, 'not attempted', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000040', NULL, 'ab-initio', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000041', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000042', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000043', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000044', NULL, '0000:00:00.00', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000045', NULL, 'normal', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000046', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000047', NULL, '0000:00:00.00', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000048', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000049', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000050', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000051', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000052', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000053', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000054', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000055', NULL, 'not attempted', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000056', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000057', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000058', NULL, 'continue,no message', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000059', NULL, '0', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000060', NULL, '', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000061', NULL, '0', NULL),
+    ('5c0a7b00-0000-0000-0000-000000000062', NULL, '0', NULL);
+INSERT INTO tblSCORMVariable (ID, Name, TypeID, ValueID, Array, AllowEmpty, AllowRead, AllowWrite, ScopeIsTheme, ValueInitial) VALUES
+    ('5c0a7c00-0000-0000-0000-000000000001', 'cmi.core._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000002', 'cmi.core.student_id', '5c0a7e00-0000-0000-0000-000000000005', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000003', 'cmi.core.student_name', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 1, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000004', 'cmi.core.lesson_location', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000037'),
+    ('5c0a7c00-0000-0000-0000-000000000005', 'cmi.core.credit', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000003', 0, 0, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000038'),
+    ('5c0a7c00-0000-0000-0000-000000000006', 'cmi.core.lesson_status', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000001', 0, 0, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000039'),
+    ('5c0a7c00-0000-0000-0000-000000000007', 'cmi.core.entry', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000004', 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000040'),
+    ('5c0a7c00-0000-0000-0000-000000000008', 'cmi.core.score._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000009', 'cmi.core.score.raw', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000041'),
+    ('5c0a7c00-0000-0000-0000-000000000010', 'cmi.core.score.max', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000042'),
+    ('5c0a7c00-0000-0000-0000-000000000011', 'cmi.core.score.min', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000043'),
+    ('5c0a7c00-0000-0000-0000-000000000012', 'cmi.core.total_time', '5c0a7e00-0000-0000-0000-000000000011', NULL, 0, 0, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000044'),
+    ('5c0a7c00-0000-0000-0000-000000000013', 'cmi.core.lesson_mode', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000005', 0, 0, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000045'),
+    ('5c0a7c00-0000-0000-0000-000000000014', 'cmi.core.exit', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000002', 0, 1, 0, 1, 0, '5c0a7b00-0000-0000-0000-000000000046'),
+    ('5c0a7c00-0000-0000-0000-000000000015', 'cmi.core.session_time', '5c0a7e00-0000-0000-0000-000000000011', NULL, 0, 0, 0, 1, 0, '5c0a7b00-0000-0000-0000-000000000047'),
+    ('5c0a7c00-0000-0000-0000-000000000016', 'cmi.suspend_data', '5c0a7e00-0000-0000-0000-000000000009', NULL, 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000048'),
+    ('5c0a7c00-0000-0000-0000-000000000017', 'cmi.launch_data', '5c0a7e00-0000-0000-0000-000000000009', NULL, 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000049'),
+    ('5c0a7c00-0000-0000-0000-000000000018', 'cmi.comments', '5c0a7e00-0000-0000-0000-000000000009', NULL, 0, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000050'),
+    ('5c0a7c00-0000-0000-0000-000000000019', 'cmi.comments_from_lms', '5c0a7e00-0000-0000-0000-000000000009', NULL, 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000051'),
+    ('5c0a7c00-0000-0000-0000-000000000020', 'cmi.objectives._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000021', 'cmi.objectives._count', '5c0a7e00-0000-0000-0000-000000000006', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000022', 'cmi.objectives.n.id', '5c0a7e00-0000-0000-0000-000000000005', NULL, 1, 0, 1, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000023', 'cmi.objectives.n.score._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 1, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000024', 'cmi.objectives.n.score.raw', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 1, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000052'),
+    ('5c0a7c00-0000-0000-0000-000000000025', 'cmi.objectives.n.score.max', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 1, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000053'),
+    ('5c0a7c00-0000-0000-0000-000000000026', 'cmi.objectives.n.score.min', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 1, 1, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000054'),
+    ('5c0a7c00-0000-0000-0000-000000000027', 'cmi.objectives.n.status', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000001', 1, 0, 1, 1, 0, '5c0a7b00-0000-0000-0000-000000000055'),
+    ('5c0a7c00-0000-0000-0000-000000000028', 'cmi.student_data._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000029', 'cmi.student_data.mastery_score', '5c0a7e00-0000-0000-0000-000000000003', '5c0a7a00-0000-0000-0000-000000000006', 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000056'),
+    ('5c0a7c00-0000-0000-0000-000000000030', 'cmi.student_data.max_time_allowed', '5c0a7e00-0000-0000-0000-000000000011', NULL, 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000057'),
+    ('5c0a7c00-0000-0000-0000-000000000031', 'cmi.student_data.time_limit_action', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000009', 0, 1, 1, 0, 0, '5c0a7b00-0000-0000-0000-000000000058'),
+    ('5c0a7c00-0000-0000-0000-000000000032', 'cmi.student_preference._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000033', 'cmi.student_preference.audio', '5c0a7e00-0000-0000-0000-000000000007', NULL, 0, 0, 1, 1, 1, '5c0a7b00-0000-0000-0000-000000000059'),
+    ('5c0a7c00-0000-0000-0000-000000000034', 'cmi.student_preference.language', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 1, 1, 1, 1, '5c0a7b00-0000-0000-0000-000000000060'),
+    ('5c0a7c00-0000-0000-0000-000000000035', 'cmi.student_preference.speed', '5c0a7e00-0000-0000-0000-000000000007', NULL, 0, 0, 1, 1, 1, '5c0a7b00-0000-0000-0000-000000000061'),
+    ('5c0a7c00-0000-0000-0000-000000000036', 'cmi.student_preference.text', '5c0a7e00-0000-0000-0000-000000000007', NULL, 0, 0, 1, 1, 1, '5c0a7b00-0000-0000-0000-000000000062'),
+    ('5c0a7c00-0000-0000-0000-000000000037', 'cmi.interactions._children', '5c0a7e00-0000-0000-0000-000000000008', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000038', 'cmi.interactions._count', '5c0a7e00-0000-0000-0000-000000000006', NULL, 0, 0, 1, 0, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000039', 'cmi.interactions.n.id', '5c0a7e00-0000-0000-0000-000000000005', NULL, 1, 0, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000040', 'cmi.interactions.n.time', '5c0a7e00-0000-0000-0000-000000000010', NULL, 1, 0, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000041', 'cmi.interactions.n.type', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000007', 1, 0, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000042', 'cmi.interactions.n.weighting', '5c0a7e00-0000-0000-0000-000000000003', NULL, 1, 0, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000043', 'cmi.interactions.n.student_response', '5c0a7e00-0000-0000-0000-000000000004', NULL, 1, 1, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000044', 'cmi.interactions.n.result', '5c0a7e00-0000-0000-0000-000000000012', '5c0a7a00-0000-0000-0000-000000000008', 1, 0, 0, 1, 0, NULL),
+    ('5c0a7c00-0000-0000-0000-000000000045', 'cmi.interactions.n.latency', '5c0a7e00-0000-0000-0000-000000000011', NULL, 1, 0, 0, 1, 0, NULL);
+-- SCORM sessions of the run-time (one per user, theme and SCO) and their values while the SCO runs (ScormSession.UseLoadBalancer)
+CREATE TABLE tblScormSessions (
+    SessionID uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    UserID int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    RefID nvarchar(128) NOT NULL COLLATE NOCASE,
+    sessionTimestamp datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime'))
+);
+CREATE TABLE tblSCORMSessionValues (
+    SessionID uniqueidentifier NOT NULL COLLATE NOCASE,
+    Name nvarchar(50) NOT NULL COLLATE NOCASE,
+    VariableID uniqueidentifier NOT NULL COLLATE NOCASE,
+    Data varchar(4096) NOT NULL,
+    bDirty int NOT NULL,
+    bSetBySCO int NOT NULL,
+    PRIMARY KEY (SessionID, Name)
+);
+-- the committed values of a user in a theme (RefID '' for values kept per theme), and per theme session their history
+CREATE TABLE tblSCORMData (
+    UserId int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    RefID nvarchar(1024) NOT NULL COLLATE NOCASE,
+    VariableName nvarchar(255) NOT NULL COLLATE NOCASE,
+    VariableID uniqueidentifier NULL COLLATE NOCASE,
+    Data nvarchar(4096) NULL,
+    TimeStamp datetime NOT NULL,
+    themeSession_id uniqueidentifier NULL COLLATE NOCASE,
+    PRIMARY KEY (UserId, theme_id, RefID, VariableName)
+);
+-- a user's sessions in a theme: started with the first commit, ended by the final one (LMSFinish)
+CREATE TABLE tblThemeSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    startDate datetime NOT NULL,
+    lastCommit datetime NULL,
+    endDate datetime NULL,
+    createdReason int NULL
+);
+CREATE TABLE tblThemeSessionSCORMData (
+    themeSession_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblThemeSessions (id),
+    user_id int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    RefID nvarchar(1024) NOT NULL COLLATE NOCASE,
+    VariableName nvarchar(255) NOT NULL COLLATE NOCASE,
+    Data nvarchar(4096) NULL,
+    TimeStamp datetime NOT NULL,
+    createdReason int NULL
+);
+-- the pseudonym a user's SCORM data carries in themes that pseudonymise it (cmi.core.student_id)
+CREATE TABLE tblSCORMPseudonyms (
+    user_id int NOT NULL PRIMARY KEY,
+    pseudonym nvarchar(36) NOT NULL UNIQUE COLLATE NOCASE
+);
+
+-- files stored in the database (images, media library files, exports); fileClass 1: temporary
+CREATE TABLE tblFiles (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    originalFileName nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    mimeType nvarchar(255) NULL COLLATE NOCASE,
+    fileClass int NOT NULL DEFAULT 0,
+    content varbinary(-1) NULL,
+    size bigint NOT NULL DEFAULT 0,
+    folder nvarchar(255) NULL COLLATE NOCASE,
+    created datetime NOT NULL,
+    createdBy_user_id int NULL
+);
+-- the media library of a mandator: folders and files by path; top-level entries have the empty guid as parent
+CREATE TABLE tblMedia (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    mimeType nvarchar(255) NULL COLLATE NOCASE,
+    isDirectory int NOT NULL DEFAULT 0,
+    size bigint NOT NULL DEFAULT 0,
+    file_id uniqueidentifier NULL COLLATE NOCASE REFERENCES tblFiles (id),
+    created datetime NOT NULL,
+    modified datetime NULL,
+    UNIQUE (mandator_id, parent_id, name)
+);
+-- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X (isTempVersion
+-- always 0 there), the temporary ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
+-- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
+-- (libraryType 0: library, 1: documents), found by the folder their material is in
+CREATE TABLE tblDocuments (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    libraryType int NOT NULL DEFAULT 1,
+    folderName nvarchar(255) NULL COLLATE NOCASE,
+    href nvarchar(2048) NULL COLLATE NOCASE,
+    weight int NOT NULL DEFAULT 0,
+    importedDate datetime NULL,
+    importedBy_user_id int NULL,
+    readConfirmation bit NOT NULL DEFAULT 0,
+    emailAddresses nvarchar(-1) NULL COLLATE NOCASE,
+    sendReadConfirmationMail bit NOT NULL DEFAULT 0,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblDocuments_temp AS SELECT * FROM tblDocuments WHERE 0;
+-- the categories (topics, media devices) library entries are sorted in, and the categories and target groups of an entry
+CREATE TABLE tblCategories (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    categoryType int NOT NULL,
+    categoryContentType int NOT NULL,
+    language_id int NOT NULL,
+    title nvarchar(255) NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblLibraryCategories (
+    library_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblCategories (id),
+    PRIMARY KEY (library_id, category_id)
+);
+CREATE TABLE tblLibraryTargetGroups (
+    library_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL REFERENCES tblTargetGroups (id),
+    PRIMARY KEY (library_id, targetGroup_id)
+);
+
+-- tests of the TAS test system (item type 0: the item part in tblItems); TAS writes the test sessions and results
+CREATE TABLE tblTasTests (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    internalName nvarchar(255) NOT NULL COLLATE NOCASE,
+    player_id int NOT NULL DEFAULT 0,
+    isGroupTest bit NOT NULL DEFAULT 0,
+    questionCount int NOT NULL DEFAULT 0,
+    passingScore decimal(5, 2) NULL
+);
+CREATE TABLE tblTasTestSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    test_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    module_id uniqueidentifier NULL COLLATE NOCASE,
+    startDate datetime NOT NULL,
+    endDate datetime NULL,
+    score decimal(5, 2) NULL,
+    passed bit NOT NULL DEFAULT 0,
+    state int NOT NULL DEFAULT 0,
+    webPlayerClientAction int NOT NULL DEFAULT 0
+);
+-- the state of a group test (one test run by a trainer for the participants of a module)
+CREATE TABLE tblTasGroupTestStates (
+    test_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    module_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    testSessionState int NULL,
+    testPartIndex int NULL,
+    questionIndex int NULL,
+    action_id int NOT NULL DEFAULT 0,
+    changed datetime NOT NULL,
+    PRIMARY KEY (test_id, module_id)
+);
+-- the history of the users' statuses in items (status 1 open, 2 passed, 3 failed, ...), session_id: the session that set it
+CREATE TABLE tblStatusUserItemHistory (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    status int NOT NULL,
+    score decimal(5, 2) NULL,
+    statusDate datetime NOT NULL,
+    session_id uniqueidentifier NULL COLLATE NOCASE,
+    createdReason int NULL,
+    confirmed bit NOT NULL DEFAULT 1
+);
+
+-- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
+CREATE TABLE tblLinks (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    category_id uniqueidentifier NULL COLLATE NOCASE,
+    url nvarchar(2048) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblLinks_temp AS SELECT * FROM tblLinks WHERE 0;
+CREATE TABLE tblExternalItems (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    startDate datetime NULL,
+    endDate datetime NULL,
+    target nvarchar(-1) NULL COLLATE NOCASE,
+    organizer nvarchar(255) NULL COLLATE NOCASE,
+    courseUnits nvarchar(255) NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    externalItemCategory_id uniqueidentifier NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblExternalItems_temp AS SELECT * FROM tblExternalItems WHERE 0;
+-- the users' confirmations that they have read a document
+CREATE TABLE tblDocumentReadConfirmations (
+    document_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    confirmed datetime NOT NULL,
+    PRIMARY KEY (document_id, user_id)
+);
+
+-- videos (item type 9), versioned like the items, on a platform (embedded: the platform plays it; else served by Veldabex)
+CREATE TABLE tblVideoPlatformTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(100) NOT NULL COLLATE NOCASE,
+    isEmbeddedSource bit NOT NULL DEFAULT 0
+);
+INSERT INTO tblVideoPlatformTypes (id, name, isEmbeddedSource) VALUES (1, 'YouTube', 1), (2, 'Microsoft Stream', 1), (3, 'Veldabex', 0), (4, '3Q', 1);
+CREATE TABLE tblVideos (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    platformType int NOT NULL REFERENCES tblVideoPlatformTypes (id),
+    embeddingCode nvarchar(-1) NULL COLLATE NOCASE,
+    thresholdPercent decimal(5, 2) NOT NULL DEFAULT 100,
+    durationSeconds int NOT NULL DEFAULT 0,
+    learningObjective nvarchar(-1) NULL COLLATE NOCASE,
+    customPropertiesJson nvarchar(-1) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblVideos_temp AS SELECT * FROM tblVideos WHERE 0;
+-- what a user watched: one segment per playback from its start to its end, advanced by the player's heartbeats
+CREATE TABLE tblVideoPlaybackSegments (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    video_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    startPosition int NOT NULL DEFAULT 0,
+    lastPosition int NOT NULL DEFAULT 0,
+    started datetime NOT NULL,
+    lastHeartbeat datetime NULL,
+    ended datetime NULL,
+    startedBy_user_id int NULL,
+    endedBy_user_id int NULL,
+    changeReason int NULL
+);
+
+-- qualifications (objects of type 1: the object part in tblObjects): education time to acquire per period, versioned like
+-- the objects; their items and target groups (relation tables versioned by qualification_id)
+CREATE TABLE tblQualifications (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    minTime int NOT NULL DEFAULT 0,
+    minTimeYearly int NOT NULL DEFAULT 0,
+    periodDurationMonths int NOT NULL DEFAULT 0,
+    periodStepMonths int NOT NULL DEFAULT 0,
+    periodBeginning tinyint NOT NULL DEFAULT 0,
+    saveEducationTimeFromTransitionalYear tinyint NOT NULL DEFAULT 0,
+    referenceKey nvarchar(100) NULL COLLATE NOCASE,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblQualifications_temp AS SELECT * FROM tblQualifications WHERE 0;
+CREATE TABLE tblQualificationsItems (
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+CREATE TABLE tblQualificationsItems_temp AS SELECT * FROM tblQualificationsItems WHERE 0;
+CREATE TABLE tblQualificationsTargetGroups (
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
+);
+CREATE TABLE tblQualificationsTargetGroups_temp AS SELECT * FROM tblQualificationsTargetGroups WHERE 0;
+-- the periods in which a user acquires a qualification's education time
+CREATE TABLE tblUserQualificationPeriods (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    startDate datetime NOT NULL,
+    endDate datetime NOT NULL,
+    year int NULL,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+-- the notifications (mail templates) of a qualification
+CREATE TABLE tblQualificationsMailTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mailTemplate_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    notificationType int NOT NULL DEFAULT 0,
+    notificationReccuringDate datetime NULL,
+    notificationWeeks int NULL,
+    lastModified datetime NOT NULL,
+    lastModifiedBy_user_id int NULL
+);
 
 -- == i20 ==
 
