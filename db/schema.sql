@@ -122,6 +122,7 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeLocalizedTexts (language_id int, text nvarchar(-1) COLLATE NOCASE);
 CREATE TABLE typeQualificationMailTemplate (id uniqueidentifier COLLATE NOCASE, qualification_id uniqueidentifier COLLATE NOCASE, mailTemplate_id uniqueidentifier COLLATE NOCASE, lastModifiedBy int, lastModified datetime, notificationType int, notificationReccuringDate datetime, notificationWeeks int);
 CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
     isRelationTable bit, hasRelations bit, hasTempVersions bit);
@@ -2059,6 +2060,76 @@ CREATE TABLE tblMailTemplateVariantOrgUnits (
     variant_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     PRIMARY KEY (variant_id, organisationUnit_id)
+);
+
+-- messages (news, BOMessages) with their texts in tblResources and the target groups they are meant for, and
+-- appointments (BOAppointments) with the users and target groups they are applied to
+CREATE TABLE tblMessages (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    messageTypeId int NOT NULL DEFAULT 0,
+    dependencyTypeId int NOT NULL DEFAULT 0,
+    fotoFileId uniqueidentifier NULL COLLATE NOCASE,
+    validFrom datetime NULL,
+    validTo datetime NULL,
+    localizedTitleId uniqueidentifier NULL COLLATE NOCASE,
+    localizedHeadlineId uniqueidentifier NULL COLLATE NOCASE,
+    localizedBodyId uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the messages with the names of who created and changed them
+CREATE VIEW vMessages AS
+SELECT m.id, m.mandator_id, m.messageTypeId, m.dependencyTypeId, m.fotoFileId, m.validFrom, m.validTo, m.localizedTitleId,
+    m.localizedHeadlineId, m.localizedBodyId, m.created, m.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    m.modified, m.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMessages m
+LEFT JOIN tableUsers cu ON cu.intUserCn = m.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = m.modifiedBy;
+
+CREATE TABLE tblMessagesTargetGroups (
+    message_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblMessages (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (message_id, targetGroup_id)
+);
+
+CREATE TABLE tblAppointments (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    appointmentType_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    intUserCn int NULL,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    start_date datetime NOT NULL,
+    end_date datetime NULL,
+    bufferBefore int NULL,
+    bufferAfter int NULL,
+    eventType_id int NULL,
+    reason nvarchar(-1) NULL COLLATE NOCASE,
+    instructions nvarchar(-1) NULL COLLATE NOCASE,
+    calendarColor int NULL,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblAppointmentsUsers (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    user_id int NOT NULL,
+    PRIMARY KEY (appointment_id, user_id)
+);
+
+CREATE TABLE tblAppointmentsTargetGroups (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (appointment_id, targetGroup_id)
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
