@@ -109,7 +109,10 @@ CREATE TABLE tblUsersTargetGroups (
 -- stored search results, dropped when the assignments they were built from change
 CREATE TABLE tblSearchResults (
     user_id int NULL,
-    item_id uniqueidentifier NULL COLLATE NOCASE
+    item_id uniqueidentifier NULL COLLATE NOCASE,
+    search_id uniqueidentifier NULL COLLATE NOCASE,
+    rank int NULL,
+    created datetime NULL
 );
 
 -- table types: the user-defined table types of table-valued parameters. Never written: each names the columns of a
@@ -2130,6 +2133,16 @@ CREATE TABLE tblAppointmentsTargetGroups (
     appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
     targetGroup_id int NOT NULL,
     PRIMARY KEY (appointment_id, targetGroup_id)
+);
+
+-- searches of users (BOSearch): the search values and item types of a search, so that the same search within the
+-- mandator’s caching time reuses the results it stored in tblSearchResults
+CREATE TABLE tblSearches (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
+    created datetime NOT NULL
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with

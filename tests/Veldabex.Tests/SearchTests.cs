@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Veldabex.BizObjects;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
+using Xunit;
+
+namespace Veldabex.Tests
+{
+    [Collection("Database")]
+    public class SearchTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public SearchTests(DatabaseFixture db)
+        {
+            _db = db;
+        }
+
+        private static Guid NewItem(Organisation org, string title, ItemType type)
+        {
+            return BOItems.SaveItem(org.Admin.UserId, org.Mandator.Id, null, new Item { Title = title, ItemTypeId = (int)type, IsAvailableForLearners = 1 }).Value;
+        }
+
+        private static string[] Found(AppUser user, Guid searchId, List<int> types = null)
+        {
+            int total;
+            DataSet found = BOSearch.SearchResults(user, searchId, true, types, BOSearch.SearchContentType.All, 0, 10, out total);
+            Assert.Equal(found.Tables[0].Rows.Count, total);
+            return found.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]).OrderBy(t => t).ToArray();
+        }
+
+        [Fact]
+        public void ASearchFindsTheItemsOfItsValuesAndIsReusedUntilResultsAreDropped()
+        {
+            var org = new Organisation(_db, "Search");
+            var learner = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("lea")));
+            Guid basics = NewItem(org, "Brandschutz Grundlagen", ItemType.Document);
+            NewItem(org, "Brandschutz Übung", ItemType.Video);
+            NewItem(org, "Erste Hilfe", ItemType.Document);
+
+            Guid searchId = Guid.Empty;
+            Assert.False(BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "brandschutz" }, new List<int>(), false));
+            Assert.Equal(new[] { "Brandschutz Grundlagen", "Brandschutz Übung" }, Found(learner, searchId));
+            Assert.Equal(new[] { "Brandschutz Übung" }, Found(learner, searchId, new List<int> { (int)ItemType.Video }));
+
+            Guid again = Guid.Empty;
+            Assert.True(BOSearch.SearchSimpleData(learner, ref again, new List<string> { "brandschutz" }, new List<int>(), false));
+            Assert.Equal(searchId, again);
+
+            BOSearch.DeleteSearchResultsPhysical(basics);
+            Assert.Equal(new[] { "Brandschutz Übung" }, Found(learner, searchId));
+        }
+
+        [Fact]
+        public void APercentSignIsSearchedAsItselfNotAsWildcard()
+        {
+            var org = new Organisation(_db, "Search");
+            var learner = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("leo")));
+            NewItem(org, "Sicher zu 100% im Lager", ItemType.Document);
+            NewItem(org, "1000 Tipps zum Lager", ItemType.Document);
+
+            Guid searchId = Guid.Empty;
+            BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "100%" }, new List<int>(), false);
+            Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, searchId));
+        }
+    }
+}
