@@ -109,7 +109,10 @@ CREATE TABLE tblUsersTargetGroups (
 -- stored search results, dropped when the assignments they were built from change
 CREATE TABLE tblSearchResults (
     user_id int NULL,
-    item_id uniqueidentifier NULL COLLATE NOCASE
+    item_id uniqueidentifier NULL COLLATE NOCASE,
+    search_id uniqueidentifier NULL COLLATE NOCASE,
+    rank int NULL,
+    created datetime NULL
 );
 
 -- table types: the user-defined table types of table-valued parameters. Never written: each names the columns of a
@@ -122,6 +125,7 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeLocalizedTexts (language_id int, text nvarchar(-1) COLLATE NOCASE);
 CREATE TABLE typeQualificationMailTemplate (id uniqueidentifier COLLATE NOCASE, qualification_id uniqueidentifier COLLATE NOCASE, mailTemplate_id uniqueidentifier COLLATE NOCASE, lastModifiedBy int, lastModified datetime, notificationType int, notificationReccuringDate datetime, notificationWeeks int);
 CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
     isRelationTable bit, hasRelations bit, hasTempVersions bit);
@@ -1440,6 +1444,23 @@ CREATE TABLE tblQualificationsMailTemplates (
     lastModifiedBy_user_id int NULL
 );
 
+-- scores (education time) and certificates of users in items: the columns status maintenance moves between users
+CREATE TABLE tblUserItemScores (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    referenceScore_id uniqueidentifier NULL COLLATE NOCASE,
+    educationTime int NOT NULL DEFAULT 0,
+    scoreDate datetime NULL
+);
+
+CREATE TABLE tblUserItemCertificate (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    certificateDate datetime NULL
+);
+
 -- == i20 ==
 
 -- training titles (seminar types; the item part is in tblItems, same id)
@@ -1883,6 +1904,244 @@ CREATE TABLE tblUsersItemsRatings (
     lastModified datetime NOT NULL DEFAULT (getdate()),
     deleted datetime NULL,
     deletedBy int NULL
+);
+
+-- reports (BOReports): definitions with their SQL command, their parameters and the parameters' assignment
+CREATE TABLE tblReports (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandatorMode int NOT NULL DEFAULT 0,
+    mandatorName nvarchar(100) NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    parameters nvarchar(-1) NULL COLLATE NOCASE,
+    commandType_id int NOT NULL DEFAULT 0,
+    command nvarchar(-1) NULL,
+    exportHandler nvarchar(255) NULL COLLATE NOCASE,
+    adminControl nvarchar(255) NULL COLLATE NOCASE,
+    extraParams nvarchar(-1) NULL COLLATE NOCASE,
+    format_id int NOT NULL DEFAULT 0,
+    exportMultipleTablesToSheets int NOT NULL DEFAULT 0,
+    datesWithTime int NOT NULL DEFAULT 0,
+    categoryCodekey nvarchar(255) NULL COLLATE NOCASE,
+    isUsedByMenu int NOT NULL DEFAULT 0,
+    isStandard int NOT NULL DEFAULT 0,
+    isImport int NOT NULL DEFAULT 0,
+    importedFromFileName nvarchar(255) NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblReportParameters (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    isSystemParameter int NOT NULL DEFAULT 0,
+    name nvarchar(255) NULL COLLATE NOCASE,
+    queryParameterName nvarchar(255) NOT NULL COLLATE NOCASE,
+    type int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblReportsReportParameters (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameters (id),
+    sortOrder int NOT NULL DEFAULT 0,
+    isRequired int NOT NULL DEFAULT 0,
+    defaultValue nvarchar(-1) NULL COLLATE NOCASE,
+    allowMultiSelect int NOT NULL DEFAULT 0,
+    PRIMARY KEY (report_id, reportParameter_id)
+);
+
+-- status maintenance (BOStatusMaintenance): the archived (anonymous) user that holds the pre-deleted statuses of a user,
+-- the log of each clean-up run and the statuses a pre-deletion run handed to archived users
+CREATE TABLE tblArchivedUsers (
+    user_id int NOT NULL PRIMARY KEY REFERENCES tableUsers (intUserCn),
+    archivedUser_id int NOT NULL UNIQUE REFERENCES tableUsers (intUserCn)
+);
+
+CREATE TABLE tblCleanUpDailyLog (
+    id INTEGER PRIMARY KEY,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    type int NOT NULL,
+    deleteStart datetime NOT NULL,
+    deleteEnd datetime NULL,
+    countDeleted int NOT NULL DEFAULT 0,
+    message nvarchar(-1) NULL,
+    result int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblPreDeletionDetail (
+    id INTEGER PRIMARY KEY,
+    dailyLog_id int NOT NULL REFERENCES tblCleanUpDailyLog (id),
+    status_id uniqueidentifier NOT NULL COLLATE NOCASE
+);
+
+-- mail templates of a mandator (BOMailTemplates): who receives a template’s mails and how (MailRecipientType: 0 none,
+-- 1 to, 2 cc, 3 bcc), the mandator’s own subject and body per language, the placeholders a template uses, and the
+-- organisation units of an organisation unit variant (variant_id: the variant, parentCodekey: the template it varies);
+-- a template that supports recipient assignment sends to the recipients it is assigned (isMessageForEffectedUser 1)
+CREATE TABLE tblMailTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    parentCodekey nvarchar(255) NULL COLLATE NOCASE,
+    variant_id uniqueidentifier NULL COLLATE NOCASE,
+    variantType int NULL,
+    isSysMessage bit NOT NULL DEFAULT 0,
+    category_id int NOT NULL DEFAULT 0,
+    activated int NOT NULL DEFAULT 1,
+    supportsRecipientAssignment bit NOT NULL DEFAULT 1,
+    isMessageForEffectedUser bit NOT NULL DEFAULT 1,
+    currentUserReceive int NOT NULL DEFAULT 0,
+    effectedUserReceive int NOT NULL DEFAULT 0,
+    specificUsersReceive int NOT NULL DEFAULT 0,
+    specificUsersGroup_id int NULL,
+    notificationMailAddressesReceive int NOT NULL DEFAULT 0,
+    notificationMailAddresses nvarchar(-1) NULL COLLATE NOCASE,
+    roleReceive int NOT NULL DEFAULT 0,
+    role_id int NULL,
+    organisationRolesReceive int NOT NULL DEFAULT 0,
+    targetGroupManagersReceive int NOT NULL DEFAULT 0,
+    usersByItemReceive int NOT NULL DEFAULT 0,
+    usersBySelfRegistrationLinkReceive int NOT NULL DEFAULT 0,
+    trainingNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    documentNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    trainersReceive int NOT NULL DEFAULT 0,
+    trainerBossesReceive int NOT NULL DEFAULT 0,
+    trainingOrganizerReceive int NOT NULL DEFAULT 0,
+    trainingLocation int NOT NULL DEFAULT 0,
+    hotelReceive int NOT NULL DEFAULT 0,
+    organisationUnitManagersReceive int NOT NULL DEFAULT 0,
+    organisationUnitDelegatesReceive int NOT NULL DEFAULT 0,
+    groupMailboxReceive int NOT NULL DEFAULT 0,
+    senderType int NOT NULL DEFAULT 0,
+    signatureType int NOT NULL DEFAULT 0,
+    messageSensitivityHeader int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    UNIQUE (mandator_id, codekey)
+);
+
+-- the mail templates with the names of who created and changed them (the readers of a template read these columns)
+CREATE VIEW vMailTemplates AS
+SELECT t.id, t.mandator_id, t.codekey, t.parentCodekey, t.variant_id, t.variantType, t.isSysMessage, t.category_id, t.activated,
+    t.supportsRecipientAssignment, t.isMessageForEffectedUser, t.currentUserReceive, t.effectedUserReceive, t.specificUsersReceive,
+    t.specificUsersGroup_id, t.notificationMailAddressesReceive, t.notificationMailAddresses, t.roleReceive, t.role_id,
+    t.organisationRolesReceive, t.targetGroupManagersReceive, t.usersByItemReceive, t.usersBySelfRegistrationLinkReceive,
+    t.trainingNotificationAddressesReceive, t.documentNotificationAddressesReceive, t.trainersReceive, t.trainerBossesReceive,
+    t.trainingOrganizerReceive, t.trainingLocation, t.hotelReceive, t.organisationUnitManagersReceive,
+    t.organisationUnitDelegatesReceive, t.groupMailboxReceive, t.senderType, t.signatureType, t.messageSensitivityHeader,
+    t.created, t.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    t.modified, t.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMailTemplates t
+LEFT JOIN tableUsers cu ON cu.intUserCn = t.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = t.modifiedBy;
+
+CREATE TABLE tblMailTemplateContents (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    subject nvarchar(-1) NULL COLLATE NOCASE,
+    body nvarchar(-1) NULL COLLATE NOCASE,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    PRIMARY KEY (mandator_id, codekey, language_id)
+);
+
+CREATE TABLE tblMailTemplatePlaceholders (
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    placeholder nvarchar(255) NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (codekey, placeholder)
+);
+
+CREATE TABLE tblMailTemplateVariantOrgUnits (
+    variant_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (variant_id, organisationUnit_id)
+);
+
+-- messages (news, BOMessages) with their texts in tblResources and the target groups they are meant for, and
+-- appointments (BOAppointments) with the users and target groups they are applied to
+CREATE TABLE tblMessages (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    messageTypeId int NOT NULL DEFAULT 0,
+    dependencyTypeId int NOT NULL DEFAULT 0,
+    fotoFileId uniqueidentifier NULL COLLATE NOCASE,
+    validFrom datetime NULL,
+    validTo datetime NULL,
+    localizedTitleId uniqueidentifier NULL COLLATE NOCASE,
+    localizedHeadlineId uniqueidentifier NULL COLLATE NOCASE,
+    localizedBodyId uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the messages with the names of who created and changed them
+CREATE VIEW vMessages AS
+SELECT m.id, m.mandator_id, m.messageTypeId, m.dependencyTypeId, m.fotoFileId, m.validFrom, m.validTo, m.localizedTitleId,
+    m.localizedHeadlineId, m.localizedBodyId, m.created, m.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    m.modified, m.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMessages m
+LEFT JOIN tableUsers cu ON cu.intUserCn = m.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = m.modifiedBy;
+
+CREATE TABLE tblMessagesTargetGroups (
+    message_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblMessages (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (message_id, targetGroup_id)
+);
+
+CREATE TABLE tblAppointments (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    appointmentType_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    intUserCn int NULL,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    start_date datetime NOT NULL,
+    end_date datetime NULL,
+    bufferBefore int NULL,
+    bufferAfter int NULL,
+    eventType_id int NULL,
+    reason nvarchar(-1) NULL COLLATE NOCASE,
+    instructions nvarchar(-1) NULL COLLATE NOCASE,
+    calendarColor int NULL,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblAppointmentsUsers (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    user_id int NOT NULL,
+    PRIMARY KEY (appointment_id, user_id)
+);
+
+CREATE TABLE tblAppointmentsTargetGroups (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (appointment_id, targetGroup_id)
+);
+
+-- searches of users (BOSearch): the search values and item types of a search, so that the same search within the
+-- mandator’s caching time reuses the results it stored in tblSearchResults
+CREATE TABLE tblSearches (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
+    created datetime NOT NULL
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
