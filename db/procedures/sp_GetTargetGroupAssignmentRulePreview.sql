@@ -1,8 +1,9 @@
 -- sp_GetTargetGroupAssignmentRulePreview @mandator_id, @query, @pattern1, @pattern2, @filterBy, @filterId, @filterDepartment,
 -- @sortBy, @sortAscending, @cursorPos, @maxRecords, @maxRecordsInDatabase OUTPUT: a page (from row @cursorPos, 1-based,
 -- @maxRecords rows) of the mandator's users that the rule condition @query (QueryTree.GetSql) matches, run over the users
--- with their organisation units as the rule job runs it, filtered by login/name patterns, id and division; ordered by
--- login or last name (@sortBy 'lastname'); @maxRecordsInDatabase: how many there are in all.
+-- with their organisation units as the rule job runs it, filtered by the patterns (in login and names, or @filterBy:
+-- login, name), id and division; ordered by login or last name (@sortBy lastname); @maxRecordsInDatabase: how many
+-- there are in all.
 DROP TABLE IF EXISTS temp.rulePreview;
 CREATE TEMP TABLE rulePreview (user_id int);
 
@@ -16,8 +17,10 @@ EXEC (@sql);
 
 DELETE FROM temp.rulePreview
 WHERE user_id NOT IN (SELECT intUserCn FROM v_Users u
-    WHERE (@pattern1 IS NULL OR upper(u.descUserCn) LIKE '%' || @pattern1 || '%' OR upper(u.lastname) LIKE '%' || @pattern1 || '%' OR upper(u.firstname) LIKE '%' || @pattern1 || '%')
-      AND (@pattern2 IS NULL OR upper(u.descUserCn) LIKE '%' || @pattern2 || '%' OR upper(u.lastname) LIKE '%' || @pattern2 || '%' OR upper(u.firstname) LIKE '%' || @pattern2 || '%')
+    WHERE (@pattern1 IS NULL OR (ifnull(@filterBy, '') IN ('', 'login') AND upper(u.descUserCn) LIKE '%' || @pattern1 || '%')
+           OR (ifnull(@filterBy, '') IN ('', 'name') AND (upper(u.lastname) LIKE '%' || @pattern1 || '%' OR upper(u.firstname) LIKE '%' || @pattern1 || '%')))
+      AND (@pattern2 IS NULL OR (ifnull(@filterBy, '') IN ('', 'login') AND upper(u.descUserCn) LIKE '%' || @pattern2 || '%')
+           OR (ifnull(@filterBy, '') IN ('', 'name') AND (upper(u.lastname) LIKE '%' || @pattern2 || '%' OR upper(u.firstname) LIKE '%' || @pattern2 || '%')))
       AND (ifnull(@filterId, '') = '' OR CAST(u.intUserCn AS text) = @filterId)
       AND (ifnull(@filterDepartment, '') = '' OR u.division LIKE '%' || @filterDepartment || '%'));
 
