@@ -32,7 +32,7 @@ namespace Veldabex.BizObjects
                 pRecordsPerPage = recordsPerPage,
                 pTopicAreaId = topicAreaId,
                 pItemType_id = (itemType == ItemType.All) ? null : itemType,
-                pStatusFilter = statusFilter != null ? statusFilter.Cast<int>().ToList().ConvertToDataTable("value").AsTableValuedParameter("dbo.typeIntList") : null
+                pStatusFilter = (statusFilter ?? new List<ProgressState>()).Cast<int>().ToList().ConvertToDataTable("value").AsTableValuedParameter("dbo.typeIntList")
             });
             parameters.Add("@recordsInDatabase", dbType: DbType.Int32, direction: ParameterDirection.Output);
 
