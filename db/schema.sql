@@ -528,11 +528,12 @@ CREATE TABLE tblSelfRegisteredUsers (
 );
 
 -- == i19a ==
--- The shared item base (purposes 9-14 and every content type). Versioned tables (see sp_CommitVersion) carry a
--- column version; their temporary versions wait in X_temp (same columns) until sp_CommitVersion takes them over. Main
--- tables keep their committed versions (the current row of an object is the one with the highest version, vItemsCurrent
--- for tblItems); relation tables (tblItemsOUPermissions, tblModuleItems, tblThemeStructures,
--- tblRecertificationExcludedTargetGroups) hold only the current set of rows of an object.
+-- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
+-- a temporary version is a row with isTempVersion = 1 (created by sp_Create*TempVersion, version = highest + 1);
+-- sp_CommitVersion turns the temp rows of the committed id into committed ones (isTempVersion = 0). Main tables keep
+-- their committed versions (the current row is the committed one with the highest version, vItemsCurrent for
+-- tblItems); relation tables (isRelationTable, e.g. tblItemsOUPermissions, tblModuleItems) keep only the current set:
+-- on commit their committed rows of that id are replaced by the temp rows.
 CREATE TABLE tblItemTypes (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(50) NOT NULL COLLATE NOCASE,
@@ -556,6 +557,7 @@ CREATE TABLE tblLearningTypes (
 CREATE TABLE tblItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mainVersion int NULL,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NOT NULL,
@@ -621,26 +623,27 @@ CREATE TABLE tblItems (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblItems_temp AS SELECT * FROM tblItems WHERE 0;
 
 -- the current row of each item: its committed version with the highest number
 CREATE VIEW vItemsCurrent AS
 SELECT i.* FROM tblItems i
-WHERE i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id);
+WHERE i.isTempVersion = 0
+  AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0);
 
 -- rights of organisation units on an item (relation table, versioned by item_id)
 CREATE TABLE tblItemsOUPermissions (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     permission int NOT NULL,
-    version int NOT NULL DEFAULT 1
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblItemsOUPermissions_temp AS SELECT * FROM tblItemsOUPermissions WHERE 0;
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
 CREATE TABLE tblItemContents (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     name nvarchar(255) NULL COLLATE NOCASE,
     size bigint NULL,
@@ -649,12 +652,12 @@ CREATE TABLE tblItemContents (
     currentContentFolder nvarchar(255) NULL COLLATE NOCASE,
     PRIMARY KEY (item_id, version)
 );
-CREATE TABLE tblItemContents_temp AS SELECT * FROM tblItemContents WHERE 0;
 
 -- simple versioned objects (qualifications, main focuses, chats, protocol types, ...)
 CREATE TABLE tblObjects (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     objectType int NOT NULL,
     title nvarchar(255) NULL COLLATE NOCASE,
@@ -668,7 +671,6 @@ CREATE TABLE tblObjects (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblObjects_temp AS SELECT * FROM tblObjects WHERE 0;
 
 -- education catalog availability of an item
 CREATE TABLE tblItemEduCatalogTargetGroups (
@@ -693,9 +695,9 @@ CREATE TABLE tblItemExcludedRatingCategories (
 CREATE TABLE tblRecertificationExcludedTargetGroups (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblRecertificationExcludedTargetGroups_temp AS SELECT * FROM tblRecertificationExcludedTargetGroups WHERE 0;
 
 -- contacts of items and topic areas (and the mandator's list of contacts)
 CREATE TABLE tblContacts (
@@ -735,6 +737,7 @@ CREATE TABLE tblObjectsAnnotations (
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     timeRestrictionType int NOT NULL DEFAULT 0,
     availableFromWeeks int NULL,
@@ -761,13 +764,13 @@ CREATE TABLE tblModules (
     chat_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblModules_temp AS SELECT * FROM tblModules WHERE 0;
 CREATE TABLE tblModuleItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NULL,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     itemVersion int NULL,
     forceCompletion bit NOT NULL DEFAULT 0,
     isMandatory bit NOT NULL DEFAULT 0,
@@ -787,7 +790,6 @@ CREATE TABLE tblModuleItems (
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblModuleItems_temp AS SELECT * FROM tblModuleItems WHERE 0;
 
 -- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
 CREATE TABLE tblTopicAreas (
@@ -847,17 +849,18 @@ CREATE TABLE tblUserItemBookings (
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NULL,
     isMandatory int NOT NULL DEFAULT 0,
     weight int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblEduOffers_temp AS SELECT * FROM tblEduOffers WHERE 0;
 CREATE TABLE tblEduOfferModules (
     eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     moduleVersion int NULL,
     sortOrder int NOT NULL DEFAULT 0,
     isPrecondition bit NOT NULL DEFAULT 0,
@@ -875,6 +878,7 @@ CREATE TABLE tblEduOfferTargetGroups (
 CREATE TABLE tblThemes (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     url nvarchar(1000) NULL COLLATE NOCASE,
     published int NOT NULL DEFAULT 0,
@@ -904,11 +908,11 @@ CREATE TABLE tblThemes (
     childCount int NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblThemes_temp AS SELECT * FROM tblThemes WHERE 0;
 CREATE TABLE tblThemeStructures (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     parent_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(1000) NULL COLLATE NOCASE,
     identifier nvarchar(1000) NULL COLLATE NOCASE,
@@ -921,7 +925,6 @@ CREATE TABLE tblThemeStructures (
     isExam int NOT NULL DEFAULT 0,
     isExercise int NOT NULL DEFAULT 0
 );
-CREATE TABLE tblThemeStructures_temp AS SELECT * FROM tblThemeStructures WHERE 0;
 CREATE TABLE tblLOMs (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     name nvarchar(100) NOT NULL COLLATE NOCASE

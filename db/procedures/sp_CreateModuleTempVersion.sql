@@ -1,13 +1,13 @@
 -- sp_CreateModuleTempVersion @id, @mandator_id, the module's columns, @version (in/out): writes a temporary version of
 -- the module (committed by sp_CommitVersion); @version receives it.
-SELECT ifnull((SELECT MAX(version) FROM (SELECT version FROM tblModules WHERE id = @id UNION ALL SELECT version FROM tblModules_temp WHERE id = @id)), 0) + 1 AS [@version];
+SELECT ifnull((SELECT MAX(version) FROM tblModules WHERE id = @id), 0) + 1 AS [@version];
 
-INSERT INTO tblModules_temp (id, version, mandator_id, timeRestrictionType, availableFromWeeks, availableToWeeks,
+INSERT INTO tblModules (id, version, isTempVersion, mandator_id, timeRestrictionType, availableFromWeeks, availableToWeeks,
     availableFrom, availableTo, scoringMode, sortOrder, addItemScoreToModuleScore, participants, courseUnits, trainers,
     isCurriculum, target, showInAppointments, notificationEnabled, notificationStartWeeks, notificationEndWeeks,
     repeatNotificationInWeeks, availabilityNotificationEnabled, countAllTrainingTitlesForStatus, viewMode,
     learningPathBackgroundType, chat_id)
-VALUES (@id, @version, @mandator_id, ifnull(@timeRestrictionType, 0), @availableFromWeeks, @availableToWeeks,
+VALUES (@id, @version, 1, @mandator_id, ifnull(@timeRestrictionType, 0), @availableFromWeeks, @availableToWeeks,
     @availableFrom, @availableTo, @scoringMode, ifnull(@sortOrder, 0), ifnull(@addItemScoreToModuleScore, 0),
     @participants, @courseUnits, @trainers, ifnull(@isCurriculum, 0), @target, ifnull(@showInAppointments, 0),
     ifnull(@notificationEnabled, 0), @notificationStartWeeks, @notificationEndWeeks, @repeatNotificationInWeeks,

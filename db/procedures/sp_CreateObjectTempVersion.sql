@@ -1,10 +1,10 @@
 -- sp_CreateObjectTempVersion @id, @mandator_id, @objectType, @title, @titleForLearners, @description, @current_user_id,
 -- @version (in/out): writes a temporary version of the object (committed by sp_CommitVersion); @version receives it.
-SELECT ifnull((SELECT MAX(version) FROM (SELECT version FROM tblObjects WHERE id = @id UNION ALL SELECT version FROM tblObjects_temp WHERE id = @id)), 0) + 1 AS [@version];
+SELECT ifnull((SELECT MAX(version) FROM tblObjects WHERE id = @id), 0) + 1 AS [@version];
 
-INSERT INTO tblObjects_temp (id, version, mandator_id, objectType, title, titleForLearners, description,
+INSERT INTO tblObjects (id, version, isTempVersion, mandator_id, objectType, title, titleForLearners, description,
     created, createdBy_user_id, modified, modifiedBy_user_id)
-SELECT @id, @version, @mandator_id, @objectType, @title, @titleForLearners, @description,
+SELECT @id, @version, 1, @mandator_id, @objectType, @title, @titleForLearners, @description,
        ifnull((SELECT MIN(created) FROM tblObjects WHERE id = @id), getdate()),
        ifnull((SELECT createdBy_user_id FROM tblObjects WHERE id = @id AND version = 1), @current_user_id),
        CASE WHEN @version > 1 THEN getdate() END, CASE WHEN @version > 1 THEN @current_user_id END;

@@ -5,7 +5,7 @@ SELECT m.id AS SeminarGuid, m.id AS module_id, m.title, ifnull(m.titleForLearner
        CAST(CASE WHEN em.module_id IS NULL THEN 0 ELSE 1 END AS int) AS Applied, em.sortOrder, em.isPrecondition,
        em.dependsOnPreconditions, @current_user_id AS current_user_id
 FROM vItemsCurrent m
-LEFT JOIN tblEduOfferModules em ON em.module_id = m.id AND em.eduOffer_id = @eduOffer_id
+LEFT JOIN tblEduOfferModules em ON em.module_id = m.id AND em.eduOffer_id = @eduOffer_id AND em.isTempVersion = 0
 WHERE m.itemType_id = 1001 AND m.deleted IS NULL
   AND (em.module_id IS NOT NULL OR (@includeNotApplied = 1 AND m.mandator_id = @mandator_id))
   AND (@filter IS NULL OR m.title LIKE @filter)

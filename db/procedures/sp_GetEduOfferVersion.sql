@@ -3,6 +3,6 @@
 SELECT e.id, e.mandator_id, e.version, e.sortOrder, e.isMandatory, e.weight
 FROM tblEduOffers e
 WHERE e.id = @id
-  AND ((@version IS NULL
-        AND e.version = (SELECT MAX(x.version) FROM tblEduOffers x WHERE x.id = e.id))
+  AND ((@version IS NULL AND e.isTempVersion = 0
+        AND e.version = (SELECT MAX(x.version) FROM tblEduOffers x WHERE x.id = e.id AND x.isTempVersion = 0))
        OR e.version = @version);

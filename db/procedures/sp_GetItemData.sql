@@ -24,8 +24,8 @@ JOIN tblItemTypes t ON t.id = i.itemType_id
 LEFT JOIN v_Users cu ON cu.intUserCn = i.createdBy_user_id
 LEFT JOIN v_Users vu ON vu.intUserCn = i.versionCreatedBy_user_id
 WHERE i.id = @item_id
-  AND ((@version IS NULL
-        AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
+  AND ((@version IS NULL AND i.isTempVersion = 0
+        AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
        OR i.version = @version);
 
 SELECT CASE WHEN EXISTS (SELECT 1 FROM tblItems WHERE id = @item_id AND (@version IS NULL OR version = @version))

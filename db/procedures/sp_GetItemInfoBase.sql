@@ -4,6 +4,6 @@ SELECT i.id, i.version, i.itemType_id, i.title, ifnull(i.titleForLearners, i.tit
        i.description, i.trainerInfo, i.educationTime, i.image_file_id, i.learningContent
 FROM tblItems i
 WHERE i.id = @item_id
-  AND ((@version IS NULL
-        AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
+  AND ((@version IS NULL AND i.isTempVersion = 0
+        AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
        OR i.version = @version);

@@ -3,5 +3,5 @@ SELECT i.id, i.version, i.mainVersion, i.title, i.versionCreated, i.versionCreat
        trim(ifnull(u.firstname, '') || ' ' || ifnull(u.lastname, '')) AS versionCreatedBy
 FROM tblItems i
 LEFT JOIN v_Users u ON u.intUserCn = i.versionCreatedBy_user_id
-WHERE i.id = @item_id
+WHERE i.id = @item_id AND i.isTempVersion = 0
 ORDER BY i.version DESC;

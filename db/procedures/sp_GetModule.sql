@@ -10,6 +10,6 @@ SELECT m.id, m.version, m.mandator_id, m.timeRestrictionType, m.availableFromWee
 FROM tblModules m
 LEFT JOIN vItemsCurrent i ON i.id = m.id
 WHERE m.id = ifnull(@id, @module_id)
-  AND ((@version IS NULL
-        AND m.version = (SELECT MAX(x.version) FROM tblModules x WHERE x.id = m.id))
+  AND ((@version IS NULL AND m.isTempVersion = 0
+        AND m.version = (SELECT MAX(x.version) FROM tblModules x WHERE x.id = m.id AND x.isTempVersion = 0))
        OR m.version = @version);

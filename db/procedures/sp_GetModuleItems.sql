@@ -8,9 +8,9 @@ SELECT mi.id AS moduleItem_id, mi.module_id, mi.item_id, mi.itemType_id, i.itemT
        i.isLinkGenerated, i.isInfoLinkGenerated, i.image_file_id, @user_id AS user_id
 FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id
-WHERE i.deleted IS NULL
+WHERE mi.isTempVersion = 0 AND i.deleted IS NULL
   AND (mi.module_id = @module_id
        OR (@combineModules = 1 AND mi.module_id IN (SELECT s.item_id FROM tblModuleItems s
-                                                    WHERE s.module_id = @module_id AND s.itemType_id = 1001)))
+                                                    WHERE s.module_id = @module_id AND s.isTempVersion = 0 AND s.itemType_id = 1001)))
   AND (@multiMandator = 1 OR i.mandator_id = @mandator_id)
 ORDER BY CASE WHEN mi.module_id = @module_id THEN 0 ELSE 1 END, mi.sortOrder;

@@ -7,7 +7,7 @@ SELECT mi.id, mi.module_id, mi.item_id, mi.version, mi.hidden, mi.manualStart, m
        i.itemType_id, i.mandator_id, COUNT(*) OVER () AS recordsInDatabase
 FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id
-WHERE mi.module_id = @module_id AND i.deleted IS NULL
+WHERE mi.module_id = @module_id AND mi.isTempVersion = 0 AND i.deleted IS NULL
   AND (@itemType_id IS NULL OR @itemType_id = 100 OR i.itemType_id = @itemType_id)
   AND (@mandator_id IS NULL OR i.mandator_id = @mandator_id OR i.itemType_id IN (2, 8))
 ORDER BY CASE WHEN @sortSpec = 1 THEN -mi.sortOrder ELSE mi.sortOrder END

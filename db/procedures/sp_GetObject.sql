@@ -9,8 +9,8 @@ LEFT JOIN v_Users cu ON cu.intUserCn = o.createdBy_user_id
 LEFT JOIN v_Users mu ON mu.intUserCn = o.modifiedBy_user_id
 LEFT JOIN v_Users du ON du.intUserCn = o.deletedBy_user_id
 WHERE o.id = @id
-  AND ((@version IS NULL
-        AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id))
+  AND ((@version IS NULL AND o.isTempVersion = 0
+        AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id AND x.isTempVersion = 0))
        OR o.version = @version);
 
 SELECT CASE WHEN EXISTS (SELECT 1 FROM tblObjects WHERE id = @id AND (@version IS NULL OR version = @version))

@@ -2,5 +2,5 @@
 -- item's recertification (the current ones; with @version those of that version).
 SELECT r.targetGroup_id
 FROM tblRecertificationExcludedTargetGroups r
-WHERE r.item_id = @item_id
+WHERE r.item_id = @item_id AND r.isTempVersion = 0
   AND (@version IS NULL OR r.version <= @version);

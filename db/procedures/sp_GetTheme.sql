@@ -12,13 +12,13 @@ SELECT t.id, t.version, t.mandator_id, t.url, t.published AS ThemePublished, t.i
                WHERE m.theme_id = t.id AND l.name = 'title' ORDER BY m.language_id LIMIT 1), i.title) AS ThemeManifestTitle,
        ifnull((SELECT m.data FROM tblLOMMetadata m JOIN tblLOMs l ON l.id = m.lom_id
                WHERE m.theme_id = t.id AND l.name IN ('author', 'vcard') ORDER BY m.language_id LIMIT 1), '') AS ThemeAuthorName,
-       CAST(EXISTS (SELECT 1 FROM tblThemeStructures s WHERE s.theme_id = t.id AND s.isExercise = 1) AS int) AS excercisesAvailable,
-       CAST(EXISTS (SELECT 1 FROM tblThemeStructures s WHERE s.theme_id = t.id AND s.isExam = 1) AS int) AS examsAvailable,
+       CAST(EXISTS (SELECT 1 FROM tblThemeStructures s WHERE s.theme_id = t.id AND s.isExercise = 1 AND s.isTempVersion = 0) AS int) AS excercisesAvailable,
+       CAST(EXISTS (SELECT 1 FROM tblThemeStructures s WHERE s.theme_id = t.id AND s.isExam = 1 AND s.isTempVersion = 0) AS int) AS examsAvailable,
        CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments a WHERE a.item_id = t.id AND a.user_id = @current_user_id) AS bit) AS isAssignedToUser
 FROM tblThemes t
 LEFT JOIN vItemsCurrent i ON i.id = t.id
 LEFT JOIN tableUsers u ON u.intUserCn = t.importedBy_user_id
 WHERE t.id = @id
-  AND ((@version IS NULL
-        AND t.version = (SELECT MAX(x.version) FROM tblThemes x WHERE x.id = t.id))
+  AND ((@version IS NULL AND t.isTempVersion = 0
+        AND t.version = (SELECT MAX(x.version) FROM tblThemes x WHERE x.id = t.id AND x.isTempVersion = 0))
        OR t.version = @version);

@@ -3,5 +3,5 @@
 SELECT mi.item_id AS TrainingTitleId, ifnull(i.titleForLearners, i.title) AS TitleForLearnerWithFallback
 FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id
-WHERE mi.module_id = @module_id AND i.itemType_id = 8 AND i.deleted IS NULL
+WHERE mi.module_id = @module_id AND mi.isTempVersion = 0 AND i.itemType_id = 8 AND i.deleted IS NULL
 ORDER BY mi.sortOrder;

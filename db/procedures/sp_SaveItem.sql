@@ -3,7 +3,7 @@
 SELECT CASE WHEN @id IS NULL OR NOT EXISTS (SELECT 1 FROM tblItems WHERE id = @id) THEN 1 ELSE 0 END AS [@isNew];
 SELECT lower(ifnull(@id, newid())) AS [@id];
 
-INSERT INTO tblItems (id, version, mainVersion, mandator_id, itemType_id, isExternal, language_id,
+INSERT INTO tblItems (id, version, isTempVersion, mainVersion, mandator_id, itemType_id, isExternal, language_id,
     learningType_id, learningContent, certificate_id, isAvailableForLearners, isVisibleInEducationCard, title,
     titleForLearners, tag, tag2, description, educationTime, canRescore, canRescoreAfterExpiration, overrideInitialMonths,
     overrideSpanMonths, overrideAlertSpanMonths, override2ndAlertSpanWeeks, requalificationPeriodType,
@@ -12,7 +12,7 @@ INSERT INTO tblItems (id, version, mainVersion, mandator_id, itemType_id, isExte
     isRestrictedByTargetGroup, costs, cancellationPolicy, requirements, contact_id, certificationType,
     certYearlyInterval, certYearlyStartYear, deleteAfterYears, created, createdBy_user_id, versionCreated,
     versionCreatedBy_user_id)
-SELECT @id, 1, @version, @mandator_id, @itemType_id, ifnull(@isExternal, 0), @language_id,
+SELECT @id, 1, 0, @version, @mandator_id, @itemType_id, ifnull(@isExternal, 0), @language_id,
     @learningType_id, @learningContent, nullif(@certificate_id, '00000000-0000-0000-0000-000000000000'),
     ifnull(@isAvailableForLearners, 1), ifnull(@isVisibleInEducationCard, 1), @title,
     @titleForLearners, @tag, @tag2, @description, ifnull(@educationTime, 0), ifnull(@canRescore, 0),
@@ -47,7 +47,7 @@ UPDATE tblItems SET
     certificationType = nullif(@certificationType, 0), certYearlyInterval = @certYearlyInterval,
     certYearlyStartYear = @certYearlyStartYear, deleteAfterYears = @deleteAfterYears,
     versionCreated = getdate(), versionCreatedBy_user_id = @current_user_id
-WHERE @isNew = 0 AND id = @id
-  AND version = (SELECT MAX(version) FROM tblItems WHERE id = @id);
+WHERE @isNew = 0 AND id = @id AND isTempVersion = 0
+  AND version = (SELECT MAX(version) FROM tblItems WHERE id = @id AND isTempVersion = 0);
 
 SELECT 0 AS [@RETURN_VALUE];

@@ -4,8 +4,8 @@
 -- item no one started is untouched, state 0), newest assignment first: id, itemType_id, image_file_id, titleForLearner,
 -- info (the description), startDate, endDate (the time the item is available in its module).
 SELECT i.id, i.itemType_id, i.image_file_id, ifnull(i.titleForLearners, i.title) AS titleForLearner, i.description AS info,
-       (SELECT MIN(mi.availableFrom) FROM tblModuleItems mi WHERE mi.item_id = i.id) AS startDate,
-       (SELECT MAX(mi.availableTo) FROM tblModuleItems mi WHERE mi.item_id = i.id) AS endDate,
+       (SELECT MIN(mi.availableFrom) FROM tblModuleItems mi WHERE mi.item_id = i.id AND mi.isTempVersion = 0) AS startDate,
+       (SELECT MAX(mi.availableTo) FROM tblModuleItems mi WHERE mi.item_id = i.id AND mi.isTempVersion = 0) AS endDate,
        a.assigned
 FROM tblUserItemAssignments a
 JOIN vItemsCurrent i ON i.id = a.item_id

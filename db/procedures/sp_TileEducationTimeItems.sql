@@ -3,7 +3,7 @@
 -- of the items with education time the user is assigned, of the item types that count for qualifications (and of
 -- @itemType): id, itemType_id, image_file_id, titleForLearner, description, educationTime, availableFrom, trainingCount.
 SELECT i.id, i.itemType_id, i.image_file_id, ifnull(i.titleForLearners, i.title) AS titleForLearner, i.description,
-       i.educationTime, (SELECT MIN(mi.availableFrom) FROM tblModuleItems mi WHERE mi.item_id = i.id) AS availableFrom,
+       i.educationTime, (SELECT MIN(mi.availableFrom) FROM tblModuleItems mi WHERE mi.item_id = i.id AND mi.isTempVersion = 0) AS availableFrom,
        NULL AS trainingCount, @qualificationId AS qualification_id, @nowReadyForScore AS nowReadyForScore
 FROM tblUserItemAssignments a
 JOIN vItemsCurrent i ON i.id = a.item_id
