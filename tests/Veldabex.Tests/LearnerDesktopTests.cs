@@ -27,8 +27,15 @@ namespace Veldabex.Tests
         public LearnerDesktopTests(DatabaseFixture db)
         {
             _db = db;
-            // the learner menu and rooms of the deployment (configuration files of the mandator "default", the fallback
-            // of all mandators): the links of the desktop name the room of the item and the menu entry they are opened from
+            DeployLearnerMenu();
+        }
+
+        /// <summary>
+        /// The learner menu and rooms of the deployment (configuration files of the mandator "default", the fallback of
+        /// all mandators): the links of the desktop name the room of the item and the menu entry they are opened from.
+        /// </summary>
+        internal static void DeployLearnerMenu()
+        {
             Deploy("LearnerMenu.config", "<menuConfiguration xmlns=\"http://www.welrodor.de/xsd/menu\"><structure>"
                 + "<menu id=\"1\" roomId=\"Curriculum\" isHome=\"true\" /><menu id=\"2\" roomId=\"EduOffers\" /></structure></menuConfiguration>");
             Deploy("LearnerRooms.config", "<rooms><room codekey=\"Curriculum\" isDefault=\"true\" /><room codekey=\"EduOffers\" /></rooms>");

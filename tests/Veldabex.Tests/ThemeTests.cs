@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.DataAccess;
+using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.ThemeImport;
 using Veldabex.BizObjects.Versioning;
 using Veldabex.BizObjects.Versioning.Themes;
+using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
@@ -14,7 +16,7 @@ namespace Veldabex.Tests
 {
     /// <summary>
     /// WBT themes (purpose 14): a theme imported from its manifest (course structure and LOM metadata), loaded,
-    /// changed as a new version, its course structure and metadata changed, through ThemeModel, the theme versioning,
+    /// changed as a new version, its info link, its course structure and metadata changed, through ThemeModel, the theme versioning,
     /// ThemeManifestV1P1, BOThemeManifest and BOLom.
     /// </summary>
     [Collection("Database")]
@@ -77,6 +79,10 @@ namespace Veldabex.Tests
             Assert.Equal("fire-safety", loaded.FolderName);
             Assert.Equal(new[] { "ITEM-1", "ITEM-2" }, BOTheme.Instance.GetThemeStructure(theme.Id.Value).Rows.Values
                 .Where(r => r.parent_id != null).Select(r => r.identifier));
+            LearnerDesktopTests.DeployLearnerMenu();
+            string infoLink = LinkerFactory.CreateGenerator(new LinkSpecification(ItemLinkType.Info) { LinkedObjectId = theme.Id.Value, LinkedObjectType = LinkedObjectType.Theme },
+                mandator, author, new Uri("https://safety.example.org/veldabex/Default.aspx"), "/veldabex").GenerateLink();
+            Assert.Contains("LearningProgramInfo", infoLink);
 
             loaded.Title = "Fire safety 2026";
             loaded.LearningObjective = "Put out a small fire";
