@@ -1,5 +1,6 @@
 -- sp_GetItemData @item_id, @version, @user_id, @session_id: the item row (its given version, else the current one) with
--- the item type's data and the names of its creator and of the creator of the version; return status 1 if there is none.
+-- the data of its item type, the names of its creator and of the creator of the version and whether it is assigned to
+-- @user_id (@session_id: not used here); return status 1 if there is none.
 SELECT i.id, i.version, i.mainVersion, i.mandator_id, i.itemType_id, t.name AS itemTypeName, i.isExternal, i.language_id,
        i.learningType_id, i.learningContent, i.certificate_id, t.isExpirable AS itemTypeIsExpirable,
        i.isAvailableForLearners, i.isVisibleInEducationCard, i.title,
@@ -18,7 +19,8 @@ SELECT i.id, i.version, i.mainVersion, i.mandator_id, i.itemType_id, t.name AS i
        i.contact_id, i.isPermissionRequired, i.maximumParticipants, i.deleteAfterYears, i.certificationType,
        i.certYearlyInterval, i.certYearlyStartYear, i.managerFirstReminderNotificationVariant_id,
        i.managerFirstReminderNotificationRecipients, i.managerSecondReminderNotificationVariant_id,
-       i.managerSecondReminderNotificationRecipients, i.contentOwner, i.infoUrl, i.deleted, i.deletedBy_user_id
+       i.managerSecondReminderNotificationRecipients, i.contentOwner, i.infoUrl, i.deleted, i.deletedBy_user_id,
+       CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments a WHERE a.item_id = i.id AND a.user_id = @user_id) AS bit) AS isAssignedToUser
 FROM tblItems i
 JOIN tblItemTypes t ON t.id = i.itemType_id
 LEFT JOIN v_Users cu ON cu.intUserCn = i.createdBy_user_id

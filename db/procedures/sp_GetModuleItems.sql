@@ -1,11 +1,13 @@
 -- sp_GetModuleItems @mandator_id, @multiMandator, @language_id, @combineModules, @module_id, @user_id: the items of the
--- module (with @combineModules also those of the modules in it) that are not deleted, in their order.
+-- module (with @combineModules also those of the modules in it) that are not deleted, in their order, and whether
+-- each is assigned to the user.
 SELECT mi.id AS moduleItem_id, mi.module_id, mi.item_id, mi.itemType_id, i.itemType_id AS itemTypeOfItem, mi.sortOrder,
        i.title, ifnull(i.titleForLearners, i.title) AS titleForLearners, i.tag, i.description, i.educationTime,
        i.version, mi.itemVersion, mi.forceCompletion, mi.isMandatory, mi.isOptional, mi.isPrecondition,
        mi.dependsOnPreconditions, mi.hidden, mi.manualStart, mi.availableFrom, mi.availableTo, mi.expirationDate,
        mi.beginDate, mi.hasExamBeginDate, mi.isStartOfModule, mi.isEndOfModule, mi.hasElearning, mi.showInAppointments,
-       i.isLinkGenerated, i.isInfoLinkGenerated, i.image_file_id, @user_id AS user_id
+       i.isLinkGenerated, i.isInfoLinkGenerated, i.image_file_id,
+       CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments ua WHERE ua.item_id = mi.item_id AND ua.user_id = @user_id) AS bit) AS isAssignedToUser
 FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id
 WHERE mi.isTempVersion = 0 AND i.deleted IS NULL
