@@ -17,7 +17,7 @@ namespace Veldabex.Tests
         [Fact]
         public void RunsTheBatchesOfAScriptAndRollsAllBackWhenOneFails()
         {
-            SqlServerStandIn server = _db.Server;
+            var server = _db.Server;
 
             new ScriptExecuter().ProcessBatch(
                 "CREATE TABLE tblScriptRun (id int, name nvarchar(50))\r\nGO\r\n" +
