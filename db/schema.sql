@@ -1239,7 +1239,7 @@ CREATE TABLE tblMedia (
     mimeType nvarchar(255) NULL COLLATE NOCASE,
     isDirectory int NOT NULL DEFAULT 0,
     size bigint NOT NULL DEFAULT 0,
-    file_id uniqueidentifier NULL COLLATE NOCASE REFERENCES tblFiles (id),
+    file_id uniqueidentifier NULL COLLATE NOCASE,
     created datetime NOT NULL,
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)

@@ -57,7 +57,7 @@ namespace Veldabex.Tests
         }
 
         [Fact]
-        public void MediaFoldersAndFilesAreListedByPath()
+        public void MediaFoldersAndFilesAreListedMovedAndDeletedByPath()
         {
             var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Medien"));
             AppUser admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("med"), role: "Administrator"), false);
@@ -76,6 +76,14 @@ namespace Veldabex.Tests
             Assert.Equal("png", Encoding.ASCII.GetString((byte[])stored["content"]));
             Assert.Equal(new[] { "Archiv", "logo.png", "titel.png" },
                 BOMedia.GetChildItems(mandator.Id, "/Bilder/", "*", null, BOMedia.MediaStructureType.Both, null, null).Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+
+            DataRow logo = BOMedia.GetItemRowFromPath(mandator.Id, "/Bilder/logo.png");
+            BOMedia.UpdateMediaItem(logo["id"].GetGuid(), BOMedia.GetItemRowFromPath(mandator.Id, "/Bilder/Archiv/")["id"].GetGuid(), "logo-alt.png");
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, (byte[])BOMedia.GetItemContent(mandator.Id, "/Bilder/Archiv/logo-alt.png")["content"]);
+            BOMedia.DeleteMediaItem(mandator.Id, "/Bilder/Archiv/");
+            Assert.Equal(new[] { "titel.png" },
+                BOMedia.GetChildItems(mandator.Id, "/Bilder/", "*", null, BOMedia.MediaStructureType.Both, null, null).Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+            Assert.Null(BOFiles.SelectFile(logo["file_id"].GetGuid()));
         }
 
         [Fact]
