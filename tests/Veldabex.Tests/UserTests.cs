@@ -110,6 +110,10 @@ namespace Veldabex.Tests
         {
             Organisation org = Organisation("Handel");
             AppUser admin = AppUser.Get(org.Admin.UserId);
+            // the library has no writer for resource strings: seeded
+            _db.Server.Execute($"INSERT INTO tblResourceStrings (mandator_id, language_id, resourceKey, resourceValue) VALUES " +
+                $"('{org.Mandator.Id}', 1031, 'AdminTool.General.Message.NonUniqueXFormat', '{{0}} ist schon vergeben'), " +
+                $"('{org.Mandator.Id}', 1031, 'AdminTool.Teilnehmer.Label.Martikelnummer', 'Personalnummer')");
             UserModel first = NewUser(admin, "gina", "Graf");
             first.InternalID = "P-1";
             first.Save(admin);
@@ -119,7 +123,7 @@ namespace Veldabex.Tests
             var results = second.Validate(new ValidationContext(second)).ToList();
 
             // UserModel.Validate asks dbo.fn_UniqueUserAttribute in its own SQL text
-            Assert.Single(results);
+            Assert.Equal("Personalnummer ist schon vergeben", Assert.Single(results).ErrorMessage);
             second.InternalID = "P-2";
             Assert.Empty(second.Validate(new ValidationContext(second)));
         }
