@@ -9,5 +9,5 @@ WHERE d.id = @document_id
   AND EXISTS (SELECT 1 FROM vItemsCurrent i WHERE i.id = d.id AND (i.deleted IS NULL OR i.createdBy_user_id = @user_id));
 SELECT i.* FROM tblItems i
 WHERE i.id = @document_id
-  AND ((@version IS NULL AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
+  AND ((@version IS NULL AND i.isTempVersion = 0 AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
        OR i.version = @version);

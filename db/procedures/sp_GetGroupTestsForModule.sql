@@ -5,6 +5,6 @@ FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id AND i.itemType_id = 0
 JOIN tblTasTests t ON t.id = i.id AND t.isGroupTest = 1
 LEFT JOIN tblTasGroupTestStates s ON s.test_id = i.id AND s.module_id = mi.module_id
-WHERE mi.module_id = @module_id AND i.mandator_id = @mandator_id
+WHERE mi.module_id = @module_id AND mi.isTempVersion = 0 AND i.mandator_id = @mandator_id
   AND (@hasFullItemRight = 1 OR i.owner_id IN (-1, @current_user_id))
 ORDER BY mi.sortOrder, i.title;

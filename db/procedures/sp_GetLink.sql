@@ -7,5 +7,5 @@ WHERE l.id = @id
   AND (@ignoreItemRightCheck = 1 OR (i.deleted IS NULL AND i.mandator_id = (SELECT mandator_id FROM v_Users WHERE intUserCn = @user_id)));
 SELECT i.* FROM tblItems i
 WHERE i.id = @id
-  AND ((@version IS NULL AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id))
+  AND ((@version IS NULL AND i.isTempVersion = 0 AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0))
        OR i.version = @version);

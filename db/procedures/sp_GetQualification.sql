@@ -6,6 +6,6 @@ SELECT o.id, o.version, o.mandator_id, o.objectType, o.title, o.titleForLearners
 FROM tblObjects o
 JOIN tblQualifications q ON q.id = o.id
 WHERE o.id = @id
-  AND ((@version IS NULL AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id))
+  AND ((@version IS NULL AND o.isTempVersion = 0 AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id AND x.isTempVersion = 0))
        OR o.version = @version)
   AND q.version = (SELECT MAX(y.version) FROM tblQualifications y WHERE y.id = o.id AND (@version IS NULL OR y.version <= @version));

@@ -16,7 +16,7 @@ JOIN v_Users u ON u.mandator_id = o.mandator_id AND (@user_id IS NULL OR u.intUs
 LEFT JOIN tblUserQualificationPeriods p ON p.qualification_id = q.id AND p.user_id = u.intUserCn
      AND p.startDate = (SELECT MAX(y.startDate) FROM tblUserQualificationPeriods y WHERE y.qualification_id = q.id AND y.user_id = u.intUserCn)
 WHERE o.mandator_id = @mandator_id AND o.objectType = 1
-  AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id)
+  AND o.isTempVersion = 0 AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id AND x.isTempVersion = 0)
   AND (@includeDeleted = 1 OR o.deleted IS NULL)
   AND (EXISTS (SELECT 1 FROM tblQualificationsTargetGroups qt JOIN tblUsersTargetGroups ut ON ut.targetGroup_id = qt.targetGroup_id
                WHERE qt.qualification_id = q.id AND ut.UserCn = u.intUserCn)

@@ -5,7 +5,7 @@ SELECT @qualification_id, 1, @mandator_id, 1, @title, @titleForLearners, @descri
 WHERE NOT EXISTS (SELECT 1 FROM tblObjects WHERE id = @qualification_id);
 UPDATE tblObjects SET title = @title, titleForLearners = @titleForLearners, description = @description, modified = getdate(), modifiedBy_user_id = @current_user_id
 WHERE @id IS NOT NULL AND id = @id AND mandator_id = @mandator_id
-  AND version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = @id);
+  AND isTempVersion = 0 AND version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = @id AND x.isTempVersion = 0);
 INSERT INTO tblQualifications (id, version, minTime, minTimeYearly, periodDurationMonths, periodStepMonths, periodBeginning, saveEducationTimeFromTransitionalYear, referenceKey)
 SELECT @qualification_id, 1, ifnull(@minTime, 0), ifnull(@minTimeYearly, 0), ifnull(@periodDurationMonths, 0), ifnull(@periodStepMonths, 0), ifnull(@periodBeginning, 0), ifnull(@saveEducationTimeFromTransitionalYear, 0), @referenceKey
 WHERE NOT EXISTS (SELECT 1 FROM tblQualifications WHERE id = @qualification_id);
@@ -14,6 +14,6 @@ UPDATE tblQualifications SET minTime = ifnull(@minTime, 0), minTimeYearly = ifnu
     saveEducationTimeFromTransitionalYear = ifnull(@saveEducationTimeFromTransitionalYear, 0), referenceKey = @referenceKey
 WHERE @id IS NOT NULL AND id = @id
   AND version = (SELECT MAX(x.version) FROM tblQualifications x WHERE x.id = @id);
-SELECT q.id FROM tblQualifications q JOIN tblObjects o ON o.id = q.id AND o.mandator_id = @mandator_id
+SELECT q.id FROM tblQualifications q JOIN tblObjects o ON o.id = q.id AND o.mandator_id = @mandator_id AND o.isTempVersion = 0
 WHERE q.id = @qualification_id
 ORDER BY q.version DESC LIMIT 1;

@@ -3,7 +3,7 @@ SELECT CASE WHEN EXISTS (SELECT 1 FROM tblDocuments WHERE id = @id AND mandator_
 UPDATE tblItems SET title = @title, titleForLearners = @titleForLearners, description = @description,
     language_id = ifnull(@language_id, language_id), versionCreated = getdate(), versionCreatedBy_user_id = @user_id
 WHERE id = @id AND @RETURN_VALUE = 0
-  AND version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = @id);
+  AND isTempVersion = 0 AND version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = @id AND x.isTempVersion = 0);
 UPDATE tblDocuments SET libraryType = ifnull(@libraryType, libraryType), href = @href, weight = ifnull(@weight, 0)
 WHERE id = @id AND @RETURN_VALUE = 0
   AND version = (SELECT MAX(x.version) FROM tblDocuments x WHERE x.id = @id);
