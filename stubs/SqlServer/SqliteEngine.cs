@@ -10,6 +10,7 @@
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
 //     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
+//   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 //   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
@@ -188,10 +189,26 @@ sealed class SqlSession : IDisposable
     static readonly Regex SetVariable = new(@"\A(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
     static readonly Regex SetOption = new(@"\A(NOCOUNT|FMTONLY)\s+(ON|OFF)\s*\z", RegexOptions.IgnoreCase);
     static readonly Regex TrailingSet = new(@"\s(SET\s+\w+\s+(ON|OFF)\s*;?\s*)\z", RegexOptions.IgnoreCase);
+    // DECLARE @x <type> [= <expr>] (one variable, up to ';' or the end of the line), as BOTraining.11.cs sends before
+    // SET @x = ... and an UPDATE: the variable starts as NULL, or as <expr> (then it is SELECT <expr> AS [@x]).
+    static readonly Regex DeclareStatement = new(@"\ADECLARE\s+(@\w+)\s+(?:AS\s+)?\w+(?:\s*\([^)]*\))?(?:\s*=\s*([^;\r\n]+))?[^\S\r\n]*;?", RegexOptions.IgnoreCase);
     static readonly Regex Dml = new(@"\A(INSERT|UPDATE|DELETE|REPLACE|WITH)\b", RegexOptions.IgnoreCase);
     static readonly Regex Ddl = new(@"\A(CREATE|ALTER)\b", RegexOptions.IgnoreCase);
     static readonly Regex Global = new(@"@@(TRANCOUNT|IDENTITY|ROWCOUNT|VERSION)\b", RegexOptions.IgnoreCase);
     static readonly Regex MaxLength = new(@"\(\s*max\s*\)", RegexOptions.IgnoreCase);
+
+    // T-SQL that the SCORM run-time (src/Scorm/ScormData.cs, ScormValue.cs) sends in its own statements:
+    //   "CREATE TABLE [dbo].[tblSCORMSessions] (...) ON [PRIMARY]": the filegroup clause is dropped;
+    //   "delete tblScormSessions where SessionID=@SessionID": DELETE without FROM becomes DELETE FROM.
+    static readonly Regex OnFileGroup = new(@"\)\s*ON\s+\[PRIMARY\]", RegexOptions.IgnoreCase);
+    static readonly Regex DeleteWithoutFrom = new(@"\ADELETE\s+(?!FROM\b)(?=[\w\[])", RegexOptions.IgnoreCase);
+
+    /// <summary>The statement at the start of <paramref name="sql"/> in the form SQLite takes, for the T-SQL forms the SCORM run-time sends.</summary>
+    static string ScormStatements(string sql)
+    {
+        if (Ddl.IsMatch(sql)) sql = OnFileGroup.Replace(sql, ")", 1);
+        return DeleteWithoutFrom.Replace(sql, "DELETE FROM ", 1);
+    }
 
     /// <summary>SQLite takes no "(max)" in a type name: nvarchar(max) and varbinary(max) are declared as nvarchar(-1), varbinary(-1).</summary>
     public static string DdlTypeNames(string sql) => MaxLength.Replace(sql, "(-1)");
@@ -347,7 +364,17 @@ sealed class SqlSession : IDisposable
                 }
                 continue;
             }
+            var declare = DeclareStatement.Match(rest);
+            if (declare.Success)
+            {
+                rest = rest[declare.Length..];
+                vars[declare.Groups[1].Value] = null;
+                if (declare.Groups[2].Success)
+                    Run($"SELECT {declare.Groups[2].Value.Trim()} AS [{declare.Groups[1].Value}]", vars, scope, onResult);
+                continue;
+            }
             if (Ddl.IsMatch(rest)) rest = DdlTypeNames(rest);
+            rest = ScormStatements(rest);
             if (rest.Contains("@@")) rest = Global.Replace(rest, m => m.Groups[1].Value.ToUpperInvariant() switch
             {
                 "TRANCOUNT" => "trancount()",
