@@ -38,6 +38,8 @@ namespace Veldabex.Tests
             DataTable found = BOMandator.Select(BOMandator.SortOrder.NameDesc, admin.UserId, false, 1, 10, ref count, prefix, false, null, true);
             Assert.Equal(new[] { prefix + "Sued", prefix + "Nord" }, found.AsEnumerable().Select(r => (string)r["name"]));
             Assert.Equal(2, count);
+            DataTable chosen = BOMandator.Select(BOMandator.SortOrder.NameAsc, admin.UserId, false, 1, 10, ref count, null, false, new[] { sued.Id.Value, admin.MandantId }, false);
+            Assert.Equal(new[] { admin.Mandator.Name, prefix + "Sued" }.OrderBy(n => n), chosen.AsEnumerable().Select(r => (string)r["name"]));
 
             var loaded = new MandatorModel { Id = nord.Id };
             loaded.InitPageData(admin);
