@@ -109,7 +109,10 @@ CREATE TABLE tblUsersTargetGroups (
 -- stored search results, dropped when the assignments they were built from change
 CREATE TABLE tblSearchResults (
     user_id int NULL,
-    item_id uniqueidentifier NULL COLLATE NOCASE
+    item_id uniqueidentifier NULL COLLATE NOCASE,
+    search_id uniqueidentifier NULL COLLATE NOCASE,
+    rank int NULL,
+    created datetime NULL
 );
 
 -- table types: the user-defined table types of table-valued parameters. Never written: each names the columns of a
@@ -122,6 +125,7 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeLocalizedTexts (language_id int, text nvarchar(-1) COLLATE NOCASE);
 CREATE TABLE typeQualificationMailTemplate (id uniqueidentifier COLLATE NOCASE, qualification_id uniqueidentifier COLLATE NOCASE, mailTemplate_id uniqueidentifier COLLATE NOCASE, lastModifiedBy int, lastModified datetime, notificationType int, notificationReccuringDate datetime, notificationWeeks int);
 CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
     isRelationTable bit, hasRelations bit, hasTempVersions bit);
@@ -529,11 +533,12 @@ CREATE TABLE tblSelfRegisteredUsers (
 );
 
 -- == i19a ==
--- The shared item base (purposes 9-14 and every content type). Versioned tables (see sp_CommitVersion) carry a
--- column version; their temporary versions wait in X_temp (same columns) until sp_CommitVersion takes them over. Main
--- tables keep their committed versions (the current row of an object is the one with the highest version, vItemsCurrent
--- for tblItems); relation tables (tblItemsOUPermissions, tblModuleItems, tblThemeStructures,
--- tblRecertificationExcludedTargetGroups) hold only the current set of rows of an object.
+-- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
+-- a temporary version is a row with isTempVersion = 1 (created by sp_Create*TempVersion, version = highest + 1);
+-- sp_CommitVersion turns the temp rows of the committed id into committed ones (isTempVersion = 0). Main tables keep
+-- their committed versions (the current row is the committed one with the highest version, vItemsCurrent for
+-- tblItems); relation tables (isRelationTable, e.g. tblItemsOUPermissions, tblModuleItems) keep only the current set:
+-- on commit their committed rows of that id are replaced by the temp rows.
 CREATE TABLE tblItemTypes (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(50) NOT NULL COLLATE NOCASE,
@@ -557,6 +562,7 @@ CREATE TABLE tblLearningTypes (
 CREATE TABLE tblItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mainVersion int NULL,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NOT NULL,
@@ -622,26 +628,27 @@ CREATE TABLE tblItems (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblItems_temp AS SELECT * FROM tblItems WHERE 0;
 
 -- the current row of each item: its committed version with the highest number
 CREATE VIEW vItemsCurrent AS
 SELECT i.* FROM tblItems i
-WHERE i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id);
+WHERE i.isTempVersion = 0
+  AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = i.id AND x.isTempVersion = 0);
 
 -- rights of organisation units on an item (relation table, versioned by item_id)
 CREATE TABLE tblItemsOUPermissions (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     permission int NOT NULL,
-    version int NOT NULL DEFAULT 1
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblItemsOUPermissions_temp AS SELECT * FROM tblItemsOUPermissions WHERE 0;
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
 CREATE TABLE tblItemContents (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     name nvarchar(255) NULL COLLATE NOCASE,
     size bigint NULL,
@@ -650,12 +657,12 @@ CREATE TABLE tblItemContents (
     currentContentFolder nvarchar(255) NULL COLLATE NOCASE,
     PRIMARY KEY (item_id, version)
 );
-CREATE TABLE tblItemContents_temp AS SELECT * FROM tblItemContents WHERE 0;
 
 -- simple versioned objects (qualifications, main focuses, chats, protocol types, ...)
 CREATE TABLE tblObjects (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     objectType int NOT NULL,
     title nvarchar(255) NULL COLLATE NOCASE,
@@ -669,7 +676,6 @@ CREATE TABLE tblObjects (
     deletedBy_user_id int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblObjects_temp AS SELECT * FROM tblObjects WHERE 0;
 
 -- education catalog availability of an item
 CREATE TABLE tblItemEduCatalogTargetGroups (
@@ -694,9 +700,9 @@ CREATE TABLE tblItemExcludedRatingCategories (
 CREATE TABLE tblRecertificationExcludedTargetGroups (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblRecertificationExcludedTargetGroups_temp AS SELECT * FROM tblRecertificationExcludedTargetGroups WHERE 0;
 
 -- contacts of items and topic areas (and the mandator's list of contacts)
 CREATE TABLE tblContacts (
@@ -736,6 +742,7 @@ CREATE TABLE tblObjectsAnnotations (
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     timeRestrictionType int NOT NULL DEFAULT 0,
     availableFromWeeks int NULL,
@@ -762,13 +769,13 @@ CREATE TABLE tblModules (
     chat_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblModules_temp AS SELECT * FROM tblModules WHERE 0;
 CREATE TABLE tblModuleItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     itemType_id int NULL,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     itemVersion int NULL,
     forceCompletion bit NOT NULL DEFAULT 0,
     isMandatory bit NOT NULL DEFAULT 0,
@@ -788,7 +795,6 @@ CREATE TABLE tblModuleItems (
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
 );
-CREATE TABLE tblModuleItems_temp AS SELECT * FROM tblModuleItems WHERE 0;
 
 -- topic areas (catalogue structure; their texts per language in tblResources), their items and curriculum education offers
 CREATE TABLE tblTopicAreas (
@@ -848,17 +854,18 @@ CREATE TABLE tblUserItemBookings (
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NULL,
     isMandatory int NOT NULL DEFAULT 0,
     weight int NULL,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblEduOffers_temp AS SELECT * FROM tblEduOffers WHERE 0;
 CREATE TABLE tblEduOfferModules (
     eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
     module_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     moduleVersion int NULL,
     sortOrder int NOT NULL DEFAULT 0,
     isPrecondition bit NOT NULL DEFAULT 0,
@@ -876,6 +883,7 @@ CREATE TABLE tblEduOfferTargetGroups (
 CREATE TABLE tblThemes (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     url nvarchar(1000) NULL COLLATE NOCASE,
     published int NOT NULL DEFAULT 0,
@@ -905,11 +913,11 @@ CREATE TABLE tblThemes (
     childCount int NOT NULL DEFAULT 0,
     PRIMARY KEY (id, version)
 );
-CREATE TABLE tblThemes_temp AS SELECT * FROM tblThemes WHERE 0;
 CREATE TABLE tblThemeStructures (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
     parent_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(1000) NULL COLLATE NOCASE,
     identifier nvarchar(1000) NULL COLLATE NOCASE,
@@ -922,7 +930,6 @@ CREATE TABLE tblThemeStructures (
     isExam int NOT NULL DEFAULT 0,
     isExercise int NOT NULL DEFAULT 0
 );
-CREATE TABLE tblThemeStructures_temp AS SELECT * FROM tblThemeStructures WHERE 0;
 CREATE TABLE tblLOMs (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     name nvarchar(100) NOT NULL COLLATE NOCASE
@@ -1232,7 +1239,7 @@ CREATE TABLE tblMedia (
     mimeType nvarchar(255) NULL COLLATE NOCASE,
     isDirectory int NOT NULL DEFAULT 0,
     size bigint NOT NULL DEFAULT 0,
-    file_id uniqueidentifier NULL COLLATE NOCASE REFERENCES tblFiles (id),
+    file_id uniqueidentifier NULL COLLATE NOCASE,
     created datetime NOT NULL,
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)
@@ -2132,6 +2139,86 @@ CREATE TABLE tblMailTemplateVariantOrgUnits (
     variant_id uniqueidentifier NOT NULL COLLATE NOCASE,
     organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
     PRIMARY KEY (variant_id, organisationUnit_id)
+);
+
+-- messages (news, BOMessages) with their texts in tblResources and the target groups they are meant for, and
+-- appointments (BOAppointments) with the users and target groups they are applied to
+CREATE TABLE tblMessages (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    messageTypeId int NOT NULL DEFAULT 0,
+    dependencyTypeId int NOT NULL DEFAULT 0,
+    fotoFileId uniqueidentifier NULL COLLATE NOCASE,
+    validFrom datetime NULL,
+    validTo datetime NULL,
+    localizedTitleId uniqueidentifier NULL COLLATE NOCASE,
+    localizedHeadlineId uniqueidentifier NULL COLLATE NOCASE,
+    localizedBodyId uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the messages with the names of who created and changed them
+CREATE VIEW vMessages AS
+SELECT m.id, m.mandator_id, m.messageTypeId, m.dependencyTypeId, m.fotoFileId, m.validFrom, m.validTo, m.localizedTitleId,
+    m.localizedHeadlineId, m.localizedBodyId, m.created, m.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    m.modified, m.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMessages m
+LEFT JOIN tableUsers cu ON cu.intUserCn = m.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = m.modifiedBy;
+
+CREATE TABLE tblMessagesTargetGroups (
+    message_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblMessages (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (message_id, targetGroup_id)
+);
+
+CREATE TABLE tblAppointments (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    appointmentType_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    intUserCn int NULL,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL COLLATE NOCASE,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    start_date datetime NOT NULL,
+    end_date datetime NULL,
+    bufferBefore int NULL,
+    bufferAfter int NULL,
+    eventType_id int NULL,
+    reason nvarchar(-1) NULL COLLATE NOCASE,
+    instructions nvarchar(-1) NULL COLLATE NOCASE,
+    calendarColor int NULL,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblAppointmentsUsers (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    user_id int NOT NULL,
+    PRIMARY KEY (appointment_id, user_id)
+);
+
+CREATE TABLE tblAppointmentsTargetGroups (
+    appointment_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblAppointments (id),
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (appointment_id, targetGroup_id)
+);
+
+-- searches of users (BOSearch): the search values and item types of a search, so that the same search within the
+-- mandator’s caching time reuses the results it stored in tblSearchResults
+CREATE TABLE tblSearches (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
+    created datetime NOT NULL
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
