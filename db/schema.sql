@@ -1926,6 +1926,14 @@ CREATE TABLE tblPrintTemplates (
     UNIQUE (mandator_id, code)
 );
 
+-- agenda contents (their title is the object row of tblObjects, objectType 5, same id): whether an agenda entry of the content is scored
+CREATE TABLE tblTrainingAgendaContents (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    isScorable bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
+
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
