@@ -1814,6 +1814,8 @@ CREATE TABLE tblHotels (
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
     isDeleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy_user_id int NULL,
     changed datetime NULL,
     changedBy_user_id int NULL
 );
