@@ -1,0 +1,2 @@
+-- sp_GetTrainingLocationRoomMediaTypes @room_id, @language_id: the media types a room offers with their quantities
+SELECT room_id, mediaType_id, quantity FROM tblTrainingLocationRoomMediaTypes WHERE room_id = @room_id ORDER BY mediaType_id;
