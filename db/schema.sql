@@ -1936,6 +1936,12 @@ CREATE TABLE tblTrainingAgendaContents (
     changedBy_user_id int NULL
 );
 
+-- learning targets (objects, objectType 6) and the skill (object, objectType 7) each one trains
+CREATE TABLE tblTrainingAgendaLearningTargetSkills (
+    learningTarget_id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    skill_id uniqueidentifier NOT NULL COLLATE NOCASE
+);
+
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
