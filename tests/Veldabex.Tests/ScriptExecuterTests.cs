@@ -17,7 +17,7 @@ namespace Veldabex.Tests
         [Fact]
         public void RunsTheBatchesOfAScriptAndRollsAllBackWhenOneFails()
         {
-            var server = _db.Server;
+            SqlServerStandIn server = _db.Server;
 
             new ScriptExecuter().ProcessBatch(
                 "CREATE TABLE tblScriptRun (id int, name nvarchar(50))\r\nGO\r\n" +
