@@ -1481,9 +1481,9 @@ CREATE TABLE tblTrainingTitles (
     trainers nvarchar(-1) NULL,
     test_id uniqueidentifier NULL COLLATE NOCASE,
     department nvarchar(255) NULL COLLATE NOCASE,
-    showInCurriculum bit NOT NULL DEFAULT 0,
+    showInCurriculum int NOT NULL DEFAULT 0,
     invitationMailTemplate_id uniqueidentifier NULL COLLATE NOCASE,
-    onlyQualifiedTrainersAllowed bit NOT NULL DEFAULT 0,
+    onlyQualifiedTrainersAllowed int NOT NULL DEFAULT 0,
     maxEventDurationDays int NULL,
     protocolType_id uniqueidentifier NULL COLLATE NOCASE,
     notificationMailAddresses nvarchar(-1) NULL,
@@ -1495,7 +1495,7 @@ CREATE TABLE tblTrainingTitles (
     eventFeedbackEndMonths int NULL,
     trainingType_id int NULL,
     calendarColor int NULL,
-    isArchived bit NOT NULL DEFAULT 0,
+    isArchived int NOT NULL DEFAULT 0,
     neededSeatsClosed bit NOT NULL DEFAULT 0,
     endFeedbackReminderMonths int NULL,
     objective nvarchar(-1) NULL,
@@ -1513,6 +1513,19 @@ CREATE TABLE tblTrainingTitlesMandators (
     neededSeats1 int NULL, neededSeats2 int NULL, neededSeats3 int NULL,
     neededSeats4 int NULL, neededSeats5 int NULL, neededSeats6 int NULL,
     PRIMARY KEY (trainingTitle_id, mandator_id)
+);
+
+-- main focuses (objects of type MainFocus) and subjects (objects of type Subject) of a title
+CREATE TABLE tblTrainingTitlesMainFocuses (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mainFocus_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, mainFocus_id)
+);
+
+CREATE TABLE tblTrainingTitlesSubjects (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    subject_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, subject_id)
 );
 
 -- training events (the item part is in tblItems, same id)
@@ -1599,7 +1612,11 @@ CREATE TABLE tblUserTrainingStatus (
     hybridParticipation int NULL,
     createdReason_id int NULL,
     note nvarchar(-1) NULL,
-    sessionCode nvarchar(255) NULL
+    sessionCode nvarchar(255) NULL,
+    -- (i22) the action class of the status, as the MS Teams code reads it (OnlineMeetingManager.GetAttendees):
+    -- 20 booked, 30 invited, 60 invitation acknowledged
+    actionclass_id int GENERATED ALWAYS AS (CASE statusCode WHEN 'S30_BOOKED' THEN 20 WHEN 'S50_INVITED' THEN 30
+        WHEN 'S55_INVITATION_ACKNOWLEDGED' THEN 60 END) VIRTUAL
 );
 
 -- users who reserved a seat of a title (no event yet)
@@ -1660,9 +1677,11 @@ CREATE TABLE tblTrainers (
     fee nvarchar(255) NULL,
     description nvarchar(-1) NULL,
     contactPersonID int NULL,
-    isQualifiedTrainer bit NOT NULL DEFAULT 0,
+    isQualifiedTrainer int NOT NULL DEFAULT 0,
     teamsLink nvarchar(-1) NULL,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    -- (i22) when the trainer was deleted, as the MS Teams code (OnlineMeetingAttendee) and the trainer readers read it
+    deleted datetime NULL
 );
 
 CREATE TABLE tblTrainingsTrainers (
@@ -1732,11 +1751,23 @@ CREATE TABLE tblTrainingLocationRoomBookings (
 
 CREATE TABLE tblTrainingLocationMedia (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
     location_id uniqueidentifier NULL COLLATE NOCASE,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
     mediaType_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL,
     quantity int NOT NULL DEFAULT 1,
-    isDeleted bit NOT NULL DEFAULT 0
+    manufacturer nvarchar(255) NULL,
+    serialNumber nvarchar(255) NULL,
+    supplier nvarchar(255) NULL,
+    purchaseYear int NULL,
+    purchaseCost decimal(18, 2) NULL,
+    inventoryNumber nvarchar(255) NULL,
+    otherLocation nvarchar(255) NULL,
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 -- media types a room offers
@@ -1760,19 +1791,35 @@ CREATE TABLE tblHotels (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    lockbox nvarchar(255) NULL,
     phoneNumber nvarchar(100) NULL,
+    faxNumber nvarchar(100) NULL,
     email nvarchar(255) NULL,
     homepage nvarchar(255) NULL,
     contactPerson nvarchar(255) NULL,
+    status int NOT NULL DEFAULT 0,
     info nvarchar(-1) NULL,
+    comment nvarchar(-1) NULL,
+    package decimal(18, 2) NULL,
+    singleRoom decimal(18, 2) NULL,
+    doubleRoom decimal(18, 2) NULL,
+    lunchPackage decimal(18, 2) NULL,
+    dinnerPackage decimal(18, 2) NULL,
+    iban nvarchar(50) NULL,
+    swift nvarchar(50) NULL,
+    timeToCancel int NOT NULL DEFAULT 0,
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 CREATE TABLE tblTrainingsHotels (
     training_id uniqueidentifier NOT NULL COLLATE NOCASE,
     hotel_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 1,
     PRIMARY KEY (training_id, hotel_id)
 );
 
@@ -1851,6 +1898,20 @@ SELECT t.id AS training_id,
         AND s.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED')) AS bookedUserCount,
     (SELECT COUNT(*) FROM vUserTrainingLastStatus s WHERE s.training_id = t.id AND s.statusCode = 'S27_IS_WAITING') AS waitingCount
 FROM tblTrainings t;
+
+-- protocol types (their title and texts are the object rows of tblObjects, objectType 4, same id)
+CREATE TABLE tblProtocolTypes (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    displayCompetencies bit NOT NULL DEFAULT 0,
+    methodEntryRequired bit NOT NULL DEFAULT 0,
+    mediaEntryRequired bit NOT NULL DEFAULT 0,
+    manualAgendaPointScorable bit NOT NULL DEFAULT 0,
+    mandatoryMainFocus bit NOT NULL DEFAULT 0,
+    pattern nvarchar(255) NULL,
+    agendaRequired bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
 
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (
