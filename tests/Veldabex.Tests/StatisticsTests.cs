@@ -2,7 +2,10 @@ using System;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.DTO;
 using Veldabex.BizObjects.Stats;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -17,26 +20,21 @@ namespace Veldabex.Tests
             _db = db;
         }
 
-        private int NewTargetGroup(Guid mandatorId, string title)
-        {
-            return Convert.ToInt32(_db.Server.Scalar(string.Format(
-                "INSERT INTO tblTargetGroups (title, mandator_id) VALUES ('{0}', '{1}'); SELECT last_insert_rowid();", title, mandatorId)));
-        }
-
         [Fact]
         public void PlatformStatisticsCountTheMandatorsUsersAndTheirTargetGroups()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Stats"));
+            var org = new Organisation(_db, "Stats");
+            var mandator = org.Mandator;
             int anna = _db.CreateUser(mandator, DatabaseFixture.UniqueName("anna"));
             int bert = _db.CreateUser(mandator, DatabaseFixture.UniqueName("bert"));
             _db.CreateUser(mandator, DatabaseFixture.UniqueName("carl"));
-            int sales = NewTargetGroup(mandator.Id, "Sales"), service = NewTargetGroup(mandator.Id, "Service");
+            int sales = org.CreateTargetGroup("Sales"), service = org.CreateTargetGroup("Service");
             BOUser.AssignZielgruppe(anna, sales.ToString());
             BOUser.AssignZielgruppe(bert, sales.ToString());
             BOUser.AssignZielgruppe(anna, service.ToString());
 
             var platform = new BOPlatform(new VOMandator(mandator.Id), false);
-            Assert.Equal(3, platform.GetUsersCount(null, DateTime.Now, true));
+            Assert.Equal(4, platform.GetUsersCount(null, DateTime.Now, true));
             Assert.Equal(2, platform.GetUsersCount(new VOTargetGroup(sales), DateTime.Now, true));
             Assert.Equal(2, platform.GetMappedUsersCount(DateTime.Now));
             Assert.Equal(new[] { "Sales:2", "Service:1" }, platform.GetTargetGroupsWithUsers(null).Rows.Cast<DataRow>()
@@ -45,6 +43,29 @@ namespace Veldabex.Tests
             BOUser.ResignZielgruppe(bert, sales.ToString());
             Assert.Equal(1, platform.GetUsersCount(new VOTargetGroup(sales), DateTime.Now, true));
             Assert.Equal(1, platform.GetMappedUsersCount(DateTime.Now));
+        }
+
+        [Fact]
+        public void ItemStatisticsCountTheLatestStatusesOfTheUsersInThePeriod()
+        {
+            var org = new Organisation(_db, "Stats");
+            int anna = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("anna"));
+            int bert = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("bert"));
+            Guid video = BOItems.SaveItem(org.Admin.UserId, org.Mandator.Id, null, new Item { Title = "Heben und Tragen", ItemTypeId = (int)ItemType.Video }).Value;
+            BOItems.SaveItem(org.Admin.UserId, org.Mandator.Id, null, new Item { Title = "Hautschutz", ItemTypeId = (int)ItemType.Video });
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = anna, VideoId = video, PositionSeconds = 0 }, DateTime.Now.AddDays(-3));
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = bert, VideoId = video, PositionSeconds = 0 }, DateTime.Now.AddDays(-40));
+
+            var paging = new Paging { PageSize = 10 };
+            var rows = BOStatistics.GetItemStatistics(org.Admin.UserId, org.Mandator.Id, null, null, null, true, null, false,
+                DateTime.Now.AddDays(-30), null, paging, (int)ItemType.Video).Data.Tables[0].Rows.Cast<DataRow>().ToList();
+            Assert.Equal(2, paging.TotalRecords);
+            Assert.Equal(new[] { "Hautschutz:0", "Heben und Tragen:1" }, rows.Select(r => r["title"] + ":" + r["inProgressCount"]));
+
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("carl")), VideoId = video, PositionSeconds = 0 });
+            var statistics = BOStatistics.GetItemStatistics(org.Admin.UserId, org.Mandator.Id, "Heben", null, null, true, null, false,
+                DateTime.Now.AddDays(-30), null, paging, null).Data.Tables[0];
+            Assert.Equal(2, (int)statistics.Rows.Cast<DataRow>().Single()["usersCount"]);
         }
 
         [Fact]
