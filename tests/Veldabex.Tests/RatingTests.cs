@@ -34,6 +34,10 @@ namespace Veldabex.Tests
             category.LocalizedTitles[1033] = "Clarity";
             category.ItemTypes.Add(ItemType.Document);
             Guid categoryId = ratings.New(category, admin, false).Value;
+            int categories;
+            var list = ratings.SelectRatingCategories(mandator.Id, false, 1033, 1031, 0, 10, out categories, itemTypeFilter: new[] { ItemType.Document });
+            Assert.Equal(1, categories);
+            Assert.Equal("Clarity", list.Rows[0]["title"]);
 
             Assert.True(new UserRatings(anna).Save(item, 4, null, null));
             Assert.True(new UserRatings(ben).Save(item, 1, null, null));
