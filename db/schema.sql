@@ -1970,7 +1970,8 @@ CREATE TABLE tblUsersItemsRatings (
     deletedBy int NULL
 );
 
--- reports (BOReports): definitions with their SQL command, their parameters and the parameters' assignment
+-- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named
+-- sets of parameter values (tblReportParameterSets, further below)
 CREATE TABLE tblReports (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -2206,6 +2207,24 @@ CREATE TABLE tblSearches (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
     created datetime NOT NULL
+);
+
+CREATE TABLE tblReportParameterSets (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    executeAsUnitTest int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblReportParameterSetValues (
+    reportParameterSet_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameterSets (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    value nvarchar(-1) NULL COLLATE NOCASE
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with

@@ -42,7 +42,11 @@ namespace Veldabex.Tests
             ChangeReport(reportId, mandator.Id, MandatorMode.OnlyOwner, null, codekey, "Users by name", "Users of the mandator, last first", null,
                 CommandType.SqlCommandOrQuery, UsersByName + " DESC", null, null, null, ResultFormat.TableResult, false, false, admin, null, true, false);
             Assert.Equal(1, (int)SelectReport(reportId)["isUsedByMenu"]);
-            result = ExecuteReport(codekey, mandator.Name, null, "lastname=Muster");
+            Guid set = SaveReportParameterSet(null, reportId, mandator.Id, "Only Muster", false, admin, false);
+            var parameters = ReportParameter.SetParameters(report, null);
+            SaveReportParameterSetValue(set, parameters.Single().Id.Value, "Muster");
+            ApplyParameterSet(set, parameters);
+            result = ExecuteReport(mandator.Id, null, reportId, parameters);
             Assert.Equal(anna, (string)result.Tables[0].Rows.Cast<DataRow>().Single()["descUserCn"]);
         }
 
