@@ -1464,6 +1464,51 @@ CREATE TABLE tblUserItemCertificate (
     certificateDate datetime NULL
 );
 
+-- test sessions’ statistics and learning recommendations, and the recertification data of a user in an item
+-- (tblStatusUserItemOverride): the columns status maintenance moves between users
+CREATE TABLE tblTasStatsTestSessions (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    score decimal(5, 2) NULL
+);
+
+CREATE TABLE tblTasStatsTestSessionQuestions (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    question_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblTasStatsQuestionsChoice (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    choice_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblTasTestSessionQuestions (
+    testSessionId uniqueidentifier NOT NULL COLLATE NOCASE,
+    question_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblLearningRecommendationsByTestSession (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblStatusUserItemOverride (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    assignedDate datetime NULL,
+    lastStatusCriteriaChangeDate datetime NULL,
+    overrideAlertSentDate datetime NULL,
+    overrideFinalAlertSentDate datetime NULL,
+    overrideDate datetime NULL,
+    readyForNewCreditPointsDate datetime NULL,
+    voluntaryOverrideDate datetime NULL,
+    periodStart datetime NULL,
+    isInitialPeriod bit NOT NULL DEFAULT 0,
+    periodActionType int NULL
+);
+
 -- == i20 ==
 
 -- training titles (seminar types; the item part is in tblItems, same id)
@@ -1978,6 +2023,7 @@ CREATE TABLE tblUsersItemsRatings (
     category_id uniqueidentifier NULL COLLATE NOCASE,
     rating int NOT NULL,
     comment nvarchar(-1) NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
     lastModified datetime NOT NULL DEFAULT (getdate()),
     deleted datetime NULL,
     deletedBy int NULL

@@ -36,23 +36,27 @@ namespace Veldabex.Tests
             BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = ben, VideoId = video, PositionSeconds = 0 }, DateTime.Now.AddMonths(-1));
             new UserRatings(anna).Save(video, 5, null, null);
             new UserRatings(ben).Save(video, 3, null, null);
+            // a test result of anna (no part of the library writes one without a test run: seeded)
+            Guid test = BOItems.SaveItem(admin, mandator.Id, null, new Item { Title = "Lifting quiz", ItemTypeId = (int)ItemType.Test }).Value;
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, '{3:yyyy-MM-dd HH:mm:ss}')",
+                Guid.NewGuid(), anna, test, DateTime.Now.AddYears(-4)));
             var due = BOStatusMaintenance.GetStatusesToBePreDeleted(mandator.Id, mandator.DeleteAfterYearsDefault);
-            Assert.Equal(anna, Assert.Single(due).UserId);
+            Assert.Equal(new[] { anna, anna }, due.Select(s => s.UserId));
 
             List<Guid> preDeleted = BOStatusMaintenance.PreDeleteStatuses(mandator);
-            Assert.Equal(due[0].StatusId, Assert.Single(preDeleted));
+            Assert.Equal(due.Select(s => s.StatusId).OrderBy(id => id), preDeleted.OrderBy(id => id));
             Assert.Empty(BOStatusMaintenance.GetStatusesToBePreDeleted(mandator.Id, mandator.DeleteAfterYearsDefault));
             Assert.Equal(0, new UserRatings(anna).GetUserItemRating(video).UserRating);
             Assert.Equal(3, new UserRatings(ben).GetUserItemRating(video).UserRating);
-            DataRow archived = BOStatusMaintenance.GetStatusesToBeRestored(mandator.Id, preDeleted).Rows.Cast<DataRow>().Single();
-            Assert.Equal("Lifting safely", archived["itemTitle"]);
-            Assert.NotEqual(anna, (int)archived["user_id"]);
+            var archived = BOStatusMaintenance.GetStatusesToBeRestored(mandator.Id, preDeleted).Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new[] { "Lifting quiz", "Lifting safely" }, archived.Select(r => (string)r["itemTitle"]));
+            Assert.DoesNotContain(archived, r => (int)r["user_id"] == anna);
 
             int dailyLog = Convert.ToInt32(_db.Server.Scalar(string.Format("SELECT dailyLog_id FROM tblPreDeletionDetail WHERE status_id = '{0}'", preDeleted[0])));
             var restored = BOStatusMaintenance.RestoreStatuses(AppUser.Get(admin), dailyLog, preDeleted);
-            Assert.Equal(preDeleted, restored.RestoredStatusIds);
+            Assert.Equal(preDeleted.OrderBy(id => id), restored.RestoredStatusIds.OrderBy(id => id));
             Assert.Equal(5, new UserRatings(anna).GetUserItemRating(video).UserRating);
-            Assert.Equal(anna, Assert.Single(BOStatusMaintenance.GetStatusesToBePreDeleted(mandator.Id, mandator.DeleteAfterYearsDefault)).UserId);
+            Assert.Equal(2, BOStatusMaintenance.GetStatusesToBePreDeleted(mandator.Id, mandator.DeleteAfterYearsDefault).Count(s => s.UserId == anna));
 
             preDeleted = BOStatusMaintenance.PreDeleteStatuses(mandator);
             BOStatusMaintenance.PhysicallyDeleteStatuses(mandator);
