@@ -2222,6 +2222,21 @@ CREATE TABLE tblMessagesTargetGroups (
     PRIMARY KEY (message_id, targetGroup_id)
 );
 
+-- chats (BOChats; the chat’s title and description are its object in tblObjects): the MS Teams chat it is bound to and the
+-- target groups whose users take part
+CREATE TABLE tblChats (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    teamsChatId nvarchar(255) NULL COLLATE NOCASE,
+    webURL nvarchar(2048) NULL COLLATE NOCASE,
+    modified datetime NULL
+);
+
+CREATE TABLE tblChatsTargetGroups (
+    chat_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (chat_id, targetGroup_id)
+);
+
 CREATE TABLE tblAppointments (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     appointmentType_id int NOT NULL,
