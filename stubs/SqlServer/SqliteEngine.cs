@@ -9,6 +9,8 @@
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
 //   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
+//   * IF <condition> BEGIN ... END [ELSE BEGIN ... END] and EXEC sp_X <arguments> (the T-SQL of the status deletion's entry
+//     actions): the branch the condition chooses runs; the procedure runs with its parameters in the order its first line names them.
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
 //     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
 //   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
