@@ -2030,7 +2030,8 @@ CREATE TABLE tblUsersItemsRatings (
 );
 
 -- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named
--- sets of parameter values (tblReportParameterSets, further below)
+-- sets of parameter values (tblReportParameterSets, further below), the roles that may run a report (none: all) and the
+-- report categories
 CREATE TABLE tblReports (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -2281,6 +2282,18 @@ CREATE TABLE tblSearches (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
     created datetime NOT NULL
+);
+
+CREATE TABLE tblReportsRoles (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    role_id int NOT NULL,
+    PRIMARY KEY (report_id, role_id)
+);
+
+CREATE TABLE tblReportCategories (
+    id INTEGER PRIMARY KEY,
+    codekey nvarchar(255) NOT NULL UNIQUE COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE tblReportParameterSets (

@@ -36,6 +36,13 @@ namespace Veldabex.Tests
             Guid reportId = (Guid)report["id"];
             AssignParameter(reportId, new ReportParameter("@lastname", "Last name", ParameterType.String), 0, true);
 
+            AssignReportToRole(reportId, 90);
+            int reports = 0;
+            Assert.Equal("Users by name", SelectReports(mandator.Id, AppUser.Get(admin), null, null, null, null, "by name", null, null, null, "name", 1, 0, 10, ref reports).Rows[0]["name"]);
+            Assert.Equal(1, reports);
+            SelectReports(mandator.Id, AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("lena"), lastName: "Lernend")), null, null, null, null, null, null, null, null, null, 1, 0, 10, ref reports);
+            Assert.Equal(0, reports);
+
             DataSet result = ExecuteReport(codekey, mandator.Name, null, "lastname=Muster%");
             Assert.Equal(new[] { anna, bert }, result.Tables["table_0"].Rows.Cast<DataRow>().Select(r => (string)r["descUserCn"]));
 
