@@ -22,8 +22,9 @@ namespace Veldabex.Tests
         [Fact]
         public void TwoUsersRatingsMakeTheItemsOverviewAndTheCategoryChanges()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Ratings"));
-            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("radmin"), role: "Administrator");
+            var org = new Organisation(_db, "Ratings");
+            var mandator = org.Mandator;
+            int admin = org.Admin.UserId;
             int anna = _db.CreateUser(mandator, DatabaseFixture.UniqueName("anna"));
             int ben = _db.CreateUser(mandator, DatabaseFixture.UniqueName("ben"));
             Guid item = BOItems.SaveItem(admin, mandator.Id, null, new Item { Title = "Fire safety", ItemTypeId = (int)ItemType.Document, IsRateable = true }).Value;
@@ -33,7 +34,8 @@ namespace Veldabex.Tests
             category.LocalizedTitles[1031] = "Verständlichkeit";
             category.LocalizedTitles[1033] = "Clarity";
             category.ItemTypes.Add(ItemType.Document);
-            Guid categoryId = ratings.New(category, admin, false).Value;
+            category.Save(org.Admin);
+            Guid categoryId = category.Id.Value;
             int categories;
             var list = ratings.SelectRatingCategories(mandator.Id, false, 1033, 1031, 0, 10, out categories, itemTypeFilter: new[] { ItemType.Document });
             Assert.Equal(1, categories);
@@ -54,10 +56,14 @@ namespace Veldabex.Tests
             Assert.Equal(4, annasView.UserRating);
             Assert.True(annasView.HasCategories);
 
-            category.Id = categoryId;
-            category.LocalizedTitles[1033] = "Clearness";
-            category.IsCommentPossible = false;
-            RatingCategory changed = ratings.Update(category, admin).Value;
+            var read = new RatingCategoryModel { Id = categoryId };
+            read.InitPageData(org.Admin);
+            Assert.Equal("Verständlichkeit", read.LocalizedTitles[1031]);
+            Assert.True(read.IsCommentPossible);
+            read.LocalizedTitles[1033] = "Clearness";
+            read.IsCommentPossible = false;
+            read.Save(org.Admin);
+            RatingCategory changed = ratings.GetRatingCategoryNonLocalized(categoryId).Value;
             Assert.False(changed.IsCommentPossible);
             Assert.Equal(mandator.Id, changed.MandatorId);
             Assert.Equal("Clearness", ratings.GetResources(changed.LocalizedTitleId).Value.Single(r => r.Language_id == 1033).Text);
