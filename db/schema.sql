@@ -1859,6 +1859,8 @@ CREATE TABLE tblHotels (
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
     isDeleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy_user_id int NULL,
     changed datetime NULL,
     changedBy_user_id int NULL
 );
@@ -1969,6 +1971,14 @@ CREATE TABLE tblPrintTemplates (
     title nvarchar(255) NULL COLLATE NOCASE,
     html nvarchar(-1) NOT NULL,
     UNIQUE (mandator_id, code)
+);
+
+-- agenda contents (their title is the object row of tblObjects, objectType 5, same id): whether an agenda entry of the content is scored
+CREATE TABLE tblTrainingAgendaContents (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    isScorable bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 -- Talnonia seminars (external seminar catalogue)
