@@ -2294,6 +2294,13 @@ CREATE TABLE tblSearches (
     created datetime NOT NULL
 );
 
+-- the content files of items that the index search (BOIndexSearch, search mechanism FILESYSTEM) reads
+CREATE TABLE tblSearchIndexFiles (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    filePath nvarchar(1024) NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (item_id, filePath)
+);
+
 CREATE TABLE tblReportsRoles (
     report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
     role_id int NOT NULL,
