@@ -2040,8 +2040,7 @@ CREATE TABLE tblUsersItemsRatings (
 );
 
 -- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named
--- sets of parameter values (tblReportParameterSets, further below), the roles that may run a report (none: all) and the
--- report categories
+-- sets of parameter values, the roles that may run a report (none: all) and the report categories
 CREATE TABLE tblReports (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -2087,6 +2086,36 @@ CREATE TABLE tblReportsReportParameters (
     defaultValue nvarchar(-1) NULL COLLATE NOCASE,
     allowMultiSelect int NOT NULL DEFAULT 0,
     PRIMARY KEY (report_id, reportParameter_id)
+);
+
+CREATE TABLE tblReportsRoles (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    role_id int NOT NULL,
+    PRIMARY KEY (report_id, role_id)
+);
+
+CREATE TABLE tblReportCategories (
+    id INTEGER PRIMARY KEY,
+    codekey nvarchar(255) NOT NULL UNIQUE COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblReportParameterSets (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    executeAsUnitTest int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblReportParameterSetValues (
+    reportParameterSet_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameterSets (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    value nvarchar(-1) NULL COLLATE NOCASE
 );
 
 -- status maintenance (BOStatusMaintenance): the archived (anonymous) user that holds the pre-deleted statuses of a user,
@@ -2299,36 +2328,6 @@ CREATE TABLE tblSearchIndexFiles (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     filePath nvarchar(1024) NOT NULL COLLATE NOCASE,
     PRIMARY KEY (item_id, filePath)
-);
-
-CREATE TABLE tblReportsRoles (
-    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
-    role_id int NOT NULL,
-    PRIMARY KEY (report_id, role_id)
-);
-
-CREATE TABLE tblReportCategories (
-    id INTEGER PRIMARY KEY,
-    codekey nvarchar(255) NOT NULL UNIQUE COLLATE NOCASE,
-    sortOrder int NOT NULL DEFAULT 0
-);
-
-CREATE TABLE tblReportParameterSets (
-    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
-    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
-    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    name nvarchar(255) NOT NULL COLLATE NOCASE,
-    executeAsUnitTest int NOT NULL DEFAULT 0,
-    created datetime NOT NULL DEFAULT (getdate()),
-    createdBy int NULL,
-    modified datetime NULL,
-    modifiedBy int NULL
-);
-
-CREATE TABLE tblReportParameterSetValues (
-    reportParameterSet_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameterSets (id),
-    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    value nvarchar(-1) NULL COLLATE NOCASE
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
