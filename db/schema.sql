@@ -1464,6 +1464,51 @@ CREATE TABLE tblUserItemCertificate (
     certificateDate datetime NULL
 );
 
+-- test sessions’ statistics and learning recommendations, and the recertification data of a user in an item
+-- (tblStatusUserItemOverride): the columns status maintenance moves between users
+CREATE TABLE tblTasStatsTestSessions (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    score decimal(5, 2) NULL
+);
+
+CREATE TABLE tblTasStatsTestSessionQuestions (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    question_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblTasStatsQuestionsChoice (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    choice_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblTasTestSessionQuestions (
+    testSessionId uniqueidentifier NOT NULL COLLATE NOCASE,
+    question_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblLearningRecommendationsByTestSession (
+    testsession_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblStatusUserItemOverride (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    assignedDate datetime NULL,
+    lastStatusCriteriaChangeDate datetime NULL,
+    overrideAlertSentDate datetime NULL,
+    overrideFinalAlertSentDate datetime NULL,
+    overrideDate datetime NULL,
+    readyForNewCreditPointsDate datetime NULL,
+    voluntaryOverrideDate datetime NULL,
+    periodStart datetime NULL,
+    isInitialPeriod bit NOT NULL DEFAULT 0,
+    periodActionType int NULL
+);
+
 -- == i20 ==
 
 -- training titles (seminar types; the item part is in tblItems, same id)
@@ -1994,12 +2039,14 @@ CREATE TABLE tblUsersItemsRatings (
     category_id uniqueidentifier NULL COLLATE NOCASE,
     rating int NOT NULL,
     comment nvarchar(-1) NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate()),
     lastModified datetime NOT NULL DEFAULT (getdate()),
     deleted datetime NULL,
     deletedBy int NULL
 );
 
--- reports (BOReports): definitions with their SQL command, their parameters and the parameters' assignment
+-- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named
+-- sets of parameter values, the roles that may run a report (none: all) and the report categories
 CREATE TABLE tblReports (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -2045,6 +2092,36 @@ CREATE TABLE tblReportsReportParameters (
     defaultValue nvarchar(-1) NULL COLLATE NOCASE,
     allowMultiSelect int NOT NULL DEFAULT 0,
     PRIMARY KEY (report_id, reportParameter_id)
+);
+
+CREATE TABLE tblReportsRoles (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    role_id int NOT NULL,
+    PRIMARY KEY (report_id, role_id)
+);
+
+CREATE TABLE tblReportCategories (
+    id INTEGER PRIMARY KEY,
+    codekey nvarchar(255) NOT NULL UNIQUE COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tblReportParameterSets (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    executeAsUnitTest int NOT NULL DEFAULT 0,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+CREATE TABLE tblReportParameterSetValues (
+    reportParameterSet_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameterSets (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    value nvarchar(-1) NULL COLLATE NOCASE
 );
 
 -- status maintenance (BOStatusMaintenance): the archived (anonymous) user that holds the pre-deleted statuses of a user,
@@ -2191,6 +2268,21 @@ CREATE TABLE tblMessagesTargetGroups (
     PRIMARY KEY (message_id, targetGroup_id)
 );
 
+-- chats (BOChats; the chat’s title and description are its object in tblObjects): the MS Teams chat it is bound to and the
+-- target groups whose users take part
+CREATE TABLE tblChats (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    teamsChatId nvarchar(255) NULL COLLATE NOCASE,
+    webURL nvarchar(2048) NULL COLLATE NOCASE,
+    modified datetime NULL
+);
+
+CREATE TABLE tblChatsTargetGroups (
+    chat_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (chat_id, targetGroup_id)
+);
+
 CREATE TABLE tblAppointments (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     appointmentType_id int NOT NULL,
@@ -2235,6 +2327,13 @@ CREATE TABLE tblSearches (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     searchKey nvarchar(-1) NOT NULL COLLATE NOCASE,
     created datetime NOT NULL
+);
+
+-- the content files of items that the index search (BOIndexSearch, search mechanism FILESYSTEM) reads
+CREATE TABLE tblSearchIndexFiles (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    filePath nvarchar(1024) NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (item_id, filePath)
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
