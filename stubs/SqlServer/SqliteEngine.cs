@@ -265,6 +265,9 @@ sealed class SqlSession : IDisposable
     static readonly Regex Masked = new(@"\u0001(\d+)\u0001");
     static readonly Regex SchemaPrefix = new(@"(?<![\w\]])\[?dbo\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex IsNull = new(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
+    // SQLite converts to a type it does not know as to a number (a GUID would become 0, a date its year): such a cast
+    // keeps the text (TEXT affinity), and the type after TEXT still names the column's type
+    static readonly Regex TextCast = new(@"\bAS\s+(uniqueidentifier|datetime2?|smalldatetime|datetimeoffset|date|time)\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex DateFunction = new(@"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
     static readonly Regex Top = new(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+|@\w+)\s*\)|(\d+|@\w+))", RegexOptions.IgnoreCase);
     static readonly Regex FunctionCall = new(@"\[?\b(fn_\w+)\]?\s*\(", RegexOptions.IgnoreCase);
@@ -283,6 +286,7 @@ sealed class SqlSession : IDisposable
         });
         text = SchemaPrefix.Replace(text, "");
         text = IsNull.Replace(text, "ifnull(");
+        text = TextCast.Replace(text, "AS TEXT $1)");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
         for (int depth = 0; depth < 20 && InlineFunction(ref text); depth++) { }
         for (Match top; (top = Top.Match(text)).Success;)
@@ -552,7 +556,7 @@ sealed class SqlSession : IDisposable
             if (i >= statement.Length) break;
             var type = CastType.Match(statement[(cast.Index + cast.Length)..i]);
             var alias = Alias.Match(statement[i..]);
-            if (type.Success && alias.Success) types[alias.Groups[1].Value] = type.Groups[1].Value.Trim();
+            if (type.Success && alias.Success) types[alias.Groups[1].Value] = Regex.Replace(type.Groups[1].Value.Trim(), @"\ATEXT\s+(?=\w)", "", RegexOptions.IgnoreCase);
         }
         return types;
     }
