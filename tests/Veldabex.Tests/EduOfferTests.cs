@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Model.AdminTool.UserManagement;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
@@ -65,11 +66,15 @@ namespace Veldabex.Tests
 
             var offer = new EduOfferModel { Title = "Safety programme" };
             offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Safety basics 2026" } };
+            var staff = new TargetGroupModel { Title = "Staff", Description = "all staff" };
+            staff.Save(author);
+            offer.TargetGroupsAssigned = new Dictionary<int, string> { { staff.Id.Value, "Staff" } };
             offer.Save(author);
             var loadedOffer = new EduOfferModel { Id = offer.Id };
             loadedOffer.InitPageData(author);
             Assert.Equal("Safety programme", loadedOffer.Title);
             Assert.Equal(new[] { module.Id.Value }, loadedOffer.ModulesAssigned.Keys);
+            Assert.Equal(new[] { "Staff" }, loadedOffer.TargetGroupsAssigned.Values);
         }
 
         [Fact]
