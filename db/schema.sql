@@ -103,6 +103,8 @@ CREATE TABLE tblUsersTargetGroups (
     targetGroup_id int NOT NULL REFERENCES tblTargetGroups (id),
     addingType int NULL,
     addingExecutedBy int NULL,
+    -- when the user was added (sp_StatsPlatformGetUsersCount counts time-aware target group members by it)
+    added datetime NULL DEFAULT (getdate()),
     PRIMARY KEY (UserCn, targetGroup_id)
 );
 

@@ -1,6 +1,7 @@
 -- sp_GetItemData @item_id, @version, @user_id, @session_id: the item row (its given version, else the current one) with
 -- the data of its item type, the names of its creator and of the creator of the version and whether it is assigned to
--- @user_id (@session_id: not used here); return status 1 if there is none.
+-- @user_id, and (sessionStatus) the status the session @session_id last set for @user_id in the item (NULL without a
+-- session); return status 1 if there is none.
 SELECT i.id, i.version, i.mainVersion, i.mandator_id, i.itemType_id, t.name AS itemTypeName, i.isExternal, i.language_id,
        i.learningType_id, i.learningContent, i.certificate_id, t.isExpirable AS itemTypeIsExpirable,
        i.isAvailableForLearners, i.isVisibleInEducationCard, i.title,
@@ -20,7 +21,9 @@ SELECT i.id, i.version, i.mainVersion, i.mandator_id, i.itemType_id, t.name AS i
        i.certYearlyInterval, i.certYearlyStartYear, i.managerFirstReminderNotificationVariant_id,
        i.managerFirstReminderNotificationRecipients, i.managerSecondReminderNotificationVariant_id,
        i.managerSecondReminderNotificationRecipients, i.contentOwner, i.infoUrl, i.deleted, i.deletedBy_user_id,
-       CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments a WHERE a.item_id = i.id AND a.user_id = @user_id) AS bit) AS isAssignedToUser
+       CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments a WHERE a.item_id = i.id AND a.user_id = @user_id) AS bit) AS isAssignedToUser,
+       (SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = i.id AND h.user_id = @user_id AND h.session_id = @session_id
+        ORDER BY h.statusDate DESC LIMIT 1) AS sessionStatus
 FROM tblItems i
 JOIN tblItemTypes t ON t.id = i.itemType_id
 LEFT JOIN v_Users cu ON cu.intUserCn = i.createdBy_user_id

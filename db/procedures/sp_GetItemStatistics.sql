@@ -1,4 +1,4 @@
--- sp_GetItemStatistics @current_user_id, @mandator_id, @pattern1, @pattern2, @startDate, @endDate, @recordsPerPage, @cursorPos, @childManagersOnly, @isAuthorizedForAllTgsContent, @itemTypeId, @recordsInDatabase (in/out), @itemIds typeGuidList, @targetGroups typeIntList, @organisationUnits typeGuidList: per item of the mandator, how many users have a status in it and how many of them are in progress, passed or failed (the latest status of each user in the period); users only of the target groups and organisation units given (organisation units: the users assigned to them directly, @childManagersOnly or not), and only of the target groups the current user manages unless he may see the content of all
+-- sp_GetItemStatistics @current_user_id, @mandator_id, @pattern1, @pattern2, @startDate, @endDate, @recordsPerPage, @cursorPos, @childManagersOnly, @isAuthorizedForAllTgsContent, @itemTypeId, @recordsInDatabase (in/out), @itemIds typeGuidList, @targetGroups typeIntList, @organisationUnits typeGuidList: per item of the mandator, how many users have a status in it and how many of them are in progress, passed or failed (the latest status of each user in the period); users only of the target groups and organisation units given (organisation units: with @childManagersOnly only the users assigned to them directly, else also those of the units below them), and only of the target groups the current user manages unless he may see the content of all
 SELECT count(*) AS [@recordsInDatabase] FROM vItemsCurrent i
 WHERE i.mandator_id = @mandator_id AND i.deleted IS NULL
   AND (@pattern1 IS NULL OR i.title LIKE @pattern1) AND (@pattern2 IS NULL OR i.title LIKE @pattern2)
@@ -19,7 +19,9 @@ LEFT JOIN (
       AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id
           AND n.statusDate > h.statusDate AND (@endDate IS NULL OR n.statusDate <= @endDate))
       AND (NOT EXISTS (SELECT 1 FROM @targetGroups) OR EXISTS (SELECT 1 FROM tblUsersTargetGroups ut JOIN @targetGroups t ON t.id = ut.targetGroup_id WHERE ut.UserCn = u.intUserCn))
-      AND (NOT EXISTS (SELECT 1 FROM @organisationUnits) OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo JOIN @organisationUnits o ON o.id = uo.organisationunit_id WHERE uo.user_id = u.intUserCn))
+      AND (NOT EXISTS (SELECT 1 FROM @organisationUnits) OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo WHERE uo.user_id = u.intUserCn
+          AND uo.organisationunit_id IN (WITH RECURSIVE below(id) AS (SELECT id FROM @organisationUnits
+              UNION SELECT ou.id FROM tblOrganisationUnits ou JOIN below b ON ou.parent_id = b.id WHERE ifnull(@childManagersOnly, 0) = 0) SELECT id FROM below)))
       AND (ifnull(@isAuthorizedForAllTgsContent, 0) = 1 OR EXISTS (SELECT 1 FROM tblUsersTargetGroups ut JOIN tblTargetGroupManagers m ON m.targetGroup_id = ut.targetGroup_id
           WHERE ut.UserCn = u.intUserCn AND m.user_id = @current_user_id))
 ) s ON s.item_id = i.id

@@ -1,6 +1,7 @@
 -- sp_GetModuleItems @mandator_id, @multiMandator, @language_id, @combineModules, @module_id, @user_id: the items of the
 -- module (with @combineModules also those of the modules in it) that are not deleted, in their order, and whether
--- each is assigned to the user.
+-- each is assigned to the user. @language_id: nothing to pick: an item has one text (title, titleForLearners,
+-- description in tblItems, written in its own language tblItems.language_id), there are no texts per language to choose from.
 SELECT mi.id AS moduleItem_id, mi.module_id, mi.item_id, mi.itemType_id, i.itemType_id AS itemTypeOfItem, mi.sortOrder,
        i.title, ifnull(i.titleForLearners, i.title) AS titleForLearners, i.tag, i.description, i.educationTime,
        i.version, mi.itemVersion, mi.forceCompletion, mi.isMandatory, mi.isOptional, mi.isPrecondition,

@@ -3,9 +3,12 @@
 -- users) of the mandator whose login, first or last name is like @pattern1 (and @pattern2), with the login @login, the
 -- role @intUserRole, the blocked state @filterByBlockedState (1 blocked, 0 not), division and office like @division,
 -- @office, an account expiring after @accountExpiresAfter; in one of @targetGroup_ids and of @organisationunit_ids
--- (with the position @position_id) when they have rows; with @tgm_user_id only users in target groups that user
+-- (with the position @position_id; with @childManagersOnly only the units themselves, else also the units below them) when
+-- they have rows; in a unit whose title or code key contains @ouFilter; with @checkIfRequestingUserIsManager (unless
+-- @requestingUserCanSeeAllOus) only users of units (or below) @requestingUserId is manager or delegate of; with @tgm_user_id only users in target groups that user
 -- manages or owns. Sorted by @sortOrder (BOUser.SortSpec: 0/1 last name, 2/3 first name, 4/5 login, 6/7 mandator,
 -- 8/9 e-mail, 16/17 division, 18/19 office; ascending/descending). @recordsInDatabase: the number of all matching users.
+-- organisationUnits: the titles of each user's units, separated by @multiItemSeparator.
 DROP TABLE IF EXISTS temp.usersByFilter;
 
 CREATE TEMP TABLE usersByFilter AS
@@ -24,8 +27,19 @@ WHERE u.deleted = 0 AND u.userType IS NULL
   AND (NOT EXISTS (SELECT 1 FROM @targetGroup_ids)
        OR EXISTS (SELECT 1 FROM tblUsersTargetGroups utg JOIN @targetGroup_ids t ON t.id = utg.targetGroup_id WHERE utg.UserCn = u.intUserCn))
   AND (NOT EXISTS (SELECT 1 FROM @organisationunit_ids)
-       OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo JOIN @organisationunit_ids o ON o.id = uo.organisationunit_id
-                  WHERE uo.user_id = u.intUserCn AND (@position_id IS NULL OR uo.position = @position_id)))
+       OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo
+                  WHERE uo.user_id = u.intUserCn AND (@position_id IS NULL OR uo.position = @position_id)
+                    AND uo.organisationunit_id IN (WITH RECURSIVE below(id) AS (SELECT id FROM @organisationunit_ids
+                        UNION SELECT ou.id FROM tblOrganisationUnits ou JOIN below b ON ou.parent_id = b.id WHERE ifnull(@childManagersOnly, 0) = 0) SELECT id FROM below)))
+  AND (ifnull(@ouFilter, '') = ''
+       OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id
+                  WHERE uo.user_id = u.intUserCn AND (ou.title LIKE '%' || @ouFilter || '%' OR ou.codekey LIKE '%' || @ouFilter || '%')))
+  AND (ifnull(@checkIfRequestingUserIsManager, 0) = 0 OR ifnull(@requestingUserCanSeeAllOus, 0) = 1
+       OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo
+                  WHERE uo.user_id = u.intUserCn
+                    AND uo.organisationunit_id IN (WITH RECURSIVE managed(id) AS (SELECT organisationunit_id FROM tblUsersOrganisationUnits
+                                                                                  WHERE user_id = @requestingUserId AND position IN (1, 2)
+                        UNION SELECT ou.id FROM tblOrganisationUnits ou JOIN managed m ON ou.parent_id = m.id) SELECT id FROM managed)))
   AND (@tgm_user_id IS NULL
        OR EXISTS (SELECT 1 FROM tblUsersTargetGroups utg JOIN tblTargetGroups tg ON tg.id = utg.targetGroup_id
                   WHERE utg.UserCn = u.intUserCn
@@ -36,7 +50,9 @@ SELECT count(*) AS [@recordsInDatabase] FROM temp.usersByFilter;
 
 SELECT u.intUserCn AS user_id, u.intUserCn, u.descUserCn, u.firstname AS vorname, u.lastname AS nachname, u.title,
     c.email, u.mandator_id, m.name AS mandatorName, u.securityId AS SecurityID, r.name AS roleName, u.blocked,
-    u.division, u.office, u.accountExpiresOn, u.employeeId, u.registernumber
+    u.division, u.office, u.accountExpiresOn, u.employeeId, u.registernumber,
+    (SELECT group_concat(ou.title, @multiItemSeparator) FROM tblUsersOrganisationUnits uo JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id
+     WHERE uo.user_id = u.intUserCn) AS organisationUnits
 FROM temp.usersByFilter f
 JOIN tableUsers u ON u.intUserCn = f.id
 JOIN tableMandators m ON m.id = u.mandator_id

@@ -1,4 +1,4 @@
--- sp_NewRatingCategory @localizedTitles, @localizedTitlesForLearners, @localizedDescriptions, @isCommentPossible, @itemTypes, @excludeCategoryFromRelatedItems, @isMultiMandator, @creatingUser_id, @RatingCategoryId OUTPUT: creates a rating category of the creating user’s mandator (none when multi-mandator) with its texts and item types, sorted last
+-- sp_NewRatingCategory @localizedTitles, @localizedTitlesForLearners, @localizedDescriptions, @isCommentPossible, @itemTypes, @excludeCategoryFromRelatedItems, @isMultiMandator, @creatingUser_id, @RatingCategoryId OUTPUT: creates a rating category of the creating user’s mandator (none when multi-mandator) with its texts and item types, sorted last; with @excludeCategoryFromRelatedItems the existing items of those types (of that mandator; of all when multi-mandator) leave the category out (tblItemExcludedRatingCategories)
 SET @RatingCategoryId = newid();
 SET @titleId = newid();
 SET @titleForLearnersId = CASE WHEN EXISTS (SELECT 1 FROM @localizedTitlesForLearners) THEN newid() END;
@@ -11,3 +11,7 @@ SELECT @RatingCategoryId, CASE WHEN @isMultiMandator = 1 THEN NULL ELSE (SELECT 
     @titleId, @titleForLearnersId, @descriptionId, @isCommentPossible,
     (SELECT ifnull(max(sortOrder), 0) + 1 FROM tblRatingCategories), getdate(), @creatingUser_id;
 INSERT INTO tblRatingCategoriesItemTypes (category_id, itemType_id) SELECT DISTINCT @RatingCategoryId, id FROM @itemTypes;
+INSERT OR IGNORE INTO tblItemExcludedRatingCategories (item_id, ratingCategory_id)
+SELECT i.id, c.id FROM tblRatingCategories c JOIN vItemsCurrent i ON (c.mandator_id IS NULL OR i.mandator_id = c.mandator_id) AND i.deleted IS NULL
+WHERE c.id = @RatingCategoryId AND ifnull(@excludeCategoryFromRelatedItems, 0) = 1
+  AND i.itemType_id IN (SELECT itemType_id FROM tblRatingCategoriesItemTypes WHERE category_id = @RatingCategoryId);

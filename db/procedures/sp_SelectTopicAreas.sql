@@ -1,6 +1,6 @@
 -- sp_SelectTopicAreas @mandatorId, @isMultiMandator, @languageId, @fallbackLanguageId, @pageIndex, @recordsPerPage,
 -- @globalSearch_pattern_1/2, @lastModifiedBySearch_pattern_1/2, @totalRecords (out): one page (0-based) of the
--- mandator's topic areas (all mandators' with @mandatorId NULL) that are not deleted and match the patterns (title or
+-- mandator's topic areas (all mandators' with @mandatorId NULL or @isMultiMandator) that are not deleted and match the patterns (title or
 -- description; name of the last changing user), in their order, with texts in the language (else the fallback one).
 SELECT ta.id, ifnull(t.text, ft.text) AS title, ifnull(tl.text, ftl.text) AS titleForLearners,
        ifnull(d.text, fd.text) AS description,
@@ -18,7 +18,7 @@ LEFT JOIN tblResources d ON d.id = ta.localizedDescription_id AND d.language_id 
 LEFT JOIN tblResources fd ON fd.id = ta.localizedDescription_id AND fd.language_id = @fallbackLanguageId
 LEFT JOIN tableUsers u ON u.intUserCn = ifnull(ta.modifiedBy_user_id, ta.createdBy_user_id)
 WHERE ta.deleted IS NULL
-  AND (@mandatorId IS NULL OR ta.mandator_id = @mandatorId)
+  AND (@mandatorId IS NULL OR ifnull(@isMultiMandator, 0) = 1 OR ta.mandator_id = @mandatorId)
   AND (ifnull(@globalSearch_pattern_1, '') IN ('', '%')
        OR ifnull(t.text, ft.text) LIKE @globalSearch_pattern_1 OR ifnull(d.text, fd.text) LIKE @globalSearch_pattern_1
        OR ifnull(t.text, ft.text) LIKE ifnull(@globalSearch_pattern_2, @globalSearch_pattern_1))
@@ -36,7 +36,7 @@ LEFT JOIN tblResources d ON d.id = ta.localizedDescription_id AND d.language_id 
 LEFT JOIN tblResources fd ON fd.id = ta.localizedDescription_id AND fd.language_id = @fallbackLanguageId
 LEFT JOIN tableUsers u ON u.intUserCn = ifnull(ta.modifiedBy_user_id, ta.createdBy_user_id)
 WHERE ta.deleted IS NULL
-  AND (@mandatorId IS NULL OR ta.mandator_id = @mandatorId)
+  AND (@mandatorId IS NULL OR ifnull(@isMultiMandator, 0) = 1 OR ta.mandator_id = @mandatorId)
   AND (ifnull(@globalSearch_pattern_1, '') IN ('', '%')
        OR ifnull(t.text, ft.text) LIKE @globalSearch_pattern_1 OR ifnull(d.text, fd.text) LIKE @globalSearch_pattern_1
        OR ifnull(t.text, ft.text) LIKE ifnull(@globalSearch_pattern_2, @globalSearch_pattern_1))
