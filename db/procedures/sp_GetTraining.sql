@@ -1,4 +1,4 @@
--- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event (its item data of version @version, NULL: the current one) (the location also as veranstaltungsort, as the calendar mails read it) with its item data, its title's data, its seats (seatCount, bookedUserCount: the booked users of @mandator_id, bookedAllMandatorsUserCount: of all mandators, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
+-- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event that @mandator_id may use (its own, of a title shared with it, or any when its trainings are multi-mandator: setting Trainings.MultiMandator) (its item data of version @version, NULL: the current one) (the location also as veranstaltungsort, as the calendar mails read it) with its item data, its title's data, its seats (seatCount, bookedUserCount, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
 SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location, t.location AS veranstaltungsort, t.courseUnits, t.directory, t.file, t.startDate, t.endDate,
     t.latestBookingDate, t.latestCancellation, t.visibleUntil, t.notificationMailAddresses, t.expectationMandatory, t.showInAppointments,
     t.minParticipants, t.maxParticipants, t.maxWaitList, t.autoReleaseWeeks, t.isPublished, t.isHiddenFromLearners, t.isArchived,
@@ -10,10 +10,7 @@ SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location,
     i.title, i.titleForLearners, i.tag, i.description, i.educationTime, i.learningType_id, i.learningContent, i.trainerInfo, i.certificate_id,
     i.isVisibleInEducationCard, i.isPermissionRequired, ti.title AS trainingTitle, tt.workflow, tt.protocolType_id, tt.department, tt.test_id,
     tt.allowReservation, tt.calendarColor, tt.onlyQualifiedTrainersAllowed, tt.invitationMailTemplate_id, tt.eventFeedback_id,
-    s.seatCount,
-    (SELECT COUNT(*) FROM vUserTrainingLastStatus b JOIN v_Users bu ON bu.intUserCn = b.user_id WHERE b.training_id = t.id AND bu.mandator_id = @mandator_id
-        AND b.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED')) AS bookedUserCount,
-    s.bookedUserCount AS bookedAllMandatorsUserCount, s.waitingCount,
+    s.seatCount, s.bookedUserCount, s.bookedUserCount AS bookedAllMandatorsUserCount, s.waitingCount,
     0 AS releasedSeatCount, 0 AS overBookedUserCount, 0 AS globalSeatCount,
     CAST(0 AS bit) AS multiAssignment, CAST(0 AS bit) AS seatsReservedOnMandator,
     CAST(EXISTS (SELECT 1 FROM tblTrainingLocationRoomBookings b WHERE b.training_id = t.id) AS bit) AS hasRoomBookings,
@@ -27,4 +24,6 @@ FROM tblTrainings t JOIN vTrainingSeats s ON s.training_id = t.id
 LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
 LEFT JOIN tblItems i ON i.id = t.id AND (i.version = @version OR (@version IS NULL AND i.isTempVersion = 0
     AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = t.id AND x.isTempVersion = 0))) LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
-WHERE t.id = @training_id;
+WHERE t.id = @training_id
+    AND (t.mandator_id = @mandator_id OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = t.trainingTitle_id AND m.mandator_id = @mandator_id)
+        OR dbo.fn_IsTrainingsMultiMandator(@mandator_id) = 1);

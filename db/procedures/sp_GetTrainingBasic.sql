@@ -1,4 +1,4 @@
--- sp_GetTrainingBasic @mandator_id, @training_id, @version: the basic data of an event of the mandator (or of a title shared with it) with its item data (of version @version, NULL: the current one) and its title's title
+-- sp_GetTrainingBasic @mandator_id, @training_id, @version: the basic data of an event that @mandator_id may use (its own, of a title shared with it, or any when its trainings are multi-mandator: setting Trainings.MultiMandator) with its item data (of version @version, NULL: the current one) and its title's title
 SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, i.title, i.titleForLearners, i.tag, i.description,
     ti.title AS trainingTitle, t.location, t.startDate, t.endDate, t.latestBookingDate, t.latestCancellation, t.visibleUntil,
     t.minParticipants, t.maxParticipants, t.maxWaitList, t.isPublished, t.isHiddenFromLearners, t.isArchived, t.isCancelled,
@@ -8,4 +8,5 @@ SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, i.title, i.
 FROM tblTrainings t LEFT JOIN tblItems i ON i.id = t.id AND (i.version = @version OR (@version IS NULL AND i.isTempVersion = 0
     AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = t.id AND x.isTempVersion = 0))) LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
 WHERE t.id = @training_id
-    AND (t.mandator_id = @mandator_id OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = t.trainingTitle_id AND m.mandator_id = @mandator_id));
+    AND (t.mandator_id = @mandator_id OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = t.trainingTitle_id AND m.mandator_id = @mandator_id)
+        OR dbo.fn_IsTrainingsMultiMandator(@mandator_id) = 1);
