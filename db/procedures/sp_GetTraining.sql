@@ -1,4 +1,4 @@
--- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event (the location also as veranstaltungsort, as the calendar mails read it) with its item data, its title's data, its seats (seatCount, bookedUserCount, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
+-- sp_GetTraining @mandator_id, @training_id, @version, @user_id: an event that @mandator_id may use (its own, of a title shared with it, or any when its trainings are multi-mandator: setting Trainings.MultiMandator) (its item data of version @version, NULL: the current one) (the location also as veranstaltungsort, as the calendar mails read it) with its item data, its title's data, its seats (seatCount, bookedUserCount, waitingCount, ...), the event's status (trainingStatusCode) and, with user_id, that user's status (statusCode)
 SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location, t.location AS veranstaltungsort, t.courseUnits, t.directory, t.file, t.startDate, t.endDate,
     t.latestBookingDate, t.latestCancellation, t.visibleUntil, t.notificationMailAddresses, t.expectationMandatory, t.showInAppointments,
     t.minParticipants, t.maxParticipants, t.maxWaitList, t.autoReleaseWeeks, t.isPublished, t.isHiddenFromLearners, t.isArchived,
@@ -22,5 +22,8 @@ SELECT t.id, t.id AS training_id, t.mandator_id, t.trainingTitle_id, t.location,
     (SELECT u.statusCode FROM vUserTrainingLastStatus u WHERE u.training_id = t.id AND u.user_id = @user_id) AS statusCode
 FROM tblTrainings t JOIN vTrainingSeats s ON s.training_id = t.id
 LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
-LEFT JOIN vItemsCurrent i ON i.id = t.id LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
-WHERE t.id = @training_id;
+LEFT JOIN tblItems i ON i.id = t.id AND (i.version = @version OR (@version IS NULL AND i.isTempVersion = 0
+    AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = t.id AND x.isTempVersion = 0))) LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
+WHERE t.id = @training_id
+    AND (t.mandator_id = @mandator_id OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = t.trainingTitle_id AND m.mandator_id = @mandator_id)
+        OR dbo.fn_IsTrainingsMultiMandator(@mandator_id) = 1);
