@@ -47,6 +47,15 @@ namespace Veldabex.BizObjects.Configuration
         }
 
         /// <summary>
+        /// The address of the sign-in (Azure AD instance) the application signs in at, e.g. "https://localhost:44321/";
+        /// null when not set: Azure AD (https://login.microsoftonline.com/).
+        /// </summary>
+        public string AuthorityHost()
+        {
+            return Setting("AuthorityHost");
+        }
+
+        /// <summary>
         /// The client id of the Azure application.
         /// </summary>
         public string ClientId()

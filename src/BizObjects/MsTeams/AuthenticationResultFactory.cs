@@ -55,11 +55,23 @@ namespace Veldabex.BizObjects.MsTeams
                 }
 
                 Log.DebugFormat("Creating the Azure AD client application {0} of tenant {1}", clientId, tenantId);
-                clientApplication = ConfidentialClientApplicationBuilder
+                var builder = ConfidentialClientApplicationBuilder
                     .Create(clientId)
-                    .WithTenantId(tenantId)
-                    .WithClientSecret(clientSecret)
-                    .Build();
+                    .WithClientSecret(clientSecret);
+                var authorityHost = settings.AuthorityHost();
+                if (authorityHost == null)
+                {
+                    builder = builder.WithTenantId(tenantId);
+                }
+                else
+                {
+                    // another sign-in than Azure AD's: its own token endpoint, no instance discovery at Azure AD
+                    Log.DebugFormat("Signing in at {0}", authorityHost);
+                    builder = builder
+                        .WithAuthority(new Uri(new Uri(authorityHost.TrimEnd('/') + "/"), tenantId).ToString(), false)
+                        .WithInstanceDiscovery(false);
+                }
+                clientApplication = builder.Build();
             }
             return clientApplication;
         }
