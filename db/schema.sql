@@ -798,7 +798,11 @@ CREATE TABLE tblUserTrainingStatus (
     hybridParticipation int NULL,
     createdReason_id int NULL,
     note nvarchar(-1) NULL,
-    sessionCode nvarchar(255) NULL
+    sessionCode nvarchar(255) NULL,
+    -- (i22) the action class of the status, as the MS Teams code reads it (OnlineMeetingManager.GetAttendees):
+    -- 20 booked, 30 invited, 60 invitation acknowledged
+    actionclass_id int GENERATED ALWAYS AS (CASE statusCode WHEN 'S30_BOOKED' THEN 20 WHEN 'S50_INVITED' THEN 30
+        WHEN 'S55_INVITATION_ACKNOWLEDGED' THEN 60 END) VIRTUAL
 );
 
 -- users who reserved a seat of a title (no event yet)
@@ -859,7 +863,9 @@ CREATE TABLE tblTrainers (
     contactPersonID int NULL,
     isQualifiedTrainer bit NOT NULL DEFAULT 0,
     teamsLink nvarchar(-1) NULL,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    -- (i22) when the trainer was deleted, as the MS Teams code (OnlineMeetingAttendee) and the trainer readers read it
+    deleted datetime NULL
 );
 
 CREATE TABLE tblTrainingsTrainers (
