@@ -22,7 +22,8 @@ CREATE TABLE tableMandators (
 );
 
 -- users; intUserCn is the user id, descUserCn the login (unique per mandator), securityId the role (tblRoles.id),
--- password the one-way encrypted password; deleted users stay as rows with deleted = 1
+-- password the one-way encrypted password, userType 1/2 the mandator's script/system user (enum UserType), NULL for
+-- all others; deleted users stay as rows with deleted = 1
 CREATE TABLE tableUsers (
     intUserCn INTEGER PRIMARY KEY,
     descUserCn nvarchar(255) NOT NULL COLLATE NOCASE,
@@ -34,6 +35,7 @@ CREATE TABLE tableUsers (
     securityId int NULL,
     importer_id int NULL,
     blocked tinyint NOT NULL DEFAULT 0,
+    userType int NULL,
     language_id int NULL,
     gender int NULL,
     birthday datetime NULL,
@@ -81,7 +83,19 @@ CREATE TABLE tblTargetGroups (
     title nvarchar(255) NOT NULL COLLATE NOCASE,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
     description nvarchar(1000) NULL COLLATE NOCASE,
-    defaultforlibrary bit NOT NULL DEFAULT 0
+    defaultforlibrary bit NOT NULL DEFAULT 0,
+    -- versioned (i18: see db/procedures/sp_CommitVersion.sql; temporary versions in tblTargetGroups_temp)
+    versioning_id uniqueidentifier NULL UNIQUE COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    visibleOnStartPage bit NOT NULL DEFAULT 0,
+    noTestExpirationAlert bit NOT NULL DEFAULT 0,
+    owner_id int NULL,
+    right_global int NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
 );
 
 CREATE TABLE tblUsersTargetGroups (
@@ -108,6 +122,8 @@ CREATE TABLE typeGuidKeyValuePairs ("key" uniqueidentifier COLLATE NOCASE, "valu
 CREATE TABLE typeGuidSortedList ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeGuidIntPairs ("key" uniqueidentifier COLLATE NOCASE, "value" int);
 CREATE TABLE typeIntStringPairs ("key" int, "value" nvarchar(-1) COLLATE NOCASE);
+CREATE TABLE typeVersionCommitInfo (tableName nvarchar(128) COLLATE NOCASE, tableIdentifier nvarchar(128) COLLATE NOCASE,
+    isRelationTable bit, hasRelations bit, hasTempVersions bit);
 
 -- == i17 ==
 
@@ -154,7 +170,8 @@ INSERT INTO tblLanguages (id, threeLetterName, name) VALUES
     (1031, 'DEU', 'Deutsch'), (1033, 'ENU', 'English'), (1036, 'FRA', 'Français'), (1040, 'ITA', 'Italiano'),
     (1034, 'ESN', 'Español'), (1043, 'NLD', 'Nederlands'), (1045, 'PLK', 'Polski');
 
--- roles (tableUsers.securityId): the levels the code names in BORole.ROLE_ID_*; a user has the roles up to its level
+-- roles (tableUsers.securityId): the levels the code names in BORole.ROLE_ID_*; a user has its role and those below it
+-- from the learner up
 CREATE TABLE tblRoles (
     id int NOT NULL PRIMARY KEY,
     name nvarchar(100) NOT NULL COLLATE NOCASE
@@ -310,6 +327,205 @@ CREATE TABLE tblActionLog (
 );
 
 -- == i18 ==
+
+-- temporary versions of target groups (versioned tables: see db/procedures/sp_CommitVersion.sql)
+CREATE TABLE tblTargetGroups_temp AS SELECT * FROM tblTargetGroups WHERE 0;
+
+-- the organisation units a target group is visible for, with the right (Right: 0 none, 1 read, 2 write); versioned
+-- with the target group (targetGroupVersioning_id = tblTargetGroups.versioning_id)
+CREATE TABLE tblTargetGroupsOUPermissions (
+    targetGroupVersioning_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    permission int NOT NULL,
+    version int NOT NULL,
+    PRIMARY KEY (targetGroupVersioning_id, organisationUnit_id)
+);
+CREATE TABLE tblTargetGroupsOUPermissions_temp AS SELECT * FROM tblTargetGroupsOUPermissions WHERE 0;
+
+-- target group managers: the users authorized to manage a target group
+CREATE TABLE tblTargetGroupManagers (
+    user_id int NOT NULL,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (user_id, targetGroup_id)
+);
+
+-- target group assignment rules: a rule assigns the users its query (QueryTree.GetSql, run over the users with their
+-- organisation units) matches to the target groups whose titles its target groups' conditions give
+CREATE TABLE tblTargetGroupAssignmentRules (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    isEnabled bit NOT NULL DEFAULT 0,
+    exclusive bit NOT NULL DEFAULT 0,
+    query_id uniqueidentifier NULL COLLATE NOCASE,
+    sqlQuery nvarchar(-1) NULL,
+    sortOrder int NOT NULL DEFAULT 0,
+    lastExecuted datetime NULL,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the query tree of a rule: nodes (logicalOperator AND/OR, parent_id NULL at the root) and their user conditions
+CREATE TABLE tblTargetGroupAssignmentQueries (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    logicalOperator nvarchar(10) NULL COLLATE NOCASE
+);
+CREATE TABLE tblTargetGroupAssignmentUserConditions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    query_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    fieldName nvarchar(255) NULL COLLATE NOCASE,
+    fieldType int NULL,
+    fieldStart int NULL,
+    fieldEnd int NULL,
+    operator nvarchar(50) NULL COLLATE NOCASE,
+    value nvarchar(1000) NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+-- the target groups of a rule, each named by its conditions (a fixed title, or a user field, optionally a part of it)
+CREATE TABLE tblTargetGroupAssignmentTargetGroups (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    rule_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblTargetGroupAssignmentTargetGroupConditions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    group_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    fieldName nvarchar(255) NULL COLLATE NOCASE,
+    fieldStart int NULL,
+    fieldEnd int NULL,
+    sortOrder int NOT NULL DEFAULT 0
+);
+
+-- the options of the rule job per mandator
+CREATE TABLE tblTargetGroupAssignmentOptions (
+    mandator_id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    createTargetGroups bit NOT NULL DEFAULT 0,
+    assignUsers bit NOT NULL DEFAULT 1,
+    unAssignUsers bit NOT NULL DEFAULT 0,
+    executionFrequency int NOT NULL DEFAULT 0,
+    eachTime nvarchar(50) NULL,
+    dayOfWeek int NULL,
+    dayOfMonth int NULL,
+    firstLast int NULL,
+    overrideUserImport bit NOT NULL DEFAULT 0,
+    overrideManual bit NOT NULL DEFAULT 0
+);
+
+-- addresses (of organisation units)
+CREATE TABLE tblAddresses (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    country nvarchar(100) NULL COLLATE NOCASE,
+    zipcode nvarchar(20) NULL COLLATE NOCASE,
+    town nvarchar(255) NULL COLLATE NOCASE,
+    streetname nvarchar(255) NULL COLLATE NOCASE,
+    streetnumber nvarchar(20) NULL COLLATE NOCASE,
+    latitude float NULL,
+    longitude float NULL
+);
+
+-- organisation units: a tree per mandator; its root has the mandator's id (nodeType 1 root, 10 normal, 100 the node
+-- of the users not assigned); codekey is unique per mandator
+CREATE TABLE tblOrganisationUnits (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    codekey nvarchar(255) NULL COLLATE NOCASE,
+    costcentre nvarchar(255) NULL COLLATE NOCASE,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    nodeType int NOT NULL DEFAULT 10,
+    address_id uniqueidentifier NULL COLLATE NOCASE,
+    senderEmail nvarchar(255) NULL COLLATE NOCASE,
+    senderFriendlyName nvarchar(255) NULL COLLATE NOCASE,
+    groupMailbox nvarchar(255) NULL COLLATE NOCASE,
+    mailSignature nvarchar(-1) NULL,
+    reportLevel nvarchar(50) NULL COLLATE NOCASE,
+    deleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+
+-- the organisation units of the users, with the position (OrganisationUnitPosition: 0 employee, 1 manager, 2 delegate)
+CREATE TABLE tblUsersOrganisationUnits (
+    user_id int NOT NULL,
+    organisationunit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    position int NOT NULL DEFAULT 0,
+    isManualAssignment bit NOT NULL DEFAULT 1,
+    PRIMARY KEY (user_id, organisationunit_id, position)
+);
+
+-- self-registration links: what a user who registers through a link gets (target groups) and who is notified (users)
+CREATE TABLE tblSelfRegistrationLinks (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    isGlobal bit NOT NULL DEFAULT 0,
+    isAnonymousLoginAllowed bit NOT NULL DEFAULT 0,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(1000) NULL COLLATE NOCASE,
+    isActive bit NOT NULL DEFAULT 0,
+    requirePassword bit NOT NULL DEFAULT 0,
+    password nvarchar(255) NULL,
+    requireIPRange bit NOT NULL DEFAULT 0,
+    ipRange nvarchar(1000) NULL,
+    requirePrivacyConfirm bit NOT NULL DEFAULT 0,
+    requireDataConfirm bit NOT NULL DEFAULT 0,
+    requireLicenseAndTermsConfirm bit NOT NULL DEFAULT 0,
+    activationType int NOT NULL DEFAULT 0,
+    deleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL
+);
+CREATE TABLE tblSelfRegistrationLinksTargetGroups (
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    targetGroup_id int NOT NULL,
+    PRIMARY KEY (selfRegistrationLink_id, targetGroup_id)
+);
+CREATE TABLE tblSelfRegistrationLinksUsers (
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    PRIMARY KEY (selfRegistrationLink_id, user_id)
+);
+
+-- self-registered users (ActivationStatus: 0 registered, 1 rejected, 2 activated, 3 deleted); user_id is the user
+-- created on activation; password is one-way encrypted
+CREATE TABLE tblSelfRegisteredUsers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    selfRegistrationLink_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    login nvarchar(255) NOT NULL COLLATE NOCASE,
+    password nvarchar(255) NULL,
+    title nvarchar(100) NULL COLLATE NOCASE,
+    firstname nvarchar(100) NULL COLLATE NOCASE,
+    lastname nvarchar(100) NULL COLLATE NOCASE,
+    streetname nvarchar(255) NULL COLLATE NOCASE,
+    streetnumber nvarchar(20) NULL COLLATE NOCASE,
+    zipcode nvarchar(20) NULL COLLATE NOCASE,
+    town nvarchar(255) NULL COLLATE NOCASE,
+    company nvarchar(255) NULL COLLATE NOCASE,
+    department nvarchar(255) NULL COLLATE NOCASE,
+    agency nvarchar(255) NULL COLLATE NOCASE,
+    phone nvarchar(100) NULL COLLATE NOCASE,
+    email nvarchar(255) NULL COLLATE NOCASE,
+    registernumber nvarchar(100) NULL COLLATE NOCASE,
+    status int NOT NULL DEFAULT 0,
+    statusReason nvarchar(1000) NULL COLLATE NOCASE,
+    statusModified datetime NULL,
+    statusModifiedBy int NULL,
+    user_id int NULL,
+    created datetime NULL
+);
 
 -- == i19a ==
 -- The shared item base (purposes 9-14 and every content type). Versioned tables carry `version` and `isTempVersion`:
@@ -516,7 +732,8 @@ CREATE TABLE tblObjectsAnnotations (
     PRIMARY KEY (annotation_id, object_id)
 );
 
--- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id)
+-- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id; the flags the
+-- module designer reads as numbers are int)
 CREATE TABLE tblModules (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
@@ -560,15 +777,15 @@ CREATE TABLE tblModuleItems (
     expirationDate datetime NULL,
     beginDate datetime NULL,
     hasExamBeginDate bit NOT NULL DEFAULT 0,
-    hidden bit NOT NULL DEFAULT 0,
-    manualStart bit NOT NULL DEFAULT 0,
+    hidden int NOT NULL DEFAULT 0,
+    manualStart int NOT NULL DEFAULT 0,
     availableFrom datetime NULL,
     availableTo datetime NULL,
-    showInAppointments bit NOT NULL DEFAULT 0,
+    showInAppointments int NOT NULL DEFAULT 0,
     sortOrder int NOT NULL DEFAULT 0,
-    isPrecondition bit NOT NULL DEFAULT 0,
-    dependsOnPreconditions bit NOT NULL DEFAULT 0,
-    isOptional bit NOT NULL DEFAULT 0,
+    isPrecondition int NOT NULL DEFAULT 0,
+    dependsOnPreconditions int NOT NULL DEFAULT 0,
+    isOptional int NOT NULL DEFAULT 0,
     isStartOfModule bit NOT NULL DEFAULT 0,
     isEndOfModule bit NOT NULL DEFAULT 0,
     hasElearning bit NOT NULL DEFAULT 0
@@ -627,8 +844,8 @@ CREATE TABLE tblUserItemBookings (
     PRIMARY KEY (user_id, item_id)
 );
 
--- education offers (items of type 1000; versioned), their modules (relation table, versioned by eduOffer_id),
--- target groups and seminars (training titles)
+-- education offers (items of type 1000; versioned), their modules ("seminars" in the procedures' parameters;
+-- relation table, versioned by eduOffer_id) and target groups
 CREATE TABLE tblEduOffers (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
@@ -654,11 +871,131 @@ CREATE TABLE tblEduOfferTargetGroups (
     targetGroup_id int NOT NULL,
     PRIMARY KEY (eduOffer_id, targetGroup_id)
 );
-CREATE TABLE tblEduOfferSeminars (
-    eduOffer_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    seminar_id uniqueidentifier NOT NULL COLLATE NOCASE,
+
+-- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
+-- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
+-- names of the LOM elements and manifest tags
+CREATE TABLE tblThemes (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL COLLATE NOCASE,
+    published int NOT NULL DEFAULT 0,
+    importedDate datetime NULL,
+    displayInEducationOffer_old bit NOT NULL DEFAULT 0,
+    isExercise bit NOT NULL DEFAULT 0,
+    themeViewerOptions int NOT NULL DEFAULT 0,
+    themeVersion nvarchar(100) NULL COLLATE NOCASE,
+    keepScormDataDays int NULL,
+    calcStatusIncludeCompleted int NOT NULL DEFAULT 0,
+    calcStatusIncludeExercises int NOT NULL DEFAULT 0,
+    calcStatusIncludeExams int NOT NULL DEFAULT 0,
+    calcStatusUseBestValues int NOT NULL DEFAULT 0,
+    statusThreshold float NULL,
+    manifest_id nvarchar(255) NULL COLLATE NOCASE,
+    player_id nvarchar(255) NULL COLLATE NOCASE,
+    importPath nvarchar(1000) NULL COLLATE NOCASE,
+    importedBy_user_id int NULL,
+    targetDevice int NOT NULL DEFAULT 0,
+    learningObjective nvarchar(-1) NULL COLLATE NOCASE,
+    learningDuration float NULL,
+    themeWidth int NULL,
+    themeHeight int NULL,
+    doPseudonymiseScormData bit NOT NULL DEFAULT 0,
+    updateNotificationMailsending bit NULL,
+    updateNotificationText nvarchar(-1) NULL COLLATE NOCASE,
+    childCount int NOT NULL DEFAULT 0,
+    PRIMARY KEY (id, version)
+);
+CREATE TABLE tblThemeStructures (
+    id uniqueidentifier NOT NULL COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    version int NOT NULL DEFAULT 1,
+    isTempVersion bit NOT NULL DEFAULT 0,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    title nvarchar(1000) NULL COLLATE NOCASE,
+    identifier nvarchar(1000) NULL COLLATE NOCASE,
+    visible int NOT NULL DEFAULT 1,
+    href nvarchar(2000) NULL COLLATE NOCASE,
     sortOrder int NOT NULL DEFAULT 0,
-    PRIMARY KEY (eduOffer_id, seminar_id)
+    countVisibleChildren int NOT NULL DEFAULT 0,
+    trackable int NOT NULL DEFAULT 0,
+    masteryscore int NOT NULL DEFAULT 0,
+    isExam int NOT NULL DEFAULT 0,
+    isExercise int NOT NULL DEFAULT 0
+);
+CREATE TABLE tblLOMs (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblLOMs (id, name) VALUES
+    ('8fd9af39-f95c-5aca-981f-17cd49b51710', 'aggregationlevel'),
+    ('4671d6fc-465a-5162-8af0-71065a162e75', 'author'),
+    ('ec5d3e6c-d241-542f-8922-27eb4037d79a', 'catalog'),
+    ('0c6b5c4a-8180-58cb-b602-c530eea836b2', 'catalogentry'),
+    ('357ee1bf-f630-594f-880a-6d81c9fe3525', 'centity'),
+    ('b654f34a-c3d8-57c3-8c5b-81ba7d4a763e', 'contribute'),
+    ('2055ef68-0a26-597f-a59a-098df52aa1ae', 'coverage'),
+    ('9d6a54a0-1795-5e90-94c1-5df707ba22b5', 'datafromlms'),
+    ('3fc61b5c-6caa-586d-a721-fbb503099fbd', 'date'),
+    ('372e7ada-0176-56d7-83eb-bd7e72375523', 'datetime'),
+    ('2eea08de-4168-57dd-9783-37719b921bcc', 'description'),
+    ('a718b8c7-d8cb-5c19-9333-9ffd3db8630a', 'difficulty'),
+    ('7f7888eb-7ac0-5e03-8598-7e3038a7eef7', 'educational'),
+    ('00892595-65cd-5ac1-a70f-d3d45a90b355', 'general'),
+    ('6407518f-57dd-5d16-bc29-87be8c0b6465', 'identifier'),
+    ('54a2e166-05ec-5455-b619-d0de5ae84307', 'intendedenduserrole'),
+    ('325af4c3-2107-529c-a544-5d87524b6569', 'item'),
+    ('fffb217d-faf6-53f3-9e58-75a966ad4a77', 'keyword'),
+    ('8220ecd6-ccc3-51b2-a1bf-ab180e7caca9', 'language'),
+    ('ff3464d3-9e70-5d83-a2e0-50441aedb54c', 'learningresourcetype'),
+    ('50b333c7-cf22-59df-9c32-c5a9f1824c6a', 'lifecycle'),
+    ('b7efe78b-9c31-5d00-ad96-3d64cfd45dc1', 'masteryscore'),
+    ('443d262c-1536-5e59-b8c1-8fcfab6bd7f7', 'maxtimeallowed'),
+    ('f39c8692-320f-5c72-b717-80ddfd300e13', 'metadatascheme'),
+    ('44b04c99-680c-5ead-b858-b26708a9ac1e', 'metametadata'),
+    ('ab7d8e3b-911f-53dd-ab1a-73b1cd6af1a0', 'prerequisites'),
+    ('0bd382c4-4381-556d-b5e1-511aa8e0eec9', 'resource'),
+    ('e0cd61d1-9edc-5e13-9077-c203fc859add', 'rights'),
+    ('8da70681-88bd-56bb-bad8-06a011eaae78', 'role'),
+    ('d6424a1f-6ad0-5ef6-ab9f-f87f9d5809ac', 'scormitemtype'),
+    ('c6f93e87-7589-5bb5-bb41-774d8291ac2f', 'scormresourcetype'),
+    ('ffc4bb9e-32de-522a-acba-006eca2b53a2', 'status'),
+    ('8113143b-c093-5b67-9aed-c8e0eac3d666', 'structure'),
+    ('8d7a2f90-c6b3-5f9b-9417-49b58ec838ce', 'timelimitaction'),
+    ('97089d21-3ced-50db-bc2e-3d511e5bea8a', 'title'),
+    ('8755fe1c-3355-53f5-b585-5a27add69caa', 'typicallearningtime'),
+    ('fb556670-8c7f-5688-a0eb-8018ac7d92cf', 'vcard'),
+    ('5ce8f383-5ef6-5813-ab3c-0057251c577f', 'version'),
+    ('0db2c005-d0ab-56bf-9329-147128584fea', 'classification'),
+    ('b1e105c6-283c-56bc-b0f0-04fb149daea5', 'purpose'),
+    ('dcc06941-6f64-5e47-8943-2c5fbbd6232f', 'source'),
+    ('9ec08f5f-f538-510a-bf74-c86c7d0bafff', 'value'),
+    ('09f074c9-aacb-58ac-8264-f919fa7b197f', 'entry');
+CREATE TABLE tblManifestTags (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblManifestTags (id, name) VALUES
+    ('3ebcbb3e-49cc-5e97-ae09-09f010279c0f', 'general'),
+    ('da7179ba-3b88-5438-b1f9-60dcce72695c', 'item'),
+    ('724d97fb-a211-54c3-8462-a3b9302b1e2a', 'resource');
+CREATE TABLE tblLOMMetadata (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    themestructure_id uniqueidentifier NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    lom_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    language_id int NULL,
+    data nvarchar(-1) NULL COLLATE NOCASE,
+    ref_id nvarchar(1024) NULL COLLATE NOCASE,
+    manifesttag_id uniqueidentifier NULL COLLATE NOCASE
+);
+CREATE TABLE tblCatalogEntries (
+    metadata_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    catalog nvarchar(1000) NULL COLLATE NOCASE,
+    entry nvarchar(1000) NULL COLLATE NOCASE
 );
 
 -- == i19b ==
