@@ -999,6 +999,14 @@ CREATE TABLE tblCatalogEntries (
     entry nvarchar(1000) NULL COLLATE NOCASE
 );
 
+-- items a learner marked as favorites
+CREATE TABLE tblLearnerFavorites (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
 -- == i19b ==
 
 -- SCORM 1.2 run-time (src/Scorm): the data types of the data model, their values (vocabulary words, or further types a
@@ -1450,9 +1458,9 @@ CREATE TABLE tblTrainingTitles (
     trainers nvarchar(-1) NULL,
     test_id uniqueidentifier NULL COLLATE NOCASE,
     department nvarchar(255) NULL COLLATE NOCASE,
-    showInCurriculum bit NOT NULL DEFAULT 0,
+    showInCurriculum int NOT NULL DEFAULT 0,
     invitationMailTemplate_id uniqueidentifier NULL COLLATE NOCASE,
-    onlyQualifiedTrainersAllowed bit NOT NULL DEFAULT 0,
+    onlyQualifiedTrainersAllowed int NOT NULL DEFAULT 0,
     maxEventDurationDays int NULL,
     protocolType_id uniqueidentifier NULL COLLATE NOCASE,
     notificationMailAddresses nvarchar(-1) NULL,
@@ -1464,7 +1472,7 @@ CREATE TABLE tblTrainingTitles (
     eventFeedbackEndMonths int NULL,
     trainingType_id int NULL,
     calendarColor int NULL,
-    isArchived bit NOT NULL DEFAULT 0,
+    isArchived int NOT NULL DEFAULT 0,
     neededSeatsClosed bit NOT NULL DEFAULT 0,
     endFeedbackReminderMonths int NULL,
     objective nvarchar(-1) NULL,
@@ -1482,6 +1490,19 @@ CREATE TABLE tblTrainingTitlesMandators (
     neededSeats1 int NULL, neededSeats2 int NULL, neededSeats3 int NULL,
     neededSeats4 int NULL, neededSeats5 int NULL, neededSeats6 int NULL,
     PRIMARY KEY (trainingTitle_id, mandator_id)
+);
+
+-- main focuses (objects of type MainFocus) and subjects (objects of type Subject) of a title
+CREATE TABLE tblTrainingTitlesMainFocuses (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mainFocus_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, mainFocus_id)
+);
+
+CREATE TABLE tblTrainingTitlesSubjects (
+    trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    subject_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (trainingTitle_id, subject_id)
 );
 
 -- training events (the item part is in tblItems, same id)
@@ -1707,11 +1728,23 @@ CREATE TABLE tblTrainingLocationRoomBookings (
 
 CREATE TABLE tblTrainingLocationMedia (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
     location_id uniqueidentifier NULL COLLATE NOCASE,
+    room_id uniqueidentifier NULL COLLATE NOCASE,
     mediaType_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL,
     quantity int NOT NULL DEFAULT 1,
-    isDeleted bit NOT NULL DEFAULT 0
+    manufacturer nvarchar(255) NULL,
+    serialNumber nvarchar(255) NULL,
+    supplier nvarchar(255) NULL,
+    purchaseYear int NULL,
+    purchaseCost decimal(18, 2) NULL,
+    inventoryNumber nvarchar(255) NULL,
+    otherLocation nvarchar(255) NULL,
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 -- media types a room offers
@@ -1735,19 +1768,35 @@ CREATE TABLE tblHotels (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     mandator_id uniqueidentifier NULL COLLATE NOCASE,
     title nvarchar(255) NULL COLLATE NOCASE,
+    titleForLearners nvarchar(255) NULL COLLATE NOCASE,
+    lockbox nvarchar(255) NULL,
     phoneNumber nvarchar(100) NULL,
+    faxNumber nvarchar(100) NULL,
     email nvarchar(255) NULL,
     homepage nvarchar(255) NULL,
     contactPerson nvarchar(255) NULL,
+    status int NOT NULL DEFAULT 0,
     info nvarchar(-1) NULL,
+    comment nvarchar(-1) NULL,
+    package decimal(18, 2) NULL,
+    singleRoom decimal(18, 2) NULL,
+    doubleRoom decimal(18, 2) NULL,
+    lunchPackage decimal(18, 2) NULL,
+    dinnerPackage decimal(18, 2) NULL,
+    iban nvarchar(50) NULL,
+    swift nvarchar(50) NULL,
+    timeToCancel int NOT NULL DEFAULT 0,
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
-    isDeleted bit NOT NULL DEFAULT 0
+    isDeleted bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
 );
 
 CREATE TABLE tblTrainingsHotels (
     training_id uniqueidentifier NOT NULL COLLATE NOCASE,
     hotel_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 1,
     PRIMARY KEY (training_id, hotel_id)
 );
 
@@ -1826,6 +1875,20 @@ SELECT t.id AS training_id,
         AND s.statusCode IN ('S30_BOOKED', 'S50_INVITED', 'S55_INVITATION_ACKNOWLEDGED', 'S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED')) AS bookedUserCount,
     (SELECT COUNT(*) FROM vUserTrainingLastStatus s WHERE s.training_id = t.id AND s.statusCode = 'S27_IS_WAITING') AS waitingCount
 FROM tblTrainings t;
+
+-- protocol types (their title and texts are the object rows of tblObjects, objectType 4, same id)
+CREATE TABLE tblProtocolTypes (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    displayCompetencies bit NOT NULL DEFAULT 0,
+    methodEntryRequired bit NOT NULL DEFAULT 0,
+    mediaEntryRequired bit NOT NULL DEFAULT 0,
+    manualAgendaPointScorable bit NOT NULL DEFAULT 0,
+    mandatoryMainFocus bit NOT NULL DEFAULT 0,
+    pattern nvarchar(255) NULL,
+    agendaRequired bit NOT NULL DEFAULT 0,
+    changed datetime NULL,
+    changedBy_user_id int NULL
+);
 
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (
