@@ -4,8 +4,13 @@ using System.IO;
 using System.Linq;
 using Microsoft.Graph;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.MsTeams;
 using Veldabex.BizObjects.MsTeams.SyncUsers;
+using Veldabex.BizObjects.TrainingActions;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -45,6 +50,68 @@ namespace Veldabex.Tests
         private static User AzureUser(string login, string firstName, string lastName)
         {
             return new User { Id = Guid.NewGuid().ToString(), UserPrincipalName = login, Mail = login, GivenName = firstName, Surname = lastName, DisplayName = firstName + " " + lastName };
+        }
+
+        /// <summary>A learner of the admin's mandator with its business e-mail and (when known) its Azure AD id, saved as the admin tool does.</summary>
+        private int CreateLearner(AppUser admin, string email, string azureId)
+        {
+            var user = new UserModel { UserID = _db.CreateUser(admin.Mandator, email, lastName: email.Split('@')[0]) };
+            user.InitPageData(admin);
+            user.BusinessContact.EMail = email;
+            user.AzureId = azureId == null ? (Guid?)null : new Guid(azureId);
+            user.Save(admin);
+            return user.UserID;
+        }
+
+        [Fact]
+        public void TrainingEventMeetingIsCreatedGetsItsTwoParticipantsAndIsDeletedWithTheEvent()
+        {
+            string name = DatabaseFixture.UniqueName("Teams");
+            var mandator = CreateTeamsMandator(name, out var tenant, out _);
+            var admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("admin"), role: "Administrator"), false);
+            var settings = admin.VeldabexSettings.Features.MSTeams;
+            string domain = "@" + name.ToLowerInvariant() + ".example.org";
+            // one participant known in Azure AD by its id, the other by its e-mail alone
+            string lenaAzureId = tenant.AddUser(AzureUser("lena" + domain, "Lena", "Lorenz"));
+            int lena = CreateLearner(admin, "lena" + domain, lenaAzureId);
+            int tom = CreateLearner(admin, "tom" + domain, null);
+
+            DateTime start = DateTime.Today.AddDays(30).AddHours(9);
+            Guid titleId = BOTraining.CreateTitle(admin.MandantId, BOTraining.WorkflowType.Pull,
+                new Item { Title = "Online-Moderation", ItemTypeId = (int)ItemType.TrainingTitle }, null, null, null, null, null, "1 Tag", null,
+                null, null, null, null, true, false, admin.UserId, null, invitationMailTemplateId: Guid.NewGuid());
+            Guid eventId = BOTraining.CreateTraining(admin.MandantId.ToString(), new Item { Title = "Online-Moderation", ItemTypeId = (int)ItemType.Training },
+                null, null, null, null, start, start.AddHours(3), null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0,
+                false, false, null, admin.UserId, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                isMSTeams: true);
+            var trainingEvent = new TrainingEventModel { Id = eventId };
+            trainingEvent.InitPageData(admin);
+
+            // published: the meeting is created, and the event page saves its link with the event
+            Assert.True(new MsTeamsTrainingValidator().TryPublishingMsTeamsEvent(admin, true, trainingEvent, out string error), error);
+            trainingEvent.Save(admin);
+            var saved = new TrainingEventModel { Id = eventId };
+            saved.InitPageData(admin);
+            Assert.StartsWith("https://teams.microsoft.com/l/meetup-join/", saved.ExternalLink);
+            OnlineMeeting meeting = OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, saved.ExternalLink).Value;
+            Assert.Equal("Online-Moderation", meeting.Subject);
+            Assert.Empty(meeting.Participants.Attendees);
+
+            // two participants booked, then the event changed: the meeting has them as attendees
+            var registrar = new TrainingActionRegistrar();
+            registrar.RegisterAction(lena, admin.UserId, BOTrainingAction.ActionType.BOOK, eventId, false);
+            registrar.RegisterAction(tom, admin.UserId, BOTrainingAction.ActionType.BOOK, eventId, false);
+            saved.Title = "Online-Moderation am Abend";
+            Assert.True(saved.UpdateTeamsMeeting(admin).Success);
+            meeting = OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, saved.ExternalLink).Value;
+            Assert.Equal("Online-Moderation am Abend", meeting.Subject);
+            Assert.Equal(new[] { "lena" + domain, "tom" + domain }, meeting.Participants.Attendees.Select(a => a.Upn).OrderBy(u => u));
+            Assert.Equal(lenaAzureId, meeting.Participants.Attendees.Single(a => a.Upn == "lena" + domain).Identity.User.Id);
+
+            // cancelled: the meeting is deleted
+            string link = saved.ExternalLink;
+            saved.Cancel(admin);
+            Assert.False(OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, link).Success);
         }
 
         [Fact]
