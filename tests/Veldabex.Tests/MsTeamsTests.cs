@@ -8,6 +8,7 @@ using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.BizObjects.MsTeams;
 using Veldabex.BizObjects.MsTeams.SyncUsers;
 using Veldabex.BizObjects.TrainingActions;
+using Veldabex.BizObjects.TrainingActions.Actions;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
@@ -68,7 +69,8 @@ namespace Veldabex.Tests
         {
             string name = DatabaseFixture.UniqueName("Teams");
             var mandator = CreateTeamsMandator(name, out var tenant, out _);
-            var admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("admin"), role: "Administrator"), false);
+            BORole.ApplyRoleFunction(BORole.ROLE_ID_ADMINISTRATOR, (int)Function.FcnTrainingChangeStatus, mandator.Id);
+            var admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("admin"), role: "Administrator"));
             var settings = admin.VeldabexSettings.Features.MSTeams;
             string domain = "@" + name.ToLowerInvariant() + ".example.org";
             // one participant known in Azure AD by its id, the other by its e-mail alone
@@ -82,7 +84,7 @@ namespace Veldabex.Tests
                 null, null, null, null, true, false, admin.UserId, null, invitationMailTemplateId: Guid.NewGuid());
             Guid eventId = BOTraining.CreateTraining(admin.MandantId.ToString(), new Item { Title = "Online-Moderation", ItemTypeId = (int)ItemType.Training },
                 null, null, null, null, start, start.AddHours(3), null, null, null, null, false, true, titleId, admin.UserId, null, null, 1, 0, 0, 0,
-                false, false, null, admin.UserId, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                false, false, mandator.DefaultOrganisationUnit, admin.UserId, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null,
                 isMSTeams: true);
             var trainingEvent = new TrainingEventModel { Id = eventId };
             trainingEvent.InitPageData(admin);
@@ -97,10 +99,23 @@ namespace Veldabex.Tests
             Assert.Equal("Online-Moderation", meeting.Subject);
             Assert.Empty(meeting.Participants.Attendees);
 
-            // two participants booked, then the event changed: the meeting has them as attendees
-            var registrar = new TrainingActionRegistrar();
-            registrar.RegisterAction(lena, admin.UserId, BOTrainingAction.ActionType.BOOK, eventId, false);
-            registrar.RegisterAction(tom, admin.UserId, BOTrainingAction.ActionType.BOOK, eventId, false);
+            // the admin books two participants: the booking adds them to the meeting
+            var selected = new[] { lena, tom }.Select(id => new TrainingActionUserStatus
+            {
+                UserId = id, StatusCode = BOTraining.BookingStatus.S20_BOOKABLE.ToString(), MandatorId = admin.MandantId
+            }).ToList().ConvertToDataTable();
+            var context = new TrainingActionContext(eventId, () => selected, admin.UserId, admin.LogonName, admin.MandantId, trainingId: eventId)
+            {
+                SkipNotification = true
+            };
+            var booking = context.ExistingTrainigActions.OfType<TrainingActionAdminBooking>().Single();
+            Assert.Equal(BOTrainingAction.TrainingActionDenyReason.Unknown, booking.DenyReason);
+            var booked = booking.Execute();
+            Assert.True(booked.Success, booked.Error + " " + booked.Value?.Description);
+            meeting = OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, saved.ExternalLink).Value;
+            Assert.Equal(new[] { "lena" + domain, "tom" + domain }, meeting.Participants.Attendees.Select(a => a.Upn).OrderBy(u => u));
+
+            // the event changed: the meeting takes the new title, and the attendees of the bookings
             saved.Title = "Online-Moderation am Abend";
             Assert.True(saved.UpdateTeamsMeeting(admin).Success);
             meeting = OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, saved.ExternalLink).Value;
