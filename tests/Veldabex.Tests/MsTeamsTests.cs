@@ -5,6 +5,8 @@ using System.Linq;
 using Microsoft.Graph;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Model.AdminTool;
+using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
+using Veldabex.BizObjects.Model.AdminTool.UserManagement;
 using Veldabex.BizObjects.MsTeams;
 using Veldabex.BizObjects.MsTeams.SyncUsers;
 using Veldabex.BizObjects.TrainingActions;
@@ -127,6 +129,50 @@ namespace Veldabex.Tests
             string link = saved.ExternalLink;
             saved.Cancel(admin);
             Assert.False(OnlineMeetingManager.GetMeetingForJoinWebUrlSync(settings, link).Success);
+        }
+
+        [Fact]
+        public void ChatOfTwoTargetGroupsGetsTheirMembersIsRenamedAndDeleted()
+        {
+            string name = DatabaseFixture.UniqueName("Chat");
+            var mandator = CreateTeamsMandator(name, out var tenant, out _);
+            var admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("admin"), role: "Administrator"));
+            var settings = admin.VeldabexSettings.Features.MSTeams;
+            string domain = "@" + name.ToLowerInvariant() + ".example.org";
+            var sales = new TargetGroupModel { Title = "Vertrieb" };
+            sales.Save(admin);
+            var service = new TargetGroupModel { Title = "Service" };
+            service.Save(admin);
+            // the members are users of the tenant; anna is known in Veldabex by her Azure AD id, the others by their e-mail
+            foreach (var (login, targetGroup) in new[] { ("anna", sales.Id.Value), ("bert", sales.Id.Value), ("cora", service.Id.Value) })
+            {
+                string azureId = tenant.AddUser(AzureUser(login + domain, login, "Muster"));
+                int userId = CreateLearner(admin, login + domain, login == "anna" ? azureId : null);
+                BOUser.AssignZielgruppe(userId, targetGroup, TgAssignmentType.Manual, admin.UserId);
+            }
+
+            var chat = new ChatModel { Title = "Vertrieb und Service" };
+            chat.AddTargetGroup(sales.Id.Value);
+            chat.AddTargetGroup(service.Id.Value);
+            chat.Save(admin);
+            Assert.StartsWith("https://teams.microsoft.com/l/chat/", chat.WebURL);
+            string[] Members() => ChatManager.GetChatMembers(settings, chat.TeamsChatId).Result.Value.Select(m => m.Email).OrderBy(e => e).ToArray();
+            Assert.Equal(new[] { "anna" + domain, "bert" + domain, "cora" + domain, "teams" + domain }, Members());
+            Assert.Equal(new[] { "anna" + domain, "bert" + domain, "cora" + domain },
+                ChatManager.GetPossibleAttendees(new List<int> { sales.Id.Value, service.Id.Value }).Select(m => m.Email).OrderBy(e => e));
+
+            // renamed, and the service group taken off: cora leaves the chat
+            var loaded = new ChatModel { Id = chat.Id };
+            loaded.InitPageData(admin);
+            Assert.Equal(chat.TeamsChatId, loaded.TeamsChatId);
+            loaded.Title = "Vertrieb";
+            loaded.RemoveTargetGroup(service.Id.Value);
+            loaded.Save(admin);
+            Assert.Equal("Vertrieb", ChatManager.GetChat(settings, chat.TeamsChatId).Result.Value.Topic);
+            Assert.Equal(new[] { "anna" + domain, "bert" + domain, "teams" + domain }, Members());
+
+            Assert.True(ChatManager.DeleteChat(settings, chat.TeamsChatId).Result);
+            Assert.True(ChatManager.GetChat(settings, chat.TeamsChatId).Result.Failure);
         }
 
         [Fact]
