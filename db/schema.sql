@@ -1237,14 +1237,13 @@ CREATE TABLE tblMedia (
     modified datetime NULL,
     UNIQUE (mandator_id, parent_id, name)
 );
--- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X (isTempVersion
--- always 0 there), the temporary ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
+-- Versioned tables (documents, links, external items, videos, qualifications): the committed versions in X, the temporary
+-- ones in X_temp until sp_CommitVersion takes them over (see db/procedures/sp_CommitVersion.sql).
 -- documents (item type 6: the item part in tblItems), versioned like the items; the library's entries are documents too
 -- (libraryType 0: library, 1: documents), found by the folder their material is in
 CREATE TABLE tblDocuments (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     libraryType int NOT NULL DEFAULT 1,
     folderName nvarchar(255) NULL COLLATE NOCASE,
@@ -1328,7 +1327,6 @@ CREATE TABLE tblStatusUserItemHistory (
 CREATE TABLE tblLinks (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     category_id uniqueidentifier NULL COLLATE NOCASE,
     url nvarchar(2048) NULL COLLATE NOCASE,
@@ -1338,7 +1336,6 @@ CREATE TABLE tblLinks_temp AS SELECT * FROM tblLinks WHERE 0;
 CREATE TABLE tblExternalItems (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     startDate datetime NULL,
     endDate datetime NULL,
     target nvarchar(-1) NULL COLLATE NOCASE,
@@ -1367,7 +1364,6 @@ INSERT INTO tblVideoPlatformTypes (id, name, isEmbeddedSource) VALUES (1, 'YouTu
 CREATE TABLE tblVideos (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     platformType int NOT NULL REFERENCES tblVideoPlatformTypes (id),
     embeddingCode nvarchar(-1) NULL COLLATE NOCASE,
@@ -1398,7 +1394,6 @@ CREATE TABLE tblVideoPlaybackSegments (
 CREATE TABLE tblQualifications (
     id uniqueidentifier NOT NULL COLLATE NOCASE,
     version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0,
     minTime int NOT NULL DEFAULT 0,
     minTimeYearly int NOT NULL DEFAULT 0,
     periodDurationMonths int NOT NULL DEFAULT 0,
@@ -1413,15 +1408,13 @@ CREATE TABLE tblQualificationsItems (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     sortOrder int NOT NULL DEFAULT 0,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
 CREATE TABLE tblQualificationsItems_temp AS SELECT * FROM tblQualificationsItems WHERE 0;
 CREATE TABLE tblQualificationsTargetGroups (
     qualification_id uniqueidentifier NOT NULL COLLATE NOCASE,
     targetGroup_id int NOT NULL,
-    version int NOT NULL DEFAULT 1,
-    isTempVersion bit NOT NULL DEFAULT 0
+    version int NOT NULL DEFAULT 1
 );
 CREATE TABLE tblQualificationsTargetGroups_temp AS SELECT * FROM tblQualificationsTargetGroups WHERE 0;
 -- the periods in which a user acquires a qualification's education time
@@ -1677,7 +1670,7 @@ CREATE TABLE tblTrainers (
     fee nvarchar(255) NULL,
     description nvarchar(-1) NULL,
     contactPersonID int NULL,
-    isQualifiedTrainer bit NOT NULL DEFAULT 0,
+    isQualifiedTrainer int NOT NULL DEFAULT 0,
     teamsLink nvarchar(-1) NULL,
     isDeleted bit NOT NULL DEFAULT 0,
     -- (i22) when the trainer was deleted, as the MS Teams code (OnlineMeetingAttendee) and the trainer readers read it
@@ -1719,6 +1712,8 @@ CREATE TABLE tblTrainingLocations (
     address_id uniqueidentifier NULL COLLATE NOCASE,
     parkingAddress_id uniqueidentifier NULL COLLATE NOCASE,
     isDeleted bit NOT NULL DEFAULT 0,
+    created datetime NULL,
+    createdBy_user_id int NULL,
     changed datetime NULL,
     changedBy_user_id int NULL
 );
@@ -1913,6 +1908,17 @@ CREATE TABLE tblProtocolTypes (
     changedBy_user_id int NULL
 );
 
+-- print templates (purpose 32, reports: here because the training mails' PDF attachments are rendered from them): the
+-- XHTML of a template per mandator and code (BOPrintTemplates.RenderTemplate binds data-bind attributes to a print model)
+CREATE TABLE tblPrintTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    code nvarchar(255) NOT NULL COLLATE NOCASE,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    html nvarchar(-1) NOT NULL,
+    UNIQUE (mandator_id, code)
+);
+
 -- Talnonia seminars (external seminar catalogue)
 CREATE TABLE tblTalnoniaSeminars (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -2040,6 +2046,92 @@ CREATE TABLE tblPreDeletionDetail (
     id INTEGER PRIMARY KEY,
     dailyLog_id int NOT NULL REFERENCES tblCleanUpDailyLog (id),
     status_id uniqueidentifier NOT NULL COLLATE NOCASE
+);
+
+-- mail templates of a mandator (BOMailTemplates): who receives a template’s mails and how (MailRecipientType: 0 none,
+-- 1 to, 2 cc, 3 bcc), the mandator’s own subject and body per language, the placeholders a template uses, and the
+-- organisation units of an organisation unit variant (variant_id: the variant, parentCodekey: the template it varies);
+-- a template that supports recipient assignment sends to the recipients it is assigned (isMessageForEffectedUser 1)
+CREATE TABLE tblMailTemplates (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    parentCodekey nvarchar(255) NULL COLLATE NOCASE,
+    variant_id uniqueidentifier NULL COLLATE NOCASE,
+    variantType int NULL,
+    isSysMessage bit NOT NULL DEFAULT 0,
+    category_id int NOT NULL DEFAULT 0,
+    activated int NOT NULL DEFAULT 1,
+    supportsRecipientAssignment bit NOT NULL DEFAULT 1,
+    isMessageForEffectedUser bit NOT NULL DEFAULT 1,
+    currentUserReceive int NOT NULL DEFAULT 0,
+    effectedUserReceive int NOT NULL DEFAULT 0,
+    specificUsersReceive int NOT NULL DEFAULT 0,
+    specificUsersGroup_id int NULL,
+    notificationMailAddressesReceive int NOT NULL DEFAULT 0,
+    notificationMailAddresses nvarchar(-1) NULL COLLATE NOCASE,
+    roleReceive int NOT NULL DEFAULT 0,
+    role_id int NULL,
+    organisationRolesReceive int NOT NULL DEFAULT 0,
+    targetGroupManagersReceive int NOT NULL DEFAULT 0,
+    usersByItemReceive int NOT NULL DEFAULT 0,
+    usersBySelfRegistrationLinkReceive int NOT NULL DEFAULT 0,
+    trainingNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    documentNotificationAddressesReceive int NOT NULL DEFAULT 0,
+    trainersReceive int NOT NULL DEFAULT 0,
+    trainerBossesReceive int NOT NULL DEFAULT 0,
+    trainingOrganizerReceive int NOT NULL DEFAULT 0,
+    trainingLocation int NOT NULL DEFAULT 0,
+    hotelReceive int NOT NULL DEFAULT 0,
+    organisationUnitManagersReceive int NOT NULL DEFAULT 0,
+    organisationUnitDelegatesReceive int NOT NULL DEFAULT 0,
+    groupMailboxReceive int NOT NULL DEFAULT 0,
+    senderType int NOT NULL DEFAULT 0,
+    signatureType int NOT NULL DEFAULT 0,
+    messageSensitivityHeader int NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    createdBy int NULL,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    UNIQUE (mandator_id, codekey)
+);
+
+-- the mail templates with the names of who created and changed them (the readers of a template read these columns)
+CREATE VIEW vMailTemplates AS
+SELECT t.id, t.mandator_id, t.codekey, t.parentCodekey, t.variant_id, t.variantType, t.isSysMessage, t.category_id, t.activated,
+    t.supportsRecipientAssignment, t.isMessageForEffectedUser, t.currentUserReceive, t.effectedUserReceive, t.specificUsersReceive,
+    t.specificUsersGroup_id, t.notificationMailAddressesReceive, t.notificationMailAddresses, t.roleReceive, t.role_id,
+    t.organisationRolesReceive, t.targetGroupManagersReceive, t.usersByItemReceive, t.usersBySelfRegistrationLinkReceive,
+    t.trainingNotificationAddressesReceive, t.documentNotificationAddressesReceive, t.trainersReceive, t.trainerBossesReceive,
+    t.trainingOrganizerReceive, t.trainingLocation, t.hotelReceive, t.organisationUnitManagersReceive,
+    t.organisationUnitDelegatesReceive, t.groupMailboxReceive, t.senderType, t.signatureType, t.messageSensitivityHeader,
+    t.created, t.createdBy AS createdByUserId, cu.firstname || ' ' || cu.lastname AS createdBy,
+    t.modified, t.modifiedBy AS modifiedByUserId, mu.firstname || ' ' || mu.lastname AS modifiedBy
+FROM tblMailTemplates t
+LEFT JOIN tableUsers cu ON cu.intUserCn = t.createdBy
+LEFT JOIN tableUsers mu ON mu.intUserCn = t.modifiedBy;
+
+CREATE TABLE tblMailTemplateContents (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    language_id int NOT NULL,
+    subject nvarchar(-1) NULL COLLATE NOCASE,
+    body nvarchar(-1) NULL COLLATE NOCASE,
+    modified datetime NULL,
+    modifiedBy int NULL,
+    PRIMARY KEY (mandator_id, codekey, language_id)
+);
+
+CREATE TABLE tblMailTemplatePlaceholders (
+    codekey nvarchar(255) NOT NULL COLLATE NOCASE,
+    placeholder nvarchar(255) NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (codekey, placeholder)
+);
+
+CREATE TABLE tblMailTemplateVariantOrgUnits (
+    variant_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    organisationUnit_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (variant_id, organisationUnit_id)
 );
 
 -- mail queue: DatabaseMailEnqueuer (sp_CreateMail or its direct INSERT) writes, the mail sender takes a mail with
