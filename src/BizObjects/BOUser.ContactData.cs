@@ -140,7 +140,8 @@ namespace Veldabex.BizObjects
                 var parameters = new List<SqlParameter>
                 {
                     new SqlParameter("@user_id", SqlDbType.Int) { Value = _userId },
-                    new SqlParameter("@mandator_id", SqlDbType.UniqueIdentifier) { Value = _mandatorId },
+                    // a new user's address was made before its mandator was known: the mandator it is saved in
+                    new SqlParameter("@mandator_id", SqlDbType.UniqueIdentifier) { Value = _mandatorId == Guid.Empty && currentUser != null ? currentUser.MandantId : _mandatorId },
                     new SqlParameter("@contactType", SqlDbType.Int) { Value = (int)_contactType },
                     new SqlParameter("@street", SqlDbType.NVarChar) { Value = (object)_street ?? DBNull.Value },
                     new SqlParameter("@number", SqlDbType.NVarChar) { Value = (object)_number ?? DBNull.Value },

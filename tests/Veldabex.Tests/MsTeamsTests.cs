@@ -196,7 +196,7 @@ namespace Veldabex.Tests
             var anna = tenant.AddUser(AzureUser("anna" + domain, "Anna", "Adler"));
             var bert = tenant.AddUser(AzureUser("bert" + domain, "Bert", "Berg"));
             var cora = tenant.AddUser(AzureUser("cora" + domain, "Cora", "Cramer"));
-            tenant.AddGroup(new Group { DisplayName = "Veldabex Trainers" }, anna, bert);
+            var trainers = tenant.AddGroup(new Group { DisplayName = "Veldabex Trainers" }, anna, bert);
             tenant.AddGroup(new Group { DisplayName = "Veldabex Admins" }, cora);
             tenant.AddGroup(new Group { DisplayName = "Kantine" }, anna, cora);
 
@@ -204,13 +204,15 @@ namespace Veldabex.Tests
 
             var imported = new[] { anna, bert, cora }.Select(id => BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(id)).Value)).ToList();
             Assert.Equal(new[] { "anna" + domain, "bert" + domain, "cora" + domain }, imported.Select(u => (string)u["descUserCn"]));
-            Assert.Equal(new[] { "Adler", "Berg", "Cramer" }, imported.Select(u => (string)u["lastname"]));
+            Assert.Equal(new[] { "Adler", "Berg", "Cramer" }, imported.Select(u => (string)u["nachname"]));
             Assert.Equal(new[] { 30, 30, 90 }, imported.Select(u => Convert.ToInt32(u["SecurityID"])));
 
-            // the next run takes only the changes since (the delta tokens it kept)
-            tenant.UpdateUser(new User { Id = bert, Surname = "Brandt" });
+            // the next run takes only the changes since (the delta tokens it kept): a new name, and bert out of his only group
+            tenant.UpdateUser(new User { Id = cora, Surname = "Brandt" });
+            tenant.RemoveGroupMember(trainers, bert);
             AzureManager.SyncUsers(mandator.Id, SignInStandIn.ClientId);
-            Assert.Equal("Brandt", (string)BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(bert)).Value)["lastname"]);
+            Assert.Equal("Brandt", (string)BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(cora)).Value)["nachname"]);
+            Assert.Equal((int)AppUser.UserStatus.resign, Convert.ToInt32(BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(bert)).Value)["userStatus"]));
         }
 
         [Fact]
