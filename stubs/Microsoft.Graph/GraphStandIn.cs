@@ -617,13 +617,14 @@ namespace Microsoft.Graph
                 }
                 if (path.Length == 1 && method == "POST")
                 {
+                    // a user who is a member already stays the member he is
                     var member = ChatMember(body);
-                    if (members.Any(m => (string)m["userId"] == (string)member["userId"]))
+                    var existing = members.FirstOrDefault(m => (string)m["userId"] == (string)member["userId"]);
+                    if (existing == null)
                     {
-                        throw new GraphError(HttpStatusCode.Conflict, "Conflict", $"The user {member["userId"]} is already a member of the chat.");
+                        members.Add(member);
                     }
-                    members.Add(member);
-                    return (JObject)member.DeepClone();
+                    return (JObject)(existing ?? member).DeepClone();
                 }
                 if (path.Length == 2)
                 {
