@@ -1,2 +1,2 @@
--- sp_RemoveMediaFromItem @item_id, @mediaId: cancels the booking of a medium (NULL: all media) for an item
+-- sp_RemoveMediaFromItem @item_id, @mediaId: removes a medium (all media when none is given) booked for an item
 DELETE FROM tblItemsMedia WHERE item_id = @item_id AND (@mediaId IS NULL OR media_id = @mediaId);
