@@ -1,6 +1,7 @@
 -- sp_GetObject @id, @version: the object in that version (else its current one), with who created, changed and deleted
 -- it; return status 1 if there is none.
-SELECT o.id, o.version, o.mandator_id, o.objectType, o.title, o.titleForLearners, o.description, o.created,
+SELECT o.id, o.version, o.mandator_id, o.objectType, o.title, o.titleForLearners, o.titleForLearners AS titleForLearnersAdmin,
+       o.description, o.created,
        trim(ifnull(cu.firstname, '') || ' ' || ifnull(cu.lastname, '')) AS createdBy, o.modified,
        trim(ifnull(mu.firstname, '') || ' ' || ifnull(mu.lastname, '')) AS modifiedBy, o.deleted,
        o.deletedBy_user_id, trim(ifnull(du.firstname, '') || ' ' || ifnull(du.lastname, '')) AS deletedBy
