@@ -200,7 +200,7 @@ namespace Veldabex.Tests
             tenant.AddGroup(new Group { DisplayName = "Veldabex Admins" }, cora);
             tenant.AddGroup(new Group { DisplayName = "Kantine" }, anna, cora);
 
-            AzureManager.SyncUsers(mandator.Id, SignInStandIn.ClientId);
+            SyncUsers(mandator.Id);
 
             var imported = new[] { anna, bert, cora }.Select(id => BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(id)).Value)).ToList();
             Assert.Equal(new[] { "anna" + domain, "bert" + domain, "cora" + domain }, imported.Select(u => (string)u["descUserCn"]));
@@ -210,9 +210,32 @@ namespace Veldabex.Tests
             // the next run takes only the changes since (the delta tokens it kept): a new name, and bert out of his only group
             tenant.UpdateUser(new User { Id = cora, Surname = "Brandt" });
             tenant.RemoveGroupMember(trainers, bert);
-            AzureManager.SyncUsers(mandator.Id, SignInStandIn.ClientId);
+            SyncUsers(mandator.Id);
             Assert.Equal("Brandt", (string)BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(cora)).Value)["nachname"]);
             Assert.Equal((int)AppUser.UserStatus.resign, Convert.ToInt32(BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(bert)).Value)["userStatus"]));
+        }
+
+        /// <summary>
+        /// AzureManager.SyncUsers; then, under Mono, the client configuration system is put back: Mono's System.Web
+        /// (HttpUtility, which the sync uses for the delta links) replaces it with its web one, which holds none of this
+        /// test assembly's appSettings (Scorm.UseLoadBalancer), for every later test of the process.
+        /// </summary>
+        private static void SyncUsers(Guid mandatorId)
+        {
+            try
+            {
+                AzureManager.SyncUsers(mandatorId, SignInStandIn.ClientId);
+            }
+            finally
+            {
+                var change = typeof(System.Configuration.ConfigurationManager).GetMethod("ChangeConfigurationSystem",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                var client = typeof(System.Configuration.ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+                if (Type.GetType("Mono.Runtime") != null && change != null && client != null)
+                {
+                    change.Invoke(null, new[] { Activator.CreateInstance(client, true) });
+                }
+            }
         }
 
         [Fact]
