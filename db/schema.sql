@@ -1660,10 +1660,12 @@ CREATE TABLE tblUserTrainingStatus (
     createdReason_id int NULL,
     note nvarchar(-1) NULL,
     sessionCode nvarchar(255) NULL,
-    -- (i22) the action class of the status, as the MS Teams code reads it (OnlineMeetingManager.GetAttendees):
-    -- 20 booked, 30 invited, 60 invitation acknowledged
-    actionclass_id int GENERATED ALWAYS AS (CASE statusCode WHEN 'S30_BOOKED' THEN 20 WHEN 'S50_INVITED' THEN 30
-        WHEN 'S55_INVITATION_ACKNOWLEDGED' THEN 60 END) VIRTUAL
+    -- 1 once a later action of the user in the event followed (the row is history, not the user's status)
+    superseded bit NOT NULL DEFAULT 0,
+    -- (i22) the action class of the user's status, as the MS Teams code reads it (OnlineMeetingManager.GetAttendees):
+    -- 20 booked, 30 invited, 60 invitation acknowledged; none for a superseded row
+    actionclass_id int GENERATED ALWAYS AS (CASE WHEN superseded = 0 THEN CASE statusCode WHEN 'S30_BOOKED' THEN 20
+        WHEN 'S50_INVITED' THEN 30 WHEN 'S55_INVITATION_ACKNOWLEDGED' THEN 60 END END) VIRTUAL
 );
 
 -- users who reserved a seat of a title (no event yet)

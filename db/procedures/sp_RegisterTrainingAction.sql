@@ -1,5 +1,6 @@
 -- sp_RegisterTrainingAction @user_id, @training_id, @actionCodeKey, @actionBy_user_id, @noCreditpoints, @educationTime, @reason, @expectations, @viteroSessionCode, @createdReason_id, @organisationUnit_id, @hybridParticipation: records a training action of a user; the user's status in the event follows from the action (BOOK: booked, WAIT: waiting, CANCEL: cancelled, ...): a booking (BOOK, USER_SELF_BOOKING) assigns the event to the user directly (tblUserItemAssignments), as cancelling expects; returns the action's Identifier
 SELECT newid() AS [@identifier];
+UPDATE tblUserTrainingStatus SET superseded = 1 WHERE user_id = @user_id AND training_id = @training_id;
 INSERT INTO tblUserTrainingStatus (identifier, user_id, training_id, actionCodeKey, statusCode, actionTime, actionBy_user_id, reason,
     expectations, noCreditpoints, educationTime, viteroSessionCode, organisationUnit_id, hybridParticipation, createdReason_id)
 SELECT @identifier, @user_id, @training_id, @actionCodeKey,

@@ -125,6 +125,10 @@ namespace Veldabex.Tests
             Assert.Equal(new[] { "lena" + domain, "tom" + domain }, meeting.Participants.Attendees.Select(a => a.Upn).OrderBy(u => u));
             Assert.Equal(lenaAzureId, meeting.Participants.Attendees.Single(a => a.Upn == "lena" + domain).Identity.User.Id);
 
+            // a cancelled booking is no attendee any more
+            new TrainingActionRegistrar().RegisterAction(tom, admin.UserId, BOTrainingAction.ActionType.CANCEL, eventId, false);
+            Assert.Equal(new[] { lenaAzureId }, OnlineMeetingManager.GetAttendees(eventId).Select(a => a.Identity?.User?.Id));
+
             // cancelled: the meeting is deleted
             string link = saved.ExternalLink;
             saved.Cancel(admin);
