@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 
 namespace Veldabex.Tests
 {
@@ -30,46 +27,15 @@ namespace Veldabex.Tests
             {
                 throw new InvalidOperationException("The sign-in stand-in has no certificate: run stubs/SignIn/trust-certificate.sh (as .ci/run does).");
             }
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            string server = Path.Combine(root, "stubs", "SignIn", "bin", "Debug", "net10.0", "SignIn.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet",
-                $"\"{server}\" --port {port} --cert \"{Path.Combine(certs, "localhost.crt")}\" --key \"{Path.Combine(certs, "localhost.key")}\" --client {ClientId}={ClientSecret}")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            _process.OutputDataReceived += (s, e) => { };
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
-
+            int port = SqlServerStandIn.FreePort();
+            _process = SqlServerStandIn.StartServer("SignIn",
+                $"--port {port} --cert \"{Path.Combine(certs, "localhost.crt")}\" --key \"{Path.Combine(certs, "localhost.key")}\" --client {ClientId}={ClientSecret}", port);
             AuthorityHost = $"https://localhost:{port}/";
-            for (int i = 0; ; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient("127.0.0.1", port)) { break; }
-                }
-                catch (SocketException) when (i < 200 && !_process.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
-            }
         }
 
         public void Dispose()
         {
-            if (!_process.HasExited)
-            {
-                _process.Kill();
-            }
-            _process.WaitForExit(5000);
-            _process.Dispose();
+            SqlServerStandIn.Stop(_process);
         }
     }
 }

@@ -20,38 +20,61 @@ namespace Veldabex.Tests
 
         public SqlServerStandIn()
         {
-            string root = RepositoryRoot();
+            int port = FreePort();
+            _process = StartServer("SqlServer", $"--port {port} --db \"{Path.Combine(RepositoryRoot(), "db")}\"", port);
+            // Enlist=false: a TransactionScope (training actions) spans several connections, which would need a distributed
+            // transaction coordinator; Mono has none, so the connections do not join the scope's transaction
+            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false;Enlist=false";
+        }
+
+        /// <summary>A port of this machine where nothing listens now.</summary>
+        public static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
 
-            string server = Path.Combine(root, "stubs", "SqlServer", "bin", "Debug", "net10.0", "SqlServer.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" --port {port} --db \"{Path.Combine(root, "db")}\"")
+        /// <summary>Starts the stand-in stubs/<paramref name="project"/> (built as net10.0) with the arguments, and waits
+        /// until it takes connections on <paramref name="port"/>.</summary>
+        public static Process StartServer(string project, string arguments, int port)
+        {
+            string server = Path.Combine(RepositoryRoot(), "stubs", project, "bin", "Debug", "net10.0", project + ".dll");
+            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" {arguments}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            _process.OutputDataReceived += (s, e) => { };
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
-
-            // Enlist=false: a TransactionScope (training actions) spans several connections, which would need a distributed
-            // transaction coordinator; Mono has none, so the connections do not join the scope's transaction
-            ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false;Enlist=false";
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             for (int i = 0; ; i++)
             {
                 try
                 {
                     using (var client = new TcpClient("127.0.0.1", port)) { break; }
                 }
-                catch (SocketException) when (i < 200 && !_process.HasExited)
+                catch (SocketException) when (i < 200 && !process.HasExited)
                 {
                     Thread.Sleep(100);
                 }
             }
+            return process;
+        }
+
+        /// <summary>Stops a stand-in that <see cref="StartServer"/> started.</summary>
+        public static void Stop(Process process)
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+            process.WaitForExit(5000);
+            process.Dispose();
         }
 
         /// <summary>The folder of Veldabex.sln, above the tests' output folder.</summary>
@@ -88,12 +111,7 @@ namespace Veldabex.Tests
 
         public void Dispose()
         {
-            if (!_process.HasExited)
-            {
-                _process.Kill();
-            }
-            _process.WaitForExit(5000);
-            _process.Dispose();
+            Stop(_process);
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace Veldabex.Tests
@@ -30,35 +28,10 @@ namespace Veldabex.Tests
 
         public VirtualClassRoomStandIn()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = SqlServerStandIn.FreePort();
             _baseUrl = "http://127.0.0.1:" + port + "/";
-
-            string server = Path.Combine(SqlServerStandIn.RepositoryRoot(), "stubs", "VirtualClassRoom", "bin", "Debug", "net10.0", "VirtualClassRoom.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet",
-                $"\"{server}\" --port {port} --registrar {Registrar} --password {Password} --customer {Customer} --rooms 10:2,25:1")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            _process.OutputDataReceived += (s, e) => { };
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
-            for (int i = 0; ; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient("127.0.0.1", port)) { break; }
-                }
-                catch (SocketException) when (i < 200 && !_process.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            _process = SqlServerStandIn.StartServer("VirtualClassRoom",
+                $"--port {port} --registrar {Registrar} --password {Password} --customer {Customer} --rooms 10:2,25:1", port);
         }
 
         /// <summary>All the stand-in keeps (its address /state), to read back what a job left there.</summary>
@@ -88,12 +61,7 @@ namespace Veldabex.Tests
 
         public void Dispose()
         {
-            if (!_process.HasExited)
-            {
-                _process.Kill();
-            }
-            _process.WaitForExit(5000);
-            _process.Dispose();
+            SqlServerStandIn.Stop(_process);
         }
     }
 }
