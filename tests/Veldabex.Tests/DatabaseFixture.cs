@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Veldabex.BizObjects;
+using Veldabex.Core.Enums;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Veldabex.DataAccess;
 using Xunit;
 
@@ -61,6 +63,21 @@ namespace Veldabex.Tests
                     id, setting.Key.Replace("'", "''"), setting.Value.Replace("'", "''")));
             }
             return BOMandator.GetMandator(id);
+        }
+
+        /// <summary>A user with the role given (a role name of tblRoles) of a new mandator named after the prefix, signed in.</summary>
+        public AppUser CreateAuthor(string prefix, out Mandator mandator, string role = "Learner")
+        {
+            mandator = CreateMandator(UniqueName(prefix));
+            return AppUser.Get(CreateUser(mandator, UniqueName("author"), role: role), false);
+        }
+
+        /// <summary>A new item saved through ItemModel, as the admin tool saves it; its id.</summary>
+        public static Guid CreateItem(AppUser author, ItemType type, string title)
+        {
+            var item = new ItemModel { ItemType = type, Title = title };
+            item.Save(author);
+            return item.Id.Value;
         }
 
         /// <summary>

@@ -22,24 +22,11 @@ namespace Veldabex.Tests
 
         public EduOfferTests(DatabaseFixture db) => _db = db;
 
-        private AppUser NewAuthor(out Mandator mandator)
-        {
-            mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Offers"));
-            return AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("author"), role: "Administrator"), false);
-        }
-
-        private static Guid NewItem(AppUser author, string title)
-        {
-            var item = new ItemModel { ItemType = ItemType.Document, Title = title };
-            item.Save(author);
-            return item.Id.Value;
-        }
-
         [Fact]
         public void AModuleWithTwoItemsIsPutIntoAnEducationOfferReadBackAndChanged()
         {
-            AppUser author = NewAuthor(out Mandator mandator);
-            Guid rules = NewItem(author, "Safety rules"), drill = NewItem(author, "Fire drill");
+            AppUser author = _db.CreateAuthor("Offers", out Mandator mandator, "Administrator");
+            Guid rules = DatabaseFixture.CreateItem(author, ItemType.Document, "Safety rules"), drill = DatabaseFixture.CreateItem(author, ItemType.Document, "Fire drill");
             var module = new ModuleModel { Title = "Safety basics", Participants = "All staff" };
             module.Save(author);
             var designed = new ModuleModel { Id = module.Id };
@@ -80,7 +67,7 @@ namespace Veldabex.Tests
         [Fact]
         public void ACurriculumModuleOutsideTheCatalogueIsRefused()
         {
-            AppUser author = NewAuthor(out _);
+            AppUser author = _db.CreateAuthor("Offers", out _, "Administrator");
             var module = new ModuleModel { Title = "Onboarding", IsCurriculum = true };
 
             List<ValidationResult> errors = module.Validate(new ValidationContext(module), author).ToList();

@@ -19,16 +19,10 @@ namespace Veldabex.Tests
 
         public ItemTests(DatabaseFixture db) => _db = db;
 
-        private AppUser NewAuthor(out Mandator mandator)
-        {
-            mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Items"));
-            return AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("author")), false);
-        }
-
         [Fact]
         public void ItemsAreSavedReadBackChangedListedAndDeleted()
         {
-            AppUser author = NewAuthor(out Mandator mandator);
+            AppUser author = _db.CreateAuthor("Items", out Mandator mandator);
             Guid orgUnit = Guid.NewGuid();
             var first = new ItemModel { ItemType = ItemType.Document, Title = "Fire safety", Tag = DatabaseFixture.UniqueName("FS-"), EducationTime = 30 };
             first.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { orgUnit, Right.read } };
@@ -66,7 +60,7 @@ namespace Veldabex.Tests
         [Fact]
         public void AnObjectIsCreatedAndChangedInVersions()
         {
-            AppUser author = NewAuthor(out Mandator mandator);
+            AppUser author = _db.CreateAuthor("Items", out Mandator mandator);
             Guid? id = null;
             BOObjects.ChangeObject(BOObjects.ObjectType.MainFocus, ref id, mandator.Id, "Safety", "Safety at work", "", author, out int version);
             BOObjects.ChangeObject(BOObjects.ObjectType.MainFocus, ref id, mandator.Id, "Safety", "Safety at work and at home", "", author, out int changedVersion);
@@ -80,7 +74,7 @@ namespace Veldabex.Tests
         [Fact]
         public void AnItemThatIsDeletedAlreadyIsNotDeletedAgain()
         {
-            AppUser author = NewAuthor(out _);
+            AppUser author = _db.CreateAuthor("Items", out _);
             var item = new ItemModel { ItemType = ItemType.Document, Title = "Old manual" };
             item.Save(author);
 

@@ -22,24 +22,11 @@ namespace Veldabex.Tests
 
         public TopicAreaTests(DatabaseFixture db) => _db = db;
 
-        private AppUser NewAuthor(out Mandator mandator)
-        {
-            mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Topics"));
-            return AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("author"), role: "Administrator"), false);
-        }
-
-        private static Guid NewItem(AppUser author, string title)
-        {
-            var item = new ItemModel { ItemType = ItemType.Document, Title = title };
-            item.Save(author);
-            return item.Id.Value;
-        }
-
         [Fact]
         public void ATopicAreaIsCreatedWithItsItemsReadBackChangedListedAndDeleted()
         {
-            AppUser author = NewAuthor(out Mandator mandator);
-            Guid rules = NewItem(author, "Safety rules"), drill = NewItem(author, "Fire drill");
+            AppUser author = _db.CreateAuthor("Topics", out Mandator mandator, "Administrator");
+            Guid rules = DatabaseFixture.CreateItem(author, ItemType.Document, "Safety rules"), drill = DatabaseFixture.CreateItem(author, ItemType.Document, "Fire drill");
             var topicArea = new TopicAreaModel { Tag = DatabaseFixture.UniqueName("safety-") };
             topicArea.LocalizedTitles[1031] = "Arbeitssicherheit";
             topicArea.LocalizedTitles[1033] = "Safety at work";
@@ -76,7 +63,7 @@ namespace Veldabex.Tests
         [Fact]
         public void ATopicAreaMayNotTakeTheTagOfAnother()
         {
-            AppUser author = NewAuthor(out Mandator mandator);
+            AppUser author = _db.CreateAuthor("Topics", out Mandator mandator, "Administrator");
             string tag = DatabaseFixture.UniqueName("first-aid-");
             var first = new TopicAreaModel { Tag = tag };
             first.LocalizedTitles[1033] = "First aid";
