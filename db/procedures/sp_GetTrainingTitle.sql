@@ -1,5 +1,6 @@
 -- sp_GetTrainingTitle @id, @version: the training title with its item data (of version @version, NULL: the current one) and the number of its events (no costs of the old kind: oldCosts NULL; protocol types are not versioned: protocolType_version NULL)
-SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLearners, i.tag, i.description, i.isAvailableForEduCatalog, i.educationTime, tt.workflow, tt.contents,
+SELECT tt.id, tt.id AS trainingTitle_id, tt.mandator_id, i.title, i.titleForLearners, i.titleForLearners AS titleForLearnersAdmin, i.tag, i.tag2,
+    i.description, i.learningType_id, i.learningContent, i.costs, i.cancellationPolicy, i.requirements, i.infoUrl, i.isAvailableForEduCatalog, i.educationTime, tt.workflow, tt.contents,
     tt.target, tt.approach, tt.participants, tt.participantCount, tt.duration, tt.durationMinutes, tt.trainers, tt.test_id,
     tt.test_id AS testId, tt.department, tt.showInCurriculum, tt.invitationMailTemplate_id, tt.onlyQualifiedTrainersAllowed,
     tt.maxEventDurationDays, tt.protocolType_id, tt.notificationMailAddresses, tt.isWaitingListAutomaticallyAdvanced,

@@ -1,4 +1,4 @@
--- sp_RegisterTrainingAction @user_id, @training_id, @actionCodeKey, @actionBy_user_id, @noCreditpoints, @educationTime, @reason, @expectations, @viteroSessionCode, @createdReason_id, @organisationUnit_id, @hybridParticipation: records a training action of a user; the user's status in the event follows from the action (BOOK: booked, WAIT: waiting, CANCEL: cancelled, ...): a booking (BOOK, USER_SELF_BOOKING) assigns the event to the user directly (tblUserItemAssignments), as cancelling expects; returns the action's Identifier
+-- sp_RegisterTrainingAction @user_id, @training_id, @actionCodeKey, @actionBy_user_id, @noCreditpoints, @educationTime, @reason, @expectations, @viteroSessionCode, @createdReason_id, @organisationUnit_id, @hybridParticipation: records a training action of a user; the user's status in the event follows from the action (BOOK: booked, WAIT: waiting, CANCEL: cancelled, ...): a booking or a waiting-list entry (BOOK, USER_SELF_BOOKING, WAIT, USER_PUT_SELF_TO_WAITINGLIST) assigns the event to the user directly (tblUserItemAssignments), as cancelling and leaving the waiting list expect; returns the action's Identifier
 SELECT newid() AS [@identifier];
 UPDATE tblUserTrainingStatus SET superseded = 1 WHERE user_id = @user_id AND training_id = @training_id;
 INSERT INTO tblUserTrainingStatus (identifier, user_id, training_id, actionCodeKey, statusCode, actionTime, actionBy_user_id, reason,
@@ -17,5 +17,5 @@ SELECT @identifier, @user_id, @training_id, @actionCodeKey,
     ifnull(@organisationUnit_id, last.organisationUnit_id), @hybridParticipation, @createdReason_id
 FROM (SELECT 1) one LEFT JOIN vUserTrainingLastStatus last ON last.training_id = @training_id AND last.user_id = @user_id;
 INSERT OR IGNORE INTO tblUserItemAssignments (user_id, item_id, assigned)
-SELECT @user_id, @training_id, getdate() WHERE upper(@actionCodeKey) IN ('BOOK', 'USER_SELF_BOOKING');
+SELECT @user_id, @training_id, getdate() WHERE upper(@actionCodeKey) IN ('BOOK', 'USER_SELF_BOOKING', 'WAIT', 'USER_PUT_SELF_TO_WAITINGLIST');
 SELECT identifier AS Identifier FROM tblUserTrainingStatus WHERE identifier = @identifier;

@@ -9,7 +9,7 @@ INSERT INTO tblItems (id, version, isTempVersion, mainVersion, mandator_id, item
     overrideSpanMonths, overrideAlertSpanMonths, override2ndAlertSpanWeeks, requalificationPeriodType,
     newCreditPointsSpanMonths, owner_id, rightGlobal, isReadonly, isLinkGenerated, isInfoLinkGenerated, image_file_id,
     trainerInfo, isRateable, showRatingFromOthers, ratingReminderWeeks, isAvailableForEduCatalog,
-    isRestrictedByTargetGroup, costs, cancellationPolicy, requirements, contact_id, certificationType,
+    isRestrictedByTargetGroup, costs, cancellationPolicy, requirements, maximumParticipants, contact_id, certificationType,
     certYearlyInterval, certYearlyStartYear, deleteAfterYears, created, createdBy_user_id, versionCreated,
     versionCreatedBy_user_id)
 SELECT @id, 1, 0, @version, @mandator_id, @itemType_id, ifnull(@isExternal, 0), @language_id,
@@ -22,7 +22,7 @@ SELECT @id, 1, 0, @version, @mandator_id, @itemType_id, ifnull(@isExternal, 0), 
     ifnull(@isLinkGenerated, 0), ifnull(@isInfoLinkGenerated, 0), @image_file_id,
     @trainerInfo, ifnull(@isRateable, 0), ifnull(@showRatingFromOthers, 0), @ratingReminderWeeks,
     ifnull(@isAvailableForEduCatalog, 0), ifnull(@isRestrictedByTargetGroup, 0), @costs, @cancellationPolicy,
-    @requirements, @contact_id, nullif(@certificationType, 0), @certYearlyInterval, @certYearlyStartYear,
+    @requirements, @maximumParticipants, @contact_id, nullif(@certificationType, 0), @certYearlyInterval, @certYearlyStartYear,
     @deleteAfterYears, getdate(), @current_user_id, getdate(), @current_user_id
 WHERE @isNew = 1;
 
@@ -43,7 +43,7 @@ UPDATE tblItems SET
     showRatingFromOthers = ifnull(@showRatingFromOthers, 0), ratingReminderWeeks = @ratingReminderWeeks,
     isAvailableForEduCatalog = ifnull(@isAvailableForEduCatalog, 0),
     isRestrictedByTargetGroup = ifnull(@isRestrictedByTargetGroup, 0), costs = @costs,
-    cancellationPolicy = @cancellationPolicy, requirements = @requirements, contact_id = @contact_id,
+    cancellationPolicy = @cancellationPolicy, requirements = @requirements, maximumParticipants = @maximumParticipants, contact_id = @contact_id,
     certificationType = nullif(@certificationType, 0), certYearlyInterval = @certYearlyInterval,
     certYearlyStartYear = @certYearlyStartYear, deleteAfterYears = @deleteAfterYears,
     versionCreated = getdate(), versionCreatedBy_user_id = @current_user_id

@@ -3,7 +3,7 @@ SELECT CASE WHEN EXISTS (SELECT 1 FROM vItemsCurrent i WHERE i.mandator_id = @ma
 SELECT i.id AS theme_id, i.title,
     CAST(count(s.id) AS int) AS sessionsCount,
     CAST(count(DISTINCT s.user_id) AS int) AS usersCount,
-    CAST(ifnull(sum((julianday(ifnull(s.endDate, s.lastCommit)) - julianday(s.startDate)) * 1440), 0) AS int) AS minutes,
+    CAST(ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) AS int) AS minutes,
     CAST((SELECT count(*) FROM tblStatusUserItemHistory h JOIN v_Users u ON u.intUserCn = h.user_id AND u.mandator_id = @mandator_id
         WHERE h.item_id = i.id AND h.status = 2
           AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id AND n.statusDate > h.statusDate)

@@ -55,6 +55,7 @@ namespace Veldabex.BizObjects
                 new SqlParameter("@cancellationPolicy", SqlDbType.NVarChar) { Value = (object)item.CancellationPolicy ?? DBNull.Value },
                 new SqlParameter("@ratingReminderWeeks", SqlDbType.Int) { Value = item.RatingReminderWeeks ?? 0 },
                 new SqlParameter("@requirements", SqlDbType.NVarChar) { Value = (object)item.Requirements ?? DBNull.Value },
+                new SqlParameter("@maximumParticipants", SqlDbType.Int) { Value = (object)item.MaximumParticipants ?? DBNull.Value },
                 new SqlParameter("@contact_id", SqlDbType.UniqueIdentifier) { Value = (object)item.ContactId ?? DBNull.Value },
                 new SqlParameter("@certificate_id", SqlDbType.UniqueIdentifier) { Value = item.CertificateId ?? Guid.Empty },
                 new SqlParameter("@learningType_id", SqlDbType.Int) { Value = (object)item.LearningTypeId ?? DBNull.Value },

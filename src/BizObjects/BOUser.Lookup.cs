@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -19,8 +18,6 @@ namespace Veldabex.BizObjects
             public const string InstanceLink = "instanceLink";
         }
 
-        private static readonly ConcurrentDictionary<Guid, DataRow> TrainerUserRowCache = new ConcurrentDictionary<Guid, DataRow>();
-
         /// <summary>
         /// All data of a user, deleted users included (sp_GetUser); null if there is no such user.
         /// </summary>
@@ -38,18 +35,11 @@ namespace Veldabex.BizObjects
         }
 
         /// <summary>
-        /// The user row of a trainer; the rows are cached, as a training has the same trainers on every call.
+        /// The user row of a trainer, as it is now (its virtual class room id changes when an event is saved).
         /// </summary>
         public static DataRow SelectUser_FillTableCache(Guid trainerId)
         {
-            DataRow row;
-            if (TrainerUserRowCache.TryGetValue(trainerId, out row))
-                return row;
-
-            row = DbProcedures.GetFirstRow("sp_GetUserOfTrainer", new List<SqlParameter> { new SqlParameter("@trainer_id", SqlDbType.UniqueIdentifier) { Value = trainerId } });
-            if (row != null)
-                TrainerUserRowCache[trainerId] = row;
-            return row;
+            return DbProcedures.GetFirstRow("sp_GetUserOfTrainer", new List<SqlParameter> { new SqlParameter("@trainer_id", SqlDbType.UniqueIdentifier) { Value = trainerId } });
         }
 
         /// <summary>

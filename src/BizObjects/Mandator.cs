@@ -915,11 +915,12 @@ namespace Veldabex.BizObjects
 		}
 
 		/// <summary>
-		/// Character classes a password needs, as letters: 'u' upper case, 'l' lower case, 'd' digit, 's' special character.
+		/// Sample characters of the classes a password needs, as <see cref="User.PasswordSettings"/> reads them: a lower case
+		/// letter, an upper case letter, a digit, a special character among them (e.g. "aA1!").
 		/// </summary>
 		public string PasswordRequiredChars
 		{
-			get { return Text("Password.RequiredChars", "uld"); }
+			get { return Text("Password.RequiredChars", "aA1"); }
 		}
 
 		private const string UpperChars = "ABCDEFGHJKLMNPQRSTUVWXYZ";
@@ -932,12 +933,12 @@ namespace Veldabex.BizObjects
 		/// </summary>
 		public string GeneratePasswordForUser()
 		{
-			string required = PasswordRequiredChars ?? string.Empty;
+			var rules = new User.PasswordSettings(PasswordMinimumLength, 0, PasswordRequiredChars);
 			var classes = new List<string>();
-			if (required.IndexOf('u') >= 0) classes.Add(UpperChars);
-			if (required.IndexOf('l') >= 0) classes.Add(LowerChars);
-			if (required.IndexOf('d') >= 0) classes.Add(DigitChars);
-			if (required.IndexOf('s') >= 0) classes.Add(SpecialChars);
+			if (rules.MustContainUppercaseChars) classes.Add(UpperChars);
+			if (rules.MustContainLowercaseChar) classes.Add(LowerChars);
+			if (rules.MustContainDigits) classes.Add(DigitChars);
+			if (rules.MustContainSpecialCharacters) classes.Add(SpecialChars);
 			string all = UpperChars + LowerChars + DigitChars + (classes.Contains(SpecialChars) ? SpecialChars : string.Empty);
 			int length = Math.Max(Math.Max(PasswordMinimumLength, classes.Count), 8);
 

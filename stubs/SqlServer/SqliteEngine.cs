@@ -13,7 +13,8 @@
 //     actions): the branch the condition chooses runs; the procedure runs with its parameters in the order its first line names them.
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
 //     given or rule queries stored in a table), translated as the callers' SQL is, with the same variables.
-//   * Functions added to SQLite: newid(), getdate(), getutcdate(), scope_identity(), len(), dateadd(), datediff();
+//   * Functions added to SQLite (also for schema and seed scripts): newid(), getdate(), getutcdate(), scope_identity(),
+//     len(), dateadd(), datediff(), and like() that reads LIKE patterns as SQL Server does ([_], [a-z], [^a]);
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 //   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
 //     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
@@ -25,7 +26,8 @@
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
 //     returns its first value as the return status.
-//   * A computed result column has no declared type; CAST(expr AS type) AS name gives the column name that type.
+//   * A computed result column has no declared type; CAST(expr AS type) AS name gives the column name that type,
+//     GETDATE() and GETUTCDATE() are datetime.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -56,6 +58,7 @@ sealed class Database
         connectionString = new SqliteConnectionStringBuilder { DataSource = dataFile, Pooling = false }.ToString();
         using var conn = new SqliteConnection(connectionString);
         conn.Open();
+        SqlSession.AddFunctions(conn); // a seed gets the functions of statements sent over TDS (a column's DEFAULT (getdate()))
         Run(conn, "PRAGMA journal_mode=WAL;");
         foreach (var file in new[] { Path.Combine(dbDir, "schema.sql") }.Concat(initFiles))
         {
@@ -119,6 +122,13 @@ sealed class SqlSession : IDisposable
         db = conn.Handle;
         raw.sqlite3_busy_timeout(db, 10000);
         Exec("PRAGMA foreign_keys=ON;");
+        AddFunctions(conn);
+    }
+
+    /// <summary>Adds the T-SQL functions that statements call (see the top of this file) to a SQLite connection.</summary>
+    public static void AddFunctions(SqliteConnection conn)
+    {
+        var db = conn.Handle;
         conn.CreateFunction("newid", () => Guid.NewGuid().ToString("D"));
         conn.CreateFunction("getdate", () => DateTime.Now.ToString(TdsTypes.DateTimeFormat));
         conn.CreateFunction("getutcdate", () => DateTime.UtcNow.ToString(TdsTypes.DateTimeFormat));
@@ -141,6 +151,28 @@ sealed class SqlSession : IDisposable
                 "millisecond" => (long)(b - a).TotalMilliseconds,
                 _ => (long)(b.Date - a.Date).TotalDays,
             }, isDeterministic: true);
+        // LIKE as SQL Server reads it: % and _, and the bracket classes [abc], [a-z], [^a] (the library escapes _ as [_])
+        conn.CreateFunction("like", (string pattern, string value) => pattern == null || value == null ? (bool?)null
+            : Regex.IsMatch(value, LikeRegex(pattern), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant), isDeterministic: true);
+    }
+
+    /// <summary>The regular expression of a T-SQL LIKE pattern.</summary>
+    static string LikeRegex(string pattern)
+    {
+        var regex = new System.Text.StringBuilder("^");
+        for (int i = 0; i < pattern.Length; i++)
+        {
+            int end = pattern[i] == '[' ? pattern.IndexOf(']', i + 2) : -1;
+            if (end > 0)
+            {
+                string body = pattern[(i + 1)..end];
+                regex.Append('[').Append(body[0] == '^' ? "^" : "")
+                    .Append(Regex.Replace(body[0] == '^' ? body[1..] : body, @"[\\\[\]^]", @"\$0")).Append(']');
+                i = end;
+            }
+            else regex.Append(pattern[i] switch { '%' => ".*", '_' => ".", var c => Regex.Escape(c.ToString()) });
+        }
+        return regex.Append('$').ToString();
     }
 
     static DateTime DateAdd(string part, long n, DateTime d) => DatePart(part) switch
@@ -542,6 +574,7 @@ sealed class SqlSession : IDisposable
 
     static readonly Regex CastStart = new(@"\bCAST\s*\(", RegexOptions.IgnoreCase);
     static readonly Regex CastType = new(@"\s+AS\s+([\w\s]+(?:\(\s*[\w-]+\s*(?:,\s*\d+\s*)?\))?)\s*\z", RegexOptions.IgnoreCase);
+    static readonly Regex Now = new(@"\bGET(?:UTC)?DATE\s*\(\s*\)(?:\s+AS\s+[\[""]?(\w+)[\]""]?)?", RegexOptions.IgnoreCase);
     static readonly Regex Alias = new(@"\A\s*\)\s*(?:AS\s+)?[\[""]?(\w+)[\]""]?", RegexOptions.IgnoreCase);
 
     /// <summary>The result columns of a statement named after a CAST: CAST(expr AS type) AS name gives name that type.</summary>
@@ -558,6 +591,8 @@ sealed class SqlSession : IDisposable
             var alias = Alias.Match(statement[i..]);
             if (type.Success && alias.Success) types[alias.Groups[1].Value] = Regex.Replace(type.Groups[1].Value.Trim(), @"\ATEXT\s+(?=\w)", "", RegexOptions.IgnoreCase);
         }
+        // GETDATE() / GETUTCDATE() [AS name] are datetime (SQLite names a column without alias after its text)
+        foreach (Match now in Now.Matches(statement)) types[now.Groups[1].Success ? now.Groups[1].Value : now.Value] = "datetime";
         return types;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -11,16 +12,18 @@ namespace Veldabex.Tests
         private const string Firma = "6d1c2f0e-3a4b-4c5d-8e9f-0a1b2c3d4e5f";
         private const string Andere = "0b9c8d7e-6f5a-4b3c-9d2e-1f0a9b8c7d6e";
 
-        private static void Seed(SqlServerStandIn server)
-        {
-            server.Execute($@"
+        private static readonly string SeedSql = $@"
 INSERT INTO tableMandators (id, name) VALUES ('{Firma}', 'Firma'), ('{Andere}', 'Andere');
 INSERT INTO tblTargetGroups (id, title, mandator_id) VALUES
     (10, 'Ausgeschieden', '{Firma}'), (11, 'Vertrieb', '{Firma}'), (12, 'Technik', '{Firma}'), (20, 'Ausgeschieden', '{Andere}');
 INSERT INTO tableUsers (intUserCn, descUserCn, mandator_id, securityId, importer_id, blocked) VALUES
     (1, 'administrator', '{Firma}', 50, 0, 0), (2, 'anna', '{Firma}', 10, 0, 0), (3, 'ben', '{Firma}', 10, 0, 0),
     (4, 'carl', '{Firma}', 10, 0, 1), (5, 'dora', '{Firma}', 10, 0, 0), (6, 'emil', '{Andere}', 10, 0, 0);
-INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10), (4, 12), (5, 12);");
+INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10), (4, 12), (5, 12);";
+
+        private static void Seed(SqlServerStandIn server)
+        {
+            server.Execute(SeedSql);
         }
 
         private static string Settings(int maxMoves, string cleanupGroup = "Ausgeschieden") =>
@@ -40,10 +43,12 @@ INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10
         [Fact]
         public void MovesTheUsersTheListDoesNotName()
         {
-            using (var server = new SqlServerStandIn())
+            // seeded as the README's run by hand does it: a seed script the stand-in runs at its start (--init)
+            string seed = Path.GetTempFileName();
+            File.WriteAllText(seed, SeedSql);
+            using (var server = new SqlServerStandIn(seed))
             using (var runner = new CleanupUsersRunner(server.ConnectionString, Settings(10)))
             {
-                Seed(server);
                 string list = runner.WriteFile("users.csv", "Anna;Anna Alt\ncarl;Carl Clever\n");
 
                 string output = runner.Run($"-c={list}");
@@ -61,6 +66,7 @@ INSERT INTO tblUsersTargetGroups (UserCn, targetGroup_id) VALUES (3, 11), (4, 10
                 Assert.Equal("", Groups(server, 6));     // a user of another mandator is not touched
                 Assert.Equal(0, Blocked(server, 6));
             }
+            File.Delete(seed);
         }
 
         [Fact]

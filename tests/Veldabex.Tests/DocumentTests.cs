@@ -45,6 +45,12 @@ namespace Veldabex.Tests
             Assert.True(BODocuments.GetDocumentStatusAndReadConfirmationData(admin.UserId, document.Id.Value).ReadConfirmation);
             LinkModel readLink = new BOLinks().GetLink(link.Id.Value, admin);
             Assert.Equal(("Portal", "https://portal.example.org/"), (readLink.Title, readLink.Url));
+            readLink.Url = "https://portal2.example.org/";
+            readLink.Save(admin);
+            Assert.Equal("https://portal2.example.org/", new BOLinks().GetLink(link.Id.Value, admin).Url);
+            // an earlier version reads the material and URL it had then
+            Assert.Equal("https://portal.example.org/", new BOLinks().GetLink(link.Id.Value, 1, admin).Url);
+            Assert.Equal("index.pdf", new BODocuments().GetDocument(document.Id, null, admin.MandantId, admin.UserId, 1).Href);
             var readSeminar = new ExternalItemModel { Id = seminar.Id };
             readSeminar.InitPageData(admin);
             Assert.Equal(("Erste Hilfe extern", "Rotes Kreuz", "Kassel"), (readSeminar.Title, readSeminar.Organizer, readSeminar.Location));

@@ -51,8 +51,10 @@ namespace Veldabex.Tests
             Assert.Equal(new[] { drill }, items.Rows.Cast<DataRow>().Select(r => (Guid)r["item_id"]));
             Assert.Equal("Safety basics 2026", BOItems.GetItemTitleById(module.Id.Value));
 
+            var empty = new ModuleModel { Title = "Safety extras" };
+            empty.Save(author);
             var offer = new EduOfferModel { Title = "Safety programme" };
-            offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Safety basics 2026" } };
+            offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Safety basics 2026" }, { empty.Id.Value, "Safety extras" } };
             var staff = new TargetGroupModel { Title = "Staff", Description = "all staff" };
             staff.Save(author);
             offer.TargetGroupsAssigned = new Dictionary<int, string> { { staff.Id.Value, "Staff" } };
@@ -60,8 +62,12 @@ namespace Veldabex.Tests
             var loadedOffer = new EduOfferModel { Id = offer.Id };
             loadedOffer.InitPageData(author);
             Assert.Equal("Safety programme", loadedOffer.Title);
-            Assert.Equal(new[] { module.Id.Value }, loadedOffer.ModulesAssigned.Keys);
+            Assert.Equal(new[] { module.Id.Value, empty.Id.Value }, loadedOffer.ModulesAssigned.Keys.OrderBy(k => k == empty.Id.Value));
             Assert.Equal(new[] { "Staff" }, loadedOffer.TargetGroupsAssigned.Values);
+            // a module without items finds its education offer too
+            var loadedEmpty = new ModuleModel { Id = empty.Id };
+            loadedEmpty.InitPageData(author);
+            Assert.Equal(new[] { offer.Id.Value }, loadedEmpty.EduOfferAssignments.Keys);
         }
 
         [Fact]

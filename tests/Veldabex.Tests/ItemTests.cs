@@ -24,18 +24,18 @@ namespace Veldabex.Tests
         {
             AppUser author = _db.CreateAuthor("Items", out Mandator mandator);
             Guid orgUnit = Guid.NewGuid();
-            var first = new ItemModel { ItemType = ItemType.Document, Title = "Fire safety", Tag = DatabaseFixture.UniqueName("FS-"), EducationTime = 30 };
+            var first = new ItemModel { ItemType = ItemType.Document, Title = "Fire safety", Tag = DatabaseFixture.UniqueName("FS-"), EducationTime = 30, MaximumParticipants = 10 };
             first.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { orgUnit, Right.read } };
             first.ContactInformation = new BOContacts.Contact { Name = "Ines Keller", Email = "ines.keller@example.org" };
             first.Save(author);
-            var second = new ItemModel { ItemType = ItemType.Link, Title = "First aid", Tag = DatabaseFixture.UniqueName("FA-") };
+            var second = new ItemModel { ItemType = ItemType.Link, Title = "First aid", Tag = DatabaseFixture.UniqueName("FA_") };
             second.Save(author);
 
             var loaded = new ItemModel { Id = first.Id };
             loaded.InitPageData(author);
             Assert.Equal(ItemType.Document, loaded.ItemType);
             Assert.Equal("Fire safety", loaded.Title);
-            Assert.Equal(30, loaded.EducationTime);
+            Assert.Equal((30, 10), (loaded.EducationTime, loaded.MaximumParticipants));
             Assert.Equal(Right.read, loaded.Authorization.OrganisationUnitsPermissions[orgUnit]);
             Assert.Equal("Ines Keller", loaded.ContactInformation.Name);
 
@@ -51,6 +51,9 @@ namespace Veldabex.Tests
             var items = BOItems.GetItems(mandator.Id, author.UserId, false, ItemType.All, "", null, "title", null, null, ref count, null);
             Assert.Equal(2, count);
             Assert.Equal(new[] { "Fire safety 2026", "First aid" }, items.Rows.Cast<System.Data.DataRow>().Select(r => r["title"].ToString()));
+            // the search text's "_" goes to the database escaped as "[_]", and still finds the tag
+            items = BOItems.GetItems(mandator.Id, author.UserId, false, ItemType.All, second.Tag, null, "title", null, null, ref count, null);
+            Assert.Equal(new[] { "First aid" }, items.Rows.Cast<System.Data.DataRow>().Select(r => r["title"].ToString()));
 
             Assert.True(BOItems.DeleteItem(author, second.Id.Value));
             BOItems.GetItems(mandator.Id, author.UserId, false, ItemType.All, "", null, "title", null, null, ref count, null);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using Veldabex.BizObjects;
 using Veldabex.BizObjects.Linker;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.ViewModelManager;
+using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Veldabex.Web.UI.ViewModel.Tabs;
@@ -98,6 +100,16 @@ namespace Veldabex.Tests
 
             BOUserItemAssignment.DeleteDirectAssignment(learner.UserId, offer.Id.Value);
             Assert.Equal(module.Id.Value, Assert.Single(BOItems.GetAssignedItemTileEntries(learner.UserId, mandator.Id, 0, 10, "/veldabex", Request)).Id);
+
+            // the tiles filtered by the learner's status in each item: a video he started is in progress, the module untouched
+            var video = new VideoModel { Title = "Fire drill", PlatformTypeInfo = BOVideos.GetPlatformTypeInfo(VideoPlatformType.Youtube), EmbeddingCode = "dQw4w9WgXcQ", DurationSeconds = 60 };
+            video.Save(admin);
+            BOUserItemAssignment.CreateDirectAssignment(learner.UserId, video.Id.Value);
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = learner.UserId, VideoId = video.Id.Value, PositionSeconds = 0 });
+            Assert.Equal(video.Id.Value, Assert.Single(BOItems.GetAssignedItemTileEntries(learner.UserId, mandator.Id, 0, 10, "/veldabex", Request,
+                statusFilter: new List<ProgressState> { ProgressState.InProgress })).Id);
+            Assert.Equal(module.Id.Value, Assert.Single(BOItems.GetAssignedItemTileEntries(learner.UserId, mandator.Id, 0, 10, "/veldabex", Request,
+                statusFilter: new List<ProgressState> { ProgressState.Untouched })).Id);
         }
 
         [Fact]

@@ -52,6 +52,12 @@ namespace Veldabex.Tests
 
             BOSearch.DeleteSearchResultsPhysical(basics);
             Assert.Equal(new[] { "Brandschutz Übung" }, Found(learner, searchId));
+
+            // all results dropped (as every target group assignment does): the same search is searched again
+            BOUser.AssignZielgruppe(learner.UserId, org.CreateTargetGroup("Lager").ToString());
+            Guid afterAssignment = Guid.Empty;
+            Assert.False(BOSearch.SearchSimpleData(learner, ref afterAssignment, new List<string> { "brandschutz" }, new List<int>(), false));
+            Assert.Equal(new[] { "Brandschutz Grundlagen", "Brandschutz Übung" }, Found(learner, afterAssignment));
         }
 
         [Fact]

@@ -18,10 +18,11 @@ namespace Veldabex.Tests
 
         public string ConnectionString { get; }
 
-        public SqlServerStandIn()
+        /// <param name="seedFile">a seed script the stand-in runs at its start (--init), or null</param>
+        public SqlServerStandIn(string seedFile = null)
         {
             int port = FreePort();
-            _process = StartServer("SqlServer", $"--port {port} --db \"{Path.Combine(RepositoryRoot(), "db")}\"", port);
+            _process = StartServer("SqlServer", $"--port {port} --db \"{Path.Combine(RepositoryRoot(), "db")}\"" + (seedFile == null ? "" : $" --init \"{seedFile}\""), port);
             // Enlist=false: a TransactionScope (training actions) spans several connections, which would need a distributed
             // transaction coordinator; Mono has none, so the connections do not join the scope's transaction
             ConnectionString = $"Server=127.0.0.1,{port};Database=veldabex;User ID=sa;Password=veldabex;Pooling=false;Enlist=false";

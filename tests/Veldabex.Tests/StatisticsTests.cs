@@ -69,6 +69,22 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void ThemeStatisticsCountTheMinutesOfTheSessions()
+        {
+            var org = new Organisation(_db, "Stats");
+            int anna = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("anna"));
+            int bert = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("bert"));
+            Guid theme = BOItems.SaveItem(org.Admin.UserId, org.Mandator.Id, null, new Item { Title = "Datenschutz", ItemTypeId = (int)ItemType.Theme }).Value;
+            // the sessions as the SCORM run-time leaves them (it sets their times as they run): anna's of 20 and 45 minutes, bert's of 15
+            _db.Server.Execute(string.Format(@"INSERT INTO tblThemeSessions (id, user_id, theme_id, startDate, endDate) VALUES
+                ('{0}', {3}, '{5}', '2026-11-02 10:00:00.000', '2026-11-02 10:20:00.000'), ('{1}', {3}, '{5}', '2026-11-03 09:15:00.000', '2026-11-03 10:00:00.000'),
+                ('{2}', {4}, '{5}', '2026-11-03 11:00:00.000', '2026-11-03 11:15:00.000')", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), anna, bert, theme));
+
+            DataRow row = BOStatistics.SelectThemeStats(org.Mandator.Id, "", null, null).Rows.Cast<DataRow>().Single();
+            Assert.Equal((3, 2, 80), ((int)row["sessionsCount"], (int)row["usersCount"], (int)row["minutes"]));
+        }
+
+        [Fact]
         public void PlatformStatisticsNeedAMandator()
         {
             var platform = new BOPlatform();

@@ -336,6 +336,10 @@ namespace Veldabex.Tests
             Assert.Equal(new Dictionary<Guid, OrganisationUnitPosition> { { finance, OrganisationUnitPosition.Manager } },
                 new BOUsersOrganisations().GetAssignedOrgUnitsByRequestor(anna, org.Admin.UserId, org.Mandator.Id, true));
             Assert.Equal(new[] { helpdesk }, new BOUsersOrganisations().GetAssignedOrgUnitsByRequestor(ben, org.Admin.UserId, org.Mandator.Id, true).Keys);
+
+            // ben taken out of his only unit: the mandator has no default unit (Guid.Empty), so he is left in none
+            Assert.Equal(1, BOOrganisationUnits.RemoveUsersFromOrganisationUnits(new List<int> { ben }, new List<Guid> { helpdesk }, org.Mandator.DefaultOrganisationUnit));
+            Assert.Equal(0L, Convert.ToInt64(_db.Server.Scalar($"SELECT COUNT(*) FROM tblUsersOrganisationUnits WHERE user_id = {ben}")));
         }
 
         [Fact]

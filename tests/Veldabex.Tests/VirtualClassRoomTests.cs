@@ -133,6 +133,11 @@ namespace Veldabex.Tests
             Assert.Equal(trainers, loaded.Trainers);
             Assert.All(trainers, t => Assert.False(string.IsNullOrEmpty(loaded.TrainersVirtualSessionCodes[t])));
             Assert.Equal(model.TrainersVirtualSessionCodes.OrderBy(c => c.Key), loaded.TrainersVirtualSessionCodes.OrderBy(c => c.Key));
+
+            // a second event of the same trainer finds his vitero user and makes him its instructor
+            SaveVirtualEvent(admin, start.AddDays(7), 10, new[] { trainers[0] }, out TrainingEventModel second);
+            Assert.Equal(new[] { viteroIds[0] }, api.GetRegisteredUsers(second.ActivityId.ToString())
+                .Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.instructor).Select(u => u.UserID));
         }
 
         [Fact]
