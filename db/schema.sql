@@ -67,6 +67,9 @@ CREATE TABLE tableUsers (
     passwordChanged datetime NULL,
     passwordResetLinkId uniqueidentifier NULL COLLATE NOCASE,
     passwordResetLinkCreated datetime NULL,
+    -- the security question the user chose and its answer (BOUser.SetUserQandA)
+    securityQuestion nvarchar(1000) NULL,
+    securityAnswer nvarchar(1000) NULL,
     deleted bit NOT NULL DEFAULT 0,
     created datetime NULL,
     createdBy int NULL,
@@ -158,6 +161,18 @@ CREATE TABLE tblTexts (
     PRIMARY KEY (mandator_id, codekey, language_id)
 );
 
+-- servers of the platform (BOServer, VeldabexServer): type (VeldabexServer.ServerType), location (NULL: any), the
+-- address, the shared folder and its replica
+CREATE TABLE tblServers (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    type int NOT NULL,
+    location nvarchar(255) NULL COLLATE NOCASE,
+    url nvarchar(1000) NULL,
+    unc nvarchar(1000) NULL,
+    description nvarchar(1000) NULL,
+    uncReplication nvarchar(1000) NULL
+);
+
 -- resource strings (texts of the user interface) of a mandator per language
 CREATE TABLE tblResourceStrings (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
@@ -201,6 +216,14 @@ CREATE TABLE tblRolesRooms (
     role_id int NOT NULL REFERENCES tblRoles (id),
     roomCodekey nvarchar(100) NOT NULL COLLATE NOCASE,
     PRIMARY KEY (mandator_id, role_id, roomCodekey)
+);
+
+-- menu items (menu entry ids of the learner desktop) a role of a mandator is kept out of
+CREATE TABLE tblRolesMenuItems (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    role_id int NOT NULL REFERENCES tblRoles (id),
+    menuItem_id int NOT NULL,
+    PRIMARY KEY (mandator_id, role_id, menuItem_id)
 );
 
 -- organisation roles (boss roles of the boss hierarchy) of a mandator, and the users holding them (for_user_id: the
@@ -331,6 +354,16 @@ CREATE TABLE tblActionLog (
     attachmentName nvarchar(255) NULL,
     attachment varbinary(-1) NULL,
     created datetime NOT NULL
+);
+
+-- the users' login sessions: from the login to the logout (logoutDate NULL: still open, the user is online)
+CREATE TABLE tblUserSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL REFERENCES tableUsers (intUserCn),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    loginDate datetime NOT NULL,
+    lastActivity datetime NULL,
+    logoutDate datetime NULL
 );
 
 -- == i18 ==
@@ -644,6 +677,14 @@ CREATE TABLE tblItemsOUPermissions (
     permission int NOT NULL,
     version int NOT NULL DEFAULT 1,
     isTempVersion bit NOT NULL DEFAULT 0
+);
+
+-- the tutors of an item (users who look after the learners of a theme, document, ...), in their order
+CREATE TABLE tblItemTutors (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL REFERENCES tableUsers (intUserCn),
+    sortOrder int NOT NULL DEFAULT 0,
+    PRIMARY KEY (item_id, user_id)
 );
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)

@@ -2,7 +2,9 @@ using System;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Exceptions;
 using Veldabex.BizObjects.Model.AdminTool;
+using Veldabex.Core.Globals;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -74,6 +76,25 @@ namespace Veldabex.Tests
 
             Assert.Equal(1, refused.Data[MandatorModel.CREATEMANDATORERRORCODE]);
             Assert.Equal("erster", BOMandator.GetMandator(BOMandator.MandantId(name)).Description);
+        }
+
+        [Fact]
+        public void KeepsServersAndDeletesATextOfAMandator()
+        {
+            var type = (VeldabexServer.ServerType)7;
+            Guid media = BOServer.CreateServer(type, "hamburg", "https://media.example.org/", @"\\media\share", "Medien", null);
+            BOServer.UpdateServer(media, "https://media2.example.org/", @"\\media2\share", "Medien neu", @"\\backup\share");
+
+            Assert.Equal(@"hamburg|https://media2.example.org/|Medien neu|\\backup\share",
+                _db.Server.Scalar($"SELECT location || '|' || url || '|' || description || '|' || uncReplication FROM tblServers WHERE id = '{media}' AND type = 7"));
+            Assert.Throws<DatabaseException>(() => BOServer.UpdateServer(Guid.NewGuid(), "https://none.example.org/", null, null, null));
+
+            Mandator mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Text"));
+            BOText.SaveText(BOText.TextType.EducationCatalogText, mandator.Id, 1031, "Katalog", "https://lms/");
+            BOText.SaveText(BOText.TextType.EducationCatalogText, mandator.Id, 1033, "Catalogue", "https://lms/");
+            BOText.DeleteTextPhysical(BOText.TextType.EducationCatalogText, mandator.Id, 1031);
+            Assert.Equal(("", "Catalogue"), (BOText.GetText(BOText.TextType.EducationCatalogText, mandator.Id, 1031, "https://lms/"),
+                BOText.GetText(BOText.TextType.EducationCatalogText, mandator.Id, 1033, "https://lms/")));
         }
     }
 }

@@ -59,5 +59,22 @@ namespace Veldabex.Tests
             Assert.Contains("sp_ApplyFunctionToRole", refused.Message);
             Assert.Equal(0, BORole.GetRolesFunctions(mandator.Id).Rows.Count);
         }
+
+        [Fact]
+        public void ShowsTheRoleFunctionMatrixAndSetsItBackToTheDefaults()
+        {
+            Mandator mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Matrix"));
+            BORole.ApplyRoleFunction(BORole.ROLE_ID_TRAINER, (int)Function.FcnCreateUser, mandator.Id);
+
+            var matrix = BORole.GetRoleFuncMatrix(mandator.Id).AsEnumerable()
+                .Where(r => (int)r["function_id"] == (int)Function.FcnCreateUser).ToDictionary(r => (int)r["role_id"], r => (bool)r["granted"]);
+            Assert.Equal(new[] { BORole.ROLE_ID_TRAINER }, matrix.Where(cell => cell.Value).Select(cell => cell.Key));
+            Assert.Contains(BORole.ROLE_ID_LEARNER, matrix.Keys);
+
+            BORole.SetRolesFunctionsToDefault(mandator.Id);
+            var defaults = BORole.GetRolesFunctions(_db.DefaultMandator.Id).AsEnumerable().Select(r => ((int)r["role_id"], (int)r["function_id"]));
+            Assert.Equal(defaults, BORole.GetRolesFunctions(mandator.Id).AsEnumerable().Select(r => ((int)r["role_id"], (int)r["function_id"])));
+            Assert.Throws<DatabaseException>(() => BORole.SetRolesFunctionsToDefault(Guid.NewGuid()));
+        }
     }
 }

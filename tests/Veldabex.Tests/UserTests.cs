@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
@@ -126,6 +127,94 @@ namespace Veldabex.Tests
             Assert.Equal("Personalnummer ist schon vergeben", Assert.Single(results).ErrorMessage);
             second.InternalID = "P-2";
             Assert.Empty(second.Validate(new ValidationContext(second)));
+        }
+
+        [Fact]
+        public void ChangesAUserAndFindsHimByLoginEmployeeIdAndRegisterNumber()
+        {
+            Organisation org = Organisation("Makler");
+            Assert.Equal(0, BOUser.Import("jana", "Sommer#2026", "Jana", "Jung", null, "Vertrieb", null, "Kiel", "DEU", "Learner", null, org.Mandator.Id, false, (int)Gender.female, null, "P-7"));
+            int jana = BOUser.GetUserIdByEmployeeId("P-7", org.Mandator.Id).Value;
+            int kai = _db.CreateUser(org.Mandator, "kai", firstName: "Kai", lastName: "Kern");
+            Assert.True(BOUser.UserExists("jana", org.Mandator.Id));
+            Assert.False(BOUser.UserExists("jana", org.Mandator.Id, jana) || BOUser.UserHasImporterID(jana));
+
+            Assert.Equal(0, BOUser.AssignExternalId(jana, "D-1234"));
+            Assert.Equal(2, BOUser.AssignExternalId(kai, "D-1234"));
+            Assert.True(BOUser.SelectByRegisterNumber(" D-1234 ", org.Mandator.Id, out int found));
+            Assert.Equal((jana, "D-1234"), (found, BOUser.GetAgentID(jana, org.Mandator.Id)));
+
+            Assert.Equal(0, BOUser.Change(jana.ToString(), "1033", BORole.ROLE_ID_TRAINER.ToString(), "1"));
+            BOUser.SetLanguage(kai, 1036);
+            var details = BOUser.GetUsersBasicDetailsByMandatorAndLogon(org.Mandator.Id, new[] { "kai", "jana", "nobody" }).Value;
+            Assert.Equal(new[] { ("jana", 1033, Gender.female), ("kai", 1036, Gender.none) }, details.Select(d => (d.Logon, d.LanguageId, d.Gender)));
+            Assert.Equal(BORole.ROLE_ID_TRAINER, AppUser.Get(jana).SecurityId);
+
+            Assert.True(BOUser.SetReminderSettings(AppUser.Get(kai), true, 3, false, true, true, false, false));
+            DataRow reminders = BOUser.SelectNotificationSettings(kai);
+            Assert.Equal((true, 3, true, false), ((bool)reminders["remindAppointment"], (int)reminders["remindAppointmentBefore"], (bool)reminders["remindNews"], (bool)reminders["remindForumASAP"]));
+        }
+
+        [Fact]
+        public void ListsUsersForAdministrationExportAndAutocomplete()
+        {
+            Organisation org = Organisation("Reederei");
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            int captains = org.CreateTargetGroup("Kapitaene");
+            UserModel lena = NewUser(admin, "lena", "Lorenz");
+            lena.Division = "Nautik";
+            lena.BusinessContact.EMail = "lena@example.org";
+            lena.AssignedTargetGroups.Add(captains);
+            lena.Save(admin);
+            UserModel max = NewUser(admin, "max", "Meier");
+            max.Division = "Technik";
+            max.Save(admin);
+
+            int count = 0;
+            Assert.Equal(new[] { "Lorenz" }, LastNames(BOUser.SelectByFilter(admin, "l", null, captains.ToString(), null, BOUser.SortSpec.LastNameAsc, 1, 10, ref count, org.Mandator.Id, false, null)));
+            Assert.Equal(new[] { "Muster", "Meier" }, LastNames(BOUser.SelectByFilter(admin, null, "M", null, null, BOUser.SortSpec.LastNameDesc, 1, 10, ref count, org.Mandator.Id, null, null)));
+            Assert.Equal(2, count);
+
+            DataTable withMail = BOUser.GetUsersData(org.Mandator.Id, admin, BOUser.SortSpec.CodeNameAsc, 1, 10, "%", null, null, true, ref count, null);
+            Assert.Equal(new[] { ("lena", "lena@example.org") }, withMail.AsEnumerable().Select(r => ((string)r["loginName"], (string)r["email"])));
+            Assert.Equal(new[] { lena.UserID }, BOUser.GetUsersForAutocomplete(org.Mandator.Id, "Lor", 5, null, true).AsEnumerable().Select(r => (int)r["user_id"]));
+            Assert.Equal(3, BOUser.GetAllUsersForAutocomplete(org.Mandator.Id, 5).Rows.Count);
+            Assert.Equal(new[] { "Nautik", "Technik" }, BOUser.GetDivisions(org.Mandator.Id).AsEnumerable().Select(r => (string)r["division"]));
+
+            Assert.Equal(0, BOUser.GetAllForExport(out DataTable export));
+            DataRow exported = export.AsEnumerable().Single(r => (string)r["mandator"] == org.Mandator.Name && (string)r["login"] == "lena");
+            Assert.Equal(("Lorenz", "Kapitaene"), ((string)exported["lastname"], (string)exported["targetGroups"]));
+        }
+
+        [Fact]
+        public void KeepsTheTutorsOfAnItemAndDeletesAUserForGood()
+        {
+            Organisation org = Organisation("Akademie");
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            int ute = _db.CreateUser(org.Mandator, "ute", firstName: "Ute", lastName: "Ulm"), vera = _db.CreateUser(org.Mandator, "vera", firstName: "Vera", lastName: "Vogt");
+            Guid item = DatabaseFixture.CreateItem(admin, ItemType.Document, "Brandschutz");
+            BOUser.AssignItem(vera, item.ToString(), 1);
+            BOUser.AssignItem(ute, item.ToString(), 2);
+            Assert.Equal(new[] { "Vogt", "Ulm" }, BOUser.SelectTutorsForTheme(item, org.Mandator.Id).AsEnumerable().Select(r => (string)r["LastName"]));
+            Assert.Equal(new[] { "Ulm" }, BOUser.SelectUsersForItem(item, org.Mandator.Id, "u").AsEnumerable().Select(r => (string)r["LastName"]));
+            Assert.True(BOUser.DeleteUserItemPhysical(admin, vera, item));
+            Assert.False(BOUser.DeleteUserItemPhysical(admin, vera, item));
+
+            BOTrainers.Create(org.Mandator.Id, false, ute, null, null, null, null, null, null, null, null, null, null, null);
+            Assert.Equal((BOUser.UserTrainerStatus.Trainer, BOUser.UserTrainerStatus.User), (BOUser.IsUserTrainer(ute), BOUser.IsUserTrainer(vera)));
+
+            Guid school = org.CreateUnit("Schule", DatabaseFixture.UniqueName("S")), workshop = org.CreateUnit("Werkstatt", DatabaseFixture.UniqueName("W"), school);
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { vera }, new Dictionary<Guid, OrganisationUnitPosition> { { workshop, OrganisationUnitPosition.Employee } });
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { admin.UserId }, new Dictionary<Guid, OrganisationUnitPosition> { { workshop, OrganisationUnitPosition.Manager } });
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { ute }, new Dictionary<Guid, OrganisationUnitPosition> { { school, OrganisationUnitPosition.Manager } });
+            Assert.Equal(new[] { admin.UserId }, BOUser.GetUsersOUManagers(vera, false).AsEnumerable().Select(r => (int)r["user_id"]));
+            Assert.Equal(new[] { admin.UserId, ute }, BOUser.GetUsersOUManagers(vera, true).AsEnumerable().Select(r => (int)r["user_id"]));
+
+            Assert.Equal(0, BOUser.DeleteUserPhysical(ute, admin.UserId));
+            Assert.Equal(2, BOUser.DeleteUserPhysical(admin.UserId, admin.UserId));
+            Assert.Equal(1, BOUser.DeleteUserPhysical(ute, admin.UserId));
+            Assert.Equal(new[] { admin.UserId }, BOUser.GetUsersOUManagers(vera, true).AsEnumerable().Select(r => (int)r["user_id"]));
+            Assert.Equal(0, BOUser.SelectTutorsForTheme(item, org.Mandator.Id).Rows.Count);
         }
     }
 }
