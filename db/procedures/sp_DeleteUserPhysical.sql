@@ -1,9 +1,9 @@
 -- sp_DeleteUserPhysical @intUser, @current_user_id: deletes the user (deleted or not) for good, with all that hangs on
 -- him: target group and unit memberships, organisation roles, contact data, external ids, extended and GDV data,
--- history, password history, sessions, tutorships, item assignments, bookings, statuses, scores, certificates, training
--- statuses, ratings, budgets, favourites, searches, ... (the action protocol stays); an internal trainer record of
--- his is marked deleted. Return status 0; 1 when there is no such user, 2 when @current_user_id is the user himself
--- (no one deletes himself).
+-- history, password history, login sessions, tutorships, item assignments, bookings, statuses, scores, certificates,
+-- training statuses, SCORM sessions and data, ratings, budgets, favourites, searches, ... (the action protocol stays);
+-- an internal trainer record of his is marked deleted. Return status 0; 1 when there is no such user, 2 when
+-- @current_user_id is the user himself (no one deletes himself).
 SELECT CASE WHEN NOT EXISTS (SELECT 1 FROM tableUsers WHERE intUserCn = @intUser) THEN 1
     WHEN @intUser = @current_user_id THEN 2 ELSE 0 END AS [@RETURN_VALUE];
 
@@ -27,6 +27,9 @@ DELETE FROM tblItemTutors WHERE user_id = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblUserItemAssignments WHERE user_id = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblUserItemBookings WHERE user_id = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblLearnerFavorites WHERE user_id = @intUser AND @RETURN_VALUE = 0;
+DELETE FROM tblSCORMSessionValues WHERE SessionID IN (SELECT SessionID FROM tblScormSessions WHERE UserID = @intUser) AND @RETURN_VALUE = 0;
+DELETE FROM tblScormSessions WHERE UserID = @intUser AND @RETURN_VALUE = 0;
+DELETE FROM tblSCORMData WHERE UserId = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblThemeSessionSCORMData WHERE user_id = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblThemeSessions WHERE user_id = @intUser AND @RETURN_VALUE = 0;
 DELETE FROM tblSCORMPseudonyms WHERE user_id = @intUser AND @RETURN_VALUE = 0;
