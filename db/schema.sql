@@ -716,7 +716,9 @@ CREATE TABLE tblContacts (
     email nvarchar(255) NULL COLLATE NOCASE,
     foto_file_id uniqueidentifier NULL COLLATE NOCASE,
     item_id uniqueidentifier NULL COLLATE NOCASE,
-    topicArea_id uniqueidentifier NULL COLLATE NOCASE
+    topicArea_id uniqueidentifier NULL COLLATE NOCASE,
+    isVeldabexContact bit NOT NULL DEFAULT 0,
+    sortOrder int NOT NULL DEFAULT 0
 );
 
 -- annotations (notes with an optional file) and the objects they are applied to
@@ -737,6 +739,51 @@ CREATE TABLE tblObjectsAnnotations (
     annotation_id uniqueidentifier NOT NULL COLLATE NOCASE,
     object_id uniqueidentifier NOT NULL COLLATE NOCASE,
     PRIMARY KEY (annotation_id, object_id)
+);
+
+-- forums and information exchange areas of the learner desktop (items of type 4 and 5): the users an area is blocked
+-- for, the postings of a forum (topics: parent_id NULL) with who read them, the files of an exchange area with who
+-- downloaded them
+CREATE TABLE tblItemsBlockedUsers (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    created datetime NULL,
+    createdBy_user_id int NULL,
+    PRIMARY KEY (item_id, user_id)
+);
+
+CREATE TABLE tblForumMessages (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    forum_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    parent_id uniqueidentifier NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    subject nvarchar(255) NULL COLLATE NOCASE,
+    body nvarchar(-1) NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    deleted datetime NULL
+);
+
+CREATE TABLE tblForumMessagesRead (
+    message_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblForumMessages (id),
+    user_id int NOT NULL,
+    readDate datetime NOT NULL DEFAULT (getdate()),
+    PRIMARY KEY (message_id, user_id)
+);
+
+CREATE TABLE tblDataExchangeFiles (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    dataExchange_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    file_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    created datetime NOT NULL DEFAULT (getdate()),
+    deleted datetime NULL
+);
+
+CREATE TABLE tblDataExchangeFilesDownloads (
+    dataExchangeFile_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblDataExchangeFiles (id),
+    user_id int NOT NULL,
+    downloaded datetime NOT NULL DEFAULT (getdate()),
+    PRIMARY KEY (dataExchangeFile_id, user_id)
 );
 
 -- modules (items of type 1001; versioned) and their items (relation table, versioned by module_id; the flags the
@@ -2085,8 +2132,45 @@ CREATE TABLE tblReportParameters (
     isSystemParameter int NOT NULL DEFAULT 0,
     name nvarchar(255) NULL COLLATE NOCASE,
     queryParameterName nvarchar(255) NOT NULL COLLATE NOCASE,
-    type int NOT NULL DEFAULT 0
+    type int NOT NULL DEFAULT 0,
+    reportParameterType_id uniqueidentifier NULL COLLATE NOCASE
 );
+
+-- the types of report parameters (a parameter's type: its data type and, for a drop down list, the query of its values or
+-- the report that gives them, with the value and text columns); the parameters of a type are the parameters of its query
+CREATE TABLE tblReportParameterTypes (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NULL COLLATE NOCASE,
+    isSystemParameterType int NOT NULL DEFAULT 0,
+    name nvarchar(255) NOT NULL COLLATE NOCASE,
+    type int NOT NULL DEFAULT 0,
+    query nvarchar(-1) NULL,
+    report_id uniqueidentifier NULL COLLATE NOCASE,
+    dataValueField nvarchar(255) NULL COLLATE NOCASE,
+    dataTextField nvarchar(255) NULL COLLATE NOCASE
+);
+
+CREATE TABLE tblReportParameterTypesReportParameters (
+    reportParameterType_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameterTypes (id),
+    reportParameter_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReportParameters (id),
+    sortOrder int NOT NULL DEFAULT 0,
+    isRequired int NOT NULL DEFAULT 0,
+    contextName nvarchar(255) NULL COLLATE NOCASE,
+    defaultValue nvarchar(-1) NULL COLLATE NOCASE,
+    widthPixels int NULL,
+    renderHint int NOT NULL DEFAULT 0,
+    disableParameter int NOT NULL DEFAULT 0,
+    allowMultiSelect int NOT NULL DEFAULT 0,
+    PRIMARY KEY (reportParameterType_id, reportParameter_id)
+);
+
+-- report parameters with the name and query of their type and the count of reports and parameter types that use them
+CREATE VIEW vReportParameters AS
+SELECT p.id, p.mandator_id, p.isSystemParameter, p.name, p.queryParameterName, p.type, p.reportParameterType_id,
+    t.name AS typeName, t.query,
+    CAST((SELECT count(*) FROM tblReportsReportParameters u WHERE u.reportParameter_id = p.id)
+        + (SELECT count(*) FROM tblReportParameterTypesReportParameters u WHERE u.reportParameter_id = p.id) AS int) AS usedByCount
+FROM tblReportParameters p LEFT JOIN tblReportParameterTypes t ON t.id = p.reportParameterType_id;
 
 CREATE TABLE tblReportsReportParameters (
     report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
@@ -2095,6 +2179,9 @@ CREATE TABLE tblReportsReportParameters (
     isRequired int NOT NULL DEFAULT 0,
     defaultValue nvarchar(-1) NULL COLLATE NOCASE,
     allowMultiSelect int NOT NULL DEFAULT 0,
+    contextName nvarchar(255) NULL COLLATE NOCASE,
+    widthPixels int NULL,
+    renderHint int NOT NULL DEFAULT 0,
     PRIMARY KEY (report_id, reportParameter_id)
 );
 
@@ -2102,6 +2189,21 @@ CREATE TABLE tblReportsRoles (
     report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
     role_id int NOT NULL,
     PRIMARY KEY (report_id, role_id)
+);
+
+-- the mandators a report names beside its own (mandatorMode 1: shared with them, -1: withheld from them)
+CREATE TABLE tblReportsMandators (
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    PRIMARY KEY (report_id, mandator_id)
+);
+
+-- the result formats a report offers beside its own format_id, in their order
+CREATE TABLE tblReportsResultFormats (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    report_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblReports (id),
+    format_id int NOT NULL,
+    sortOrder int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE tblReportCategories (
@@ -2116,6 +2218,8 @@ CREATE TABLE tblReportParameterSets (
     mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
     name nvarchar(255) NOT NULL COLLATE NOCASE,
     executeAsUnitTest int NOT NULL DEFAULT 0,
+    lastUnitTest datetime NULL,
+    lastUnitTestPassed int NULL,
     created datetime NOT NULL DEFAULT (getdate()),
     createdBy int NULL,
     modified datetime NULL,
@@ -2367,6 +2471,36 @@ CREATE TABLE tblMails (
     additionalHeaders nvarchar(-1) NULL,
     processId int NULL,
     sent datetime NULL
+);
+
+-- mails sent for a notification (BOMail.AddMailToNotifications): recipients (';'-separated), sender, subject and codekey,
+-- kept a fixed time for the record, then deleted (sp_DeleteOldEntriesFromNotificationMailsPhysical)
+CREATE TABLE tblNotificationMails (
+    id INTEGER PRIMARY KEY,
+    belongingNotification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mailTo nvarchar(-1) NULL COLLATE NOCASE,
+    mailCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailBCC nvarchar(-1) NULL COLLATE NOCASE,
+    mailFrom nvarchar(255) NULL COLLATE NOCASE,
+    subject nvarchar(256) NULL COLLATE NOCASE,
+    codekey nvarchar(256) NULL COLLATE NOCASE,
+    created datetime NOT NULL DEFAULT (getdate())
+);
+
+-- mail bursts (BOMailBurst): a mail sent to several recipients at once (e.g. a training's participants), registered with
+-- its sender, generator, text and attachments
+CREATE TABLE tblMailTransfer (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    sender_user_id int NULL,
+    generatorCodeKey nvarchar(255) NULL COLLATE NOCASE,
+    subject nvarchar(256) NULL COLLATE NOCASE,
+    body nvarchar(-1) NULL,
+    attachmentFileNames nvarchar(-1) NULL COLLATE NOCASE,
+    registered datetime NOT NULL,
+    isActive bit NOT NULL DEFAULT 1,
+    item_id uniqueidentifier NULL COLLATE NOCASE
 );
 
 -- exchangers of a qualification (BOExchanger): activation, running state, log of their runs

@@ -1,8 +1,5 @@
 -- sp_ApplyReportParameterToReport @report_id, @sortOrder, @isRequired, @reportParameter_id, @queryParameterName, @name, @type: assigns a parameter to a report; a parameter named only by its query name and type (ParameterType’s name) is taken from the report’s mandator’s parameters or created
-SELECT CASE @type WHEN 'String' THEN 0 WHEN 'Integer' THEN 1 WHEN 'Float' THEN 2 WHEN 'Date' THEN 3 WHEN 'Guid' THEN 4
-    WHEN 'StringDDL' THEN 5 WHEN 'IntegerDDL' THEN 6 WHEN 'GuidDDL' THEN 7 WHEN 'DateRange' THEN 8 WHEN 'TargetGroup' THEN 9
-    WHEN 'Mandator' THEN 10 WHEN 'User' THEN 11 WHEN 'EduOffer' THEN 12 WHEN 'Module' THEN 13 WHEN 'Theme' THEN 14 WHEN 'Test' THEN 15
-    WHEN 'Training' THEN 16 WHEN 'OrgUnit' THEN 17 WHEN 'OrgUnitTg' THEN 18 ELSE 0 END AS [@typeNo];
+SELECT dbo.fn_GetReportParameterTypeNo(@type) AS [@typeNo];
 SELECT ifnull(@reportParameter_id, (SELECT p.id FROM tblReportParameters p
     WHERE p.queryParameterName = @queryParameterName AND p.type = @typeNo
       AND (p.mandator_id IS NULL OR p.mandator_id = (SELECT mandator_id FROM tblReports WHERE id = @report_id)) LIMIT 1)) AS [@reportParameter_id];

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DataRow = System.Data.DataRow;
 using DataSet = System.Data.DataSet;
 using System.Linq;
@@ -68,6 +69,93 @@ namespace Veldabex.Tests
             Assert.Throws<ArgumentException>(() => CreateReport(id, mandator.Id, MandatorMode.OnlyOwner, null, "Report.Two", "Two", "", null,
                 CommandType.SqlCommandOrQuery, "SELECT 2 AS two", null, null, null, ResultFormat.TableResult, false, false, null, null, false, false));
             Assert.Equal("One", (string)SelectReport(id)["name"]);
+        }
+
+        [Fact]
+        public void ParametersGetTypesAndOrderAndAreDeletedOnlyWhenUnused()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));
+            string codekey = DatabaseFixture.UniqueName("Report.Names");
+            CreateReport(null, mandator.Id, MandatorMode.OnlyOwner, null, codekey, "Names", "", null, CommandType.SqlCommandOrQuery,
+                "SELECT descUserCn FROM v_Users WHERE lastname LIKE @lastname AND firstname LIKE @firstname", null, null, null, ResultFormat.TableResult, false, false, null, null, false, false);
+            Guid report = (Guid)SelectReport(codekey, mandator.Id)["id"];
+            Guid lastname = (Guid)CreateReportParameter(mandator.Id, false, "Last name", "@lastname").Rows[0]["id"];
+            Guid firstname = (Guid)CreateReportParameter(mandator.Id, false, "First name", "@firstname").Rows[0]["id"];
+            UpdateReportParameterType(null, mandator.Id, false, "Last names", ParameterType.StringDDL, "SELECT lastname FROM v_Users WHERE mandator_id = @current_mandator_id", null, "lastname", "lastname");
+            Guid type = (Guid)SelectAllReportParameterTypes(mandator.Id).Rows.Cast<DataRow>().Single(r => (string)r["name"] == "Last names")["id"];
+            SetParameterTypeToParameter(lastname, type);
+            DataRow parameter = SelectReportParameter(lastname).Rows[0];
+            Assert.Equal("Last names", parameter["typeName"]);
+            Assert.Equal(ParameterType.StringDDL, new ReportParameter(parameter).Type.Type);
+
+            AssignParameter(report, new ReportParameter(parameter), null, true);
+            AssignParameter(report, new ReportParameter(SelectAllReportParameters(mandator.Id, firstname).Rows[0]), null, false);
+            MoveParameterForReport(report, firstname, -1);
+            Assert.Equal(new[] { "@firstname", "@lastname" }, SelectReportParameters(report, null).Rows.Cast<DataRow>().Select(r => (string)r["queryParameterName"]));
+            UpdateReportParameterForReport(lastname, mandator.Id, false, "Last name", "@lastname", report, true, null, "M%", 120, ReportParameter.RenderHints.Default, true);
+            var assigned = new ReportParameter(SelectReportParameters(report, lastname).Rows[0]);
+            Assert.Equal("M%", assigned.Value);
+            Assert.True(assigned.AllowMultiSelect);
+            Assert.Equal(1, assigned.UsedByCount);
+
+            AssignParameterToParameterType(type, new ReportParameter(SelectReportParameter(firstname).Rows[0]), null, false);
+            AssignParameterToParameterType(type, assigned, null, true);
+            MoveParameterForType(type, lastname, -1);
+            Assert.Equal(new[] { lastname, firstname }, SelectReportParameterTypeParameters(type, null).Rows.Cast<DataRow>().Select(r => (Guid)r["id"]));
+            RemoveParametersFromType(type);
+            Assert.Empty(SelectReportParameterTypeParameters(type, null).Rows.Cast<DataRow>());
+
+            Assert.Throws<ArgumentException>(() => DeleteReportParameterTypePhysical(type));
+            Assert.Throws<ArgumentException>(() => DeleteReportParameterPhysical(lastname));
+            RemoveParameter(report, lastname);
+            DeleteReportParameterPhysical(lastname);
+            Assert.Empty(SelectReportParameter(lastname).Rows.Cast<DataRow>());
+            DeleteReportParameterTypePhysical(type);
+            Assert.DoesNotContain(SelectAllReportParameterTypes(mandator.Id).Rows.Cast<DataRow>(), r => (Guid)r["id"] == type);
+            RemoveParameters(report);
+            Assert.Empty(SelectReportParameters(report, null).Rows.Cast<DataRow>());
+        }
+
+        [Fact]
+        public void ParameterSetsMandatorsAndListsOfAReportGoWithItsDeletion()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));
+            var other = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));
+            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("repadmin"), role: "Administrator");
+            string codekey = DatabaseFixture.UniqueName("Report.Shared"), file = DatabaseFixture.UniqueName("reports") + ".xml";
+            ImportReportCreate(null, mandator.Id, MandatorMode.IncludeMandators, other.Name, codekey, "Shared", "", null, CommandType.SqlCommandOrQuery,
+                "SELECT descUserCn FROM v_Users WHERE intUserCn IN (SELECT id FROM @users)", null, null, null, ResultFormat.TableResult, false, false, admin, null, null,
+                null, false, false, true, file);
+            Guid report = (Guid)SelectReport(codekey, mandator.Id)["id"];
+            AssignParameter(report, new ReportParameter("@users", "Users", ParameterType.User), 0, true);
+            Guid users = ReportParameter.SetParameters(SelectReport(report), null).Single().Id.Value;
+
+            Guid set = SaveReportParameterSet(null, report, mandator.Id, "Nightly check", true, admin, false);
+            SaveReportParameterSetValues(set, users, new List<string> { "7", "3", "7" });
+            Assert.Equal(new[] { "3", "7" }, GetReportParameterSetMultiValues(set, users).Rows.Cast<DataRow>().Select(r => (string)r["value"]));
+            Assert.Equal(set, GetParameterSetId(report, mandator.Id, "Nightly check"));
+            Assert.Equal(set, (Guid)GetReportParameterSets(report, null, true).Rows.Cast<DataRow>().Single()["id"]);
+            Assert.Empty(GetReportParameterSets(report, mandator.Id, false).Rows.Cast<DataRow>());
+            RegisterUnitTest(set, true);
+            Assert.Equal(1, Convert.ToInt32(GetReportParameterSet(set)["lastUnitTestPassed"]));
+
+            ApplyMandatorToReport(report, other.Name);
+            ApplyMandatorToReport(report, other.Name);
+            Assert.Equal(new[] { other.Name }, GetReportMandators(report).Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+            RemoveMandatorFromReport(report, other.Name);
+            Assert.Empty(GetReportMandators(report).Rows.Cast<DataRow>());
+            SetIsUsedByMenu(codekey, true);
+            Assert.Equal(1, (int)SelectReport(report)["isUsedByMenu"]);
+            Assert.Equal(ResultFormat.TableResult, GetReportFormatList(report).Single().Format);
+            Assert.Contains(other.Name, GetSpecificMandators().Rows.Cast<DataRow>().Select(r => (string)r["mandatorName"]));
+            Assert.Contains(file, GetImportFiles().Rows.Cast<DataRow>().Select(r => (string)r["importedFromFileName"]));
+            Assert.NotNull(GetCategories());
+
+            DeleteReportParameterSetPhysical(set);
+            Assert.Empty(GetReportParameterSets(report, null, null).Rows.Cast<DataRow>());
+            Assert.True(DeleteReportWithReturnFlag(report));
+            Assert.Null(SelectReport(report));
+            Assert.Throws<ArgumentException>(() => DeleteReportPhysical(report));
         }
     }
 }
