@@ -66,5 +66,34 @@ namespace Veldabex.Tests
             BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "100%" }, new List<int>(), false);
             Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, searchId));
         }
+
+        [Fact]
+        public void SuggestionsNameTheBestTitlesAndAFoundThemeShowsItsMatchingChapters()
+        {
+            var org = new Organisation(_db, "Search");
+            var learner = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("lisa")));
+            NewItem(org, "Brandschutz Grundlagen", ItemType.Document);
+            NewItem(org, "Brandschutz Übung", ItemType.Video);
+            Guid course = NewItem(org, "Brandschutz Kurs", ItemType.Theme);
+            NewItem(org, "Erste Hilfe", ItemType.Document);
+
+            Guid suggestions = Guid.Empty;
+            DataTable found = BOSearch.SearchSuggestionResult(learner, ref suggestions, new List<string> { "brandschutz" }, new List<int>(), false, 2);
+            Assert.Equal(2, found.Rows.Count);
+            Assert.All(found.Rows.Cast<DataRow>(), r => Assert.Equal(suggestions, Guid.Parse(r["search_id"].ToString())));
+            Assert.NotEqual(Guid.Empty, suggestions);
+            Guid more = Guid.Empty;
+            found = BOSearch.SearchSuggestionResult(learner, ref more, new List<string> { "brand", "kurs" }, new List<int>(), false, 10);
+            Assert.Equal(new[] { "Brandschutz Kurs" }, found.Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+
+            BOThemeManifest.FillCourseStructure(Guid.Empty, "Brandschutz im Büro", "ch1", true, "office.html", 1, course);
+            BOThemeManifest.FillCourseStructure(Guid.Empty, "Erste Hilfe am Herd", "ch2", true, "kitchen.html", 1, course);
+            Guid searchId = Guid.Empty;
+            BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "brandschutz" }, new List<int>(), false);
+            Assert.Equal(new[] { "Brandschutz im Büro" }, BOSearch.GetThemeChildItems(searchId, course).Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+            Guid otherSearch = Guid.Empty;
+            BOSearch.SearchSimpleData(learner, ref otherSearch, new List<string> { "hilfe" }, new List<int>(), false);
+            Assert.Empty(BOSearch.GetThemeChildItems(otherSearch, course).Tables[0].Rows.Cast<DataRow>());
+        }
     }
 }
