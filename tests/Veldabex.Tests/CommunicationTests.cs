@@ -1,6 +1,11 @@
 using System;
+using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Linker.AccessibilityCheckers;
+using Veldabex.BizObjects.TrainingActions;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
@@ -83,6 +88,73 @@ namespace Veldabex.Tests
 
             Assert.True(result.Failure);
             Assert.StartsWith("No message with id", result.Error);
+        }
+
+        [Fact]
+        public void TheContactListKeepsItsOrderAndAContactIsCopiedOrFoundByItsTopicArea()
+        {
+            var org = new Organisation(_db, "Contacts");
+            Guid hotline = Guid.NewGuid(), training = Guid.NewGuid(), it = Guid.NewGuid();
+            BOContacts.CreateVeldabexContact(org.Mandator.Id, hotline, new BOContacts.Contact { Name = "Hotline", Email = "hotline@contacts.example" });
+            BOContacts.CreateVeldabexContact(org.Mandator.Id, training, new BOContacts.Contact { Name = "Schulung" });
+            BOContacts.CreateVeldabexContact(org.Mandator.Id, it, new BOContacts.Contact { Name = "IT" });
+            BOContacts.MoveVeldabexContact(it, org.Mandator.Id, -1);
+            BOContacts.MoveVeldabexContact(hotline, org.Mandator.Id, -1);
+            Assert.Equal(new[] { "Hotline", "IT", "Schulung" }, BOContacts.GetVeldabexContacts(org.Mandator.Id).Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+
+            Guid copy = BOContacts.DuplicateContact(hotline).Value;
+            Assert.NotEqual(hotline, copy);
+            Assert.Equal("hotline@contacts.example", BOContacts.GetContactInfo(copy).Value.Email);
+            Assert.Equal(3, BOContacts.GetVeldabexContacts(org.Mandator.Id).Rows.Count);
+
+            var topicArea = new TopicAreaModel { Tag = DatabaseFixture.UniqueName("contacts-"), ContactInformation = new BOContacts.Contact { Name = "Frau Berger", TelephoneNumber = "0711 2" } };
+            topicArea.LocalizedTitles[1031] = "Vertrieb";
+            topicArea.Save(org.Admin);
+            Assert.Equal("0711 2", BOContacts.GetContactOfTopicArea(topicArea.Id.Value)["telephoneNumber"]);
+        }
+
+        [Fact]
+        public void AForumCountsThePostingsOthersWroteThatTheUserHasNotReadUnlessItIsBlockedForHim()
+        {
+            var org = new Organisation(_db, "Forum");
+            AppUser anna = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("anna")));
+            int ben = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("ben"));
+            Guid forum = BOItems.SaveItem(org.Admin.UserId, org.Mandator.Id, null, new Item { Title = "Fragen", ItemTypeId = (int)ItemType.Forum, IsAvailableForLearners = 1 }).Value;
+            Guid topic = Guid.NewGuid();
+            // postings and their readers (no part of the library writes them: seeded)
+            _db.Server.Execute(string.Format("INSERT INTO tblForumMessages (id, forum_id, parent_id, user_id, subject) VALUES ('{0}', '{1}', NULL, {2}, 'Frage'), " +
+                "('{3}', '{1}', '{0}', {2}, 'Nachtrag'), ('{4}', '{1}', '{0}', {5}, 'Antwort'), ('{6}', '{1}', NULL, {2}, 'Gelesen')",
+                topic, forum, ben, Guid.NewGuid(), Guid.NewGuid(), anna.UserId, Guid.NewGuid()));
+            _db.Server.Execute(string.Format("INSERT INTO tblForumMessagesRead (message_id, user_id) SELECT id, {0} FROM tblForumMessages WHERE forum_id = '{1}' AND subject = 'Gelesen'", anna.UserId, forum));
+
+            Assert.False(BOForums.IsBlockedForUser(anna.UserId, forum));
+            Assert.True(BOForums.IsBlockedForUser(anna.UserId, Guid.NewGuid()));
+            Assert.NotNull(BOForums.GetNewMessageInfoText("NewForum", anna));
+            Assert.NotNull(BOForums.GetNewMessageInfoText("NewForum", AppUser.Get(ben)));
+            Assert.Null(BOForums.GetNewMessageInfoText("NewForumTop", AppUser.Get(ben)));
+            Assert.True(new ForumLinkAccessChecker(forum, anna.UserId).IsLinkAccessible());
+            _db.Server.Execute(string.Format("INSERT INTO tblItemsBlockedUsers (item_id, user_id) VALUES ('{0}', {1})", forum, anna.UserId));
+            Assert.True(BOForums.IsBlockedForUser(anna.UserId, forum));
+            Assert.Null(BOForums.GetNewMessageInfoText("NewForumTop", anna));
+        }
+
+        [Fact]
+        public void ATrainingsAnnotationsAreShownToItsBookedLearners()
+        {
+            var org = new Organisation(_db, "Material");
+            Guid eventId = TrainingTests.CreateEvent(org.Admin, "Verhandeln", DateTime.Today.AddDays(20).AddHours(9), seats: 5, organizer: Guid.NewGuid());
+            AppUser anna = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("anna")), false);
+            Guid agenda = Guid.NewGuid(), other = Guid.NewGuid();
+            BOAnnotations.SaveAnnotation(org.Admin.UserId, org.Mandator.Id, agenda, "Agenda", "Ablauf", null, BOAnnotations.AnnotationType.Agenda, null);
+            BOAnnotations.ApplyAnnotationToObject(agenda, eventId);
+            BOAnnotations.SaveAnnotation(org.Admin.UserId, org.Mandator.Id, other, "Anderes", null, null, BOAnnotations.AnnotationType.Agenda, null);
+            BOAnnotations.ApplyAnnotationToObject(other, Guid.NewGuid());
+
+            Assert.Empty(BOAnnotations.GetTrainingAnnotationsForLearner(org.Mandator, eventId, anna.UserId).Rows.Cast<DataRow>());
+            Assert.True(TrainingBookingTests.Run(eventId, anna, BOTrainingAction.ActionType.USER_SELF_BOOKING, notify: false).Success);
+            var material = BOAnnotations.GetTrainingAnnotationsForLearner(org.Mandator, eventId, anna.UserId).Rows.Cast<DataRow>().Single();
+            Assert.Equal("Agenda", material["Title"]);
+            Assert.Equal(BOAnnotations.AnnotationType.Agenda, material.Field<BOAnnotations.AnnotationType>("AnnotationType_id"));
         }
     }
 }
