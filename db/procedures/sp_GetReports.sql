@@ -1,9 +1,9 @@
--- sp_GetReports @mandator_id, @user_id, @keyword, @importedFromFileName, @category_id, @isStandard, @specificToMandator, @isUsedByMenu, @resultFormat, @changedSinceImport, @recordsPerPage, @cursorPos, @orderBy, @sortOrder, @recordsInDatabase OUTPUT: one page of the reports of the mandator (its own and those shared with all) that the user’s role may run (a role runs the reports of the roles below it too), filtered and sorted (@orderBy: name, codekey, created, category, importedfromfilename, mandatorname; @sortOrder 1 ascending, 2 descending)
+-- sp_GetReports @mandator_id, @user_id, @keyword, @importedFromFileName, @category_id, @isStandard, @specificToMandator, @isUsedByMenu, @resultFormat, @changedSinceImport, @recordsPerPage, @cursorPos, @orderBy, @sortOrder, @recordsInDatabase OUTPUT: one page of the reports of the mandator (its own and those shared with it, see fn_IsReportForMandator) that the user’s role may run (a role runs the reports of the roles below it too), filtered and sorted (@orderBy: name, codekey, created, category, importedfromfilename, mandatorname; @sortOrder 1 ascending, 2 descending)
 DROP TABLE IF EXISTS temp.reportsFound;
 CREATE TEMP TABLE reportsFound AS
 SELECT r.rowid AS rid
 FROM tblReports r
-WHERE (r.mandator_id = @mandator_id OR r.mandatorMode = 1)
+WHERE fn_IsReportForMandator(r.id, r.mandator_id, r.mandatorMode, @mandator_id) = 1
   AND (NOT EXISTS (SELECT 1 FROM tblReportsRoles rr WHERE rr.report_id = r.id)
        OR EXISTS (SELECT 1 FROM tblReportsRoles rr JOIN tableUsers u ON u.securityId >= rr.role_id WHERE rr.report_id = r.id AND u.intUserCn = @user_id))
   AND (@keyword IS NULL OR r.name LIKE @keyword OR r.codekey LIKE @keyword OR r.description LIKE @keyword)

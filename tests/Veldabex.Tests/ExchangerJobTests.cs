@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.Core.DTO;
+using Veldabex.Core.Enums;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -66,6 +69,64 @@ namespace Veldabex.Tests
             Assert.Equal(3600, (int)job["repeatSeconds"]);
             Assert.Equal(DBNull.Value, job["repeatTime"]);
             Assert.Equal(1, BOJobs.New(name, "again", true, BOJobs.JobType.Executable, "x.exe", null, null, BOJobs.RepeatType.None, null, null, null, admin, null, null));
+        }
+
+        [Fact]
+        public void TheLoggedRunsOfAnExchangerAreListedByActionDateAndNewestFirst()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Exchange"));
+            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("exadmin"), role: "Administrator");
+            Guid qualification = BOQualifications.Create(mandator.Id, 1031, "Safety 2027", null, "", 0, 0, 12, 12,
+                BOQualifications.QualificationPeriodBeginning.Immediately, false, DatabaseFixture.UniqueName("Q"), admin);
+            BOExchanger.AssignQualification(qualification, "IDD", true);
+            string title;
+            Guid exchanger = BOExchanger.GetExchangerId(qualification, "IDD", out title);
+            Guid first = AppUser.LogAction(mandator.Id, admin, EnumAction.ActExchangerExecuted, "first run");
+            Guid activated = AppUser.LogAction(mandator.Id, admin, EnumAction.ActExchangerActivated, "activated");
+            Guid second = AppUser.LogAction(mandator.Id, admin, EnumAction.ActExchangerExecuted, "second run");
+            foreach (Guid action in new[] { first, activated, second })
+            {
+                Assert.True(BOExchanger.CreateExchangerLogEntry(exchanger, action, null, null, null, action == activated));
+            }
+
+            int count = 0;
+            DataTable runs = BOExchanger.GetExchangersLog(qualification, "IDD", "timestamp desc", EnumAction.ActExchangerExecuted, null, null, null, 1, ref count);
+            Assert.Equal(2, count);
+            Assert.Equal(second, (Guid)runs.Rows.Cast<DataRow>().Single()["actionLog_id"]);
+            runs = BOExchanger.GetExchangersLog(qualification, "IDD", "hasErrors", null, DateTime.Today, DateTime.Today.AddDays(1), null, null, ref count);
+            Assert.Equal(new[] { second, first, activated }, runs.Rows.Cast<DataRow>().Select(r => (Guid)r["actionLog_id"]));
+            BOExchanger.GetExchangersLog(qualification, "IDD", null, null, DateTime.Today.AddDays(1), null, null, null, ref count);
+            Assert.Equal(0, count);
+            BOExchanger.GetExchangersLog(qualification, "GDV", null, null, null, null, null, null, ref count);
+            Assert.Equal(0, count);
+        }
+
+        [Fact]
+        public void AnExchangeAreaCountsTheFilesOthersPutThereThatTheUserHasNotDownloadedUnlessItIsBlockedForHim()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Exchange"));
+            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("exadmin"), role: "Administrator");
+            int anna = _db.CreateUser(mandator, DatabaseFixture.UniqueName("anna")), ben = _db.CreateUser(mandator, DatabaseFixture.UniqueName("ben"));
+            Guid area = BOItems.SaveItem(admin, mandator.Id, null, new Item { Title = "Ablage", ItemTypeId = (int)ItemType.DataExchangeArea, IsAvailableForLearners = 1 }).Value;
+            Guid downloaded = Guid.NewGuid();
+            // files of the area and their downloads (no part of the library writes them: seeded)
+            _db.Server.Execute(string.Format("INSERT INTO tblDataExchangeFiles (id, dataExchange_id, file_id, user_id) VALUES ('{0}', '{1}', '{2}', {3}), ('{4}', '{1}', '{5}', {3}), ('{6}', '{1}', '{7}', {8})",
+                downloaded, area, Guid.NewGuid(), ben, Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), anna));
+            _db.Server.Execute(string.Format("INSERT INTO tblDataExchangeFilesDownloads (dataExchangeFile_id, user_id) VALUES ('{0}', {1})", downloaded, anna));
+
+            int count = 0;
+            Assert.False(BODataExchangeAreas.IsBlockedForUser(anna, area));
+            Assert.Equal(0, BODataExchangeAreas.GetFilesForUserCount(mandator.Id, anna, ref count, false));
+            Assert.Equal(1, count);
+            BODataExchangeAreas.GetFilesForUserCount(mandator.Id, anna, ref count, true);
+            Assert.Equal(2, count);
+            BODataExchangeAreas.GetFilesForUserCount(mandator.Id, ben, ref count, false);
+            Assert.Equal(1, count);
+            Assert.True(BODataExchangeAreas.IsBlockedForUser(anna, Guid.NewGuid()));
+            _db.Server.Execute(string.Format("INSERT INTO tblItemsBlockedUsers (item_id, user_id) VALUES ('{0}', {1})", area, anna));
+            Assert.True(BODataExchangeAreas.IsBlockedForUser(anna, area));
+            BODataExchangeAreas.GetFilesForUserCount(mandator.Id, anna, ref count, true);
+            Assert.Equal(0, count);
         }
     }
 }

@@ -87,6 +87,7 @@ namespace Veldabex.Tests
             DataRow parameter = SelectReportParameter(lastname).Rows[0];
             Assert.Equal("Last names", parameter["typeName"]);
             Assert.Equal(ParameterType.StringDDL, new ReportParameter(parameter).Type.Type);
+            Assert.Equal("lastname", SelectReportParameterType(type)["dataValueField"]);
 
             AssignParameter(report, new ReportParameter(parameter), null, true);
             AssignParameter(report, new ReportParameter(SelectAllReportParameters(mandator.Id, firstname).Rows[0]), null, false);
@@ -139,11 +140,15 @@ namespace Veldabex.Tests
             RegisterUnitTest(set, true);
             Assert.Equal(1, Convert.ToInt32(GetReportParameterSet(set)["lastUnitTestPassed"]));
 
+            var third = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));
             ApplyMandatorToReport(report, other.Name);
             ApplyMandatorToReport(report, other.Name);
             Assert.Equal(new[] { other.Name }, GetReportMandators(report).Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+            Assert.Equal(report, (Guid)SelectReport(codekey, other.Id)["id"]);
+            Assert.Null(SelectReport(codekey, third.Id));
             RemoveMandatorFromReport(report, other.Name);
             Assert.Empty(GetReportMandators(report).Rows.Cast<DataRow>());
+            Assert.NotNull(SelectReport(codekey, third.Id));
             SetIsUsedByMenu(codekey, true);
             Assert.Equal(1, (int)SelectReport(report)["isUsedByMenu"]);
             Assert.Equal(ResultFormat.TableResult, GetReportFormatList(report).Single().Format);

@@ -70,5 +70,35 @@ namespace Veldabex.Tests
         {
             Assert.False(BOStatusMaintenance.SavePreDeletionStatuses(-1, new List<Guid> { Guid.NewGuid() }));
         }
+
+        [Fact]
+        public void ThePreDeletedStatusesOfARunAreListedFilteredAndPaged()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Cleanup"), new Dictionary<string, string> { { "StatusMaintenance.DeleteAfterYearsDefault", "2" } });
+            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("cleanadmin"), role: "Administrator");
+            string annaLogin = DatabaseFixture.UniqueName("anna");
+            int anna = _db.CreateUser(mandator, annaLogin, lastName: "Arndt"), ben = _db.CreateUser(mandator, DatabaseFixture.UniqueName("ben"), lastName: "Berger");
+            Guid video = BOItems.SaveItem(admin, mandator.Id, null, new Item { Title = "Lifting safely", ItemTypeId = (int)ItemType.Video }).Value;
+            Guid test = BOItems.SaveItem(admin, mandator.Id, null, new Item { Title = "Lifting quiz", ItemTypeId = (int)ItemType.Test }).Value;
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = anna, VideoId = video, PositionSeconds = 0 }, DateTime.Now.AddYears(-3));
+            BOVideos.StartPlayback(new VideoPlaybackInfo { UserId = ben, VideoId = video, PositionSeconds = 0 }, DateTime.Now.AddYears(-3));
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, '{3:yyyy-MM-dd HH:mm:ss}')",
+                Guid.NewGuid(), anna, test, DateTime.Now.AddYears(-4)));
+            List<Guid> preDeleted = BOStatusMaintenance.PreDeleteStatuses(mandator);
+            int dailyLog = Convert.ToInt32(_db.Server.Scalar(string.Format("SELECT dailyLog_id FROM tblPreDeletionDetail WHERE status_id = '{0}'", preDeleted[0])));
+
+            int total;
+            DataTable page = BOStatusMaintenance.GetPreDeletionStatuses(dailyLog, null, null, null, 0, 2, out total);
+            Assert.Equal(3, total);
+            Assert.Equal(new[] { annaLogin, annaLogin }, page.Rows.Cast<DataRow>().Select(r => (string)r["userName"]));
+            Assert.Single(BOStatusMaintenance.GetPreDeletionStatuses(dailyLog, null, null, null, 1, 2, out total).Rows.Cast<DataRow>());
+            Assert.Equal(new[] { "Lifting quiz" }, BOStatusMaintenance.GetPreDeletionStatuses(dailyLog, "arndt quiz", null, null, 0, 10, out total).Rows.Cast<DataRow>().Select(r => (string)r["itemTitle"]));
+            Assert.Equal(2, BOStatusMaintenance.GetPreDeletionStatuses(dailyLog, null, video, null, 0, 10, out total).Rows.Count);
+            Assert.Equal(1, BOStatusMaintenance.GetPreDeletionStatuses(dailyLog, null, null, (int)ItemType.Test, 0, 10, out total).Rows.Count);
+
+            Assert.Equal(new[] { Tuple.Create(test, "Lifting quiz"), Tuple.Create(video, "Lifting safely") }, BOStatusMaintenance.GetItemTitleFilterValues(dailyLog, "lifting", 0, 10));
+            Assert.Equal(new[] { "Lifting safely" }, BOStatusMaintenance.GetItemTitleFilterValues(dailyLog, "lifting", 1, 10).Select(t => t.Item2));
+            Assert.Empty(BOStatusMaintenance.GetItemTitleFilterValues(dailyLog, "safety", 0, 10));
+        }
     }
 }
