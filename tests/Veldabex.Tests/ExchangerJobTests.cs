@@ -18,13 +18,19 @@ namespace Veldabex.Tests
             _db = db;
         }
 
+        /// <summary>A qualification of a new mandator, created by an administrator of it.</summary>
+        private Guid NewQualification(string title, out Mandator mandator, out int admin)
+        {
+            mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Exchange"));
+            admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("exadmin"), role: "Administrator");
+            return BOQualifications.Create(mandator.Id, 1031, title, null, "", 0, 0, 12, 12,
+                BOQualifications.QualificationPeriodBeginning.Immediately, false, DatabaseFixture.UniqueName("Q"), admin);
+        }
+
         [Fact]
         public void AQualificationsExchangerRunsAndLogsItsRun()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Exchange"));
-            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("exadmin"), role: "Administrator");
-            Guid qualification = BOQualifications.Create(mandator.Id, 1031, "Safety 2026", null, "", 0, 0, 12, 12,
-                BOQualifications.QualificationPeriodBeginning.Immediately, false, DatabaseFixture.UniqueName("Q"), admin);
+            Guid qualification = NewQualification("Safety 2026", out Mandator mandator, out int admin);
             BOExchanger.AssignQualification(qualification, "IDD", true);
             BOExchanger.AssignQualification(qualification, "GDV", false);
 
@@ -74,10 +80,7 @@ namespace Veldabex.Tests
         [Fact]
         public void TheLoggedRunsOfAnExchangerAreListedByActionDateAndNewestFirst()
         {
-            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Exchange"));
-            int admin = _db.CreateUser(mandator, DatabaseFixture.UniqueName("exadmin"), role: "Administrator");
-            Guid qualification = BOQualifications.Create(mandator.Id, 1031, "Safety 2027", null, "", 0, 0, 12, 12,
-                BOQualifications.QualificationPeriodBeginning.Immediately, false, DatabaseFixture.UniqueName("Q"), admin);
+            Guid qualification = NewQualification("Safety 2027", out Mandator mandator, out int admin);
             BOExchanger.AssignQualification(qualification, "IDD", true);
             string title;
             Guid exchanger = BOExchanger.GetExchangerId(qualification, "IDD", out title);

@@ -32,6 +32,14 @@ namespace Veldabex.Tests
             return found.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]).OrderBy(t => t).ToArray();
         }
 
+        /// <summary>The id of a search of the user for the values, over all item types of the user's mandator.</summary>
+        private static Guid Search(AppUser user, params string[] values)
+        {
+            Guid searchId = Guid.Empty;
+            BOSearch.SearchSimpleData(user, ref searchId, values.ToList(), new List<int>(), false);
+            return searchId;
+        }
+
         [Fact]
         public void ASearchFindsTheItemsOfItsValuesAndIsReusedUntilResultsAreDropped()
         {
@@ -62,9 +70,7 @@ namespace Veldabex.Tests
             NewItem(org, "Sicher zu 100% im Lager", ItemType.Document);
             NewItem(org, "1000 Tipps zum Lager", ItemType.Document);
 
-            Guid searchId = Guid.Empty;
-            BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "100%" }, new List<int>(), false);
-            Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, searchId));
+            Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, Search(learner, "100%")));
         }
 
         [Fact]
@@ -88,12 +94,8 @@ namespace Veldabex.Tests
 
             BOThemeManifest.FillCourseStructure(Guid.Empty, "Brandschutz im Büro", "ch1", true, "office.html", 1, course);
             BOThemeManifest.FillCourseStructure(Guid.Empty, "Erste Hilfe am Herd", "ch2", true, "kitchen.html", 1, course);
-            Guid searchId = Guid.Empty;
-            BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "brandschutz" }, new List<int>(), false);
-            Assert.Equal(new[] { "Brandschutz im Büro" }, BOSearch.GetThemeChildItems(searchId, course).Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]));
-            Guid otherSearch = Guid.Empty;
-            BOSearch.SearchSimpleData(learner, ref otherSearch, new List<string> { "hilfe" }, new List<int>(), false);
-            Assert.Empty(BOSearch.GetThemeChildItems(otherSearch, course).Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new[] { "Brandschutz im Büro" }, BOSearch.GetThemeChildItems(Search(learner, "brandschutz"), course).Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+            Assert.Empty(BOSearch.GetThemeChildItems(Search(learner, "hilfe"), course).Tables[0].Rows.Cast<DataRow>());
         }
     }
 }
