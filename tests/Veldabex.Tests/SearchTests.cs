@@ -32,6 +32,14 @@ namespace Veldabex.Tests
             return found.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]).OrderBy(t => t).ToArray();
         }
 
+        /// <summary>The id of a search of the user for the values, over all item types of the user's mandator.</summary>
+        private static Guid Search(AppUser user, params string[] values)
+        {
+            Guid searchId = Guid.Empty;
+            BOSearch.SearchSimpleData(user, ref searchId, values.ToList(), new List<int>(), false);
+            return searchId;
+        }
+
         [Fact]
         public void ASearchFindsTheItemsOfItsValuesAndIsReusedUntilResultsAreDropped()
         {
@@ -68,9 +76,32 @@ namespace Veldabex.Tests
             NewItem(org, "Sicher zu 100% im Lager", ItemType.Document);
             NewItem(org, "1000 Tipps zum Lager", ItemType.Document);
 
-            Guid searchId = Guid.Empty;
-            BOSearch.SearchSimpleData(learner, ref searchId, new List<string> { "100%" }, new List<int>(), false);
-            Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, searchId));
+            Assert.Equal(new[] { "Sicher zu 100% im Lager" }, Found(learner, Search(learner, "100%")));
+        }
+
+        [Fact]
+        public void SuggestionsNameTheBestTitlesAndAFoundThemeShowsItsMatchingChapters()
+        {
+            var org = new Organisation(_db, "Search");
+            var learner = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("lisa")));
+            NewItem(org, "Brandschutz Grundlagen", ItemType.Document);
+            NewItem(org, "Brandschutz Übung", ItemType.Video);
+            Guid course = NewItem(org, "Brandschutz Kurs", ItemType.Theme);
+            NewItem(org, "Erste Hilfe", ItemType.Document);
+
+            Guid suggestions = Guid.Empty;
+            DataTable found = BOSearch.SearchSuggestionResult(learner, ref suggestions, new List<string> { "brandschutz" }, new List<int>(), false, 2);
+            Assert.Equal(2, found.Rows.Count);
+            Assert.All(found.Rows.Cast<DataRow>(), r => Assert.Equal(suggestions, Guid.Parse(r["search_id"].ToString())));
+            Assert.NotEqual(Guid.Empty, suggestions);
+            Guid more = Guid.Empty;
+            found = BOSearch.SearchSuggestionResult(learner, ref more, new List<string> { "brand", "kurs" }, new List<int>(), false, 10);
+            Assert.Equal(new[] { "Brandschutz Kurs" }, found.Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+
+            BOThemeManifest.FillCourseStructure(Guid.Empty, "Brandschutz im Büro", "ch1", true, "office.html", 1, course);
+            BOThemeManifest.FillCourseStructure(Guid.Empty, "Erste Hilfe am Herd", "ch2", true, "kitchen.html", 1, course);
+            Assert.Equal(new[] { "Brandschutz im Büro" }, BOSearch.GetThemeChildItems(Search(learner, "brandschutz"), course).Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["title"]));
+            Assert.Empty(BOSearch.GetThemeChildItems(Search(learner, "hilfe"), course).Tables[0].Rows.Cast<DataRow>());
         }
     }
 }
