@@ -706,6 +706,14 @@ CREATE TABLE tblRecertificationExcludedTargetGroups (
     isTempVersion bit NOT NULL DEFAULT 0
 );
 
+-- the certification (recertification) types of items (enum CertificationType); a mandator works with those its setting
+-- Items.AllowedCertificationTypes lists (comma separated ids; else the default mandator's; else all of them)
+CREATE TABLE tblCertificationTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(50) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblCertificationTypes (id, name) VALUES (0, 'None'), (1, 'FixInterval'), (2, 'CalendarYearlyRecurrent'), (3, 'CalendarYearlyOnce');
+
 -- contacts of items and topic areas (and the mandator's list of contacts)
 CREATE TABLE tblContacts (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -878,6 +886,21 @@ CREATE TABLE tblEduOfferTargetGroups (
     targetGroup_id int NOT NULL,
     PRIMARY KEY (eduOffer_id, targetGroup_id)
 );
+-- the items a target group reaches: its education offers, their modules and the modules' items (committed sets)
+CREATE VIEW vTargetGroupItems AS
+SELECT et.targetGroup_id, et.eduOffer_id AS item_id FROM tblEduOfferTargetGroups et
+UNION
+SELECT et.targetGroup_id, em.module_id FROM tblEduOfferTargetGroups et
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+UNION
+SELECT et.targetGroup_id, mi.item_id FROM tblEduOfferTargetGroups et
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0;
+-- the items assigned to a user: directly, or through his target groups
+CREATE VIEW vUserItemsAssigned AS
+SELECT a.user_id, a.item_id FROM tblUserItemAssignments a
+UNION
+SELECT ut.UserCn, tgi.item_id FROM tblUsersTargetGroups ut JOIN vTargetGroupItems tgi ON tgi.targetGroup_id = ut.targetGroup_id;
 
 -- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
 -- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
@@ -1191,6 +1214,17 @@ CREATE TABLE tblSCORMData (
     themeSession_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (UserId, theme_id, RefID, VariableName)
 );
+-- per theme and user with SCORM data: the trackable SCOs of the theme's structure, how many of them the user completed or
+-- passed (cmi.core.lesson_status), and his last commit in the theme
+CREATE VIEW vScormUserThemeProgress AS
+SELECT d.theme_id, d.UserId AS user_id,
+    (SELECT count(*) FROM tblThemeStructures s WHERE s.theme_id = d.theme_id AND s.isTempVersion = 0 AND s.trackable = 1) AS scoCount,
+    count(DISTINCT CASE WHEN d.VariableName = 'cmi.core.lesson_status' AND lower(d.Data) IN ('completed', 'passed')
+        AND EXISTS (SELECT 1 FROM tblThemeStructures s WHERE s.theme_id = d.theme_id AND s.isTempVersion = 0 AND s.trackable = 1 AND s.identifier = d.RefID)
+        THEN d.RefID END) AS completedScoCount,
+    max(d.TimeStamp) AS lastCommit
+FROM tblSCORMData d
+GROUP BY d.theme_id, d.UserId;
 -- a user's sessions in a theme: started with the first commit, ended by the final one (LMSFinish)
 CREATE TABLE tblThemeSessions (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
@@ -1215,6 +1249,21 @@ CREATE TABLE tblThemeSessionSCORMData (
 CREATE TABLE tblSCORMPseudonyms (
     user_id int NOT NULL PRIMARY KEY,
     pseudonym nvarchar(36) NOT NULL UNIQUE COLLATE NOCASE
+);
+-- the usage of the themes per user, recalculated per mandator (sp_StatisticsCalculateThemeUsagePerUser): sessions, time
+-- spent, the trackable SCOs of the theme's structure and how many of them the user completed or passed
+CREATE TABLE tblStatsThemeUsagePerUser (
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL,
+    sessionCount int NOT NULL DEFAULT 0,
+    minutes int NOT NULL DEFAULT 0,
+    firstSession datetime NULL,
+    lastSession datetime NULL,
+    scoCount int NOT NULL DEFAULT 0,
+    completedScoCount int NOT NULL DEFAULT 0,
+    calculated datetime NOT NULL,
+    PRIMARY KEY (theme_id, user_id)
 );
 
 -- files stored in the database (images, media library files, exports); fileClass 1: temporary
@@ -1306,7 +1355,10 @@ CREATE TABLE tblTasTestSessions (
     score decimal(5, 2) NULL,
     passed bit NOT NULL DEFAULT 0,
     state int NOT NULL DEFAULT 0,
-    webPlayerClientAction int NOT NULL DEFAULT 0
+    webPlayerClientAction int NOT NULL DEFAULT 0,
+    -- the result was reset (expired: the test is to be taken again) / the session was deleted in TAS
+    expired datetime NULL,
+    deleted datetime NULL
 );
 -- the state of a group test (one test run by a trainer for the participants of a module)
 CREATE TABLE tblTasGroupTestStates (
@@ -1435,7 +1487,10 @@ CREATE TABLE tblUserQualificationPeriods (
     endDate datetime NOT NULL,
     year int NULL,
     changed datetime NULL,
-    changedBy_user_id int NULL
+    changedBy_user_id int NULL,
+    -- the status of the period (QualificationStatus) as the status job calculated it last, and when
+    status int NULL,
+    statusLastCalculated datetime NULL
 );
 -- the notifications (mail templates) of a qualification
 CREATE TABLE tblQualificationsMailTemplates (
@@ -1447,6 +1502,13 @@ CREATE TABLE tblQualificationsMailTemplates (
     notificationWeeks int NULL,
     lastModified datetime NOT NULL,
     lastModifiedBy_user_id int NULL
+);
+-- the notifications of qualifications sent to users (sp_UserQualificationNotificationHandled)
+CREATE TABLE tblUserQualificationNotifications (
+    user_id int NOT NULL,
+    notification_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    handled datetime NOT NULL,
+    PRIMARY KEY (user_id, notification_id)
 );
 
 -- scores (education time) and certificates of users in items: the columns status maintenance moves between users

@@ -407,7 +407,7 @@ namespace Veldabex.BizObjects
                         switch (msh)
                         {
                             case MasteryscoreHandling.MakeExam:
-                                themeStructureRow["exam"] = 1;
+                                themeStructureRow["exams"] = 1;
                                 themeStructureRow["isExam"] = 1;
                                 break;
                             case MasteryscoreHandling.MakeExercise:

@@ -20,7 +20,8 @@
 //     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
 //     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
-//     the call leaves out reads as no rows).
+//     the call leaves out reads as no rows; one sent without a type name, of one column, is read as typeIntList,
+//     typeGuidList or typeStringList by its column's type).
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function

@@ -91,6 +91,16 @@ static class TdsTypes
                     int n = r.UShort();
                     r.Bytes(token == 0x10 ? n * 3 : n * 2);
                 }
+                // a caller may leave the type name out (SQL Server takes the type the procedure declares): a list of one
+                // column is read as the list type of its column's type
+                if (string.IsNullOrEmpty(typeName) && columns.Count == 1)
+                    typeName = columns[0].Type switch
+                    {
+                        T.Int1 or T.Int2 or T.Int4 or T.Int8 or T.IntN => "typeIntList",
+                        T.Guid => "typeGuidList",
+                        T.BigVarChar or T.BigChar or T.NVarChar or T.NChar => "typeStringList",
+                        _ => typeName
+                    };
                 return new TypeInfo(t) { Table = (typeName, columns, defaults) };
             default: throw new SqlErrorException(8009, $"The TDS type 0x{t:X2} is not supported by the SQL Server stand-in.");
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
@@ -75,6 +76,107 @@ namespace Veldabex.Tests
                 BOQualifications.QualificationPeriodBeginning.Immediately, false, key, 1));
             Assert.Contains("exists", error.Message);
             Assert.Single(BOQualifications.SelectAll(mandator.Id).Rows);
+        }
+
+        [Fact]
+        public void TheUsersOfAQualificationTheirPeriodsAndNotificationsAreListedUntilItIsDeleted()
+        {
+            var org = new Organisation(_db, "Quali");
+            AppUser admin = org.Admin;
+            int learnerId = _db.CreateUser(org.Mandator, "lerner", lastName: "Albers");
+            int advisers = org.CreateTargetGroup("Berater"), agents = org.CreateTargetGroup("Makler");
+            BOUser.AssignZielgruppe(learnerId, advisers, TgAssignmentType.Unknown, admin.UserId);
+            Guid law = Item(admin, "Versicherungsrecht", 90), sales = Item(admin, "Beratung", 60);
+            var model = new QualificationModel { Title = "IDD", MinTime = 900, MinTimeYearly = 900, QualificationPeriodMonths = 12, RollingPeriodMonths = 12,
+                CodeKey = DatabaseFixture.UniqueName("IDD") };
+            model.AssignedTargetGroups.Add(advisers);
+            model.ItemsAssigned.Add(law, "Versicherungsrecht");
+            model.Save(admin);
+            Guid id = model.Id.Value;
+            // the learner passed an item in his period, which ends in two weeks (written by the status and period jobs)
+            Guid periodId = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, dateadd('day', -1, getdate()));" +
+                "INSERT INTO tblUserQualificationPeriods (id, qualification_id, user_id, startDate, endDate, year) VALUES ('{3}', '{4}', {1}, dateadd('week', -50, getdate()), dateadd('week', 2, getdate()), 2026)",
+                Guid.NewGuid(), learnerId, law, periodId, id));
+
+            Assert.True(BOQualifications.UserIsMemberOfQualification(id, learnerId) && BOQualifications.UserIsMemberOfQualification(null, learnerId));
+            int total = 0;
+            DataRow user = BOQualifications.GetUsersForQualification(org.Mandator.Id, id, "Albers", null, null, null, 2026, advisers, BOUser.SortSpec.LastNameAsc, -1, null, ref total).Rows.Cast<DataRow>().Single();
+            Assert.Equal((learnerId, periodId, 90, 1), (Convert.ToInt32(user["user_id"]), (Guid)user["qualificationPeriod_id"], Convert.ToInt32(user["acquiredEducationTime"]), total));
+            Assert.Equal(law, (Guid)BOQualifications.GetUserQualificationDetails(learnerId, id, DateTime.Today.AddYears(-1), DateTime.Today.AddDays(1)).Rows.Cast<DataRow>().Single()["item_id"]);
+            Assert.Equal(periodId, (Guid)BOQualifications.GetUserQualificationPeriodsYears(id, learnerId).Rows.Cast<DataRow>().Single()["id"]);
+            Assert.Equal(new[] { 2026 }, BOQualifications.GetUserQualificationPeriodYears(id).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["year"])));
+            Assert.Equal(12, BOQualifications.GetQualificationPeriodDuration(id));
+            Assert.Equal(periodId, (Guid)BOQualifications.CheckUnAssignmentClosingPeriods(id, new List<int> { advisers }, new List<int>()).Rows.Cast<DataRow>().Single()["qualificationPeriod_id"]);
+            Assert.Equal(1, Convert.ToInt32(BOQualifications.SelectItem(law, learnerId)["qualificationCount"]));
+
+            // items and target groups added one by one
+            Assert.Equal(new[] { sales }, BOQualifications.SelectAvailableScoreableItems(org.Mandator.Id, 0, ItemType.All, "Beratung", BOQualifications.QualificationItems.NotAssigned, new List<Guid> { law })
+                .Rows.Cast<DataRow>().Select(r => (Guid)r["id"]));
+            Assert.True(BOQualifications.AssignItemToQualification(id, sales, null) && BOQualifications.UpdateQualificationItemsVersion(id));
+            Assert.Equal(new[] { law, sales }, BOQualifications.SelectItems(id).Rows.Cast<DataRow>().Select(r => (Guid)r["id"]));
+            BOQualifications.UpdateTargetGroups(admin, id, "IDD", new List<int> { advisers, agents }, new List<int> { advisers });
+            Assert.Equal(new[] { advisers, agents }, BOQualifications.SelectTargetGroups(id).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["id"])).OrderBy(t => t));
+
+            // a notification four weeks before the end of the period is due, until it was sent to the learner
+            var notification = new QualificationNotificationModel { QualificationId = id, MailTemplateId = Guid.NewGuid(), NotificationType = QualificationNotificationPeriodType.Interval, NotificationWeeks = 4 };
+            BOQualifications.SaveNotifications(admin, new List<QualificationNotificationModel> { notification }, new List<QualificationNotificationModel>(), new List<QualificationNotificationModel>());
+            Guid notificationId = BOQualifications.GetNotifications(id, DateTime.Today.AddDays(14)).Single().Id;
+            Assert.Equal(new[] { notificationId }, BOQualifications.GetQualificationNotificationsForMailing(org.Mandator.Id, DateTime.Now));
+            Assert.Equal(learnerId, Convert.ToInt32(BOQualifications.GetQualificationNotificationUsersToNotify(org.Mandator.Id, notificationId, null, new List<AppUser.UserStatus>(), true)
+                .Rows.Cast<DataRow>().Single()["user_id"]));
+            Assert.Equal("IDD", BOQualifications.GetQualificationsForMailTemplate(notificationId)[id]);
+            BOQualifications.UserQualificationNotificationHandled(learnerId, notificationId);
+            Assert.Empty(BOQualifications.GetQualificationNotificationsForMailing(org.Mandator.Id, DateTime.Now));
+
+            string key = DatabaseFixture.UniqueName("IDD");
+            Assert.True(BOQualifications.SetQualificationCodeKey(id, org.Mandator.Id, key));
+            Assert.Equal(key, BOQualifications.Select(id)["referenceKey"]);
+            Assert.True(BOQualifications.DeleteQualification(id, admin));
+            Assert.Empty(BOQualifications.SelectAll(org.Mandator.Id).Rows);
+            Assert.False(BOQualifications.UserIsMemberOfQualification(null, learnerId));
+            Assert.False(BOQualifications.DeleteQualification(id, admin));
+        }
+
+        [Fact]
+        public void AnItemsRecertificationLeavesOutTargetGroupsAndItsRequalificationIsResetWhenItEnds()
+        {
+            // documents keep their files in the material folder (the default mandator's names their content type folder)
+            const string folder = "Documents.MaterialFolder";
+            var org = new Organisation(_db, "Rezert", new Dictionary<string, string> { { "Items.AllowedCertificationTypes", "1, 2" }, { folder, "/srv/material/documents" } });
+            _db.Server.Execute(string.Format("INSERT OR IGNORE INTO tblMandatorSettings (mandator_id, settingKey, settingValue) VALUES ('{0}', '{1}', '/srv/material/documents')",
+                _db.DefaultMandator.Id, folder));
+            BOMandator.ClearCache();
+            AppUser admin = org.Admin;
+            int driverId = _db.CreateUser(org.Mandator, "fahrer", lastName: "Albers"), clerkId = _db.CreateUser(org.Mandator, "buero");
+            int drivers = org.CreateTargetGroup("Fahrer");
+            BOUser.AssignZielgruppe(driverId, drivers, TgAssignmentType.Unknown, admin.UserId);
+            var item = new DocumentModel { Title = "Ladungssicherung", FolderName = DatabaseFixture.UniqueName("ladung"), Href = "index.pdf", EducationTime = 30, ImportedDate = DateTime.Now, ImportedByUserId = admin.UserId,
+                RequalificationPeriodType = 1, StatusOverrideAlertSpanMonths = 1, RecertificationExcludedTargetGroups = new List<int> { drivers } };
+            item.Save(admin);
+            Guid itemId = item.Id.Value;
+
+            Assert.True(BOItems.IsUserExcludedFromRecertification(itemId, driverId));
+            Assert.False(BOItems.IsUserExcludedFromRecertification(itemId, clerkId));
+            int total = 0;
+            var excluded = BOItems.GetRecertificationExcludedUsers(null, new List<int> { drivers }, "Albers", BOUser.SortSpec.LastNameAsc, null, null, ref total).Single();
+            Assert.Equal((driverId, 1), (excluded.UserId.Value, total));
+            Assert.Equal(new[] { (int)CertificationType.FixInterval, (int)CertificationType.CalendarYearlyRecurrent }, BOExpiredItems.GetAllowedCertificationTypesForMandator(org.Mandator.Id).Cast<int>());
+
+            // the clerk's status expires in a week (written by the recertification job): he may renew it now
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemOverride (id, user_id, item_id, assignedDate, overrideDate, readyForNewCreditPointsDate) " +
+                "VALUES ('{0}', {1}, '{2}', dateadd('year', -1, getdate()), dateadd('day', 7, getdate()), dateadd('month', 1, getdate()))", Guid.NewGuid(), clerkId, itemId));
+            Assert.True(BOExpiredItems.IsReadyForVoluntaryOverride(clerkId, itemId));
+            Assert.False(BOExpiredItems.IsReadyForVoluntaryOverride(driverId, itemId));
+            DataRow info = BOCreditPoints.GetUserItemRequalificationInfo(clerkId, itemId, null);
+            Assert.Equal((1, 30, false), (Convert.ToInt32(info["requalificationPeriodType"]), Convert.ToInt32(info["educationTime"]), info.IsNull("readyForNewScoreDate")));
+
+            var loaded = new DocumentModel { Id = itemId };
+            loaded.InitPageData(admin);
+            loaded.RequalificationPeriodType = null;
+            loaded.Save(admin);
+            info = BOCreditPoints.GetUserItemRequalificationInfo(clerkId, itemId, null);
+            Assert.True(info.IsNull("requalificationPeriodType") && info.IsNull("readyForNewScoreDate"));
         }
 
         private static Guid Item(AppUser author, string title, int educationTime)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Reflection;
@@ -74,6 +75,56 @@ namespace Veldabex.Tests
 
             Assert.Equal(405, error); // incorrect data type
             Assert.Equal("page=1", BOScormData.GetSCORMValue("cmi.suspend_data", themeId, "SCO_1", userId));
+        }
+
+        [Fact]
+        public void ResultsAndProgressInAThemeAreWorkedOutFromTheCommittedScoValuesAndDeletedWithTheUsersData()
+        {
+            AppUser author = _db.CreateAuthor("wbt", out Mandator mandator, "Administrator");
+            int userId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("scorm"));
+            Guid themeId = DatabaseFixture.CreateItem(author, ItemType.Theme, "Brandschutz");
+            // the course structure as the import of the package writes it: the organisation, an exam and a lesson
+            Guid root = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblThemeStructures (id, theme_id, parent_id, title, identifier, sortOrder, trackable, masteryscore, isExam) VALUES " +
+                "('{0}', '{1}', NULL, 'Brandschutz', 'ORG', 0, 0, 0, 0), ('{2}', '{1}', '{0}', 'Pruefung', 'SCO_1', 1, 1, 80, 1), ('{3}', '{1}', '{0}', 'Loeschen', 'SCO_2', 2, 1, 0, 0)",
+                root, themeId, Guid.NewGuid(), Guid.NewGuid()));
+
+            var exam = new ScormSco(userId, themeId, "SCO_1");
+            exam.SetValue("cmi.core.lesson_status", "passed");
+            exam.SetValue("cmi.core.score.raw", "85");
+            Assert.True(exam.Finish().Success);
+            exam.Remove();
+            var lesson = new ScormSco(userId, themeId, "SCO_2");
+            lesson.SetValue("cmi.core.lesson_status", "incomplete");
+            Assert.True(lesson.Commit().Success);
+            lesson.Remove();
+
+            DataTable results = BOScormData.SelectStructureWithSCORMInfoAndUserResults(themeId, BOScormData.MasteryscoreHandling.DoNotChange, userId, null,
+                out double completedPercent, out int exercises, out int exams);
+            Assert.Equal((50.0, 0, 1), (completedPercent, exercises, exams));
+            Assert.Equal(new[] { "ORG", "SCO_1", "SCO_2" }, results.Rows.Cast<DataRow>().Select(r => (string)r["ref_id"]));
+            DataRow examRow = results.Rows[1];
+            Assert.Equal(("passed", 1, 85.0), ((string)examRow["status"], (int)examRow["examResult"], (double)examRow["examScore"]));
+            Assert.Equal("incomplete", results.Rows[2]["status"]);
+
+            // the session of the lesson is still open: its own results are those of the lesson only
+            DataRow open = BOScormData.GetCurrentThemeSession(themeId, userId);
+            Assert.Equal(userId, Convert.ToInt32(BOScormData.GetThemeSession((Guid)open["id"])["user_id"]));
+            BOScormData.SelectStructureWithSCORMInfoAndUserResults(themeId, BOScormData.MasteryscoreHandling.DoNotChange, userId, (Guid)open["id"], out completedPercent, out _, out _);
+            Assert.Equal(0.0, completedPercent);
+
+            DataRow state = BOScormData.GetCertificateState(themeId, userId);
+            Assert.Equal((2, 1, 50.0), (Convert.ToInt32(state["scoCount"]), Convert.ToInt32(state["completedScoCount"]), Convert.ToDouble(state["completedPercent"])));
+            Assert.Equal(0, BOScormData.GetDateOfLastScormSession(userId, themeId, "SCO_2", out DateTime last));
+            Assert.True(last > DateTime.Now.AddMinutes(-5));
+            Assert.True(BOScormData.DoesScormSessionExistForUserAndItem(userId, themeId, out List<string> themes));
+            Assert.Equal(new[] { "Brandschutz" }, themes);
+
+            BOScormData.DeleteScormDataPhysical(themeId, userId);
+            Assert.Null(BOScormData.GetSCORMValue("cmi.core.lesson_status", themeId, "SCO_1", userId));
+            Assert.Empty(BOScormData.GetThemeSessions(themeId, userId).Rows);
+            Assert.False(BOScormData.DoesScormSessionExistForUserAndItem(userId, themeId, out themes));
+            Assert.Equal(-1, BOScormData.GetDateOfLastScormSession(userId, themeId, null, out _));
         }
 
         /// <summary>

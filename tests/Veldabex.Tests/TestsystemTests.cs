@@ -70,6 +70,56 @@ namespace Veldabex.Tests
             Assert.False(BOCorrections.RemoveUserItemStatus(Guid.NewGuid()));
         }
 
+        [Fact]
+        public void TheUsersOfATestAndTheirResultsThatWereResetOrDeletedAreListed()
+        {
+            var org = new Organisation(_db, "Pruefung");
+            AppUser admin = org.Admin;
+            int learnerId = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("lerner"), lastName: "Albers");
+            int firstAiders = org.CreateTargetGroup("Ersthelfer");
+            BOUser.AssignZielgruppe(learnerId, firstAiders, TgAssignmentType.Unknown, admin.UserId);
+            Guid testId = Test(admin, "Erste Hilfe", 1, false);
+            // the test reaches the target group through a module of its education offer
+            var module = new ModuleModel { Title = "Ersthelfer" };
+            module.Save(admin);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(admin);
+            designed.ItemsAssigned = new List<ModuleItem> { new ModuleItem { ModuleId = module.Id.Value, ItemId = testId, SortOrder = 1 } };
+            designed.Save(admin);
+            var offer = new EduOfferModel { Title = "Erste Hilfe am Arbeitsplatz" };
+            offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Ersthelfer" } };
+            offer.TargetGroupsAssigned = new Dictionary<int, string> { { firstAiders, "Ersthelfer" } };
+            offer.Save(admin);
+            // TAS: a result that was reset (the test is due again), a deleted session and the current result with learning recommendations
+            Guid reset = Guid.NewGuid(), deleted = Guid.NewGuid(), current = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblTasTestSessions (id, test_id, user_id, startDate, score, passed, expired, deleted) VALUES " +
+                "('{0}', '{3}', {4}, dateadd('day', -30, getdate()), 90, 1, dateadd('day', -2, getdate()), NULL), " +
+                "('{1}', '{3}', {4}, dateadd('day', -20, getdate()), 40, 0, NULL, dateadd('day', -19, getdate())), " +
+                "('{2}', '{3}', {4}, dateadd('day', -1, getdate()), 60, 0, NULL, NULL);" +
+                "INSERT INTO tblLearningRecommendationsByTestSession (testsession_id, user_id, item_id) VALUES ('{2}', {4}, NULL)",
+                reset, deleted, current, testId, learnerId));
+            AppUser learner = AppUser.Get(learnerId);
+
+            DataRow user = BOTests.GetAssignedUsersForTest(testId, "Albers", admin.UserId, firstAiders.ToString()).Rows.Cast<DataRow>().Single();
+            Assert.Equal((learnerId, 2, 60m), (Convert.ToInt32(user["user_id"]), Convert.ToInt32(user["sessionCount"]), Convert.ToDecimal(user["score"])));
+            Assert.Empty(BOTests.GetAssignedUsersForTest(testId, "Albers", admin.UserId, (firstAiders + 1000).ToString()).Rows);
+            DataRow info = BOTests.GetInfoDetails(testId, learnerId, module.Id, null);
+            Assert.Equal(("Erste Hilfe", 2, false), ((string)info["title"], Convert.ToInt32(info["sessionCount"]), (bool)info["lastPassed"]));
+
+            Assert.Equal(testId, (Guid)BOTests.GetAllResetTests(admin).Rows.Cast<DataRow>().Single()["test_id"]);
+            Assert.Equal(learnerId, Convert.ToInt32(BOTests.GetUsersWithExpiredTestsForTargetGroup(firstAiders).Rows.Cast<DataRow>().Single()["user_id"]));
+            Assert.Equal(reset, (Guid)BOTests.GetExpiredTestsForUser(learnerId, firstAiders, 1031).Rows.Cast<DataRow>().Single()["testsession_id"]);
+            Assert.Equal(deleted, (Guid)BOTests.GetDeletedTestForUser(learner, testId.ToString()).Rows.Cast<DataRow>().Single()["testsession_id"]);
+            Assert.Equal(new[] { deleted, reset }, BOTests.GetResetOrDeletedTestForUser(learner, testId.ToString()).Rows.Cast<DataRow>().Select(r => (Guid)r["testsession_id"]));
+
+            LearnerDesktopTests.DeployLearnerMenu(); // the rooms the tile's link is opened in
+            Assert.Equal(testId, BOTests.GetLearningRecommendationItemTileEntries(learnerId, org.Mandator.Id, 5, key => key, "https://lms.example.org/", new Uri("https://lms.example.org/")).Single().Id);
+            Assert.Equal((1, 0), (BOTests.GetTasTestCount4Name(org.Mandator.Id, Guid.Empty, "Erste Hilfe"), BOTests.GetTasTestCount4Name(org.Mandator.Id, testId, "Erste Hilfe")));
+            int count = 0;
+            DataTable correctable = BOItems.GetAvailableItemsForCorrection(org.Mandator.Id, false, new List<ItemType> { ItemType.Test }, new List<ItemType>(), "Erste", null, null, null, null, ref count);
+            Assert.Equal((testId, 1), ((Guid)correctable.Rows.Cast<DataRow>().Single()["id"], count));
+        }
+
         /// <summary>A test: its item made in Veldabex, its test data as TAS writes it.</summary>
         private Guid Test(AppUser author, string title, int playerId, bool isGroupTest)
         {

@@ -1,0 +1,2 @@
+-- fn_IsUserExcludedFromRecertification(@user_id, @item_id): how many of the user's target groups are left out of the item's recertification (its committed set); more than 0: the user is excluded
+SELECT count(*) FROM tblRecertificationExcludedTargetGroups r JOIN tblUsersTargetGroups ut ON ut.targetGroup_id = r.targetGroup_id WHERE r.item_id = @item_id AND r.isTempVersion = 0 AND ut.UserCn = @user_id
