@@ -1774,6 +1774,18 @@ CREATE TABLE tblTrainingLocations (
     changedBy_user_id int NULL
 );
 
+-- meeting points (type 1) and other locations (type 2) of a mandator's events (BOTraining.Locations / SelectLocation)
+CREATE TABLE tblLocations (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    type int NOT NULL DEFAULT 1,
+    title nvarchar(255) NULL COLLATE NOCASE,
+    description nvarchar(-1) NULL,
+    address_id uniqueidentifier NULL COLLATE NOCASE,
+    sortOrder int NOT NULL DEFAULT 0,
+    isDeleted bit NOT NULL DEFAULT 0
+);
+
 CREATE TABLE tblTrainingLocationRooms (
     id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     location_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -1989,6 +2001,22 @@ CREATE TABLE tblTrainingAgendaContents (
 CREATE TABLE tblTrainingAgendaLearningTargetSkills (
     learningTarget_id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
     skill_id uniqueidentifier NOT NULL COLLATE NOCASE
+);
+
+-- the agenda contents a mandator assigned to a subject (objects of type Subject, as tblTrainingTitlesSubjects)
+CREATE TABLE tblTrainingAgendaSubjectContents (
+    subject_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    content_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (subject_id, content_id, mandator_id)
+);
+
+-- the learning target a mandator assigned to an agenda content
+CREATE TABLE tblTrainingAgendaContentLearningTargets (
+    content_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    learningTarget_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    PRIMARY KEY (content_id, mandator_id)
 );
 
 -- Talnonia seminars (external seminar catalogue)
