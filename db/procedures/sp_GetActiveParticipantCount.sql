@@ -1,5 +1,4 @@
--- sp_GetActiveParticipantCount @current_user_id, @mandator_id, @training_id, @title_id, @trainer_id, @department, @startDate, @endDate, @perUserTraining,
--- @allUsers, @orgUnitIds, @targetGroupIds, @childManagersOnly: the active participants (booked, invited, confirmed, present, participated) of the events
+-- sp_GetActiveParticipantCount @current_user_id, @mandator_id, @training_id, @title_id, @trainer_id, @department, @startDate, @endDate, @perUserTraining, @allUsers, @orgUnitIds, @targetGroupIds, @childManagersOnly: the active participants (booked, invited, confirmed, present, participated) of the events
 -- (not cancelled) matching the filters (each when given): the mandator's, the event, the title, with the trainer, the title's department, starting from
 -- @startDate, up to @endDate. @perUserTraining 1: a row per event (training_id, title, startDate, participantCount), else one row (participantCount: the
 -- seats taken, userCount: the users). Users: with @allUsers all, else only those in @orgUnitIds (and the units below them unless @childManagersOnly) and

@@ -1,5 +1,4 @@
--- sp_GetTrainingEventStatusHistory @mandator_id, @multiMandator, @user_id, @training_id, @searchText, @bookingStatusCodes, @cursorPos, @sortOrder,
--- @creditpointsFilter, @loginFilter, @statusDateFilter, @reasonFilter, @maxRecords, @orderBy: a page of the booking history of an event: every training
+-- sp_GetTrainingEventStatusHistory @mandator_id, @multiMandator, @user_id, @training_id, @searchText, @bookingStatusCodes, @cursorPos, @sortOrder, @creditpointsFilter, @loginFilter, @statusDateFilter, @reasonFilter, @maxRecords, @orderBy: a page of the booking history of an event: every training
 -- action of its users (of @mandator_id unless @multiMandator; @user_id > 0: of that user only), each row with TotalCount. Filters (each when given):
 -- @searchText a part of the user's name or login, @loginFilter a part of the login, @bookingStatusCodes the statuses (BookingStatus numbers),
 -- @statusDateFilter the day of the action, @reasonFilter a part of the reason, @creditpointsFilter (BOTraining.CreditpointsFilterValues: 1 received,

@@ -1,6 +1,4 @@
--- sp_GetTrainingLocationMedias @mandator_id, @titleFilter, @locationFilter, @roomFilter, @mediaTypeFilter, @manufacturerFilter, @bookingTrainingFilter,
--- @bookingAppointmentFilter, @BookingStartDate, @BookingEndDate, @sortColumn, @sortOrder, @multiMandator, @freeMediaOnly, @cursorPos, @recordsPerPage,
--- @language_id, @recordsInDatabase OUTPUT: a page of the media of the locations and rooms (of @mandator_id unless @multiMandator) matching the filters
+-- sp_GetTrainingLocationMedias @mandator_id, @titleFilter, @locationFilter, @roomFilter, @mediaTypeFilter, @manufacturerFilter, @bookingTrainingFilter, @bookingAppointmentFilter, @BookingStartDate, @BookingEndDate, @sortColumn, @sortOrder, @multiMandator, @freeMediaOnly, @cursorPos, @recordsPerPage, @language_id, @recordsInDatabase OUTPUT: a page of the media of the locations and rooms (of @mandator_id unless @multiMandator) matching the filters
 -- (each when given): a part of the title, the location (directly or through the room), the room, the media type, a part of the manufacturer, booked
 -- for the event @bookingTrainingFilter / the appointment @bookingAppointmentFilter; @BookingStartDate / @BookingEndDate: booked (with @freeMediaOnly:
 -- not fully booked) by events overlapping that period. Each row with the quantity booked in the period (bookedQuantity). Sorted by @sortColumn

@@ -1,5 +1,4 @@
--- sp_GetTrainingsByUser @userId, @targetGroupIds, @isAuthorizedForAllTgsContent, @sortOrder, @recordsPerPage, @cursorPos, @includeDeleted, @onlyFinished,
--- @includeCanceled, @includeUserCanceled, @eventTitle, @fromDate, @untilDate, @recordsInDatabase OUTPUT: a page of the events a user has a booking status
+-- sp_GetTrainingsByUser @userId, @targetGroupIds, @isAuthorizedForAllTgsContent, @sortOrder, @recordsPerPage, @cursorPos, @includeDeleted, @onlyFinished, @includeCanceled, @includeUserCanceled, @eventTitle, @fromDate, @untilDate, @recordsInDatabase OUTPUT: a page of the events a user has a booking status
 -- in, with that status. Without @includeDeleted no archived events, without @includeCanceled no cancelled events, without @includeUserCanceled none the
 -- user cancelled; @onlyFinished: only events that ended; @eventTitle: a part of the title; @fromDate / @untilDate: starting in that period. Nothing when
 -- @targetGroupIds are given, the user is in none of them and the asking user is not authorized for all (@isAuthorizedForAllTgsContent).

@@ -1,5 +1,4 @@
--- sp_GetTrainingsForUser @mandator_id, @targetGroupIds, @isAuthorizedForAllTgsContent, @user_id, @module_id, @title, @status, @year, @sortOrder, @cursorPos,
--- @recordsPerPage, @recordsInDatabase OUTPUT: a page of the published events (not archived) a mandator may use (its own or of titles shared with it) with
+-- sp_GetTrainingsForUser @mandator_id, @targetGroupIds, @isAuthorizedForAllTgsContent, @user_id, @module_id, @title, @status, @year, @sortOrder, @cursorPos, @recordsPerPage, @recordsInDatabase OUTPUT: a page of the published events (not archived) a mandator may use (its own or of titles shared with it) with
 -- the user's status in each (statusCode; none yet: S20_BOOKABLE). Filters (each when given): in the module @module_id (the event or its title), a part of
 -- the title, the status (a BookingStatus name), starting in @year. Nothing when @targetGroupIds are given, the user is in none of them and the asking user
 -- is not authorized for all (@isAuthorizedForAllTgsContent). @sortOrder (BOTraining.SortSpec): 0/1 title, 2/3 start, 4/5 end, 6/7 status, 10/11 created (the status

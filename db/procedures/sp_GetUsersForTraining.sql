@@ -1,10 +1,7 @@
--- sp_GetUsersForTraining @current_user_id, @mandator_id, @multiMandator, @pattern1, @pattern2, @activeParticipants, @allPotentialParticipants, @onlyPassed,
--- @onlyWithFeedback, @orgUnitIds, @sortOrder, @training_id, @hotel_id, @addByTitle, @userNameIgnore, @userName, @logonNameIgnore, @logonName,
--- @divisionIgnore, @division, @officeIgnore, @office, @targetGroup_id, @targetGroupIds, @isAuthorizedForAllTgsContent, @cursorPos, @maxRecords,
--- @childManagersOnly, @maxRecordsInDatabase OUTPUT: a page of the users of an event's participant list (of @mandator_id unless @multiMandator) with their
+-- sp_GetUsersForTraining @current_user_id, @mandator_id, @multiMandator, @pattern1, @pattern2, @activeParticipants, @allPotentialParticipants, @onlyPassed, @onlyWithFeedback, @orgUnitIds, @sortOrder, @training_id, @hotel_id, @addByTitle, @userNameIgnore, @userName, @logonNameIgnore, @logonName, @divisionIgnore, @division, @officeIgnore, @office, @targetGroup_id, @targetGroupIds, @isAuthorizedForAllTgsContent, @cursorPos, @maxRecords, @childManagersOnly, @maxRecordsInDatabase OUTPUT: a page of the users of an event's participant list (of @mandator_id unless @multiMandator) with their
 -- status there (statusCode, statusDate; actionclass_id: 20 booked, 30 invited, 60 invitation confirmed, 70 took part, 40 cancelled, 50 the event was
--- cancelled, 10 waiting, 0 no booking). @allPotentialParticipants 1: the users who could still be added (none of a seat: no status, waiting, cancelled;
--- with @addByTitle only those who reserved a seat of the event's title); else the users with a status in the event, with @activeParticipants only those
+-- cancelled, 10 waiting, 0 no booking). @allPotentialParticipants 1: the users who could still be added (no seat: no status, waiting, cancelled; not the
+-- mandator's script and system users; with @addByTitle only those who reserved a seat of the event's title); else the users with a status in the event, with @activeParticipants only those
 -- holding a seat, with @onlyPassed only those who took part, with @onlyWithFeedback only those who gave feedback. Further filters (each when given): the
 -- users of the hotel @hotel_id in the event; @userName (names) or @logonName (login) unless ignored, either matching; @pattern1 / @pattern2 (name or
 -- login); @division, @office unless ignored; in the target group @targetGroup_id; in @targetGroupIds unless @isAuthorizedForAllTgsContent; in
@@ -19,7 +16,7 @@ FROM v_Users u JOIN tblTrainings t ON t.id = @training_id
 LEFT JOIN vUserTrainingLastStatus s ON s.training_id = t.id AND s.user_id = u.intUserCn
 WHERE (ifnull(@multiMandator, 0) = 1 OR u.mandator_id = @mandator_id)
     AND (CASE WHEN ifnull(@allPotentialParticipants, 0) = 1
-        THEN (s.id IS NULL OR s.statusCode IN ('S20_BOOKABLE', 'S27_IS_WAITING', 'S60_CANCELLED'))
+        THEN (s.id IS NULL OR s.statusCode IN ('S20_BOOKABLE', 'S27_IS_WAITING', 'S60_CANCELLED')) AND u.userType IS NULL
             AND (ifnull(@addByTitle, 0) = 0 OR EXISTS (SELECT 1 FROM tblTrainingTitleUserReservations r WHERE r.trainingTitle_id = t.trainingTitle_id
                 AND r.user_id = u.intUserCn))
         ELSE s.id IS NOT NULL

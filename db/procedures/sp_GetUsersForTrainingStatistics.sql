@@ -1,5 +1,4 @@
--- sp_GetUsersForTrainingStatistics @current_user_id, @mandator_id, @trainingTitle_id, @includePull, @orgUnitIds, @targetGroupIds, @sortOrder, @cursorPos,
--- @pattern1, @pattern2, @dateRangeStart, @dateRangeEnd, @recordsPerPage, @childManagersOnly, @recordsInDatabase OUTPUT: a page of the users (of
+-- sp_GetUsersForTrainingStatistics @current_user_id, @mandator_id, @trainingTitle_id, @includePull, @orgUnitIds, @targetGroupIds, @sortOrder, @cursorPos, @pattern1, @pattern2, @dateRangeStart, @dateRangeEnd, @recordsPerPage, @childManagersOnly, @recordsInDatabase OUTPUT: a page of the users (of
 -- @mandator_id) with a status in the events of a title (starting from @dateRangeStart, up to @dateRangeEnd, when given), a row per user and event with
 -- his status. Without @includePull only users an organizer booked (not those who booked themselves, USER_SELF_BOOKING). Only users whose name or login
 -- matches @pattern1 / @pattern2 (LIKE, each when given), in @orgUnitIds (and the units below them unless @childManagersOnly) and in @targetGroupIds
