@@ -1,10 +1,10 @@
 -- sp_GetParticipants @mandator_id, @eduoffer_id, @sortColumnName, @isAscending, @onlineFilter, @firstname, @lastname, @pageIndex, @recordsPerPage: a page
 -- (@pageIndex from 0) of the participants of an education offer: the users of the mandator in its target groups (user_id, fullName, eMail, isOnline);
--- online: an action of the user was logged in the last 20 minutes; @onlineFilter 1 / 0: only online / offline users (NULL: all); @firstname / @lastname:
+-- online: the user has a login session that is not ended (as sp_IsUserOnline); @onlineFilter 1 / 0: only online / offline users (NULL: all); @firstname / @lastname:
 -- patterns of the name (LIKE; NULL: all); sorted by @sortColumnName ('fullName', 'eMail', 'isOnline'; else last name), @isAscending 0: descending
 SELECT p.user_id, p.fullName, p.eMail, p.isOnline
 FROM (SELECT u.intUserCn AS user_id, trim(ifnull(u.firstname, '') || ' ' || ifnull(u.lastname, '')) AS fullName, u.firstname, u.lastname, c.email AS eMail,
-        CAST(EXISTS (SELECT 1 FROM tblActionLog a WHERE a.user_id = u.intUserCn AND a.created >= datetime('now', 'localtime', '-20 minutes')) AS int) AS isOnline
+        CAST(EXISTS (SELECT 1 FROM tblUserSessions s WHERE s.user_id = u.intUserCn AND s.logoutDate IS NULL) AS int) AS isOnline
     FROM v_Users u LEFT JOIN tblUsersContacts c ON c.user_id = u.intUserCn AND c.contactType_id = 1
     WHERE u.mandator_id = @mandator_id AND u.blocked = 0
         AND EXISTS (SELECT 1 FROM tblEduOfferTargetGroups et JOIN tblUsersTargetGroups ut ON ut.targetGroup_id = et.targetGroup_id
