@@ -105,6 +105,8 @@ CREATE TABLE tblUsersTargetGroups (
     addingExecutedBy int NULL,
     -- when the user was added (sp_StatsPlatformGetUsersCount counts time-aware target group members by it)
     added datetime NULL DEFAULT (getdate()),
+    -- the target group assignment rule that made the assignment (addingType 6), NULL otherwise
+    rule_id uniqueidentifier NULL COLLATE NOCASE,
     PRIMARY KEY (UserCn, targetGroup_id)
 );
 

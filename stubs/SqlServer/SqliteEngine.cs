@@ -334,7 +334,7 @@ sealed class SqlSession : IDisposable
             if (text[start..i].Trim().Length > 0 || args.Count > 0) args.Add(text[start..i]);
             string select = ParameterName.Replace(function.Select, m =>
                 Array.FindIndex(function.Parameters, p => p.Equals(m.Value, StringComparison.OrdinalIgnoreCase)) is var n and >= 0
-                    ? n < args.Count ? $"({args[n].Trim()})" : "NULL" : m.Value);
+                    ? n < args.Count ? (BareParameter.IsMatch(args[n]) ? args[n].Trim() : $"({args[n].Trim()})") : "NULL" : m.Value);
             text = text[..call.Index] + "(" + select + ")" + text[(i + 1)..];
             return true;
         }
@@ -342,6 +342,9 @@ sealed class SqlSession : IDisposable
     }
 
     static readonly Regex ParameterName = new(@"(?<!@)@\w+");
+    // an argument that is only a parameter stays bare, so that a table-valued parameter handed on to a function
+    // (SELECT * FROM dbo.fn_X(@list, @id)) is read there as a table (FROM @list)
+    static readonly Regex BareParameter = new(@"\A\s*@\w+\s*\z");
 
     // T-SQL that the status deletion sends in its entry actions (src/BizObjects/StatusDeletion/Items/*StatusActions.cs,
     // run by Deletion/Database/DbEntryActionExecutor.cs):
