@@ -40,6 +40,8 @@ CREATE TABLE tableUsers (
     gender int NULL,
     birthday datetime NULL,
     employeeId nvarchar(100) NULL COLLATE NOCASE,
+    -- the user has the initial qualification of the insurance distribution directive (IDD; a field of assignment rules)
+    hasIddInitialQualification bit NOT NULL DEFAULT 0,
     registernumber nvarchar(100) NULL COLLATE NOCASE,
     sso_id nvarchar(255) NULL COLLATE NOCASE,
     division nvarchar(255) NULL COLLATE NOCASE,

@@ -1,6 +1,6 @@
--- sp_CheckIfOrganisationUnitManager @user_ids (typeIntList), @organisationUnit_ids (typeGuidList): which of the users are
--- managers or delegates (position 1 or 2) of which of the organisation units (of any unit when no unit is given): one row
--- per user, unit and position (user_id, organisationunit_id, position, title and code key of the unit).
+-- sp_CheckIfOrganisationUnitManager @user_ids (typeIntList), @organisationUnit_ids (typeGuidList): which of the users
+-- are managers or delegates (position 1 or 2) of which of the organisation units (of any unit when no unit is given):
+-- one row per user, unit and position (user_id, organisationunit_id, position, title and code key of the unit).
 SELECT uo.user_id, uo.organisationunit_id, uo.position, ou.title, ou.codekey
 FROM tblUsersOrganisationUnits uo
 JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id AND ou.deleted = 0

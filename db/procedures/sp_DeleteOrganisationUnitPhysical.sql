@@ -1,11 +1,12 @@
 -- sp_DeleteOrganisationUnitPhysical @current_user_id, @organisationUnit_id, @mandator_id, @defaultOrgUnit: deletes the
--- mandator's organisation unit and all units below it, with what hangs on them: their address, the rights of the units on
--- items and target groups, the mail template variants' units, the seats of training events, the education catalogue
+-- mandator's organisation unit and all units below it, with what hangs on them: their address, the rights of the units
+-- on items and target groups, the mail template variants' units, the seats of training events, the education catalogue
 -- units and the training events' organizer unit (set to none, the event changed by @current_user_id); their users go to
--- @defaultOrgUnit (as employees) when they have no other unit left. The result: what depended on the units (organisationUnitDependency, OrganisationUnitDependencies:
--- 1 organizer of a training, 2 right on an item, 4 right on a target group, 8 mail template variant, 16 condition of a
--- target group assignment rule (which stays), 32 seats of a training), dependentItemType, dependentItemTitle and the unit
--- (organisationUnitTitleCodekey: title (code key)).
+-- @defaultOrgUnit (as employees; when it is a unit) when they have no other unit left. The result: what depended on the
+-- units (organisationUnitDependency, OrganisationUnitDependencies: 1 organizer of a training, 2 right on an item, 4
+-- right on a target group, 8 mail template variant, 16 condition of a target group assignment rule (which stays), 32
+-- seats of a training), dependentItemType, dependentItemTitle and the unit (organisationUnitTitleCodekey: title (code
+-- key)).
 DROP TABLE IF EXISTS temp.goneUnits;
 CREATE TEMP TABLE goneUnits AS
 WITH RECURSIVE below(id) AS (
@@ -45,8 +46,8 @@ DELETE FROM tblItemEduCatalogOrganisationUnits WHERE organisationUnit_id IN (SEL
 INSERT INTO tblUsersOrganisationUnits (user_id, organisationunit_id, position, isManualAssignment)
 SELECT DISTINCT uo.user_id, lower(@defaultOrgUnit), 0, 1
 FROM tblUsersOrganisationUnits uo
-WHERE uo.organisationunit_id IN (SELECT id FROM temp.goneUnits) AND @defaultOrgUnit IS NOT NULL
-  AND @defaultOrgUnit NOT IN (SELECT id FROM temp.goneUnits)
+WHERE uo.organisationunit_id IN (SELECT id FROM temp.goneUnits)
+  AND @defaultOrgUnit IN (SELECT id FROM tblOrganisationUnits WHERE id NOT IN (SELECT id FROM temp.goneUnits))
   AND NOT EXISTS (SELECT 1 FROM tblUsersOrganisationUnits x
                   WHERE x.user_id = uo.user_id AND x.organisationunit_id NOT IN (SELECT id FROM temp.goneUnits));
 DELETE FROM tblUsersOrganisationUnits WHERE organisationunit_id IN (SELECT id FROM temp.goneUnits);

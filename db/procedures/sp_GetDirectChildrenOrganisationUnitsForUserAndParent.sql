@@ -1,7 +1,8 @@
 -- sp_GetDirectChildrenOrganisationUnitsForUserAndParent @user_id, @parentOuId: the units (not deleted) right below
--- @parentOuId (below the root of the user's mandator when NULL) that the user sees in his tree: all of them when his role
--- has the function FcnIsAuthorizedForAllOrgUnits (258) or he manages @parentOuId or a unit above it, else those he is
--- manager or delegate of or that lead to one (a unit below them); managed '1'/'0': he may act on it; children '1'/'0'.
+-- @parentOuId (below the root of the user's mandator when NULL) that the user sees in his tree: all of them when his
+-- role has the function FcnIsAuthorizedForAllOrgUnits (258) or he manages @parentOuId or a unit above it, else those he
+-- is manager or delegate of or that lead to one (a unit below them); managed '1'/'0': he may act on it; children
+-- '1'/'0'.
 DROP TABLE IF EXISTS temp.userUnits;
 CREATE TEMP TABLE userUnits AS SELECT id FROM dbo.fn_GetManagedOrganisationUnits(@user_id,
     (SELECT mandator_id FROM tableUsers WHERE intUserCn = @user_id),

@@ -1,8 +1,8 @@
--- sp_GetItemAssignedTargetGroups @item_id, @current_user_id, @mandator_id, @multimandator, @isAuthorizedForAllTargetGroups,
--- @isAuthorizedForAllOUTargetGroups: the target groups that get the item (the education offers they are assigned to are
--- the item or hold it, as a module or in one), of the mandator (of every mandator with @multimandator 1), that the current
--- user may see (fn_GetVisibleTargetGroups; those of other mandators only with @isAuthorizedForAllTargetGroups); with the
--- name of their mandator.
+-- sp_GetItemAssignedTargetGroups @item_id, @current_user_id, @mandator_id, @multimandator,
+-- @isAuthorizedForAllTargetGroups, @isAuthorizedForAllOUTargetGroups: the target groups that get the item (the
+-- education offers they are assigned to are the item or hold it, as a module or in one), of the mandator (of every
+-- mandator with @multimandator 1), that the current user may see (fn_GetVisibleTargetGroups; those of other mandators
+-- only with @isAuthorizedForAllTargetGroups); with the name of their mandator.
 SELECT DISTINCT tg.id, tg.title, tg.description, tg.mandator_id, m.name AS mandatorName
 FROM tblEduOfferTargetGroups et
 LEFT JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0

@@ -1,5 +1,5 @@
--- sp_GetOUAndAllActiveSubOUs @mandator_id, @user_id, @codeKey, @includeStartNode: the mandator's organisation unit with the
--- code key and all units below it that are not deleted (the start unit itself unless @includeStartNode is 0), the
+-- sp_GetOUAndAllActiveSubOUs @mandator_id, @user_id, @codeKey, @includeStartNode: the mandator's organisation unit with
+-- the code key and all units below it that are not deleted (the start unit itself unless @includeStartNode is 0), the
 -- ones the user may see (fn_GetManagedOrganisationUnits: all of them when his role has FcnIsAuthorizedForAllOrgUnits
 -- (258)); isManuallyUpdated 1: the unit was changed by hand (an edit of it, ActEditOrganisationUnit 22, logged after
 -- the mandator's latest import of organisation units, ActImportOrganisationUnit 42, by another user than the one who

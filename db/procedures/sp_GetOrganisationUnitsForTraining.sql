@@ -1,8 +1,9 @@
--- sp_GetOrganisationUnitsForTraining @mandator_id, @trainingTitle_id, @hasFunctionForAllMandators, @hasFunctionForAllOrgUnits,
--- @user_id: the organisation unit tree for the seats of the training title's events: the root of the mandator (its id;
--- the mandator's name when it has no row) and its units (not deleted), with @hasFunctionForAllMandators 1 also those of
--- each mandator the training title is offered to; all of the units with @hasFunctionForAllOrgUnits 1, else those the
--- user is manager or delegate of and the units below them (fn_GetManagedOrganisationUnits); children '1'/'0'.
+-- sp_GetOrganisationUnitsForTraining @mandator_id, @trainingTitle_id, @hasFunctionForAllMandators,
+-- @hasFunctionForAllOrgUnits, @user_id: the organisation unit tree for the seats of the training title's events: the
+-- root of the mandator (its id; the mandator's name when it has no row) and its units (not deleted), with
+-- @hasFunctionForAllMandators 1 also those of each mandator the training title is offered to; all of the units with
+-- @hasFunctionForAllOrgUnits 1, else those the user is manager or delegate of and the units below them
+-- (fn_GetManagedOrganisationUnits); children '1'/'0'.
 DROP TABLE IF EXISTS temp.seatMandators;
 CREATE TEMP TABLE seatMandators AS
 SELECT id, name FROM tableMandators

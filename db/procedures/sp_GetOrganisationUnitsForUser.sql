@@ -1,6 +1,6 @@
 -- sp_GetOrganisationUnitsForUser @user_id, @hasFunction, @includeNotAssigned, @includeNonManagedOUs, @includePath,
--- @mandator_id: the organisation units (not deleted) of the mandator (of every mandator when @mandator_id is NULL) the user
--- may see: all with @hasFunction 1, else those he is manager or delegate of and the units below them
+-- @mandator_id: the organisation units (not deleted) of the mandator (of every mandator when @mandator_id is NULL) the
+-- user may see: all with @hasFunction 1, else those he is manager or delegate of and the units below them
 -- (fn_GetManagedOrganisationUnits), isManaged 1; with @includeNonManagedOUs 1 also the units above those (isManaged 0),
 -- so that the tree reaches them from the top; the node of the users not assigned (nodeType 100) only with
 -- @includeNotAssigned 1; children '1'/'0': units below it; with @includePath 1 the titles from the top (orgUnitPath).

@@ -1,5 +1,6 @@
--- sp_GetPopulatedOUs @OuIds (typeGuidList): the tree of the organisation units @OuIds: they and all units above them (not
--- deleted; id, parent_id, mandator_id, title, codekey, nodeType, children '1'/'0': units below it), from the top down.
+-- sp_GetPopulatedOUs @OuIds (typeGuidList): the tree of the organisation units @OuIds: they and all units above them
+-- (not deleted; id, parent_id, mandator_id, title, codekey, nodeType, children '1'/'0': units below it), from the top
+-- down.
 WITH RECURSIVE shown(id, depth) AS (
     SELECT id, 0 FROM @OuIds
     UNION SELECT p.id, s.depth + 1 FROM shown s JOIN tblOrganisationUnits c ON c.id = s.id JOIN tblOrganisationUnits p ON p.id = c.parent_id

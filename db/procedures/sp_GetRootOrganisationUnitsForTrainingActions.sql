@@ -1,5 +1,5 @@
--- sp_GetRootOrganisationUnitsForTrainingActions @mandator_id, @multiMandatorMode, @user_id, @training_id: the top units of
--- the tree of organisation units the user may book the training event's participants for
+-- sp_GetRootOrganisationUnitsForTrainingActions @mandator_id, @multiMandatorMode, @user_id, @training_id: the top units
+-- of the tree of organisation units the user may book the training event's participants for
 -- (fn_GetOrganisationUnitsForTrainingActions): those whose parent is not among them; with children '1'/'0'.
 DROP TABLE IF EXISTS temp.taUnits;
 CREATE TEMP TABLE taUnits AS SELECT id FROM dbo.fn_GetOrganisationUnitsForTrainingActions(@mandator_id, @multiMandatorMode, @user_id, @training_id);

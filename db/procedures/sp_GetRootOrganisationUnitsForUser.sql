@@ -1,8 +1,8 @@
--- sp_GetRootOrganisationUnitsForUser @user_id, @hasFunction, @includeNotAssigned, @includeNonManagedOUs, @mandator_id: the
--- top units of the mandator's organisation unit tree the user sees: with @includeNonManagedOUs 1 the mandator's top
+-- sp_GetRootOrganisationUnitsForUser @user_id, @hasFunction, @includeNotAssigned, @includeNonManagedOUs, @mandator_id:
+-- the top units of the mandator's organisation unit tree the user sees: with @includeNonManagedOUs 1 the mandator's top
 -- units (right below its root) that hold a unit he may see, else the top ones of the units he may see (all with
--- @hasFunction 1, else those he is manager or delegate of and the units below them: fn_GetManagedOrganisationUnits); the
--- node of the users not assigned (nodeType 100) only with @includeNotAssigned 1; children '1'/'0'.
+-- @hasFunction 1, else those he is manager or delegate of and the units below them: fn_GetManagedOrganisationUnits);
+-- the node of the users not assigned (nodeType 100) only with @includeNotAssigned 1; children '1'/'0'.
 DROP TABLE IF EXISTS temp.userUnits;
 CREATE TEMP TABLE userUnits AS SELECT id FROM dbo.fn_GetManagedOrganisationUnits(@user_id, @mandator_id, @hasFunction);
 

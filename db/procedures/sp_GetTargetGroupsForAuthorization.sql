@@ -1,10 +1,10 @@
--- sp_GetTargetGroupsForAuthorization: the target groups of a mandator with whether a user manages them (IsAssigned),
--- called two ways:
--- @mandator_id, @admin_user_id, @authorizedAllTargetGroup, @authorizedForAllOUTargetGroups, @edit_user_id: for making the
---   user @edit_user_id a manager: the target groups the administrator may see (fn_GetVisibleTargetGroups) and those the
---   user manages; IsReadOnly: the administrator may not see it;
--- @user_id, @authorized_only, @tgm_user_id: the target groups of the user's mandator (with @authorized_only 1 only those
---   he manages; with @tgm_user_id only those that target group manager manages).
+-- sp_GetTargetGroupsForAuthorization @mandator_id, @admin_user_id, @authorizedAllTargetGroup,
+-- @authorizedForAllOUTargetGroups, @edit_user_id | @user_id, @authorized_only, @tgm_user_id: the target groups of a
+-- mandator with whether a user manages them (IsAssigned), called two ways:
+-- - for making the user @edit_user_id a manager: the target groups of @mandator_id the administrator @admin_user_id may
+--   see (fn_GetVisibleTargetGroups) and those the user manages; IsReadOnly: the administrator may not see it;
+-- - the target groups of the mandator of @user_id (with @authorized_only 1 only those he manages; with @tgm_user_id
+--   only those that target group manager manages).
 SELECT tg.id AS Id, tg.title AS Title, tg.description,
     CAST(CASE WHEN m.user_id IS NULL THEN 0 ELSE 1 END AS bit) AS IsAssigned,
     CAST(CASE WHEN @admin_user_id IS NOT NULL AND v.id IS NULL THEN 1 ELSE 0 END AS bit) AS IsReadOnly

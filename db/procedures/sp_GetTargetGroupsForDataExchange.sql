@@ -1,5 +1,5 @@
--- sp_GetTargetGroupsForDataExchange @user_id: the target groups the user is in that get a data exchange area (an item of
--- type 5 in a module of an education offer they are assigned to): those he may exchange data with (id, title).
+-- sp_GetTargetGroupsForDataExchange @user_id: the target groups the user is in that get a data exchange area (an item
+-- of type 5 in a module of an education offer they are assigned to): those he may exchange data with (id, title).
 SELECT tg.id, tg.title, ifnull(tg.titleForLearners, tg.title) AS titleForLearners
 FROM tblTargetGroups tg
 JOIN tblUsersTargetGroups utg ON utg.targetGroup_id = tg.id AND utg.UserCn = @user_id

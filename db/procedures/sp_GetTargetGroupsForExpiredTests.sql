@@ -1,6 +1,6 @@
--- sp_GetTargetGroupsForExpiredTests @mandator_id: the mandator's target groups (that want the alert: noTestExpirationAlert
--- 0) with the tests of their education offers' modules whose expiration date has passed: target group id and title, the
--- test (test_id, testTitle), the module and the expiration date.
+-- sp_GetTargetGroupsForExpiredTests @mandator_id: the mandator's target groups (that want the alert:
+-- noTestExpirationAlert 0) with the tests of their education offers' modules whose expiration date has passed: target
+-- group id and title, the test (test_id, testTitle), the module and the expiration date.
 SELECT tg.id, tg.title, t.id AS test_id, t.title AS testTitle, mi.module_id, mi.expirationDate
 FROM tblTargetGroups tg
 JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = tg.id

@@ -1,5 +1,5 @@
--- sp_GetTargetGroupsForItem @item_id, @mandator_id: the mandator's target groups that get the item: the education offers
--- they are assigned to are the item, or hold it as a module or as an item of a module.
+-- sp_GetTargetGroupsForItem @item_id, @mandator_id: the mandator's target groups that get the item: the education
+-- offers they are assigned to are the item, or hold it as a module or as an item of a module.
 SELECT tg.id, tg.title, tg.description
 FROM tblTargetGroups tg
 WHERE tg.mandator_id = @mandator_id

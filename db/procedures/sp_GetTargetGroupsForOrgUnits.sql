@@ -1,7 +1,8 @@
--- sp_GetTargetGroupsForOrgUnits @current_user_id, @mandator_id, @tgm_user_id, @orgUnitIds (typeGuidList), @childManagersOnly:
--- the mandator's target groups that hold users of the organisation units @orgUnitIds and of the units below them (with
--- @childManagersOnly 1 of those units themselves only); without units, of the units the current user is manager or
--- delegate of (and below them); with @tgm_user_id only the target groups that user manages; id, title.
+-- sp_GetTargetGroupsForOrgUnits @current_user_id, @mandator_id, @tgm_user_id, @orgUnitIds (typeGuidList),
+-- @childManagersOnly: the mandator's target groups that hold users of the organisation units @orgUnitIds and of the
+-- units below them (with @childManagersOnly 1 of those units themselves only); without units, of the units the current
+-- user is manager or delegate of (and below them); with @tgm_user_id only the target groups that user manages; id,
+-- title.
 WITH RECURSIVE chosen(id) AS (
     SELECT id FROM @orgUnitIds
     UNION SELECT organisationunit_id FROM tblUsersOrganisationUnits

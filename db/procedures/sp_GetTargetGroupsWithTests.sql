@@ -1,6 +1,6 @@
--- sp_GetTargetGroupsWithTests @mandator_id, @tgm_user_id: the mandator's target groups that get a test (an item of type 0
--- in a module of an education offer they are assigned to), with how many (testCount); with @tgm_user_id only those that
--- user manages.
+-- sp_GetTargetGroupsWithTests @mandator_id, @tgm_user_id: the mandator's target groups that get a test (an item of type
+-- 0 in a module of an education offer they are assigned to), with how many (testCount); with @tgm_user_id only those
+-- that user manages.
 SELECT tg.id, tg.title, CAST(COUNT(DISTINCT t.id) AS int) AS testCount
 FROM tblTargetGroups tg
 JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = tg.id

@@ -1,6 +1,6 @@
--- sp_GetTestsForTargetGroup @mandator_id, @language_id, @targetGroup_id: the mandator's tests (items of type 0, not deleted)
--- in the language @language_id (or of no language) that the target group gets through its education offers' modules; all
--- of them when @targetGroup_id is NULL.
+-- sp_GetTestsForTargetGroup @mandator_id, @language_id, @targetGroup_id: the mandator's tests (items of type 0, not
+-- deleted) in the language @language_id (or of no language) that the target group gets through its education offers'
+-- modules; all of them when @targetGroup_id is NULL.
 SELECT t.id, t.title, ifnull(t.titleForLearners, t.title) AS titleForLearners, t.language_id
 FROM vItemsCurrent t
 WHERE t.mandator_id = @mandator_id AND t.itemType_id = 0 AND t.deleted IS NULL

@@ -1,6 +1,6 @@
--- sp_GetTrainingsForTargetGroup @mandator_id, @targetGroup_id: the mandator's training events (not deleted) that the target
--- group gets: their training title (or the event itself) is an item of a module of an education offer assigned to it;
--- all of the mandator's when @targetGroup_id is NULL; with the title of the training title, start and end.
+-- sp_GetTrainingsForTargetGroup @mandator_id, @targetGroup_id: the mandator's training events (not deleted) that the
+-- target group gets: their training title (or the event itself) is an item of a module of an education offer assigned
+-- to it; all of the mandator's when @targetGroup_id is NULL; with the title of the training title, start and end.
 SELECT t.id, t.trainingTitle_id, i.title, t.startDate, t.endDate, t.location
 FROM tblTrainings t
 JOIN vItemsCurrent i ON i.id = t.trainingTitle_id AND i.deleted IS NULL

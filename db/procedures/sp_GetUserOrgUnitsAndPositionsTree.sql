@@ -1,9 +1,9 @@
 -- sp_GetUserOrgUnitsAndPositionsTree @user_id, @requesting_user_id, @requesting_user_mandator_id,
 -- @can_requesting_user_see_all_orgunits, @canRequestingUserSeeAllAssignedOrgUnits OUTPUT: the tree of the user's
--- organisation units that the requesting user may see (all of his mandator, or those he is manager or delegate of and the
--- units below them: fn_GetManagedOrganisationUnits): each such unit of the user once per position (IsAssigned 1, Position)
--- and the units above them (IsAssigned 0, Position NULL); Id, ParentId, Title, NodeType. The output: whether the
--- requesting user sees all of the user's units.
+-- organisation units that the requesting user may see (all of his mandator, or those he is manager or delegate of and
+-- the units below them: fn_GetManagedOrganisationUnits): each such unit of the user once per position (IsAssigned 1,
+-- Position) and the units above them (IsAssigned 0, Position NULL); Id, ParentId, Title, NodeType. The output: whether
+-- the requesting user sees all of the user's units.
 DROP TABLE IF EXISTS temp.visibleUnits;
 CREATE TEMP TABLE visibleUnits AS
 SELECT id FROM dbo.fn_GetManagedOrganisationUnits(@requesting_user_id, @requesting_user_mandator_id, @can_requesting_user_see_all_orgunits);

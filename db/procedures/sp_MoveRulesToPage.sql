@@ -1,8 +1,8 @@
 -- sp_MoveRulesToPage @items (typeGuidList), @mandator_id, @sortOrder, @filterEnabled, @filter, @filterModifiedBy,
 -- @pageIndex, @pageSize: moves the mandator's rules @items to the top of page @pageIndex (0-based, @pageSize rules a
 -- page) of the rule list as it is shown: the other rules filtered as the list is (enabled or not, title, login of who
--- changed them last; NULL: any) in their order (@sortOrder 0: ascending sortOrder, 1: descending); past the last page at
--- its end. Then all the mandator's rules are numbered 1, 2, ... in the new order.
+-- changed them last; NULL: any) in their order (@sortOrder 0: ascending sortOrder, 1: descending); past the last page
+-- at its end. Then all the mandator's rules are numbered 1, 2, ... in the new order.
 DROP TABLE IF EXISTS temp.ruleMoves;
 CREATE TEMP TABLE ruleMoves AS
 SELECT r.id, CASE WHEN r.id IN (SELECT id FROM @items) THEN 1 ELSE 0 END AS moved,
@@ -24,8 +24,8 @@ SET pos = CASE WHEN @sortOrder = 1 THEN ifnull(@anchor, 0) + 1 - pos / @parts
 WHERE moved = 1;
 
 UPDATE tblTargetGroupAssignmentRules
-SET sortOrder = (SELECT COUNT(*) FROM temp.ruleMoves m JOIN temp.ruleMoves self ON self.id = tblTargetGroupAssignmentRules.id
-                 WHERE m.pos <= self.pos)
+SET sortOrder = (SELECT n.place FROM (SELECT id, ROW_NUMBER() OVER (ORDER BY pos) AS place FROM temp.ruleMoves) n
+                 WHERE n.id = tblTargetGroupAssignmentRules.id)
 WHERE mandator_id = @mandator_id;
 
 DROP TABLE temp.ruleMoves;

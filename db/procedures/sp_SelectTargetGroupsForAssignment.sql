@@ -1,8 +1,8 @@
 -- sp_SelectTargetGroupsForAssignment @user_id, @mandator_id, @isAuthorizedForAllTargetGroups,
--- @isAuthorizedForAllOUTargetGroups, @skipUserOUassignment, @intList (typeIntList): the target groups of the mandator the
--- user may assign (fn_GetVisibleTargetGroups; with @skipUserOUassignment 1 not through the rights of his organisation
--- units), and those of @intList; IsAssigned: in @intList (the target groups assigned so far); IsReadOnly: one of @intList
--- the user may not assign.
+-- @isAuthorizedForAllOUTargetGroups, @skipUserOUassignment, @intList (typeIntList): the target groups of the mandator
+-- the user may assign (fn_GetVisibleTargetGroups; with @skipUserOUassignment 1 not through the rights of his
+-- organisation units), and those of @intList; IsAssigned: in @intList (the target groups assigned so far); IsReadOnly:
+-- one of @intList the user may not assign.
 SELECT tg.id AS Id, tg.title AS Title,
     CAST(CASE WHEN tg.id IN (SELECT id FROM @intList) THEN 1 ELSE 0 END AS bit) AS IsAssigned,
     CAST(CASE WHEN v.id IS NULL THEN 1 ELSE 0 END AS bit) AS IsReadOnly
