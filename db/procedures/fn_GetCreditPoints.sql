@@ -1,10 +1,11 @@
 -- fn_GetCreditPoints(@mandator_id, @qualification_id, @periodYear, @yellowSingle, @yellowMulti): the credit points of
 -- the users (not deleted) of the mandator in the qualifications (of @qualification_id only when given) their target
 -- groups have: per user and qualification the period (of the year @periodYear, else the latest), the minimum time
--- (minTime) and the education time of the qualification's items scored in the period (acquiredEducationTime), and the
--- status (BOQualifications.QualificationStatus): 0 grey (no period or no minimum), 1 green (the minimum reached, or a
--- running period at or above @yellowSingle percent of it; @yellowMulti for a period of more than twelve months), 2
--- yellow (below that), 3 red (the period ended below the minimum). Used by the credit point lists of users.
+-- (minTime) and the education time of the qualification's items passed (confirmed) in the period
+-- (acquiredEducationTime), and the status (BOQualifications.QualificationStatus): 0 grey (no period or no minimum), 1
+-- green (the minimum reached, or a running period at or above @yellowSingle percent of it; @yellowMulti for a period of
+-- more than twelve months), 2 yellow (below that), 3 red (the period ended below the minimum). Used by the credit point
+-- lists of users.
 SELECT c.user_id, c.qualification_id, c.qualificationTitle, c.qualificationPeriod_id, c.startDate, c.endDate, c.periodYear,
     c.minTime, c.acquiredEducationTime,
     CASE WHEN c.qualificationPeriod_id IS NULL OR c.minTime <= 0 THEN 0
@@ -14,9 +15,11 @@ SELECT c.user_id, c.qualification_id, c.qualificationTitle, c.qualificationPerio
          ELSE 1 END AS qualificationStatus
 FROM (SELECT u.intUserCn AS user_id, q.id AS qualification_id, o.title AS qualificationTitle, q.minTime, q.periodDurationMonths,
           p.id AS qualificationPeriod_id, p.startDate, p.endDate, ifnull(p.year, CAST(strftime('%Y', p.startDate) AS int)) AS periodYear,
-          ifnull((SELECT SUM(s.educationTime) FROM tblUserItemScores s
-                  JOIN tblQualificationsItems qi ON qi.item_id = s.item_id AND qi.qualification_id = q.id
-                  WHERE s.user_id = u.intUserCn AND s.scoreDate BETWEEN p.startDate AND p.endDate), 0) AS acquiredEducationTime
+          ifnull((SELECT SUM(i.educationTime) FROM tblQualificationsItems qi JOIN vItemsCurrent i ON i.id = qi.item_id
+                  WHERE qi.qualification_id = q.id
+                    AND qi.item_id IN (SELECT h.item_id FROM tblStatusUserItemHistory h WHERE h.user_id = u.intUserCn
+                                       AND h.status = 2 AND h.confirmed = 1 AND h.statusDate BETWEEN p.startDate AND p.endDate)), 0)
+              AS acquiredEducationTime
       FROM v_Users u
       JOIN tblObjects o ON o.mandator_id = u.mandator_id AND o.objectType = 1 AND o.deleted IS NULL AND o.isTempVersion = 0
           AND o.version = (SELECT MAX(x.version) FROM tblObjects x WHERE x.id = o.id AND x.isTempVersion = 0)

@@ -9,7 +9,7 @@ LEFT JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTemp
 LEFT JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0
 JOIN tblTargetGroups tg ON tg.id = et.targetGroup_id
 JOIN tableMandators m ON m.id = tg.mandator_id
-WHERE @item_id IN (et.eduOffer_id, em.module_id, mi.item_id)
+WHERE (et.eduOffer_id = @item_id OR em.module_id = @item_id OR mi.item_id = @item_id)
   AND (tg.mandator_id = @mandator_id OR ifnull(@multimandator, 0) = 1)
   AND (tg.id IN (SELECT id FROM dbo.fn_GetVisibleTargetGroups(@current_user_id, @isAuthorizedForAllTargetGroups, @isAuthorizedForAllOUTargetGroups))
        OR (tg.mandator_id <> @mandator_id AND @isAuthorizedForAllTargetGroups = 1))

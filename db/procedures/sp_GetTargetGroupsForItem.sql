@@ -6,5 +6,5 @@ WHERE tg.mandator_id = @mandator_id
   AND tg.id IN (SELECT et.targetGroup_id FROM tblEduOfferTargetGroups et
                 LEFT JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
                 LEFT JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0
-                WHERE @item_id IN (et.eduOffer_id, em.module_id, mi.item_id))
+                WHERE (et.eduOffer_id = @item_id OR em.module_id = @item_id OR mi.item_id = @item_id))
 ORDER BY tg.title;

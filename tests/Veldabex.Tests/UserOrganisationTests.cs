@@ -10,6 +10,7 @@ using Veldabex.BizObjects.Versioning;
 using Veldabex.Core.Constants.Database;
 using Veldabex.Core.Enums;
 using Veldabex.Utils;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 using OrganisationUnit = Veldabex.BizObjects.BOOrganisationUnits.OrganisationUnit;
 using RuleTargetGroup = Veldabex.BizObjects.Model.AdminTool.ContentManagement.TargetGroup;
@@ -178,6 +179,71 @@ namespace Veldabex.Tests
             Assert.Single(second.Validate(null, org.Admin));
             Assert.Empty(new TargetGroupModel { Title = "Team leads" }.Validate(null, org.Admin));
         }
+
+        private static string[] Titles(DataTable table)
+        {
+            return table.AsEnumerable().Select(row => (string)row["title"]).ToArray();
+        }
+
+        [Fact]
+        public void TargetGroupsAreListedForAssigningImportingAndTheHistory()
+        {
+            var org = new Organisation(_db, "GroupLists");
+            int anna = _db.CreateUser(org.Mandator, "anna", role: "Trainer");
+            int ben = _db.CreateUser(org.Mandator, "ben");
+            int sales = org.CreateTargetGroup("Sales", anna);
+            int service = org.CreateTargetGroup("Service");
+            BOUser.AssignZielgruppe(ben, sales.ToString());
+            BOUser.AssignZielgruppe(ben, service.ToString());
+            BOTargetGroup.RemoveUserFromTargetGroup(ben, service, TgAssignmentType.Userimport, org.Admin.UserId);
+
+            Assert.Equal(new[] { ("Sales", true), ("Service", false) },
+                BOTargetGroup.SelectAllAssignableTargetGroupEntries(org.Admin, ben).Value.Select(e => (e.Title, e.IsAssigned)));
+            Assert.Equal(new[] { ("Sales", true), ("Service", false) },
+                BOTargetGroup.SelectAllAssignableTargetGroupsManagersEntries(org.Admin, anna).Value.Select(e => (e.Title, e.IsAssigned)));
+            Assert.Contains(BOTargetGroup.SelectTargetGroupManagersForAssignment(sales, null, org.Mandator.Id).Value, m => m.Id == anna && m.IsAssigned);
+            Assert.Equal(1, BOTargetGroup.GetUsersInTargetGroupsCount(new List<int> { sales, service }, org.Mandator.Id));
+            Assert.Equal(new[] { ("Sales", true, 0), ("Service", false, (int)TgAssignmentType.Userimport) },
+                BOTargetGroup.GetUserTgAssignmentHistory(ben, org.Mandator.Id, "title", true).AsEnumerable()
+                    .Select(r => ((string)r["title"], (bool)r["isAssigned"], r.Field<int?>("assignmentType") ?? 0)));
+
+            var import = new BOUserTargetGroupImport();
+            Assert.Equal(new[] { ("ben", (int?)ben, "Sales"), ("nobody", null, null) },
+                import.GetUsersAndTargetGroupsByUserName(org.Mandator.Id, new List<string> { "ben", "nobody" })
+                    .Select(r => (r.LoginName, r.UserId, r.TargetGroup?.TargetGroupTitle)));
+            Assert.Equal(new[] { "Sales", "Service" }, import.GetTargetGroupListForMandator(org.Mandator.Id).Select(t => t.TargetGroupTitle));
+            Assert.Equal(new Dictionary<string, int?> { { "Sales", sales }, { "Marketing", null } },
+                BOTargetGroup.MatchTargetGroupsByTitle(new List<string> { "Sales", "Marketing" }, org.Mandator.Id));
+        }
+
+        [Fact]
+        public void TargetGroupsAreFoundThroughTheItemsOfTheirEducationOffers()
+        {
+            var org = new Organisation(_db, "GroupItems");
+            int staff = org.CreateTargetGroup("Staff");
+            int guests = org.CreateTargetGroup("Guests");
+            Guid quiz = DatabaseFixture.CreateItem(org.Admin, ItemType.Test, "Quiz");
+            var module = new ModuleModel { Title = "Basics" };
+            module.Save(org.Admin);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(org.Admin);
+            designed.ItemsAssigned = new List<ModuleItem> { new ModuleItem { ModuleId = module.Id.Value, ItemId = quiz, SortOrder = 1 } };
+            designed.Save(org.Admin);
+            var offer = new EduOfferModel { Title = "Programme" };
+            offer.ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Basics" } };
+            offer.TargetGroupsAssigned = new Dictionary<int, string> { { staff, "Staff" } };
+            offer.Save(org.Admin);
+
+            Assert.Equal(new[] { "Staff" }, Titles(BOTargetGroup.SelectByItem(quiz, org.Mandator.Id)));
+            Assert.Equal(new[] { "Staff" }, Titles(BOTargetGroup.AssignedItemsTargetGroups(module.Id.Value, org.Admin)));
+            Assert.Equal(new[] { "Staff" }, Titles(BOTargetGroup.GetTargetGroupsWithTests(org.Mandator.Id, org.Admin)));
+            Assert.Equal(new[] { "Staff" }, Titles(BOTargetGroup.SelectByTestID(quiz, org.Admin)));
+            Assert.Equal(new[] { "Quiz" }, Titles(BOTargetGroup.GetTestsForTargetGroup(org.Mandator.Id, 1, staff)));
+            Assert.Empty(BOTargetGroup.GetTestsForTargetGroups(org.Mandator.Id, 1, guests.ToString()).Rows);
+            Assert.Equal(new[] { "Programme" }, Titles(BOTargetGroup.GetAssignedEduOffers(staff, org.Mandator.Id)));
+            Assert.Equal(new[] { "Basics" }, Titles(BOTargetGroup.GetAssignedModules(staff, org.Mandator.Id)));
+            Assert.Empty(BOTargetGroup.GetAssignedModules(guests, org.Mandator.Id).Rows);
+        }
     }
 
     [Collection("Database")]
@@ -294,6 +360,33 @@ namespace Veldabex.Tests
             Assert.False(rule.CheckQuery(org.Mandator.Id));
             Assert.True(Rule("Logins", "All", new UserCondition(Guid.NewGuid(), "descusercn", FieldType.String, "like", "a", null, null)).CheckQuery(org.Mandator.Id));
         }
+
+        [Fact]
+        public void RulesAreReorderedAndMovedToAPageAndOneUserIsAssignedByThem()
+        {
+            var org = new Organisation(_db, "RuleOrder");
+            var rules = new[] { "A", "B", "C" }.Select(title => Rule(title, "Externals",
+                new UserCondition(Guid.NewGuid(), "descusercn", FieldType.String, "like", "ext.", null, null))).ToList();
+            rules.ForEach(rule => rule.Save(org.Admin));
+            Func<string[]> order = () =>
+            {
+                int count = 0;
+                return BOTargetGroup.GetTargetGroupAssignmentRules(null, org.Mandator.Id, null, true, 1, null, ref count).AsEnumerable().Select(r => (string)r["title"]).ToArray();
+            };
+
+            Assert.True(BOTargetGroup.MoveTargetGroupAssignmentRule(new List<Guid> { rules[2].Id.Value }, org.Mandator.Id, 0));
+            Assert.Equal(new[] { "C", "A", "B" }, order());
+            BOTargetGroup.MoveTargetGroupAssignmentRulesToPage(new List<Guid> { rules[1].Id.Value }, org.Mandator.Id, null, -1, null, 1, 1);
+            Assert.Equal(new[] { "C", "B", "A" }, order());
+
+            int externals = org.CreateTargetGroup("Externals");
+            int anna = _db.CreateUser(org.Mandator, "ext.anna");
+            int ben = _db.CreateUser(org.Mandator, "ext.ben");
+            BOTargetGroup.UpdateUserTargetGroupAssignmentByRules(org.Mandator.Id, anna);
+            Assert.Equal(new[] { externals }, org.TargetGroupsOf(anna));
+            Assert.Empty(org.TargetGroupsOf(ben));
+            Assert.Equal(1, BOTargetGroup.GetCountOfTargetGroupAssignmentsByRules(rules.Select(r => r.Id.Value).ToList()));
+        }
     }
 
     [Collection("Database")]
@@ -348,6 +441,46 @@ namespace Veldabex.Tests
             var error = Assert.Throws<Exception>(() => second.SaveDataToDatabase(org.Admin));
             Assert.Contains("Duplicate CodeKey 'WH'", error.Message);
             Assert.Single(BOOrganisationUnits.GetOrganisationUnitChildNodes(org.Mandator.Id, org.Mandator.Id).Rows);
+        }
+
+        [Fact]
+        public void ManagersSeeTheirPartOfTheTreeAndUnitsAreDeletedWithWhatHangsOnThem()
+        {
+            var org = new Organisation(_db, "UnitTrees");
+            Guid sales = org.CreateUnit("Sales", "S"), head = org.CreateUnit("Head office", "HO");
+            Guid it = org.CreateUnit("IT", "HO-IT", head);
+            Guid desk = org.CreateUnit("Helpdesk", "HO-IT-H", it);
+            int anna = _db.CreateUser(org.Mandator, "anna", role: "Trainer");
+            int ben = _db.CreateUser(org.Mandator, "ben");
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { anna }, new Dictionary<Guid, OrganisationUnitPosition> { { it, OrganisationUnitPosition.Manager } });
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { ben }, new Dictionary<Guid, OrganisationUnitPosition> { { desk, OrganisationUnitPosition.Employee }, { sales, OrganisationUnitPosition.Employee } });
+            AppUser manager = AppUser.Get(anna);
+            Func<DataTable, string[]> titles = table => table.AsEnumerable().Select(r => (string)r["title"]).ToArray();
+
+            Assert.Equal(new[] { "IT" }, titles(BOOrganisationUnits.GetRootOrganisationUnitsForUser(manager, false)));
+            Assert.Equal(new[] { "Helpdesk" }, titles(BOOrganisationUnits.GetDirectChildrenOrganisationUnitsForUserAndParent(manager, it)));
+            Assert.Equal(new[] { "HO-IT", "HO-IT-H" }, BOOrganisationUnits.GetOUAndAllActiveSubOUs(manager, "HO-IT").AsEnumerable().Select(r => (string)r["codeKey"]));
+            Assert.Equal(new[] { head, it, desk, org.Mandator.Id }.OrderBy(g => g), BOOrganisationUnits.GetExpandedOuTreeValues(new List<Guid> { desk }).OrderBy(g => g));
+            bool seesAll;
+            var tree = new BOUsersOrganisations().GetUserOrgUnitsAndPositionsTree(ben, anna, org.Mandator.Id, false, out seesAll);
+            Assert.Equal(new[] { ("Head office", false), ("IT", false), ("Helpdesk", true) }, tree.Select(n => (n.Title, n.IsAssigned)));
+            Assert.False(seesAll);
+            Assert.Equal(new[] { "Helpdesk" }, new BOUsersOrganisations().GetUserVisibleOrgUnitsTitles(ben, anna, false));
+            Assert.Equal(new[] { anna }, BOOrganisationUnits.GetUsersWithoutOrganisationUnits(new List<int> { anna, ben }, new List<Guid> { sales, desk }));
+            Assert.Equal(new[] { anna }, BOOrganisationUnits.CheckIfOrganisationUnitManager(new List<int> { anna, ben }, new List<Guid> { it }).AsEnumerable().Select(r => r.Field<int>("user_id")));
+
+            var group = new TargetGroupModel { Title = "Head office staff" };
+            group.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { head, Right.read } };
+            group.Save(org.Admin);
+            var dependencies = new OrganisationUnit(org.Mandator.Id, head).DeleteOrganisationUnitOnImport(org.Admin).Value;
+            Assert.Equal(new[] { (Veldabex.Core.Enums.Validation.OrganisationUnitDependencies.TargetGroupAuthorization, "Head office staff", "Head office (HO)") },
+                dependencies.Select(d => (d.OrganisationUnitDependency, d.DependentItemTitle, d.OrganisationUnitTitleCodekey)));
+            Assert.True(new OrganisationUnit(org.Mandator.Id, it).DeleteFromDatabasePhysical(org.Admin, EnumAction.ActDeleteOrganisationUnit));
+
+            Assert.Equal(new[] { "S" }, BOOrganisationUnits.ExportOrganisationUnits(org.Mandator.Id).AsEnumerable().Select(r => (string)r["codekey"]));
+            Assert.Empty(BOTargetGroup.GetAssignedOrganisationUnitsPermissions(group.Id.Value).Value);
+            Assert.True(new BOUsersOrganisations().IsUserNotAssigned(anna));
+            Assert.False(new BOUsersOrganisations().IsUserNotAssigned(ben));
         }
     }
 }

@@ -127,5 +127,39 @@ namespace Veldabex.Tests
             second.InternalID = "P-2";
             Assert.Empty(second.Validate(new ValidationContext(second)));
         }
+
+        [Fact]
+        public void CreditPointsOfUsersAreListedWithTheirStatus()
+        {
+            var org = Organisation("CreditPoints");
+            BORole.ApplyRoleFunction(BORole.ROLE_ID_ADMINISTRATOR, (int)Function.FcnIsAuthorizedForEvalOfOrgUnits, org.Mandator.Id);
+            AppUser.ClearCaches();
+            AppUser admin = AppUser.Get(org.Admin.UserId);
+            int anna = _db.CreateUser(org.Mandator, "anna", lastName: "Albers"), ben = _db.CreateUser(org.Mandator, "ben", lastName: "Bauer");
+            int advisers = org.CreateTargetGroup("Advisers");
+            BOUser.AssignZielgruppe(anna, advisers.ToString());
+            BOUser.AssignZielgruppe(ben, advisers.ToString());
+            var law = new Veldabex.Web.Model.AdminTool.ContentManagement.ItemModel { ItemType = ItemType.Document, Title = "Law", EducationTime = 600, LearningContent = "Law" };
+            law.Save(admin);
+            var idd = new Veldabex.BizObjects.Model.AdminTool.ContentManagement.QualificationModel { Title = "IDD", MinTime = 900, MinTimeYearly = 900,
+                QualificationPeriodMonths = 12, RollingPeriodMonths = 12, CodeKey = DatabaseFixture.UniqueName("IDD") };
+            idd.AssignedTargetGroups.Add(advisers);
+            idd.ItemsAssigned.Add(law.Id.Value, "Law");
+            idd.Save(admin);
+            // anna passed the item in her running period (the status job writes it), ben has a period without
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, getdate());" +
+                "INSERT INTO tblUserQualificationPeriods (id, qualification_id, user_id, startDate, endDate) SELECT lower(newid()), '{3}', intUserCn, " +
+                "dateadd('month', -1, getdate()), dateadd('month', 11, getdate()) FROM tableUsers WHERE intUserCn IN ({1}, {4})", System.Guid.NewGuid(), anna, law.Id, idd.Id, ben));
+
+            int count = 0;
+            DataTable list = BOUser.SelectByFilterTargetGroupAndCPs(admin, "", new List<int> { advisers }, null, idd.Id, 0, null, null, null, null,
+                BOQualifications.QualificationStatus.All, BOUser.SortSpec.LastNameAsc, 1, null, ref count, org.Mandator.Id, false);
+            Assert.Equal(new[] { ("Albers", 600, (int)BOQualifications.QualificationStatus.Green), ("Bauer", 0, (int)BOQualifications.QualificationStatus.Yellow) },
+                list.AsEnumerable().Select(r => ((string)r["nachname"], (int)r["acquiredEducationTime"], (int)r["qualificationStatus"])));
+            Assert.Equal(2, count);
+            DataTable iddList = BOUser.SelectByFilterTargetGroupAndIDDbase(admin, "ben", new List<int>(), null, idd.Id, null, 1, null, ref count, false, false);
+            Assert.Equal(new[] { "Bauer" }, LastNames(iddList));
+            Assert.Equal(1, count);
+        }
     }
 }
