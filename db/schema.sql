@@ -171,11 +171,15 @@ CREATE TABLE tblResourceStrings (
 CREATE TABLE tblLanguages (
     id int NOT NULL PRIMARY KEY,
     threeLetterName nvarchar(3) NOT NULL COLLATE NOCASE,
-    name nvarchar(100) NOT NULL COLLATE NOCASE
+    name nvarchar(100) NOT NULL COLLATE NOCASE,
+    -- the RFC 3066 code (IMS metadata of themes names the language so)
+    imsCode nvarchar(10) NULL COLLATE NOCASE
 );
 INSERT INTO tblLanguages (id, threeLetterName, name) VALUES
     (1031, 'DEU', 'Deutsch'), (1033, 'ENU', 'English'), (1036, 'FRA', 'Français'), (1040, 'ITA', 'Italiano'),
     (1034, 'ESN', 'Español'), (1043, 'NLD', 'Nederlands'), (1045, 'PLK', 'Polski');
+UPDATE tblLanguages SET imsCode = CASE id WHEN 1031 THEN 'de-DE' WHEN 1033 THEN 'en-US' WHEN 1036 THEN 'fr-FR'
+    WHEN 1040 THEN 'it-IT' WHEN 1034 THEN 'es-ES' WHEN 1043 THEN 'nl-NL' WHEN 1045 THEN 'pl-PL' END;
 
 -- roles (tableUsers.securityId): the levels the code names in BORole.ROLE_ID_*; a user has its role and those below it
 -- from the learner up
@@ -557,7 +561,9 @@ INSERT INTO tblItemTypes (id, name, isScorable, isExpirable, isCertifiable, isSe
 
 CREATE TABLE tblLearningTypes (
     id int NOT NULL PRIMARY KEY,
-    name nvarchar(100) NOT NULL COLLATE NOCASE
+    name nvarchar(100) NOT NULL COLLATE NOCASE,
+    -- the key of its resource text AdminTool.General.Lists.LearningType.<codekey>
+    codekey nvarchar(50) NULL COLLATE NOCASE
 );
 
 -- items: the common part of all learning objects (one row per committed or temporary version)
@@ -644,6 +650,22 @@ CREATE TABLE tblItemsOUPermissions (
     permission int NOT NULL,
     version int NOT NULL DEFAULT 1,
     isTempVersion bit NOT NULL DEFAULT 0
+);
+
+-- the tutors of an item (users who look after the learners of a theme, document, ...), in their order
+CREATE TABLE tblItemTutors (
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    user_id int NOT NULL REFERENCES tableUsers (intUserCn),
+    sortOrder int NOT NULL DEFAULT 0,
+    PRIMARY KEY (item_id, user_id)
+);
+
+-- locks a process holds on a user's item while it changes the user's data in it (SCORM commit, voluntary override)
+CREATE TABLE tblUserItemLocks (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NOT NULL,
+    PRIMARY KEY (user_id, item_id)
 );
 
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
@@ -878,6 +900,48 @@ CREATE TABLE tblEduOfferTargetGroups (
     targetGroup_id int NOT NULL,
     PRIMARY KEY (eduOffer_id, targetGroup_id)
 );
+
+-- the items a user has and how (UserItemAssignmentMode): assigned to him (4), in a module or education offer assigned
+-- to him (2), or in the chain education offer - module - item of an education offer of one of his target groups (1);
+-- eduOffer_id and module_id: where the item was found
+CREATE VIEW vUserItems AS
+SELECT a.user_id, a.item_id, 4 AS assignedType_id, NULL AS eduOffer_id, NULL AS module_id
+FROM tblUserItemAssignments a
+UNION
+SELECT a.user_id, mi.item_id, 2, NULL, mi.module_id
+FROM tblUserItemAssignments a JOIN tblModuleItems mi ON mi.module_id = a.item_id AND mi.isTempVersion = 0
+UNION
+SELECT a.user_id, em.module_id, 2, em.eduOffer_id, NULL
+FROM tblUserItemAssignments a JOIN tblEduOfferModules em ON em.eduOffer_id = a.item_id AND em.isTempVersion = 0
+UNION
+SELECT a.user_id, mi.item_id, 2, em.eduOffer_id, mi.module_id
+FROM tblUserItemAssignments a JOIN tblEduOfferModules em ON em.eduOffer_id = a.item_id AND em.isTempVersion = 0
+JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0
+UNION
+SELECT ut.UserCn, et.eduOffer_id, 1, et.eduOffer_id, NULL
+FROM tblUsersTargetGroups ut JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = ut.targetGroup_id
+UNION
+SELECT ut.UserCn, em.module_id, 1, et.eduOffer_id, NULL
+FROM tblUsersTargetGroups ut JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = ut.targetGroup_id
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+UNION
+SELECT ut.UserCn, mi.item_id, 1, et.eduOffer_id, mi.module_id
+FROM tblUsersTargetGroups ut JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = ut.targetGroup_id
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0;
+
+-- the items the education catalog offers a user: available for the catalog and for learners, not deleted, and when
+-- restricted by target group, to the members of its catalog target groups and organisation units
+CREATE VIEW vUserCatalogItems AS
+SELECT u.intUserCn AS user_id, u.mandator_id AS user_mandator_id, i.id AS item_id, i.mandator_id AS item_mandator_id,
+       i.itemType_id
+FROM v_Users u
+JOIN vItemsCurrent i ON i.isAvailableForEduCatalog = 1 AND i.isAvailableForLearners = 1 AND i.deleted IS NULL
+WHERE i.isRestrictedByTargetGroup = 0
+   OR EXISTS (SELECT 1 FROM tblItemEduCatalogTargetGroups ct JOIN tblUsersTargetGroups ut ON ut.targetGroup_id = ct.targetGroup_id
+              WHERE ct.item_id = i.id AND ut.UserCn = u.intUserCn)
+   OR EXISTS (SELECT 1 FROM tblItemEduCatalogOrganisationUnits co JOIN tblUsersOrganisationUnits uo ON uo.organisationunit_id = co.organisationUnit_id
+              WHERE co.item_id = i.id AND uo.user_id = u.intUserCn);
 
 -- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
 -- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
@@ -1331,6 +1395,11 @@ CREATE TABLE tblStatusUserItemHistory (
     createdReason int NULL,
     confirmed bit NOT NULL DEFAULT 1
 );
+-- the latest status of each user in each item
+CREATE VIEW vUserItemLastStatus AS
+SELECT h.* FROM tblStatusUserItemHistory h
+WHERE h.rowid = (SELECT x.rowid FROM tblStatusUserItemHistory x WHERE x.user_id = h.user_id AND x.item_id = h.item_id
+                 ORDER BY x.statusDate DESC, x.rowid DESC LIMIT 1);
 
 -- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
 CREATE TABLE tblLinks (
@@ -1510,6 +1579,18 @@ CREATE TABLE tblStatusUserItemOverride (
     isInitialPeriod bit NOT NULL DEFAULT 0,
     periodActionType int NULL
 );
+-- how far a user's certificate in an item is from expiring (ExpirationStates): 2 expired (its override date has
+-- passed), 1 last notification (its alert was sent, or it expires within the item's alert span), 0 still valid, 3
+-- none expiring (no override date); with the item's certification type
+CREATE VIEW vUserItemExpiration AS
+SELECT o.user_id, o.item_id, i.certificationType, o.overrideDate AS expirationDate,
+       CASE WHEN o.overrideDate IS NULL THEN 3
+            WHEN o.overrideDate < datetime('now', 'localtime') THEN 2
+            WHEN o.overrideAlertSentDate IS NOT NULL
+              OR datetime(o.overrideDate, '-' || ifnull(i.overrideAlertSpanMonths, 0) || ' months') <= datetime('now', 'localtime') THEN 1
+            ELSE 0 END AS expirationState
+FROM tblStatusUserItemOverride o
+JOIN vItemsCurrent i ON i.id = o.item_id;
 
 -- == i20 ==
 

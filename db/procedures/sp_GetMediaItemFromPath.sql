@@ -1,14 +1,4 @@
--- sp_GetMediaItemFromPath @mandator_id, @path: the media library entry (folder or file) at the path (the names in order, typeStringList; empty names ignored)
-WITH RECURSIVE segments(n, name) AS (
-    SELECT row_number() OVER (ORDER BY rowid), text FROM @path WHERE ifnull(text, '') <> ''
-), entries(level, id) AS (
-    SELECT 0, '00000000-0000-0000-0000-000000000000'
-    UNION ALL
-    SELECT e.level + 1, m.id
-    FROM entries e
-    JOIN segments s ON s.n = e.level + 1
-    JOIN tblMedia m ON m.mandator_id = @mandator_id AND m.parent_id = e.id AND m.name = s.name
-)
+-- sp_GetMediaItemFromPath @mandator_id, @path: the media library entry (folder or file) at the path (the names in order, typeStringList; empty names ignored; fn_GetMediaItemIdFromPath)
 SELECT m.id, m.mandator_id, m.parent_id, m.name, m.mimeType, m.isDirectory, m.size, m.file_id, m.created, m.modified
 FROM tblMedia m
-WHERE m.id = (SELECT id FROM entries WHERE level = (SELECT COUNT(*) FROM segments)) AND (SELECT COUNT(*) FROM segments) > 0;
+WHERE m.id = dbo.fn_GetMediaItemIdFromPath(@mandator_id, @path);

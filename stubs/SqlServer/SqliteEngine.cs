@@ -23,8 +23,9 @@
 //     the call leaves out reads as no rows).
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
-//     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
-//     returns its first value as the return status.
+//     parameters: a scalar subquery in an expression, the function's rows after FROM (an argument that is a parameter goes
+//     in as it is, so a table-valued parameter passed on is read in the function as FROM @x). Called as a procedure, a
+//     function returns its first value as the return status.
 //   * A computed result column has no declared type; CAST(expr AS type) AS name gives the column name that type.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
@@ -332,9 +333,10 @@ sealed class SqlSession : IDisposable
             }
             if (i >= text.Length) return false;
             if (text[start..i].Trim().Length > 0 || args.Count > 0) args.Add(text[start..i]);
+            // an argument that is a parameter goes in as it is, so that a table-valued one stays readable as FROM @x
             string select = ParameterName.Replace(function.Select, m =>
                 Array.FindIndex(function.Parameters, p => p.Equals(m.Value, StringComparison.OrdinalIgnoreCase)) is var n and >= 0
-                    ? n < args.Count ? $"({args[n].Trim()})" : "NULL" : m.Value);
+                    ? n < args.Count ? BareParameter.IsMatch(args[n]) ? args[n].Trim() : $"({args[n].Trim()})" : "NULL" : m.Value);
             text = text[..call.Index] + "(" + select + ")" + text[(i + 1)..];
             return true;
         }
@@ -342,6 +344,7 @@ sealed class SqlSession : IDisposable
     }
 
     static readonly Regex ParameterName = new(@"(?<!@)@\w+");
+    static readonly Regex BareParameter = new(@"\A\s*@\w+\s*\z");
 
     // T-SQL that the status deletion sends in its entry actions (src/BizObjects/StatusDeletion/Items/*StatusActions.cs,
     // run by Deletion/Database/DbEntryActionExecutor.cs):
