@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
 using Veldabex.BizObjects.Model.AdminTool.UserManagement;
+using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
@@ -73,6 +74,42 @@ namespace Veldabex.Tests
             List<ValidationResult> errors = module.Validate(new ValidationContext(module), author).ToList();
 
             Assert.Contains(errors, e => e.ErrorMessage == author.ResourceString("AdminTool.AdminModuleEdit.Warning.CombiningCurriculumWithoutCatalogAvailability"));
+        }
+
+        [Fact]
+        public void AModuleItemWaitsForThePreconditionsOfItsModuleUntilTheyArePassed()
+        {
+            AppUser author = _db.CreateAuthor("Offers", out Mandator mandator, "Administrator");
+            int learner = _db.CreateUser(mandator, DatabaseFixture.UniqueName("lena"));
+            var intro = new VideoModel { Title = "Intro", PlatformTypeInfo = BOVideos.GetPlatformTypeInfo(VideoPlatformType.Youtube), DurationSeconds = 60, ThresholdPercent = 50 };
+            intro.Save(author);
+            Guid manual = DatabaseFixture.CreateItem(author, ItemType.Document, "Manual");
+            var module = new ModuleModel { Title = "Basics" };
+            module.Save(author);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(author);
+            designed.ItemsAssigned = new List<ModuleItem>
+            {
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = intro.Id.Value, SortOrder = 1, IsPrecondition = 1 },
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = manual, SortOrder = 2, DependsOnPreconditions = 1 }
+            };
+            designed.Save(author);
+            Guid manualInModule = (Guid)BOModules.Instance.GetModuleItems(mandator.Id, false, 1033, false, module.Id.Value, learner)
+                .Rows.Cast<DataRow>().Single(r => (Guid)r["item_id"] == manual)["moduleItem_id"];
+
+            Assert.True(BOModules.Instance.IsModuleItemBlockedByPrecondition(learner, manualInModule));
+            BlockingReasons reasons = BOItems.GetBlockingReasons(learner, manual, module.Id).Value;
+            Assert.Equal((ItemType.Document, true, false), (reasons.ItemType, reasons.isBlockedByItemPrecondition, reasons.isBlockedByModuleTimeRestriction));
+
+            // the learner watches the video past its threshold: he passed it
+            var playback = new VideoPlaybackInfo { UserId = learner, VideoId = intro.Id.Value, PositionSeconds = 0 };
+            playback.SegmentId = BOVideos.StartPlayback(playback).Value;
+            playback.PositionSeconds = 40;
+            Assert.True(BOVideos.EndPlayback(playback).Success);
+
+            Assert.False(BOModules.Instance.IsModuleItemBlockedByPrecondition(learner, manualInModule));
+            Assert.False(BOItems.GetBlockingReasons(learner, manual, module.Id).Value.isBlockedByItemPrecondition);
+            Assert.Null(BOModules.Instance.IsModuleItemBlockedByPrecondition(learner, Guid.NewGuid()));
         }
     }
 }

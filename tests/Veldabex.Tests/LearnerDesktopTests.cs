@@ -1,14 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.LearnerDesktop.Navigation;
 using Veldabex.BizObjects.Linker;
+using Veldabex.BizObjects.Model.AdminTool.UserManagement;
 using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.BizObjects.ViewModelManager;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Veldabex.Web.UI.ViewModel.Tabs;
+using Veldabex.Web.ViewModel.DTO.React;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -108,6 +113,41 @@ namespace Veldabex.Tests
             string link = new ItemLinker(url => url).GenerateLink(learner, DatabaseFixture.UniqueName("NO-SUCH-TAG-"), Request, "/veldabex", ItemLinkType.Info);
 
             Assert.Equal("~/ErrorPages/ErrorPage.aspx?errorKey=ErrorPage.LinkItemMissing", link);
+        }
+
+        [Fact]
+        public void AnItemOfTheLearnersOfferShowsWhereHeFindsItItsDatesAndItsInfo()
+        {
+            var (admin, learner, mandator) = NewMandator();
+            DateTime start = DateTime.Today.AddDays(1), end = DateTime.Today.AddDays(8);
+            Guid manual = DatabaseFixture.CreateItem(admin, ItemType.Document, "Manual");
+            var module = new ModuleModel { Title = "Basics" };
+            module.Save(admin);
+            var designed = new ModuleModel { Id = module.Id };
+            designed.InitPageData(admin);
+            designed.ItemsAssigned = new List<ModuleItem> { new ModuleItem { ModuleId = module.Id.Value, ItemId = manual, SortOrder = 1, AvailableFrom = start, AvailableTo = end } };
+            designed.Save(admin);
+            var staff = new TargetGroupModel { Title = "Staff", Description = "all staff" };
+            staff.Save(admin);
+            BOUser.AssignZielgruppe(learner.UserId, staff.Id.Value.ToString());
+            var offer = new EduOfferModel { Title = "Onboarding", ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Basics" } },
+                TargetGroupsAssigned = new Dictionary<int, string> { { staff.Id.Value, "Staff" } } };
+            offer.Save(admin);
+            var topicArea = new TopicAreaModel { Tag = DatabaseFixture.UniqueName("TA-") };
+            topicArea.LocalizedTitles[1033] = "Safety";
+            topicArea.ItemsAssigned.Add(new KeyValuePair<Guid, int>(manual, 1));
+            topicArea.Save(admin);
+
+            Assert.Equal(new[] { "Safety" }, BOItems.AssignedTopicAreaFilter(learner.UserId, 1033, 1031).Values);
+            SchedulerData date = Assert.Single(BOTopicArea.GetUserSchedulerData(learner.UserId));
+            Assert.Equal((manual, start, end), (date.item_id, date.startDate, date.endDate));
+            DataRow info = new BOItems().ItemInfos(manual, learner.UserId, null, null, null);
+            Assert.Equal(((int)UserItemAssignmentMode.EduOfferTargetGroupChain, module.Id.Value, offer.Id.Value, start),
+                ((int)info["assignedType_id"], (Guid)info["module_id"], (Guid)info["eduOffer_id"], (DateTime)info["availableFrom"]));
+            Assert.True((bool)BOItems.GetEduCatalogItemInfo(manual, null, learner.UserId)["isAssigned"]);
+            Assert.False((bool)BOItems.GetEduCatalogItemInfo(manual, null, admin.UserId)["isAssigned"]);
+            var breadcrumbs = new BreadcrumbGenerator(learner.UserId, 1033, manual, ItemType.Document, Request, "/veldabex").GetBreadcrumbs();
+            Assert.True(breadcrumbs.Success);
         }
     }
 }

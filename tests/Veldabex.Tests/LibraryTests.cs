@@ -102,5 +102,22 @@ namespace Veldabex.Tests
                 id, mandatorId, contentType, title));
             return id;
         }
+
+        [Fact]
+        public void AMediaEntryIsFoundByItsPathAndItsPathByTheEntryOrItsFile()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Medien"));
+            AppUser admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("med"), role: "Administrator"), false);
+            BOMedia.CreateMediaItem(admin, "Bilder", Guid.Empty, null, 1, 0, null, null);
+            Guid folder = BOMedia.GetItemIdFromPath(mandator.Id, "/Bilder/").Value;
+            BOMedia.CreateMediaItem(admin, "logo.png", folder, "image/png", 0, 4, new byte[] { 1, 2, 3, 4 }, BOFiles.FileClasses.Null);
+
+            Guid logo = BOMedia.GetItemIdFromPath(mandator.Id, "/Bilder/logo.png").Value;
+            Guid file = BOMedia.GetItemRowFromPath(mandator.Id, "/Bilder/logo.png")["file_id"].GetGuid();
+            Assert.Null(BOMedia.GetItemIdFromPath(mandator.Id, "/Bilder/titel.png"));
+            Assert.Equal("/Bilder/logo.png", BOMedia.GetItemPathFromId(logo, null, '/'));
+            Assert.Equal("/Bilder/", BOMedia.GetItemPathFromId(folder, null, '/'));
+            Assert.Equal("\\Bilder\\logo.png", BOMedia.GetItemPathFromId(null, file, '\\'));
+        }
     }
 }

@@ -25,7 +25,7 @@ namespace Veldabex.Tests
         private const string Manifest = @"<manifest identifier=""MANIFEST-1"" version=""1.0"" xmlns=""http://www.imsglobal.org/xsd/imscp_v1p1"">
   <metadata>{0}<lom xmlns=""http://www.imsglobal.org/xsd/imsmd_v1p2""><general><title>
     <langstring xml:lang=""de"">Brandschutz</langstring><langstring xml:lang=""en"">Fire safety</langstring>
-  </title></general></lom></metadata>
+  </title><language>en</language></general></lom></metadata>
   <organizations default=""ORG-1""><organization identifier=""ORG-1""><title>Fire safety</title>
     <item identifier=""ITEM-1"" identifierref=""RES-1""><title>Lesson 1</title></item>
     <item identifier=""ITEM-2"" identifierref=""RES-1""><title>Lesson 2</title></item></organization></organizations>
@@ -112,6 +112,28 @@ namespace Veldabex.Tests
             Assert.False(manifest.SaveMetaData(themeId, "Fire safety", null).Successful);
             Assert.False(string.IsNullOrEmpty(manifest.ValidationError));
             Assert.Empty(BOTheme.Instance.GetThemeStructure(themeId).Rows);
+        }
+
+        [Fact]
+        public void TheLomMetadataOfAThemeIsReadByElementLanguageAndLearner()
+        {
+            AppUser author = NewAuthor(out Mandator mandator);
+            ThemeManifestV1P1 manifest = ManifestFile(null, author);
+            Assert.True(manifest.Parse().Successful);
+            var theme = new ThemeModel { Id = Guid.NewGuid(), FolderName = "lom", Imported = DateTime.Now };
+            manifest.PopulateModel(theme);
+            Assert.True(Versioning().SaveVersion(null, theme, mandator.Id, author.UserId).Value);
+            Assert.True(manifest.SaveMetaData(theme.Id.Value, theme.Title, null).Successful);
+            int learner = _db.CreateUser(mandator, DatabaseFixture.UniqueName("lena"));
+            BOUserItemAssignment.CreateDirectAssignment(learner, theme.Id.Value);
+            Guid title = BOThemeManifest.GetImsMetaDatumID("title");
+
+            BOLom.DoGetLOMMetaData(null, theme.Id.Value, 1033, "title", out string englishTitle, out _);
+            Assert.Equal("Fire safety", englishTitle);
+            Assert.Equal("1033", BOLom.GetLanguageId(null, theme.Id.Value, 1033));
+            Assert.Contains(BOLom.GetLOMMetadataForTheme(theme.Id.Value, title, BOThemeManifest.GetImsMetaDatumID("general")), new[] { "Brandschutz", "Fire safety" });
+            Assert.Equal(new[] { "Fire safety" }, BOLom.SelectLOMDataFromThemes(title, learner, 1033).Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r["data"]));
+            Assert.Contains("Brandschutz", BOLom.SelectLOMData(title).Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r["data"]));
         }
     }
 }

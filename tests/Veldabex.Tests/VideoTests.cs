@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Linq;
 using Veldabex.BizObjects;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
@@ -56,6 +58,29 @@ namespace Veldabex.Tests
             Assert.True(BOVideos.EndPlayback(playback).Success);
 
             Assert.True(BOVideos.RegisterHeartbeat(playback, org.Mandator.Id).Failure);
+        }
+
+        [Fact]
+        public void ALearnerSeesTheVideosHeHasWithHowMuchHeWatchedAndTheirInfo()
+        {
+            var org = new Organisation(_db, "Videos");
+            int learner = _db.CreateUser(org.Mandator, "zuschauer");
+            var video = new VideoModel { Title = "Brandschutz", PlatformTypeInfo = BOVideos.GetPlatformTypeInfo(VideoPlatformType.Youtube),
+                EmbeddingCode = "dQw4w9WgXcQ", DurationSeconds = 100, ThresholdPercent = 90, LearningObjective = "Einen Brand löschen" };
+            video.Save(org.Admin);
+            new VideoModel { Title = "Erste Hilfe", PlatformTypeInfo = BOVideos.GetPlatformTypeInfo(VideoPlatformType.Youtube), DurationSeconds = 60 }.Save(org.Admin);
+            BOUserItemAssignment.CreateDirectAssignment(learner, video.Id.Value);
+            var playback = new VideoPlaybackInfo { UserId = learner, VideoId = video.Id.Value, PositionSeconds = 0 };
+            playback.SegmentId = BOVideos.StartPlayback(playback).Value;
+            playback.PositionSeconds = 25;
+            Assert.True(BOVideos.EndPlayback(playback).Success);
+
+            LearnerVideoItem watched = Assert.Single(BOVideos.GetAssignedVideosForLearner(learner, "/veldabex").Value);
+            Assert.Equal(("Brandschutz", "dQw4w9WgXcQ", 100, "YouTube", 25f), (watched.Title, watched.EmbeddingCode, watched.DurationSeconds, watched.VideoPlatformType, watched.PercentageComplete));
+            DataRow info = BOVideos.GetInfoDetails(video.Id.Value, null);
+            Assert.Equal(("Brandschutz", 100, "YouTube"), ((string)info["title"], (int)info["durationSeconds"], (string)info["platformName"]));
+            Assert.Equal("Einen Brand löschen", BOItems.GetItemLearningObjectives(video.Id.Value));
+            Assert.Equal(new[] { "Brandschutz", "Erste Hilfe" }, BOVideos.GetVideosForStatistics(org.Mandator.Id).Value.Values.OrderBy(t => t));
         }
     }
 }
