@@ -149,5 +149,26 @@ namespace Veldabex.Tests
             var breadcrumbs = new BreadcrumbGenerator(learner.UserId, 1033, manual, ItemType.Document, Request, "/veldabex").GetBreadcrumbs();
             Assert.True(breadcrumbs.Success);
         }
+
+        [Fact]
+        public void ATrainingEventsInfoPageListsItsAgendaDaysWithTheirStartAndEntries()
+        {
+            Mandator mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Desktop"), new Dictionary<string, string> { { "Mail.DefaultSenderAddress", "lms@example.org" } });
+            var admin = AppUser.Get(_db.CreateUser(mandator, DatabaseFixture.UniqueName("admin"), role: "Administrator"), false);
+            DateTime start = DateTime.Today.AddDays(30);
+            Guid eventId = TrainingTests.CreateEvent(admin, "Moderation", start);
+            var secondDay = new TrainingEventModel.TrainingEventAgendaDay(eventId, 1) { IsActive = true, StartTime = new TimeSpan(9, 30, 0) };
+            BOTrainingAgenda.BOTrainingAgendaDay.Save(secondDay, admin.UserId);
+            foreach (var (order, minutes) in new[] { (1, 15), (2, 90) })
+            {
+                BOTrainingAgenda.BOTrainingAgendaDayEntry.Save(new TrainingEventModel.TrainingEventAgendaEntry(TrainingEventModel.TrainingEventAgendaEntry.AgendaType.manual)
+                    { AgendaId = secondDay.Id.Value, OrderId = order, Duration = minutes, Topic = "Teil " + order }, admin.UserId);
+            }
+
+            DataTable agenda = BOItems.GetTrainingAgendaEntriesInfo(eventId);
+            Assert.Equal(new int?[] { 15, 90 }, agenda.Rows.Cast<DataRow>().Select(r => r.Field<int?>("duration")));
+            Assert.Equal(("Berlin", 1, true, start.AddDays(1).AddHours(9.5)),
+                ((string)agenda.Rows[0]["location"], (int)agenda.Rows[0]["dayNumber"], (bool)agenda.Rows[0]["active"], (DateTime)agenda.Rows[0]["startTime"]));
+        }
     }
 }
