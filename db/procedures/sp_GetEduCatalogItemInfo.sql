@@ -6,7 +6,8 @@ SELECT i.id, i.version, i.itemType_id, i.mandator_id, i.title, ifnull(i.titleFor
        i.tag, i.description, i.educationTime, i.image_file_id, i.costs, i.cancellationPolicy, i.requirements,
        i.isPermissionRequired, i.maximumParticipants, i.contentOwner, i.infoUrl, i.trainerInfo,
        c.name AS contactName, c.email AS contactEmail, c.telephoneNumber AS contactTelephoneNumber,
-       CAST(i.maximumParticipants - (SELECT COUNT(*) FROM tblUserItemBookings x WHERE x.item_id = i.id AND x.bookingState <> 'Rejected') AS int) AS freePlaces,
+       CAST(i.maximumParticipants - (SELECT COUNT(*) FROM tblUserItemBookings x WHERE x.item_id = i.id
+                                        AND x.bookingState IN ('Requested', 'Approved', 'Booked', 'BookedWithApproval')) AS int) AS freePlaces,
        b.bookingState, b.requested,
        CAST(EXISTS (SELECT 1 FROM vUserItems ui WHERE ui.user_id = @user_id AND ui.item_id = i.id) AS bit) AS isAssigned,
        CAST(EXISTS (SELECT 1 FROM vUserCatalogItems ci WHERE ci.user_id = @user_id AND ci.item_id = i.id) AS bit) AS isOffered
