@@ -660,14 +660,6 @@ CREATE TABLE tblItemTutors (
     PRIMARY KEY (item_id, user_id)
 );
 
--- locks a process holds on a user's item while it changes the user's data in it (SCORM commit, voluntary override)
-CREATE TABLE tblUserItemLocks (
-    user_id int NOT NULL,
-    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
-    created datetime NOT NULL,
-    PRIMARY KEY (user_id, item_id)
-);
-
 -- the uploaded content of an item (zip folder of a theme, file of a document, ...)
 CREATE TABLE tblItemContents (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
@@ -870,6 +862,14 @@ CREATE TABLE tblUserItemBookings (
     requested datetime NULL,
     modified datetime NULL,
     modifiedBy_user_id int NULL,
+    PRIMARY KEY (user_id, item_id)
+);
+
+-- locks a process holds on a user's item while it changes the user's data in it (SCORM commit, voluntary override)
+CREATE TABLE tblUserItemLocks (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    created datetime NOT NULL,
     PRIMARY KEY (user_id, item_id)
 );
 
