@@ -170,5 +170,22 @@ namespace Veldabex.Tests
             Assert.True(BOItems.LockUserItem(learner, manual));
             Assert.True(BOItems.UnlockUserItem(learner, manual));
         }
+
+        [Fact]
+        public void AnItemsOrganisationUnitsFormATreeAndANewItemGetsThoseOfItsOwner()
+        {
+            var org = new Organisation(_db, "ItemUnits");
+            Guid head = org.CreateUnit("Head office", "HO"), sales = org.CreateUnit("Sales", "HO-S", head);
+            BOOrganisationUnits.AssignUsers2OrganisationUnits(new List<int> { org.Admin.UserId },
+                new Dictionary<Guid, OrganisationUnitPosition> { { sales, OrganisationUnitPosition.Employee } });
+
+            List<OrgUnitPermissionNode> tree = BOItems.GetItemOrgUnitsAndPermissionsTree(new Dictionary<Guid, Right> { { sales, Right.write } }, org.Mandator.Id);
+            Assert.Equal(new[] { ("Head office", false, (Right?)null), ("Sales", true, (Right?)Right.write) },
+                tree.Select(n => (n.Title, n.IsAssigned, n.OrganisationUnitPermission)));
+            Assert.Equal(head, tree.Single(n => n.Id == sales).ParentId);
+            List<OrgUnitPermissionNode> defaults = BOItems.GetDefaultItemOrgUnitsAndPermissionsTree(org.Admin.UserId, (int)Right.read);
+            Assert.Equal(new[] { ("Head office", false, (Right?)null), ("Sales", true, (Right?)Right.read) },
+                defaults.Select(n => (n.Title, n.IsAssigned, n.OrganisationUnitPermission)));
+        }
     }
 }

@@ -8,6 +8,7 @@ using Veldabex.BizObjects.Model.AdminTool.ContentManagement;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
+using Veldabex.Web.ViewModel;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -118,6 +119,8 @@ namespace Veldabex.Tests
             Assert.True(boTopicArea.CanUserAccessTopicArea(learner, 1033, 1031, false, catalogue, false, org.Mandator.Id));
             Assert.True(boTopicArea.CanUserAccessTopicArea(learner, 1033, 1031, false, curriculum, true, org.Mandator.Id));
             Assert.False(boTopicArea.CanUserAccessTopicArea(other, 1033, 1031, false, curriculum, true, org.Mandator.Id));
+            Assert.True(BOItems.CanUserAccessItem(org.Mandator.Id, learner, drill.Id.Value, ItemType.Document, false, ViewModelType.EducationCatalog));
+            Assert.False(BOItems.CanUserAccessItem(org.Mandator.Id, learner, drill.Id.Value, ItemType.Document, false, ViewModelType.Curriculum));
 
             DataRow info = BOTopicArea.GetInfoDetails(catalogue, learner);
             Assert.Equal(("Catalogue", 1), ((string)info["title"], (int)info["itemCount"]));
