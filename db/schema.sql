@@ -1552,6 +1552,14 @@ CREATE TABLE tblTrainingTitles (
     changedBy_user_id int NULL
 );
 
+-- the types of training titles: their workflows (BOTraining.WorkflowType; tblTrainingTitles.workflow), named as the
+-- admin tool's resource keys AdminTool.Inhalt.Trainings.AdminTrainingTitles.Type.{id} translate them
+CREATE TABLE tblTrainingTypes (
+    id int NOT NULL PRIMARY KEY,
+    name nvarchar(100) NOT NULL COLLATE NOCASE
+);
+INSERT INTO tblTrainingTypes (id, name) VALUES (0, 'Pull'), (1, 'Push'), (2, 'Micro'), (3, 'Event'), (4, 'WH'), (5, 'ASA'), (6, 'ILT'), (7, 'VC');
+
 -- mandators that may use a title, with their needed seats (up to 6 tranches)
 CREATE TABLE tblTrainingTitlesMandators (
     trainingTitle_id uniqueidentifier NOT NULL COLLATE NOCASE,

@@ -9,6 +9,7 @@
 //   * T-SQL SET statements run up to ';' or the end of the line: SET NOCOUNT ON|OFF and SET FMTONLY ON|OFF are honoured,
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
 //   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
+//   * A batch that is only a procedure's name ("sp_X", "dbo.sp_X") calls that procedure, as EXEC sp_X would.
 //   * IF <condition> BEGIN ... END [ELSE BEGIN ... END] and EXEC sp_X <arguments> (the T-SQL of the status deletion's entry
 //     actions): the branch the condition chooses runs; the procedure runs with its parameters in the order its first line names them.
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
@@ -215,6 +216,10 @@ sealed class SqlSession : IDisposable
     /// <summary>SQLite takes no "(max)" in a type name: nvarchar(max) and varbinary(max) are declared as nvarchar(-1), varbinary(-1).</summary>
     public static string DdlTypeNames(string sql) => MaxLength.Replace(sql, "(-1)");
 
+    // a batch that is only the name of a procedure calls it, as a first statement may without EXEC
+    // (DbAccess.GetDataSetRows("sp_X") sends the name as SQL text)
+    static readonly Regex BareProcedureCall = new(@"\A\s*((?:\[?dbo\]?\.)?\[?sp_\w+\]?)\s*;?\s*\z", RegexOptions.IgnoreCase);
+
     /// <summary>Runs the statements of <paramref name="sql"/> one by one; <paramref name="vars"/> holds the parameters
     /// (names with '@', case-insensitive) and receives assignments; each statement's result goes to <paramref name="onResult"/>.</summary>
     public void Execute(string sql, Dictionary<string, object> vars, Scope scope, Action<StatementResult> onResult)
@@ -226,7 +231,7 @@ sealed class SqlSession : IDisposable
                 FillTable(name, table);
                 vars[name] = null;
             }
-            Run(Translate(sql), vars, scope, onResult);
+            Run(Translate(BareProcedureCall.Replace(sql, "EXEC $1")), vars, scope, onResult);
         }
         finally
         {

@@ -1,0 +1,2 @@
+-- sp_GetTrainingPollStats @mandatorId, @trainingTitleId, @trainingId, @trainerId, @startDate, @endDate: per event (of the title, only the event, only those the trainer trains; else those of the mandator) its participants and their feedbacks (poll results) finished in the period, as sp_GetTrainingFeedbackStats counts them
+EXEC sp_GetTrainingFeedbackStats @mandatorId = @mandatorId, @trainingTitleId = @trainingTitleId, @trainingEventId = @trainingId, @trainerId = @trainerId, @startDate = @startDate, @endDate = @endDate

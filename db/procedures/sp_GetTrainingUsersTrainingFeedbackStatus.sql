@@ -1,0 +1,2 @@
+-- sp_GetTrainingUsersTrainingFeedbackStatus @training_id, @notificationType_id: the users of all mandators who took part in the event, with their event feedback, for the event feedback notification of that type: those sp_GetTrainingUsersFeedbackStatus lists (only those who did not finish it for a reminder, only those who did for a completion)
+EXEC sp_GetTrainingUsersFeedbackStatus @training_id = @training_id, @usersForAllMandators = 1, @notificationType_id = @notificationType_id, @requieresParticipation = 1
