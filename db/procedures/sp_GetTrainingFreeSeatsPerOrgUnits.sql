@@ -1,9 +1,10 @@
--- sp_GetTrainingFreeSeatsPerOrgUnits @training_id, @multimandator: the seats of an event per organisation unit (of the event's mandator; of all with @multimandator) with the users booked on them (bookedUserCount), the unit's title (orgUnitTitle)
+-- sp_GetTrainingFreeSeatsPerOrgUnits @training_id, @multimandator: the seats of an event per organisation unit (of the event's mandator; of all with @multimandator) with the users booked on them (bookedUserCount), the unit's title (orgUnitTitle; the mandator's name for its root unit, whose id is the mandator's)
 -- and the nearest unit above it that has seats in the event (parentOuWithSeats_id, NULL: none); and a row with the empty id for the seats no unit holds (maxParticipants less the units' seats) and the users booked without a unit
 WITH RECURSIVE seats AS (
-    SELECT o.organisationUnit_id, o.seatCount, ou.title, ou.parent_id
-    FROM tblTrainingsOrgUnitSeats o JOIN tblOrganisationUnits ou ON ou.id = o.organisationUnit_id JOIN tblTrainings t ON t.id = o.training_id
-    WHERE o.training_id = @training_id AND (ifnull(@multimandator, 0) = 1 OR ou.mandator_id = t.mandator_id)
+    SELECT o.organisationUnit_id, o.seatCount, ifnull(ou.title, m.name) AS title, ou.parent_id
+    FROM tblTrainingsOrgUnitSeats o JOIN tblTrainings t ON t.id = o.training_id
+    LEFT JOIN tblOrganisationUnits ou ON ou.id = o.organisationUnit_id LEFT JOIN tableMandators m ON m.id = o.organisationUnit_id
+    WHERE o.training_id = @training_id AND (ifnull(@multimandator, 0) = 1 OR ifnull(ou.mandator_id, m.id) = t.mandator_id)
 ),
 up(unit_id, ancestor_id, depth) AS (
     SELECT organisationUnit_id, parent_id, 1 FROM seats WHERE parent_id IS NOT NULL
