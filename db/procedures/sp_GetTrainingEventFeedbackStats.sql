@@ -1,2 +1,2 @@
--- sp_GetTrainingEventFeedbackStats @mandatorId, @trainingEventId, @startDate, @endDate, @orgUnitIds, @targetGroupIds: the event's participants and their feedbacks, as sp_GetTrainingFeedbackStats counts them
+-- sp_GetTrainingEventFeedbackStats @mandatorId, @trainingEventId, @startDate, @endDate, @orgUnitIds, @targetGroupIds: the event's participants and their feedbacks, as sp_GetTrainingFeedbackStats counts them (@orgUnitIds typeGuidList, @targetGroupIds typeIntList: read there as they were passed)
 EXEC sp_GetTrainingFeedbackStats @mandatorId = @mandatorId, @trainingEventId = @trainingEventId, @startDate = @startDate, @endDate = @endDate

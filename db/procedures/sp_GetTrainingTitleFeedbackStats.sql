@@ -1,2 +1,2 @@
--- sp_GetTrainingTitleFeedbackStats @mandatorId, @trainingTitleId, @startDate, @endDate, @orgUnitIds, @targetGroupIds: per event of the title, its participants and their feedbacks, as sp_GetTrainingFeedbackStats counts them
+-- sp_GetTrainingTitleFeedbackStats @mandatorId, @trainingTitleId, @startDate, @endDate, @orgUnitIds, @targetGroupIds: per event of the title, its participants and their feedbacks, as sp_GetTrainingFeedbackStats counts them (@orgUnitIds typeGuidList, @targetGroupIds typeIntList: read there as they were passed)
 EXEC sp_GetTrainingFeedbackStats @mandatorId = @mandatorId, @trainingTitleId = @trainingTitleId, @startDate = @startDate, @endDate = @endDate
