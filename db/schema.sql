@@ -333,6 +333,16 @@ CREATE TABLE tblActionLog (
     created datetime NOT NULL
 );
 
+-- the users' login sessions: from the login to the logout (logoutDate NULL: still open, the user is online)
+CREATE TABLE tblUserSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL REFERENCES tableUsers (intUserCn),
+    mandator_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tableMandators (id),
+    loginDate datetime NOT NULL,
+    lastActivity datetime NULL,
+    logoutDate datetime NULL
+);
+
 -- == i18 ==
 
 -- temporary versions of target groups (versioned tables: see db/procedures/sp_CommitVersion.sql)
@@ -470,6 +480,13 @@ CREATE TABLE tblUsersOrganisationUnits (
     isManualAssignment bit NOT NULL DEFAULT 1,
     PRIMARY KEY (user_id, organisationunit_id, position)
 );
+-- each organisation unit with the units below it (itself included; depth 0 itself, 1 its children, ...)
+CREATE VIEW vOrganisationUnitsBelow AS
+WITH RECURSIVE below(ancestor_id, id, depth) AS (
+    SELECT id, id, 0 FROM tblOrganisationUnits
+    UNION ALL SELECT b.ancestor_id, ou.id, b.depth + 1 FROM tblOrganisationUnits ou JOIN below b ON ou.parent_id = b.id
+)
+SELECT ancestor_id, id, depth FROM below;
 
 -- self-registration links: what a user who registers through a link gets (target groups) and who is notified (users)
 CREATE TABLE tblSelfRegistrationLinks (
@@ -878,6 +895,13 @@ CREATE TABLE tblEduOfferTargetGroups (
     targetGroup_id int NOT NULL,
     PRIMARY KEY (eduOffer_id, targetGroup_id)
 );
+-- the items users get through their target groups: target group, education offer, module (committed sets)
+CREATE VIEW vUserEduOfferItems AS
+SELECT DISTINCT ut.UserCn AS user_id, et.targetGroup_id, et.eduOffer_id, em.module_id, mi.item_id
+FROM tblUsersTargetGroups ut
+JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = ut.targetGroup_id
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0;
 
 -- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
 -- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
@@ -1331,6 +1355,16 @@ CREATE TABLE tblStatusUserItemHistory (
     createdReason int NULL,
     confirmed bit NOT NULL DEFAULT 1
 );
+-- the latest status of each user in each item
+CREATE VIEW vStatusUserItemLatest AS
+SELECT h.* FROM tblStatusUserItemHistory h
+WHERE NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id
+    AND (n.statusDate > h.statusDate OR (n.statusDate = h.statusDate AND n.id > h.id)));
+-- the items users get through their target groups' education offers, with their latest status in each (NULL: none)
+CREATE VIEW vUserEduOfferItemStatus AS
+SELECT x.user_id, x.eduOffer_id, x.module_id, x.item_id, h.status, h.statusDate, h.score
+FROM (SELECT DISTINCT user_id, eduOffer_id, module_id, item_id FROM vUserEduOfferItems) x
+LEFT JOIN vStatusUserItemLatest h ON h.user_id = x.user_id AND h.item_id = x.item_id;
 
 -- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
 CREATE TABLE tblLinks (
@@ -2046,7 +2080,10 @@ CREATE TABLE tblUsersItemsRatings (
     created datetime NOT NULL DEFAULT (getdate()),
     lastModified datetime NOT NULL DEFAULT (getdate()),
     deleted datetime NULL,
-    deletedBy int NULL
+    deletedBy int NULL,
+    -- a comment removed (sp_DeleteItemRatingCategoryComments): when and by whom
+    commentDeleted datetime NULL,
+    commentDeletedBy int NULL
 );
 
 -- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named

@@ -20,7 +20,8 @@
 //     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
 //     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
-//     the call leaves out reads as no rows).
+//     the call leaves out reads as no rows). One sent without its type name (a DataTable in a plain SqlParameter) has the
+//     type the procedure's first line names after it ("@x typeIntList"), as SQL Server takes it from the declaration.
 //   * Functions: db/procedures/fn_X.sql, first line "-- fn_X(@a, @b): ..." naming the parameters in call order, then one
 //     SELECT. fn_X(args) in a statement is replaced by that SELECT in parentheses, with the arguments for the
 //     parameters: a scalar subquery in an expression, the function's rows after FROM. Called as a procedure, a function
@@ -223,7 +224,7 @@ sealed class SqlSession : IDisposable
         {
             foreach (var (name, table) in vars.Where(v => v.Value is TableValue).Select(v => (v.Key, (TableValue)v.Value)).ToList())
             {
-                FillTable(name, table);
+                FillTable(name, table, sql);
                 vars[name] = null;
             }
             Run(Translate(sql), vars, scope, onResult);
@@ -235,10 +236,14 @@ sealed class SqlSession : IDisposable
         }
     }
 
-    /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.</summary>
-    void FillTable(string name, TableValue value)
+    /// <summary>Puts the rows of a table-valued parameter into the temp table "@name", with the columns its type declares.
+    /// A parameter sent without its type name (SQL Server takes it from the procedure's declaration) takes the type the
+    /// first line of the procedure names after it ("-- sp_X @a, @name typeIntList, ...").</summary>
+    void FillTable(string name, TableValue value, string sql)
     {
         string type = value.TypeName.Split('.')[^1].Trim('[', ']');
+        if (type.Length == 0 && Regex.Match(sql.Split('\n')[0], Regex.Escape(name) + @"\s+(type\w+)\b", RegexOptions.IgnoreCase) is { Success: true } declared)
+            type = declared.Groups[1].Value;
         var columns = new List<(string Name, string Type)>();
         using (var info = conn.CreateCommand())
         {
