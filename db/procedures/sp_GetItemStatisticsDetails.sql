@@ -26,7 +26,7 @@ DELETE FROM itemUsers WHERE NOT (ifnull(@status, -1) = -1 OR status = @status)
     OR NOT (@certificateFilter IS NULL OR (@certificateFilter = 1 AND hasCertificate = 1) OR (@certificateFilter = 2 AND certificate_id IS NOT NULL AND hasCertificate = 0)
         OR (@certificateFilter = 3 AND certificate_id IS NULL) OR (@certificateFilter = 4 AND hasCertificate = 0));
 SELECT count(*) AS [@recordsInDatabase] FROM itemUsers;
-SELECT user_id, login, firstname, lastname, email, division, office, status, CAST(statusDate AS datetime) AS statusDate, score, hasCertificate
+SELECT user_id, login, firstname, lastname, email, division, office, status, CAST(statusDate AS datetime) AS statusDate, CAST(score AS decimal(5, 2)) AS score, CAST(hasCertificate AS bit) AS hasCertificate
 FROM (SELECT *, CASE ifnull(@sortOrder, 0) / 2 WHEN 1 THEN firstname WHEN 2 THEN login WHEN 3 THEN mandator_id WHEN 4 THEN email WHEN 5 THEN status
         WHEN 6 THEN statusDate WHEN 8 THEN division WHEN 9 THEN office ELSE lastname END AS sortKey FROM itemUsers) t
 ORDER BY CASE WHEN ifnull(@sortOrder, 0) % 2 = 0 THEN sortKey END, CASE WHEN @sortOrder % 2 = 1 THEN sortKey END DESC, lastname, firstname, user_id

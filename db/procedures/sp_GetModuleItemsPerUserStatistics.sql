@@ -13,5 +13,6 @@ DELETE FROM moduleUserItems WHERE NOT (ifnull(@status, -1) = -1 OR status = @sta
     OR NOT (@certificateFilter IS NULL OR (@certificateFilter = 1 AND hasCertificate = 1) OR (@certificateFilter = 2 AND hasCertificateTemplate = 1 AND hasCertificate = 0)
         OR (@certificateFilter = 3 AND hasCertificateTemplate = 0) OR (@certificateFilter = 4 AND hasCertificate = 0));
 SELECT count(*) AS [@recordsInDatabase] FROM moduleUserItems;
-SELECT item_id, title, itemType_id, status, CAST(statusDate AS datetime) AS statusDate, score, hasCertificate, hasCertificateTemplate FROM moduleUserItems
+SELECT CAST(item_id AS uniqueidentifier) AS item_id, title, itemType_id, status, CAST(statusDate AS datetime) AS statusDate, CAST(score AS decimal(5, 2)) AS score,
+    CAST(hasCertificate AS bit) AS hasCertificate, CAST(hasCertificateTemplate AS bit) AS hasCertificateTemplate FROM moduleUserItems
 ORDER BY sortOrder LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);

@@ -18,6 +18,7 @@ GROUP BY i.id, i.title, c.id, c.titleId, c.sortOrder;
 DELETE FROM rcOverview WHERE @globalFilter IS NOT NULL AND @globalFilter <> ''
     AND ifnull(title, '') NOT LIKE '%' || @globalFilter || '%' AND itemTitle NOT LIKE '%' || @globalFilter || '%';
 SELECT count(*) AS [@totalRecords] FROM rcOverview;
-SELECT item_id, itemTitle, category_id, title, averageRating, numberOfRatings, numberOfComments, lastModified
+SELECT CAST(item_id AS uniqueidentifier) AS item_id, itemTitle, CAST(category_id AS uniqueidentifier) AS category_id, title, CAST(averageRating AS float) AS averageRating, numberOfRatings, numberOfComments,
+    CAST(lastModified AS datetime) AS lastModified
 FROM rcOverview ORDER BY itemTitle, sortOrder
 LIMIT @recordsPerPage OFFSET @pageIndex * @recordsPerPage;

@@ -15,6 +15,7 @@ WHERE r.item_id = @item_id AND r.deleted IS NULL
   AND (@dateFrom IS NULL OR r.lastModified >= @dateFrom) AND (@dateTo IS NULL OR r.lastModified <= @dateTo)
   AND (ifnull(@onlyNonEmptyComments, 0) = 0 OR (r.comment IS NOT NULL AND r.comment <> ''));
 SELECT count(*) AS [@totalRecords] FROM rcComments;
-SELECT id, user_id, rating, comment, CAST(lastModified AS datetime) AS lastModified, AuthorName FROM rcComments
+SELECT CAST(id AS uniqueidentifier) AS id, CAST(user_id AS int) AS user_id, CAST(rating AS int) AS rating, CAST(comment AS nvarchar) AS comment,
+    CAST(lastModified AS datetime) AS lastModified, CAST(AuthorName AS nvarchar) AS AuthorName FROM rcComments
 ORDER BY CASE WHEN ifnull(@dateDescending, 1) = 1 THEN lastModified END DESC, CASE WHEN @dateDescending = 0 THEN lastModified END ASC
 LIMIT @recordsPerPage OFFSET @pageIndex * @recordsPerPage;

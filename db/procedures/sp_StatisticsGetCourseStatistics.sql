@@ -19,7 +19,7 @@ SELECT s.id, s.parent_id, s.title, s.identifier, s.sortOrder, s.isExercise, s.is
 FROM tblThemeStructures s
 WHERE s.theme_id = @theme_id AND s.isTempVersion = 0 AND s.version = (SELECT max(version) FROM tblThemes WHERE id = @theme_id AND isTempVersion = 0);
 SELECT CAST(avg(CASE WHEN isExercise = 0 THEN averageScore END) AS float) AS [@courseAverage], CAST(avg(CASE WHEN isExercise <> 0 THEN averageScore END) AS float) AS [@exercisesAverage] FROM courseScos;
-SELECT id, parent_id, title, identifier, isExercise, isExam,
+SELECT CAST(id AS uniqueidentifier) AS id, CAST(parent_id AS uniqueidentifier) AS parent_id, title, identifier, isExercise, isExam,
     CAST(CASE WHEN ifnull(@allUsersInZielgruppe, 0) = 1 THEN (SELECT count(*) FROM courseUsers) ELSE usersWithData END AS int) AS usersCount,
     CAST(passedCount AS int) AS passedCount, CAST(averageScore AS float) AS averageScore
 FROM courseScos WHERE ifnull(@onlyAverage, 0) = 0 ORDER BY sortOrder;

@@ -10,9 +10,9 @@ WHERE (@user_id IS NULL OR u.intUserCn = @user_id)
       WHERE b.ancestor_id IN (SELECT id FROM @orgUnitIds) AND (ifnull(@childManagersOnly, 0) = 0 OR b.depth = 0)))
   AND (ifnull(@isAuthorizedForAllTgsContent, 0) = 1 OR dbo.fn_StatsUserVisible(u.intUserCn, @current_user_id) = 1);
 SELECT count(DISTINCT user_id) AS [@usersCount] FROM modulesThemes WHERE ifnull(@allUsersInZielgruppe, 0) = 1 OR status IS NOT NULL;
-SELECT x.module_id, m.title AS moduleTitle, x.item_id AS theme_id, t.title AS themeTitle, CAST(count(DISTINCT x.user_id) AS int) AS usersCount,
+SELECT m.id AS module_id, m.title AS moduleTitle, t.id AS theme_id, t.title AS themeTitle, CAST(count(DISTINCT x.user_id) AS int) AS usersCount,
     CAST(count(DISTINCT CASE WHEN x.status IS NOT NULL THEN x.user_id END) AS int) AS startedCount,
     CAST(count(DISTINCT CASE WHEN x.status = 2 THEN x.user_id END) AS int) AS passedCount
 FROM modulesThemes x JOIN vItemsCurrent m ON m.id = x.module_id JOIN vItemsCurrent t ON t.id = x.item_id
-GROUP BY x.module_id, m.title, x.item_id, t.title
+GROUP BY m.id, m.title, t.id, t.title
 ORDER BY m.title, t.title;

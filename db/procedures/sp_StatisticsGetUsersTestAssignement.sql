@@ -19,7 +19,8 @@ WHERE (@mandator_id IS NULL OR u.mandator_id = @mandator_id)
   AND (NOT EXISTS (SELECT 1 FROM @orgUnitIds) OR u.intUserCn IN (SELECT uo.user_id FROM tblUsersOrganisationUnits uo JOIN vOrganisationUnitsBelow b ON b.id = uo.organisationunit_id
       WHERE b.ancestor_id IN (SELECT id FROM @orgUnitIds) AND (ifnull(@childManagersOnly, 0) = 0 OR b.depth = 0)))
   AND dbo.fn_StatsUserVisible(u.intUserCn, ifnull(@tgm_user_id, @current_user_id)) = 1;
-SELECT t.user_id, t.login, t.firstname, t.lastname, t.email, t.division, t.office, t.mandator_id, t.isSelected, t.isAssigned, t.status, t.statusDate,
+SELECT t.user_id, t.login, t.firstname, t.lastname, t.email, t.division, t.office, CAST(t.mandator_id AS uniqueidentifier) AS mandator_id,
+    CAST(t.isSelected AS bit) AS isSelected, CAST(t.isAssigned AS bit) AS isAssigned, t.status, CAST(t.statusDate AS datetime) AS statusDate,
     CAST((SELECT count(*) FROM testUsers) AS int) AS recordsInDatabase
 FROM (SELECT *, CASE ifnull(@sortOrder, 0) / 2 WHEN 1 THEN firstname WHEN 2 THEN login WHEN 3 THEN mandator_id WHEN 4 THEN email WHEN 5 THEN status
         WHEN 6 THEN statusDate WHEN 8 THEN division WHEN 9 THEN office ELSE lastname END AS sortKey FROM testUsers) t

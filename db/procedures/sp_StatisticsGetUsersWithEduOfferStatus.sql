@@ -11,7 +11,8 @@ WHERE s.eduOffer_id = @eduOffer_id
       WHERE b.ancestor_id IN (SELECT id FROM @orgUnitIds) AND (ifnull(@childManagersOnly, 0) = 0 OR b.depth = 0)))
   AND dbo.fn_StatsUserVisible(u.intUserCn, @current_user_id) = 1
 GROUP BY u.intUserCn, u.descUserCn, u.firstname, u.lastname;
-SELECT m.*, CASE WHEN passedCount = itemsCount THEN 2 WHEN failedCount > 0 THEN 3 WHEN startedCount > 0 THEN 1 ELSE 0 END AS status,
+SELECT m.user_id, m.login, m.firstname, m.lastname, m.itemsCount, m.passedCount, m.failedCount, m.startedCount, CAST(m.lastStatusDate AS datetime) AS lastStatusDate,
+    CASE WHEN passedCount = itemsCount THEN 2 WHEN failedCount > 0 THEN 3 WHEN startedCount > 0 THEN 1 ELSE 0 END AS status,
     (SELECT h.status FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = @eduOffer_id AND h.createdReason = @createdReason_id ORDER BY h.statusDate DESC LIMIT 1) AS storedStatus,
     (SELECT CAST(max(h.statusDate) AS datetime) FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = @eduOffer_id AND h.createdReason = @createdReason_id) AS storedStatusDate,
     CAST((SELECT count(*) FROM eduOfferUsers) AS int) AS totalCount

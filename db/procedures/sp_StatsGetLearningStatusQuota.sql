@@ -16,4 +16,4 @@ WHERE i.mandator_id = @mandator_id AND i.deleted IS NULL AND (@filterValue IS NU
   AND (ifnull(@itemFilter, 0) = 0 OR (@itemFilter = 1 AND e.isMandatory = 1) OR (@itemFilter = 2 AND e.isMandatory = 0))
 GROUP BY i.id, i.title, i.titleForLearners;
 SELECT count(*) AS [@recordsInDatabase] FROM quota;
-SELECT * FROM quota ORDER BY title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);
+SELECT CAST(eduOffer_id AS uniqueidentifier) AS eduOffer_id, title, titleForLearners, usersCount, passedCount, CAST(quota AS float) AS quota FROM quota ORDER BY title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);

@@ -17,4 +17,5 @@ WHERE (@pattern1 IS NULL OR i.title LIKE @pattern1) AND (@pattern2 IS NULL OR i.
   AND dbo.fn_StatsUserVisible(u.intUserCn, @current_user_id) = 1
 GROUP BY u.intUserCn, u.descUserCn, u.firstname, u.lastname, i.id, i.title;
 SELECT count(*) AS [@recordsInDatabase] FROM quotaDetails;
-SELECT * FROM quotaDetails ORDER BY lastname, firstname, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);
+SELECT user_id, login, firstname, lastname, CAST(eduOffer_id AS uniqueidentifier) AS eduOffer_id, title, coursesCount, passedCount, CAST(quota AS float) AS quota FROM quotaDetails
+ORDER BY lastname, firstname, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);

@@ -10,4 +10,5 @@ WHERE s.user_id = @user_id AND (@eduOffer_id IS NULL OR s.eduOffer_id = @eduOffe
   AND (@filterValue IS NULL OR i.title LIKE '%' || @filterValue || '%')
   AND (ifnull(@eduOfferType, 0) = 0 OR (@eduOfferType = 1 AND e.isMandatory = 1) OR (@eduOfferType = 2 AND e.isMandatory = 0));
 SELECT count(*) AS [@recordsInDatabase] FROM quotaUser;
-SELECT * FROM quotaUser ORDER BY eduOfferTitle, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);
+SELECT CAST(eduOffer_id AS uniqueidentifier) AS eduOffer_id, eduOfferTitle, CAST(module_id AS uniqueidentifier) AS module_id, CAST(item_id AS uniqueidentifier) AS item_id,
+    title, itemType_id, status, CAST(statusDate AS datetime) AS statusDate, CAST(score AS decimal(5, 2)) AS score FROM quotaUser ORDER BY eduOfferTitle, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);

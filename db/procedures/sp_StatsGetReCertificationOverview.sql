@@ -19,4 +19,5 @@ WHERE (@pattern1 IS NULL OR ifnull(u.firstname, '') || ' ' || ifnull(u.lastname,
         AND (uo.position = 0 OR b.depth > 0 OR ifnull(@includeCurrentLevelManagers, 0) = 1)))
   AND (ifnull(@isAuthorizedForAllTgsContent, 0) = 1 OR dbo.fn_StatsUserVisible(u.intUserCn, @current_user_id) = 1);
 SELECT count(*) AS [@recordsInDatabase] FROM recertification;
-SELECT * FROM recertification ORDER BY lastname, firstname, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);
+SELECT user_id, login, firstname, lastname, CAST(item_id AS uniqueidentifier) AS item_id, title, certificationType, CAST(periodStart AS datetime) AS periodStart,
+    CAST(expires AS datetime) AS expires, CAST(isValid AS bit) AS isValid, status FROM recertification ORDER BY lastname, firstname, title LIMIT ifnull(@recordsPerPage, -1) OFFSET max(ifnull(@cursorPos, 1) - 1, 0);

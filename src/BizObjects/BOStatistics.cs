@@ -532,7 +532,7 @@ namespace Veldabex.BizObjects
             // targetGroupInclude (to filter target groups as demanded in problem:61950 and feature: 99625)
             if (secondTargetGroup_id != null && secondTargetGroup_id != -1)
                 sqlParameters.Add(new SqlParameter("@targetGroup_id", secondTargetGroup_id.Value));
-            if (user != null && user.HasFunction(Function.FcnIsAuthorizedForAllTGs))
+            if (user != null && !user.HasFunction(Function.FcnIsAuthorizedForAllTGs))
                 sqlParameters.Add(new SqlParameter("@tgm_user_id", user.UserId));
             if(eduOffer_id != null)
                 sqlParameters.Add(new SqlParameter("@eduOffer_id", eduOffer_id.Value));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Veldabex.BizObjects;
@@ -6,6 +7,8 @@ using Veldabex.BizObjects.DTO;
 using Veldabex.BizObjects.Stats;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
+using Veldabex.Core.Enums.Filtering;
+using Veldabex.Web.Model.AdminTool.ContentManagement;
 using Xunit;
 
 namespace Veldabex.Tests
@@ -75,6 +78,65 @@ namespace Veldabex.Tests
 
             var error = Assert.Throws<Exception>(() => platform.GetUsersCount(null, DateTime.Now, true));
             Assert.Contains("mandator == null", error.Message);
+        }
+
+        [Fact]
+        public void EducationOfferStatisticsFollowTheStatusesOfTheUsersWhoGetIt()
+        {
+            var org = new Organisation(_db, "Stats");
+            int anna = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("anna"), lastName: "Albers");
+            int bert = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("bert"), lastName: "Brandt");
+            int carl = _db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("carl"));
+            int staff = org.CreateTargetGroup("Staff");
+            BOUser.AssignZielgruppe(anna, staff.ToString());
+            BOUser.AssignZielgruppe(bert, staff.ToString());
+            Guid lifting = NewVideo(org, "Heben"), skin = NewVideo(org, "Hautschutz");
+            var module = new ModuleModel { Title = "Arbeitsschutz" };
+            module.Save(org.Admin);
+            module.ItemsAssigned = new List<ModuleItem> { new ModuleItem { ModuleId = module.Id.Value, ItemId = lifting, SortOrder = 1 },
+                new ModuleItem { ModuleId = module.Id.Value, ItemId = skin, SortOrder = 2 } };
+            module.Save(org.Admin);
+            var offer = new EduOfferModel { Title = "Sicherheit", ModulesAssigned = new Dictionary<Guid, string> { { module.Id.Value, "Arbeitsschutz" } },
+                TargetGroupsAssigned = new Dictionary<int, string> { { staff, "Staff" } } };
+            offer.Save(org.Admin);
+            Watch(anna, lifting, 50);
+            Watch(bert, lifting, 10);
+
+            Assert.Equal(2, BOStatistics.GetUserCountPerItem(org.Admin.UserId, lifting, null, new List<Guid>(), false, new List<int>()));
+            Assert.Equal(1, BOStatistics.GetUsersTestAssignedCount(new List<int> { anna, carl }, lifting));
+            int records = 0;
+            var courses = BOStatistics.GetEvaluationCurriculumOverview(org.Mandator.Id, offer.Id.Value, Guid.Empty, new List<Guid>(), false, new List<int>(),
+                null, null, 1033, org.Admin, 0, null, ref records, false).Rows.Cast<DataRow>();
+            Assert.Equal(new[] { "Heben:1:1:0", "Hautschutz:0:0:2" }, courses.Select(r => r["title"] + ":" + r["passedCount"] + ":" + r["inProgressCount"] + ":" + r["notStartedCount"]));
+            Assert.Equal(2, records);
+            Func<string[]> moduleStatuses = () => BOStatistics.FillUsersWithModuleStatus(org.Admin.UserId, org.Mandator.Id, new List<Guid>(), false, new List<int> { staff },
+                offer.Id.Value, module.Id.Value, 0, null, ref records).Rows.Cast<DataRow>().Select(r => r["lastname"] + ":" + r["status"]).ToArray();
+            Assert.Equal(new[] { "Albers:1", "Brandt:1" }, moduleStatuses());
+
+            Watch(anna, skin, 50);
+            Assert.Equal(new[] { "Albers:2", "Brandt:1" }, moduleStatuses());
+            var quota = BOStatistics.LearningStatusQuota(org.Admin.UserId, org.Mandator.Id, null, null, false, null, BOEduOffer.CurriculumFilterType.All, 1, 10, ref records).Rows[0];
+            Assert.Equal(("Sicherheit", 2, 1, 50.0, 1), ((string)quota["title"], (int)quota["usersCount"], (int)quota["passedCount"], (double)quota["quota"], records));
+            int total;
+            var bertsItems = BOStatistics.GetModuleItemsPerUserStatistics(module.Id.Value, bert, null, new List<int>(), ItemsStatus.Untouched, Certificate.All,
+                new Paging { Position = 1, PageSize = 10 }, out total);
+            Assert.Equal((skin, 1), ((Guid)bertsItems.Rows[0]["item_id"], total));
+        }
+
+        private static Guid NewVideo(Organisation org, string title)
+        {
+            var video = new VideoModel { Title = title, PlatformTypeInfo = BOVideos.GetPlatformTypeInfo(VideoPlatformType.Youtube),
+                EmbeddingCode = "dQw4w9WgXcQ", DurationSeconds = 60, ThresholdPercent = 50 };
+            video.Save(org.Admin);
+            return video.Id.Value;
+        }
+
+        private static void Watch(int user, Guid video, int seconds)
+        {
+            var playback = new VideoPlaybackInfo { UserId = user, VideoId = video, PositionSeconds = 0 };
+            playback.SegmentId = BOVideos.StartPlayback(playback).Value;
+            playback.PositionSeconds = seconds;
+            BOVideos.EndPlayback(playback);
         }
     }
 }
