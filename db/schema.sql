@@ -511,6 +511,13 @@ CREATE TABLE tblUsersOrganisationUnits (
     isManualAssignment bit NOT NULL DEFAULT 1,
     PRIMARY KEY (user_id, organisationunit_id, position)
 );
+-- each organisation unit with the units below it (itself included; depth 0 itself, 1 its children, ...)
+CREATE VIEW vOrganisationUnitsBelow AS
+WITH RECURSIVE below(ancestor_id, id, depth) AS (
+    SELECT id, id, 0 FROM tblOrganisationUnits
+    UNION ALL SELECT b.ancestor_id, ou.id, b.depth + 1 FROM tblOrganisationUnits ou JOIN below b ON ou.parent_id = b.id
+)
+SELECT ancestor_id, id, depth FROM below;
 
 -- self-registration links: what a user who registers through a link gets (target groups) and who is notified (users)
 CREATE TABLE tblSelfRegistrationLinks (
@@ -1049,6 +1056,13 @@ WHERE i.isRestrictedByTargetGroup = 0
               WHERE ct.item_id = i.id AND ut.UserCn = u.intUserCn)
    OR EXISTS (SELECT 1 FROM tblItemEduCatalogOrganisationUnits co JOIN tblUsersOrganisationUnits uo ON uo.organisationunit_id = co.organisationUnit_id
               WHERE co.item_id = i.id AND uo.user_id = u.intUserCn);
+-- the items users get through their target groups: target group, education offer, module (committed sets)
+CREATE VIEW vUserEduOfferItems AS
+SELECT DISTINCT ut.UserCn AS user_id, et.targetGroup_id, et.eduOffer_id, em.module_id, mi.item_id
+FROM tblUsersTargetGroups ut
+JOIN tblEduOfferTargetGroups et ON et.targetGroup_id = ut.targetGroup_id
+JOIN tblEduOfferModules em ON em.eduOffer_id = et.eduOffer_id AND em.isTempVersion = 0
+JOIN tblModuleItems mi ON mi.module_id = em.module_id AND mi.isTempVersion = 0;
 
 -- WBT themes (items of type 1; versioned), their course structure (relation table, versioned by theme_id), the LOM
 -- metadata of the manifest (ref_id: the identifier of the manifest element it belongs to) with catalog entries, and the
@@ -1536,6 +1550,11 @@ CREATE VIEW vUserItemLastStatus AS
 SELECT h.* FROM tblStatusUserItemHistory h
 WHERE h.rowid = (SELECT x.rowid FROM tblStatusUserItemHistory x WHERE x.user_id = h.user_id AND x.item_id = h.item_id
                  ORDER BY x.statusDate DESC, x.rowid DESC LIMIT 1);
+-- the items users get through their target groups' education offers, with their latest status in each (NULL: none)
+CREATE VIEW vUserEduOfferItemStatus AS
+SELECT x.user_id, x.eduOffer_id, x.module_id, x.item_id, h.status, h.statusDate, h.score
+FROM (SELECT DISTINCT user_id, eduOffer_id, module_id, item_id FROM vUserEduOfferItems) x
+LEFT JOIN vUserItemLastStatus h ON h.user_id = x.user_id AND h.item_id = x.item_id;
 
 -- links (item type 7) and external items (items done outside Veldabex, e.g. seminars of other providers), versioned like the items
 CREATE TABLE tblLinks (
@@ -2309,7 +2328,10 @@ CREATE TABLE tblUsersItemsRatings (
     created datetime NOT NULL DEFAULT (getdate()),
     lastModified datetime NOT NULL DEFAULT (getdate()),
     deleted datetime NULL,
-    deletedBy int NULL
+    deletedBy int NULL,
+    -- a comment removed (sp_DeleteItemRatingCategoryComments): when and by whom
+    commentDeleted datetime NULL,
+    commentDeletedBy int NULL
 );
 
 -- reports (BOReports): definitions with their SQL command, their parameters, the parameters' assignment and named

@@ -1,5 +1,5 @@
--- sp_GetAvailableItemsForCorrection @mandator_id, @trainingsMultiMandator, @pattern1, @pattern2, @internalItemTypes,
--- @externalItemTypes (typeIntList), @tagFilter, @orderBy, @cursorPos, @recordsPerPage, @isDeletedItem, @isScorable,
+-- sp_GetAvailableItemsForCorrection @mandator_id, @trainingsMultiMandator, @pattern1, @pattern2, @internalItemTypes typeIntList,
+-- @externalItemTypes typeIntList, @tagFilter, @orderBy, @cursorPos, @recordsPerPage, @isDeletedItem, @isScorable,
 -- @isAvailableForEduCatalog, @excludeEduOffer: one page (from row @cursorPos, 1-based) of the mandator's items whose
 -- users' statuses may be corrected: Veldabex items of the internal types and external items of the external types
 -- (trainings and training titles of all mandators with @trainingsMultiMandator), title or tag like the patterns, with
