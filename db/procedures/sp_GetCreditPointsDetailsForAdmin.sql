@@ -10,9 +10,7 @@
 -- organisation units (and the units below them, unless @childManagersOnly) when given, and, unless the current user's
 -- role has FcnIsAuthorizedForAllTGs (257), in a target group he owns or manages; only rows of the status
 -- @qualificationStatus when given. Sorted by @sortOrder (BOUser.SortSpec: last name, first name, login, status code;
--- ascending/descending). @recordsInDatabase: the number of all matching rows. T-SQL's escaped underscore of the search
--- patterns ([_]) is a plain one for SQLite's LIKE
-SELECT replace(@pattern1, '[_]', '_') AS [@pattern1], replace(@pattern2, '[_]', '_') AS [@pattern2];
+-- ascending/descending). @recordsInDatabase: the number of all matching rows.
 
 DROP TABLE IF EXISTS temp.cpUsers;
 CREATE TEMP TABLE cpUsers AS

@@ -17,8 +17,8 @@ WITH RECURSIVE chosen(id) AS (
 )
 SELECT u.intUserCn AS id, u.hasIddInitialQualification FROM v_Users u
 WHERE u.mandator_id = @requestingUserMandatorId
-  -- each search pattern given (T-SQL's escaped underscore [_] a plain one for SQLite's LIKE) in the login or a name
-  AND NOT EXISTS (SELECT 1 FROM (SELECT replace(@pattern1, '[_]', '_') AS p UNION ALL SELECT replace(@pattern2, '[_]', '_')) x
+  -- each search pattern given in the login or a name
+  AND NOT EXISTS (SELECT 1 FROM (SELECT @pattern1 AS p UNION ALL SELECT @pattern2) x
                   WHERE x.p IS NOT NULL AND NOT (u.descUserCn LIKE x.p OR u.firstname LIKE x.p OR u.lastname LIKE x.p))
   AND (@login IS NULL OR u.descUserCn LIKE @login)
   AND (@hasIddInitialQualification IS NULL OR u.hasIddInitialQualification = @hasIddInitialQualification)

@@ -4,6 +4,6 @@ FROM tblPreDeletionDetail p
 JOIN tblStatusUserItemHistory h ON h.id = p.status_id
 JOIN vItemsCurrent i ON i.id = h.item_id
 WHERE (@dailyLog_id IS NULL OR p.dailyLog_id = @dailyLog_id)
-  AND (@filterText IS NULL OR i.title LIKE fn_LikeEscapes(@filterText) ESCAPE '\')
+  AND (@filterText IS NULL OR i.title LIKE @filterText)
 ORDER BY i.title
 LIMIT ifnull(@batchSize, -1) OFFSET ifnull(@offset, 0);

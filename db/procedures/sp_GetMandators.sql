@@ -9,8 +9,8 @@ SELECT m.id, m.name, m.description, m.host, m.educationProvider, m.companyId, m.
     CAST(count(*) OVER () AS int) AS recordsInDatabase
 FROM tableMandators m
 WHERE (@includeDeleted = 1 OR m.deleted = 0)
-  AND (@pattern1 IS NULL OR m.name LIKE replace(@pattern1, '[_]', '_') OR m.description LIKE replace(@pattern1, '[_]', '_'))
-  AND (@pattern2 IS NULL OR m.name LIKE replace(@pattern2, '[_]', '_') OR m.description LIKE replace(@pattern2, '[_]', '_'))
+  AND (@pattern1 IS NULL OR m.name LIKE @pattern1 OR m.description LIKE @pattern1)
+  AND (@pattern2 IS NULL OR m.name LIKE @pattern2 OR m.description LIKE @pattern2)
   AND (NOT EXISTS (SELECT 1 FROM @mandator_ids) OR m.id IN (SELECT id FROM @mandator_ids))
   AND (ifnull(@onlyOwnMandator, 0) = 0 OR m.id = (SELECT mandator_id FROM tableUsers WHERE intUserCn = @current_user_id))
 ORDER BY

@@ -10,10 +10,10 @@ JOIN tableUsers ou ON ou.intUserCn = a.user_id
 JOIN vItemsCurrent i ON i.id = h.item_id
 WHERE p.dailyLog_id = @DailyLog_id
   AND (@item_id IS NULL OR h.item_id = @item_id) AND (@itemType_id IS NULL OR i.itemType_id = @itemType_id)
-  AND (@SearchText IS NULL OR ou.descUserCn LIKE fn_LikeEscapes(@SearchText) ESCAPE '\' OR ou.firstname LIKE fn_LikeEscapes(@SearchText) ESCAPE '\'
-       OR ou.lastname LIKE fn_LikeEscapes(@SearchText) ESCAPE '\' OR i.title LIKE fn_LikeEscapes(@SearchText) ESCAPE '\')
-  AND (@SearchPattern IS NULL OR ou.descUserCn LIKE fn_LikeEscapes(@SearchPattern) ESCAPE '\' OR ou.firstname LIKE fn_LikeEscapes(@SearchPattern) ESCAPE '\'
-       OR ou.lastname LIKE fn_LikeEscapes(@SearchPattern) ESCAPE '\' OR i.title LIKE fn_LikeEscapes(@SearchPattern) ESCAPE '\');
+  AND (@SearchText IS NULL OR ou.descUserCn LIKE @SearchText OR ou.firstname LIKE @SearchText
+       OR ou.lastname LIKE @SearchText OR i.title LIKE @SearchText)
+  AND (@SearchPattern IS NULL OR ou.descUserCn LIKE @SearchPattern OR ou.firstname LIKE @SearchPattern
+       OR ou.lastname LIKE @SearchPattern OR i.title LIKE @SearchPattern);
 
 SELECT count(*) AS [@totalRecords] FROM temp.preDeletedFound;
 

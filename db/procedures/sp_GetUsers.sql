@@ -14,8 +14,8 @@ SELECT u.intUserCn AS id
 FROM tableUsers u
 WHERE u.deleted = 0 AND u.userType IS NULL
   AND u.mandator_id = ifnull(@mandator_id, (SELECT mandator_id FROM tableUsers WHERE intUserCn = @current_user_id))
-  AND (@pattern1 IS NULL OR u.descUserCn LIKE replace(@pattern1, '[_]', '_') OR u.firstname LIKE replace(@pattern1, '[_]', '_') OR u.lastname LIKE replace(@pattern1, '[_]', '_'))
-  AND (@pattern2 IS NULL OR u.descUserCn LIKE replace(@pattern2, '[_]', '_') OR u.firstname LIKE replace(@pattern2, '[_]', '_') OR u.lastname LIKE replace(@pattern2, '[_]', '_'))
+  AND (@pattern1 IS NULL OR u.descUserCn LIKE @pattern1 OR u.firstname LIKE @pattern1 OR u.lastname LIKE @pattern1)
+  AND (@pattern2 IS NULL OR u.descUserCn LIKE @pattern2 OR u.firstname LIKE @pattern2 OR u.lastname LIKE @pattern2)
   AND (@role_id IS NULL OR u.securityId = @role_id)
   AND (@division IS NULL OR u.division LIKE @division)
   AND (ifnull(@onlyWithMail, 0) = 0
@@ -41,12 +41,8 @@ JOIN tableUsers u ON u.intUserCn = p.id
 JOIN tableMandators m ON m.id = u.mandator_id
 LEFT JOIN tblUsersContacts c ON c.user_id = u.intUserCn AND c.contactType_id = 1
 ORDER BY
-    CASE WHEN ifnull(@sortOrder, 0) = 0 THEN u.lastname END ASC, CASE WHEN @sortOrder = 1 THEN u.lastname END DESC,
-    CASE WHEN @sortOrder = 2 THEN u.firstname END ASC, CASE WHEN @sortOrder = 3 THEN u.firstname END DESC,
-    CASE WHEN @sortOrder = 4 THEN u.descUserCn END ASC, CASE WHEN @sortOrder = 5 THEN u.descUserCn END DESC,
-    CASE WHEN @sortOrder = 6 THEN m.name END ASC, CASE WHEN @sortOrder = 7 THEN m.name END DESC,
-    CASE WHEN @sortOrder = 8 THEN c.email END ASC, CASE WHEN @sortOrder = 9 THEN c.email END DESC,
-    CASE WHEN @sortOrder = 16 THEN u.division END ASC, CASE WHEN @sortOrder = 17 THEN u.division END DESC,
+    CASE WHEN ifnull(@sortOrder, 0) % 2 = 0 THEN dbo.fn_UserSortValue(@sortOrder, u.intUserCn) END ASC,
+    CASE WHEN @sortOrder % 2 = 1 THEN dbo.fn_UserSortValue(@sortOrder, u.intUserCn) END DESC,
     u.lastname, u.firstname, u.descUserCn
 LIMIT ifnull(@recordsPerPage, -1) OFFSET ifnull(@cursorPos, 1) - 1;
 

@@ -2,8 +2,8 @@
 -- @lastModifiedBySearch_pattern_1/2, @languageId, @fallbackLanguageId: moves the given topic areas to the top of a page
 -- of the list sp_SelectTopicAreas gives with these filters: before the topic area (not one of those moved) at the
 -- position @pageIndex (0-based) of that list, after the last one when the list is shorter (the caller passes no page
--- size: @pageIndex is the position of the page's first row). Answers the moved ones (id, title in the language, else
--- the fallback one).
+-- size: @pageIndex is the position of the page's first row), there moved by sp_ReorderTopicAreas (which reads @items as
+-- it was passed). Answers the moved ones (id, title in the language, else the fallback one).
 DROP TABLE IF EXISTS temp.topicAreaOrder;
 CREATE TEMP TABLE topicAreaOrder AS
 SELECT id, row_number() OVER (ORDER BY sortOrder, id) AS pos, CASE WHEN id IN (SELECT id FROM @items) THEN 1 ELSE 0 END AS moved
@@ -27,19 +27,4 @@ SELECT (SELECT o.pos
         ORDER BY o.pos LIMIT 1 OFFSET ifnull(@pageIndex, 0)) AS [@targetPos];
 SELECT (SELECT COUNT(*) FROM temp.topicAreaOrder r WHERE r.moved = 0 AND (@targetPos IS NULL OR r.pos < @targetPos)) AS [@sortIndex];
 
-UPDATE tblTopicAreas SET sortOrder = (
-    SELECT CASE WHEN o.moved = 1 THEN @sortIndex + (SELECT COUNT(*) FROM temp.topicAreaOrder m WHERE m.moved = 1 AND m.pos < o.pos)
-                ELSE (SELECT COUNT(*) FROM temp.topicAreaOrder r WHERE r.moved = 0 AND r.pos < o.pos)
-                   + CASE WHEN (SELECT COUNT(*) FROM temp.topicAreaOrder r WHERE r.moved = 0 AND r.pos < o.pos) >= @sortIndex
-                          THEN (SELECT COUNT(*) FROM temp.topicAreaOrder m WHERE m.moved = 1) ELSE 0 END END
-    FROM temp.topicAreaOrder o WHERE o.id = tblTopicAreas.id)
-WHERE id IN (SELECT id FROM temp.topicAreaOrder);
-
-SELECT ta.id, ifnull(t.text, ft.text) AS title
-FROM tblTopicAreas ta
-LEFT JOIN tblResources t ON t.id = ta.localizedTitle_id AND t.language_id = @languageId
-LEFT JOIN tblResources ft ON ft.id = ta.localizedTitle_id AND ft.language_id = @fallbackLanguageId
-WHERE ta.id IN (SELECT id FROM temp.topicAreaOrder WHERE moved = 1)
-ORDER BY ta.sortOrder;
-
-DROP TABLE temp.topicAreaOrder;
+EXEC sp_ReorderTopicAreas @sortIndex = @sortIndex, @forMandatorId = @forMandatorId, @isMultiMandator = @isMultiMandator, @languageId = @languageId, @fallbackLanguageId = @fallbackLanguageId

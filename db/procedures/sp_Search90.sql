@@ -12,12 +12,12 @@ WHERE @existing IS NULL AND NOT EXISTS (SELECT 1 FROM tblSearches WHERE id = @se
 UPDATE tblSearches SET searchKey = @searchKey, created = getdate() WHERE id = @search_id AND @existing IS NULL;
 INSERT INTO tblSearchResults (user_id, item_id, search_id, rank, created)
 SELECT @user_id, i.id, @search_id,
-    (SELECT count(*) FROM (SELECT '%' || replace(replace(replace(replace(replace(replace(text, '\', '\\'), '[%]', '\%'), '[_]', '\_'), '[[]', '['), '[]]', ']'), '[^]', '^') || '%' AS pattern FROM @searchValues) v WHERE i.title LIKE v.pattern ESCAPE '\' OR i.titleForLearners LIKE v.pattern ESCAPE '\')
+    (SELECT count(*) FROM (SELECT '%' || text || '%' AS pattern FROM @searchValues) v WHERE i.title LIKE v.pattern OR i.titleForLearners LIKE v.pattern)
         + CASE WHEN i.language_id = @language_id THEN 1 ELSE 0 END, getdate()
 FROM vItemsCurrent i
 WHERE @existing IS NULL AND (ifnull(@searchMode, 1) & 1) = 1 AND i.deleted IS NULL AND i.isAvailableForLearners = 1
   AND (@multiMandator = 1 OR i.mandator_id = @mandator_id)
   AND (NOT EXISTS (SELECT 1 FROM @searchTypes) OR i.itemType_id IN (SELECT id FROM @searchTypes))
-  AND NOT EXISTS (SELECT 1 FROM (SELECT '%' || replace(replace(replace(replace(replace(replace(text, '\', '\\'), '[%]', '\%'), '[_]', '\_'), '[[]', '['), '[]]', ']'), '[^]', '^') || '%' AS pattern FROM @searchValues) v WHERE NOT (i.title LIKE v.pattern ESCAPE '\'
-      OR ifnull(i.titleForLearners, '') LIKE v.pattern ESCAPE '\' OR ifnull(i.description, '') LIKE v.pattern ESCAPE '\'));
+  AND NOT EXISTS (SELECT 1 FROM (SELECT '%' || text || '%' AS pattern FROM @searchValues) v WHERE NOT (i.title LIKE v.pattern
+      OR ifnull(i.titleForLearners, '') LIKE v.pattern OR ifnull(i.description, '') LIKE v.pattern));
 SELECT @search_id AS search_id, CAST(CASE WHEN @existing IS NULL THEN 1 ELSE 0 END AS int) AS recalculateSearch;

@@ -10,5 +10,5 @@ WITH RECURSIVE searchKey (rest) AS (
 SELECT st.id, st.theme_id AS item_id, st.parent_id, st.title, st.identifier, st.href, st.sortOrder
 FROM tblThemeStructures st
 WHERE st.theme_id = @item_id AND st.isTempVersion = 0 AND st.visible = 1
-  AND EXISTS (SELECT 1 FROM searchValues v WHERE v.value <> '' AND st.title LIKE fn_Search90LikePattern(v.value) ESCAPE '\')
+  AND EXISTS (SELECT 1 FROM searchValues v WHERE v.value <> '' AND st.title LIKE '%' || v.value || '%')
 ORDER BY st.sortOrder;

@@ -10,13 +10,13 @@ INSERT INTO tblSearches (id, user_id, mandator_id, searchKey, created)
 SELECT @search_id, @user_id, @mandator_id, @searchKey, getdate() WHERE @existing IS NULL;
 INSERT INTO tblSearchResults (user_id, item_id, search_id, rank, created)
 SELECT @user_id, i.id, @search_id,
-    (SELECT count(*) FROM @searchValues v WHERE i.title LIKE fn_Search90LikePattern(v.text) ESCAPE '\'), getdate()
+    (SELECT count(*) FROM @searchValues v WHERE i.title LIKE '%' || v.text || '%'), getdate()
 FROM vItemsCurrent i
 WHERE @existing IS NULL AND i.deleted IS NULL AND i.isAvailableForLearners = 1
   AND (@multiMandator = 1 OR i.mandator_id = @mandator_id)
   AND (NOT EXISTS (SELECT 1 FROM @searchTypes) OR i.itemType_id IN (SELECT id FROM @searchTypes))
-  AND NOT EXISTS (SELECT 1 FROM @searchValues v WHERE NOT (i.title LIKE fn_Search90LikePattern(v.text) ESCAPE '\'
-      OR ifnull(i.titleForLearners, '') LIKE fn_Search90LikePattern(v.text) ESCAPE '\'));
+  AND NOT EXISTS (SELECT 1 FROM @searchValues v WHERE NOT (i.title LIKE '%' || v.text || '%'
+      OR ifnull(i.titleForLearners, '') LIKE '%' || v.text || '%'));
 SELECT r.search_id, i.id AS item_id, i.itemType_id, i.title, ifnull(i.titleForLearners, i.title) AS titleForLearner, r.rank
 FROM tblSearchResults r JOIN vItemsCurrent i ON i.id = r.item_id
 WHERE r.search_id = @search_id

@@ -168,8 +168,8 @@ sealed class SqlSession : IDisposable
             if (end > 0)
             {
                 string body = pattern[(i + 1)..end];
-                regex.Append('[').Append(body[0] == '^' ? "^" : "")
-                    .Append(Regex.Replace(body[0] == '^' ? body[1..] : body, @"[\\\[\]^]", @"\$0")).Append(']');
+                bool negated = body[0] == '^' && body.Length > 1; // [^a] excludes a; [^] is the ^ itself
+                regex.Append(negated ? "[^" : "[").Append(Regex.Replace(negated ? body[1..] : body, @"[\\\[\]^]", @"\$0")).Append(']');
                 i = end;
             }
             else regex.Append(pattern[i] switch { '%' => ".*", '_' => ".", var c => Regex.Escape(c.ToString()) });
