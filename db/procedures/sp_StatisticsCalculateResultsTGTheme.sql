@@ -29,7 +29,7 @@ SELECT CAST(count(*) AS int) AS [@recordsInDatabase] FROM tgThemeResults;
 
 SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, u.division, u.office,
     CAST(count(s.id) AS int) AS sessionCount,
-    CAST(ifnull(sum((julianday(ifnull(s.endDate, ifnull(s.lastCommit, s.startDate))) - julianday(s.startDate)) * 1440), 0) AS int) AS minutes,
+    CAST(ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, ifnull(s.lastCommit, s.startDate)))), 0) AS int) AS minutes,
     CAST(min(s.startDate) AS datetime) AS firstSession, CAST(max(s.startDate) AS datetime) AS lastSession,
     CAST(ifnull(p.scoCount, (SELECT count(*) FROM tblThemeStructures st WHERE st.theme_id = @theme_id AND st.isTempVersion = 0 AND st.trackable = 1)) AS int) AS scoCount,
     CAST(ifnull(p.completedScoCount, 0) AS int) AS completedScoCount,

@@ -5,7 +5,7 @@ DELETE FROM tblStatsThemeUsagePerUser WHERE mandator_id = @mandator_id;
 INSERT INTO tblStatsThemeUsagePerUser (mandator_id, theme_id, user_id, sessionCount, minutes, firstSession, lastSession, scoCount, completedScoCount, calculated)
 SELECT @mandator_id, x.theme_id, x.user_id,
     (SELECT count(*) FROM tblThemeSessions s WHERE s.theme_id = x.theme_id AND s.user_id = x.user_id),
-    CAST(ifnull((SELECT sum((julianday(ifnull(s.endDate, ifnull(s.lastCommit, s.startDate))) - julianday(s.startDate)) * 1440)
+    CAST(ifnull((SELECT sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, ifnull(s.lastCommit, s.startDate))))
                  FROM tblThemeSessions s WHERE s.theme_id = x.theme_id AND s.user_id = x.user_id), 0) AS int),
     (SELECT min(s.startDate) FROM tblThemeSessions s WHERE s.theme_id = x.theme_id AND s.user_id = x.user_id),
     (SELECT max(s.startDate) FROM tblThemeSessions s WHERE s.theme_id = x.theme_id AND s.user_id = x.user_id),

@@ -9,7 +9,7 @@ SELECT @theme_id AS theme_id, (SELECT title FROM vItemsCurrent WHERE id = @theme
     CAST((SELECT count(*) FROM tblThemeSessions ts WHERE ts.theme_id = @theme_id AND ts.user_id IN (SELECT user_id FROM vUserEduOfferItems WHERE eduOffer_id = @eduOffer_id AND item_id = @theme_id
         AND (@targetGroup_id IS NULL OR targetGroup_id = @targetGroup_id))
         AND (@dateRangeStart IS NULL OR ts.startDate >= @dateRangeStart) AND (@dateRangeEnd IS NULL OR ts.startDate <= @dateRangeEnd)) AS int) AS sessionsCount,
-    CAST((SELECT ifnull(sum((julianday(ifnull(ts.endDate, ts.lastCommit)) - julianday(ts.startDate)) * 1440), 0) FROM tblThemeSessions ts WHERE ts.theme_id = @theme_id
+    CAST((SELECT ifnull(sum(DATEDIFF(minute, ts.startDate, ifnull(ts.endDate, ts.lastCommit))), 0) FROM tblThemeSessions ts WHERE ts.theme_id = @theme_id
         AND ts.user_id IN (SELECT user_id FROM vUserEduOfferItems WHERE eduOffer_id = @eduOffer_id AND item_id = @theme_id AND (@targetGroup_id IS NULL OR targetGroup_id = @targetGroup_id))
         AND (@dateRangeStart IS NULL OR ts.startDate >= @dateRangeStart) AND (@dateRangeEnd IS NULL OR ts.startDate <= @dateRangeEnd)) AS int) AS minutes
 FROM (SELECT DISTINCT s.user_id,

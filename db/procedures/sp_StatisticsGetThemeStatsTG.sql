@@ -3,7 +3,7 @@ SELECT CASE WHEN EXISTS (SELECT 1 FROM vItemsCurrent i WHERE i.mandator_id = @ma
 SELECT i.id AS theme_id, i.title, tg.id AS targetGroup_id, tg.title AS targetGroupTitle,
     CAST((SELECT count(*) FROM tblThemeSessions s JOIN tblUsersTargetGroups ut ON ut.UserCn = s.user_id AND ut.targetGroup_id = tg.id WHERE s.theme_id = i.id) AS int) AS sessionsCount,
     CAST((SELECT count(DISTINCT s.user_id) FROM tblThemeSessions s JOIN tblUsersTargetGroups ut ON ut.UserCn = s.user_id AND ut.targetGroup_id = tg.id WHERE s.theme_id = i.id) AS int) AS usersCount,
-    CAST((SELECT ifnull(sum((julianday(ifnull(s.endDate, s.lastCommit)) - julianday(s.startDate)) * 1440), 0) FROM tblThemeSessions s
+    CAST((SELECT ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) FROM tblThemeSessions s
         JOIN tblUsersTargetGroups ut ON ut.UserCn = s.user_id AND ut.targetGroup_id = tg.id WHERE s.theme_id = i.id) AS int) AS minutes,
     CAST((SELECT count(*) FROM vUserItemLastStatus h JOIN tblUsersTargetGroups ut ON ut.UserCn = h.user_id AND ut.targetGroup_id = tg.id
         WHERE h.item_id = i.id AND h.status = 2) AS int) AS passedCount

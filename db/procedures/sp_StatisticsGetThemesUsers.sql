@@ -2,7 +2,7 @@
 SELECT t.id AS theme_id, t.title AS themeTitle, u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname,
     ifnull(h.status, 0) AS status, h.statusDate,
     CAST((SELECT count(*) FROM tblThemeSessions s WHERE s.theme_id = t.id AND s.user_id = u.intUserCn) AS int) AS sessionsCount,
-    CAST((SELECT ifnull(sum((julianday(ifnull(s.endDate, s.lastCommit)) - julianday(s.startDate)) * 1440), 0) FROM tblThemeSessions s
+    CAST((SELECT ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) FROM tblThemeSessions s
         WHERE s.theme_id = t.id AND s.user_id = u.intUserCn) AS int) AS minutes
 FROM vItemsCurrent t
 JOIN v_Users u ON u.mandator_id = @mandator_id

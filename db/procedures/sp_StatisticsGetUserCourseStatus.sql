@@ -3,7 +3,7 @@ SELECT i.id AS theme_id, i.title, @user_id AS user_id, ifnull(h.status, 0) AS st
     CAST((SELECT count(*) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS int) AS sessionsCount,
     (SELECT CAST(min(s.startDate) AS datetime) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS firstSession,
     (SELECT CAST(max(s.startDate) AS datetime) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS lastSession,
-    CAST((SELECT ifnull(sum((julianday(ifnull(s.endDate, s.lastCommit)) - julianday(s.startDate)) * 1440), 0) FROM tblThemeSessions s
+    CAST((SELECT ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) FROM tblThemeSessions s
         WHERE s.user_id = @user_id AND s.theme_id = i.id) AS int) AS minutes
 FROM vItemsCurrent i
 LEFT JOIN vUserItemLastStatus h ON h.item_id = i.id AND h.user_id = @user_id

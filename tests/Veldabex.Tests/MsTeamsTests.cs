@@ -220,9 +220,7 @@ namespace Veldabex.Tests
         }
 
         /// <summary>
-        /// AzureManager.SyncUsers; then, under Mono, the client configuration system is put back: Mono's System.Web
-        /// (HttpUtility, which the sync uses for the delta links) replaces it with its web one, which holds none of this
-        /// test assembly's appSettings (Scorm.UseLoadBalancer), for every later test of the process.
+        /// AzureManager.SyncUsers (which uses HttpUtility for the delta links); then the client configuration system is put back.
         /// </summary>
         private static void SyncUsers(Guid mandatorId)
         {
@@ -232,13 +230,7 @@ namespace Veldabex.Tests
             }
             finally
             {
-                var change = typeof(System.Configuration.ConfigurationManager).GetMethod("ChangeConfigurationSystem",
-                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-                var client = typeof(System.Configuration.ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
-                if (Type.GetType("Mono.Runtime") != null && change != null && client != null)
-                {
-                    change.Invoke(null, new[] { Activator.CreateInstance(client, true) });
-                }
+                DatabaseFixture.RestoreClientConfiguration();
             }
         }
 
