@@ -131,6 +131,8 @@ namespace Veldabex.Tests
 
             Watch(anna, skin, 50);
             Assert.Equal(new[] { "Albers:2", "Brandt:1" }, moduleStatuses());
+            Assert.Equal(new[] { "Albers:2", "Brandt:1" }, BOStatistics.FillUsersWithEduOfferStatus(org.Admin.UserId, org.Mandator.Id, new List<Guid>(), false,
+                new List<int> { staff }, offer.Id.Value, 0, null, ref records).Rows.Cast<DataRow>().Select(r => r["lastname"] + ":" + r["status"]));
             var quota = BOStatistics.LearningStatusQuota(org.Admin.UserId, org.Mandator.Id, null, null, false, null, BOEduOffer.CurriculumFilterType.All, 1, 10, ref records).Rows[0];
             Assert.Equal(("Sicherheit", 2, 1, 50.0, 1), ((string)quota["title"], (int)quota["usersCount"], (int)quota["passedCount"], (double)quota["quota"], records));
             int total;
