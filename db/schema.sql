@@ -518,6 +518,15 @@ WITH RECURSIVE below(ancestor_id, id, depth) AS (
     UNION ALL SELECT b.ancestor_id, ou.id, b.depth + 1 FROM tblOrganisationUnits ou JOIN below b ON ou.parent_id = b.id
 )
 SELECT ancestor_id, id, depth FROM below;
+-- the users (not deleted) that the target group assignment rules run over (sp_JobTargetGroupAssignmentRules,
+-- sp_GetTargetGroupAssignmentRulePreview): each with each of his organisation units (id, code key) and his custom
+-- attributes (customAttribute1..40; mandator_id is the user's)
+CREATE VIEW vTargetGroupRuleUsers AS
+SELECT u.*, uo.organisationunit_id, ou.codekey, x.*
+FROM v_Users u
+LEFT JOIN tblUsersOrganisationUnits uo ON uo.user_id = u.intUserCn
+LEFT JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id
+LEFT JOIN tblUsersExtendedData x ON x.user_id = u.intUserCn;
 
 -- self-registration links: what a user who registers through a link gets (target groups) and who is notified (users)
 CREATE TABLE tblSelfRegistrationLinks (
@@ -1407,6 +1416,29 @@ CREATE TABLE tblThemeSessionSCORMData (
     TimeStamp datetime NOT NULL,
     createdReason int NULL
 );
+-- a user's status in a theme (sp_CalculateStateForThemeForUser, from his status history), the sessions of the theme
+-- statistics and the course status each session left
+CREATE TABLE tblStatusUserCourse (
+    UserId int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    status int NOT NULL,
+    score decimal(5, 2) NULL,
+    statusDate datetime NOT NULL,
+    createdReason_id int NULL,
+    PRIMARY KEY (UserId, theme_id)
+);
+CREATE TABLE tblStatsThemeSessions (
+    id uniqueidentifier NOT NULL PRIMARY KEY COLLATE NOCASE,
+    user_id int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    startTime datetime NOT NULL
+);
+CREATE TABLE tblStatusUserCourseHistory (
+    user_id int NOT NULL,
+    theme_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    themeSession_id uniqueidentifier NOT NULL COLLATE NOCASE REFERENCES tblStatsThemeSessions (id),
+    status int NOT NULL
+);
 -- the pseudonym a user's SCORM data carries in themes that pseudonymise it (cmi.core.student_id)
 CREATE TABLE tblSCORMPseudonyms (
     user_id int NOT NULL PRIMARY KEY,
@@ -1540,19 +1572,20 @@ CREATE TABLE tblStatusUserItemHistory (
     item_id uniqueidentifier NOT NULL COLLATE NOCASE,
     status int NOT NULL,
     score decimal(5, 2) NULL,
-    statusDate datetime NOT NULL,
+    startDate datetime NOT NULL,
+    endDate datetime NULL,
     session_id uniqueidentifier NULL COLLATE NOCASE,
-    createdReason int NULL,
+    createdReason_id int NULL,
     confirmed bit NOT NULL DEFAULT 1
 );
 -- the latest status of each user in each item
 CREATE VIEW vUserItemLastStatus AS
 SELECT h.* FROM tblStatusUserItemHistory h
 WHERE h.rowid = (SELECT x.rowid FROM tblStatusUserItemHistory x WHERE x.user_id = h.user_id AND x.item_id = h.item_id
-                 ORDER BY x.statusDate DESC, x.rowid DESC LIMIT 1);
+                 ORDER BY x.startDate DESC, x.rowid DESC LIMIT 1);
 -- the items users get through their target groups' education offers, with their latest status in each (NULL: none)
 CREATE VIEW vUserEduOfferItemStatus AS
-SELECT x.user_id, x.eduOffer_id, x.module_id, x.item_id, h.status, h.statusDate, h.score
+SELECT x.user_id, x.eduOffer_id, x.module_id, x.item_id, h.status, h.startDate AS statusDate, h.score
 FROM (SELECT DISTINCT user_id, eduOffer_id, module_id, item_id FROM vUserEduOfferItems) x
 LEFT JOIN vUserItemLastStatus h ON h.user_id = x.user_id AND h.item_id = x.item_id;
 

@@ -18,7 +18,7 @@ FROM (SELECT u.intUserCn AS user_id, q.id AS qualification_id, o.title AS qualif
           ifnull((SELECT SUM(i.educationTime) FROM tblQualificationsItems qi JOIN vItemsCurrent i ON i.id = qi.item_id
                   WHERE qi.qualification_id = q.id
                     AND qi.item_id IN (SELECT h.item_id FROM tblStatusUserItemHistory h WHERE h.user_id = u.intUserCn
-                                       AND h.status = 2 AND h.confirmed = 1 AND h.statusDate BETWEEN p.startDate AND p.endDate)), 0)
+                                       AND h.status = 2 AND h.confirmed = 1 AND h.startDate BETWEEN p.startDate AND p.endDate)), 0)
               AS acquiredEducationTime
       FROM v_Users u
       JOIN tblObjects o ON o.mandator_id = u.mandator_id AND o.objectType = 1 AND o.deleted IS NULL AND o.isTempVersion = 0

@@ -23,7 +23,7 @@ SELECT i.id, i.version, i.mainVersion, i.mandator_id, i.itemType_id, t.name AS i
        i.managerSecondReminderNotificationRecipients, i.contentOwner, i.infoUrl, i.deleted, i.deletedBy_user_id,
        CAST(EXISTS (SELECT 1 FROM tblUserItemAssignments a WHERE a.item_id = i.id AND a.user_id = @user_id) AS bit) AS isAssignedToUser,
        (SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = i.id AND h.user_id = @user_id AND h.session_id = @session_id
-        ORDER BY h.statusDate DESC LIMIT 1) AS sessionStatus
+        ORDER BY h.startDate DESC LIMIT 1) AS sessionStatus
 FROM tblItems i
 JOIN tblItemTypes t ON t.id = i.itemType_id
 LEFT JOIN v_Users cu ON cu.intUserCn = i.createdBy_user_id

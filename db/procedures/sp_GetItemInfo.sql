@@ -11,7 +11,7 @@ SELECT i.id, i.version, i.itemType_id, i.mandator_id, i.title, ifnull(i.titleFor
        CAST(ifnull(@module_id, f.module_id) AS uniqueidentifier) AS module_id,
        CAST(ifnull(@eduOffer_id, f.eduOffer_id) AS uniqueidentifier) AS eduOffer_id,
        mi.availableFrom, mi.availableTo, mi.beginDate, mi.expirationDate, mi.isMandatory, mi.isOptional, mi.isPrecondition,
-       mi.forceCompletion, s.status AS lastStatus, s.score AS lastScore, s.statusDate AS lastStatusDate,
+       mi.forceCompletion, s.status AS lastStatus, s.score AS lastScore, s.startDate AS lastStatusDate,
        CAST(CASE WHEN ifnull(@module_id, f.module_id) IS NULL THEN 0
                  ELSE dbo.fn_IsBlockedByPrecondition(@user_id, ifnull(@module_id, f.module_id), i.id) END AS bit) AS isBlockedByPrecondition
 FROM tblItems i

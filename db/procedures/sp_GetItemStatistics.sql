@@ -12,12 +12,12 @@ SELECT i.id AS item_id, i.title, i.itemType_id,
     CAST(max(s.statusDate) AS datetime) AS lastStatusDate
 FROM vItemsCurrent i
 LEFT JOIN (
-    SELECT h.item_id, h.user_id, h.status, h.statusDate
+    SELECT h.item_id, h.user_id, h.status, h.startDate AS statusDate
     FROM tblStatusUserItemHistory h
     JOIN v_Users u ON u.intUserCn = h.user_id AND u.mandator_id = @mandator_id
-    WHERE (@startDate IS NULL OR h.statusDate >= @startDate) AND (@endDate IS NULL OR h.statusDate <= @endDate)
+    WHERE (@startDate IS NULL OR h.startDate >= @startDate) AND (@endDate IS NULL OR h.startDate <= @endDate)
       AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id
-          AND n.statusDate > h.statusDate AND (@endDate IS NULL OR n.statusDate <= @endDate))
+          AND n.startDate > h.startDate AND (@endDate IS NULL OR n.startDate <= @endDate))
       AND (NOT EXISTS (SELECT 1 FROM @targetGroups) OR EXISTS (SELECT 1 FROM tblUsersTargetGroups ut JOIN @targetGroups t ON t.id = ut.targetGroup_id WHERE ut.UserCn = u.intUserCn))
       AND (NOT EXISTS (SELECT 1 FROM @organisationUnits) OR EXISTS (SELECT 1 FROM tblUsersOrganisationUnits uo WHERE uo.user_id = u.intUserCn
           AND uo.organisationunit_id IN (WITH RECURSIVE below(id) AS (SELECT id FROM @organisationUnits

@@ -2,14 +2,14 @@
 DROP TABLE IF EXISTS temp.itemUsers;
 CREATE TEMP TABLE itemUsers AS
 SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, c.email, u.division, u.office, u.mandator_id,
-    ifnull(h.status, 0) AS status, h.statusDate, h.score,
+    ifnull(h.status, 0) AS status, h.startDate AS statusDate, h.score,
     CAST(EXISTS (SELECT 1 FROM tblUserItemCertificate ce WHERE ce.user_id = u.intUserCn AND ce.item_id = i.id) AS bit) AS hasCertificate, i.certificate_id
 FROM vItemsCurrent i
 JOIN v_Users u ON u.mandator_id = @mandator_id
 LEFT JOIN tblUsersContacts c ON c.user_id = u.intUserCn AND c.contactType_id = 1
-LEFT JOIN (SELECT l.* FROM tblStatusUserItemHistory l WHERE l.item_id = @itemId AND (@startDate IS NULL OR l.statusDate >= @startDate) AND (@endDate IS NULL OR l.statusDate <= @endDate)
-    AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = l.user_id AND n.item_id = l.item_id AND (@endDate IS NULL OR n.statusDate <= @endDate)
-        AND (n.statusDate > l.statusDate OR (n.statusDate = l.statusDate AND n.id > l.id)))) h ON h.user_id = u.intUserCn
+LEFT JOIN (SELECT l.* FROM tblStatusUserItemHistory l WHERE l.item_id = @itemId AND (@startDate IS NULL OR l.startDate >= @startDate) AND (@endDate IS NULL OR l.startDate <= @endDate)
+    AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = l.user_id AND n.item_id = l.item_id AND (@endDate IS NULL OR n.startDate <= @endDate)
+        AND (n.startDate > l.startDate OR (n.startDate = l.startDate AND n.id > l.id)))) h ON h.user_id = u.intUserCn
 WHERE i.id = @itemId
   AND (u.intUserCn IN (SELECT user_id FROM vUserEduOfferItems WHERE item_id = @itemId UNION SELECT user_id FROM tblUserItemAssignments WHERE item_id = @itemId
       UNION SELECT user_id FROM tblStatusUserItemHistory WHERE item_id = @itemId))

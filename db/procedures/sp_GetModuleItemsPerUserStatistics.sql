@@ -1,7 +1,7 @@
 -- sp_GetModuleItemsPerUserStatistics @module_id, @user_id, @globalSearchPattern1, @globalSearchPattern2, @status, @recordsPerPage, @cursorPos, @recordsInDatabase (in/out), @itemTypes typeIntList, @certificateFilter: a page (from row @cursorPos, 1-based) of the items of the module in their order (title matching the patterns, of the item types given) with the user's latest status in each (0 untouched), its date and score and whether he holds the item's certificate; @status -1 all, else only the items he is in that state in; @certificateFilter 1 received, 2 not received, 3 the item has none, 4 not received or none; @recordsInDatabase: how many
 DROP TABLE IF EXISTS temp.moduleUserItems;
 CREATE TEMP TABLE moduleUserItems AS
-SELECT i.id AS item_id, i.title, i.itemType_id, mi.sortOrder, ifnull(h.status, 0) AS status, h.statusDate, h.score,
+SELECT i.id AS item_id, i.title, i.itemType_id, mi.sortOrder, ifnull(h.status, 0) AS status, h.startDate AS statusDate, h.score,
     CAST(EXISTS (SELECT 1 FROM tblUserItemCertificate ce WHERE ce.user_id = @user_id AND ce.item_id = i.id) AS bit) AS hasCertificate, CAST(i.certificate_id IS NOT NULL AS bit) AS hasCertificateTemplate
 FROM tblModuleItems mi
 JOIN vItemsCurrent i ON i.id = mi.item_id AND i.deleted IS NULL

@@ -2,7 +2,7 @@
 DROP TABLE IF EXISTS temp.preDeletedFound;
 CREATE TEMP TABLE preDeletedFound AS
 SELECT h.id AS status_id, p.dailyLog_id, ou.intUserCn AS user_id, ou.descUserCn AS userName, ou.firstname, ou.lastname,
-    a.archivedUser_id, h.item_id, i.title AS itemTitle, i.itemType_id, h.status, h.statusDate
+    a.archivedUser_id, h.item_id, i.title AS itemTitle, i.itemType_id, h.status, h.startDate AS statusDate
 FROM tblPreDeletionDetail p
 JOIN tblStatusUserItemHistory h ON h.id = p.status_id
 JOIN tblArchivedUsers a ON a.archivedUser_id = h.user_id

@@ -1,15 +1,13 @@
--- sp_GetTargetGroupAssignmentRulePreview @mandator_id, @query, @pattern1, @pattern2, @filterBy, @filterId, @filterDepartment,
--- @sortBy, @sortAscending, @cursorPos, @maxRecords, @maxRecordsInDatabase OUTPUT: a page (from row @cursorPos, 1-based,
--- @maxRecords rows) of the mandator's users that the rule condition @query (QueryTree.GetSql) matches, run over the users
--- with their organisation units as the rule job runs it, filtered by the patterns (in login and names, or @filterBy:
--- login, name), id and division; ordered by login or last name (@sortBy lastname); @maxRecordsInDatabase: how many
--- there are in all.
+-- sp_GetTargetGroupAssignmentRulePreview @mandator_id, @query, @pattern1, @pattern2, @filterBy, @filterId,
+-- @filterDepartment, @sortBy, @sortAscending, @cursorPos, @maxRecords, @maxRecordsInDatabase OUTPUT: a page (from row
+-- @cursorPos, 1-based, @maxRecords rows) of the mandator's users that the rule condition @query (QueryTree.GetSql)
+-- matches, run over the users with their organisation units and custom attributes (vTargetGroupRuleUsers) as the rule
+-- job runs it, filtered by the patterns (in login and names, or @filterBy: login, name), id and division; ordered by
+-- login or last name (@sortBy lastname); @maxRecordsInDatabase: how many there are in all.
 DROP TABLE IF EXISTS temp.rulePreview;
 CREATE TEMP TABLE rulePreview (user_id int);
 
-SELECT 'INSERT INTO temp.rulePreview (user_id) SELECT DISTINCT intUserCn FROM (SELECT u.*, uo.organisationunit_id, ou.codekey'
-    || ' FROM v_Users u LEFT JOIN tblUsersOrganisationUnits uo ON uo.user_id = u.intUserCn'
-    || ' LEFT JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id) WHERE mandator_id = ' || quote(lower(@mandator_id))
+SELECT 'INSERT INTO temp.rulePreview (user_id) SELECT DISTINCT intUserCn FROM vTargetGroupRuleUsers WHERE mandator_id = ' || quote(lower(@mandator_id))
     || ' AND ' || @query || ';' AS [@sql]
 WHERE ifnull(@query, '') <> '';
 

@@ -30,9 +30,9 @@ WHERE s.training_id = @training_id
                 WHERE e.item_id = t.id AND e.isTempVersion = 0))
         OR (@preconditionFilter = 1 AND EXISTS (SELECT 1 FROM tblModuleItems e JOIN tblModuleItems p ON p.module_id = e.module_id AND p.isTempVersion = 0 AND p.isPrecondition <> 0
                 WHERE e.item_id = t.id AND e.isTempVersion = 0) AND NOT EXISTS (SELECT 1 FROM tblModuleItems e JOIN tblModuleItems p ON p.module_id = e.module_id AND p.isTempVersion = 0 AND p.isPrecondition <> 0
-                WHERE e.item_id = t.id AND e.isTempVersion = 0 AND ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = p.item_id AND h.user_id = u.intUserCn ORDER BY h.statusDate DESC LIMIT 1), 0) <> 2))
+                WHERE e.item_id = t.id AND e.isTempVersion = 0 AND ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = p.item_id AND h.user_id = u.intUserCn ORDER BY h.startDate DESC LIMIT 1), 0) <> 2))
         OR (@preconditionFilter = 2 AND EXISTS (SELECT 1 FROM tblModuleItems e JOIN tblModuleItems p ON p.module_id = e.module_id AND p.isTempVersion = 0 AND p.isPrecondition <> 0
-                WHERE e.item_id = t.id AND e.isTempVersion = 0 AND ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = p.item_id AND h.user_id = u.intUserCn ORDER BY h.statusDate DESC LIMIT 1), 0) <> 2)))
+                WHERE e.item_id = t.id AND e.isTempVersion = 0 AND ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = p.item_id AND h.user_id = u.intUserCn ORDER BY h.startDate DESC LIMIT 1), 0) <> 2)))
     AND (ifnull(@attendanceFilter, 0) = 0 OR s.hybridParticipation = @attendanceFilter)
     AND (ifnull(@creditpointsFilter, 0) = 0
         OR (@creditpointsFilter = 1 AND ifnull(t.inheritCreditPoints, 0) = 1 AND s.noCreditpoints = 0 AND s.statusCode IN ('S82_WAS_PRESENT', 'S85_PARTICIPATED_NO_POLLS', 'S90_PARTICIPATED'))

@@ -6,7 +6,7 @@ SELECT q.id AS qualification_id, o.title, ifnull(o.titleForLearners, o.title) AS
                     JOIN vItemsCurrent i ON i.id = qi.item_id
                     WHERE qi.qualification_id = q.id
                       AND EXISTS (SELECT 1 FROM tblStatusUserItemHistory h WHERE h.user_id = u.intUserCn AND h.item_id = i.id AND h.status = 2 AND h.confirmed = 1
-                                  AND (p.id IS NULL OR h.statusDate BETWEEN p.startDate AND p.endDate))), 0) AS int) AS acquiredEducationTime,
+                                  AND (p.id IS NULL OR h.startDate BETWEEN p.startDate AND p.endDate))), 0) AS int) AS acquiredEducationTime,
        CAST(EXISTS (SELECT 1 FROM tblQualificationsTargetGroups qt JOIN tblUsersTargetGroups ut ON ut.targetGroup_id = qt.targetGroup_id
                     WHERE qt.qualification_id = q.id AND ut.UserCn = u.intUserCn) AS bit) AS isAssigned,
        o.deleted

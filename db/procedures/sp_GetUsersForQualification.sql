@@ -31,7 +31,7 @@ SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, u
        CAST(ifnull((SELECT SUM(i.educationTime) FROM tblQualificationsItems qi JOIN vItemsCurrent i ON i.id = qi.item_id
                     WHERE qi.qualification_id = @qualification_id
                       AND EXISTS (SELECT 1 FROM tblStatusUserItemHistory h WHERE h.user_id = u.intUserCn AND h.item_id = i.id AND h.status = 2 AND h.confirmed = 1
-                                  AND (p.id IS NULL OR h.statusDate BETWEEN p.startDate AND p.endDate))), 0) AS int) AS acquiredEducationTime
+                                  AND (p.id IS NULL OR h.startDate BETWEEN p.startDate AND p.endDate))), 0) AS int) AS acquiredEducationTime
 FROM qualificationUsers q
 JOIN tableUsers u ON u.intUserCn = q.user_id
 LEFT JOIN tblUserQualificationPeriods p ON p.id = q.period_id

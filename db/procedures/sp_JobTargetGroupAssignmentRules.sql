@@ -1,11 +1,11 @@
 -- sp_JobTargetGroupAssignmentRules @input_mandator_id, @user_id: runs the enabled target group assignment rules (of
 -- that mandator, or of all; for the user @user_id only when it is given): each rule's SQL condition (QueryTree.GetSql)
--- is run over the users with their organisation units (code key, organisationunit_id); a matching user belongs to each
--- target group of the rule whose title its conditions give (fixed titles and parts of the user's fields, in order).
--- With the mandator's options (tblTargetGroupAssignmentOptions; without a row: assign only): missing target groups are
--- created (createTargetGroups), the users are assigned (assignUsers, adding type 6 = TargetGroupAssignment, rule_id:
--- the rule), and users the rules assigned that no rule gives any more are removed (unAssignUsers). A run for all users
--- sets the rules' lastExecuted.
+-- is run over the users with their organisation units and custom attributes (vTargetGroupRuleUsers); a matching user
+-- belongs to each target group of the rule whose title its conditions give (fixed titles and parts of the user's
+-- fields, in order). With the mandator's options (tblTargetGroupAssignmentOptions; without a row: assign only): missing
+-- target groups are created (createTargetGroups), the users are assigned (assignUsers, adding type 6 =
+-- TargetGroupAssignment, rule_id: the rule), and users the rules assigned that no rule gives any more are removed
+-- (unAssignUsers). A run for all users sets the rules' lastExecuted.
 DROP TABLE IF EXISTS temp.ruleMatches;
 CREATE TEMP TABLE ruleMatches (rule_id text, mandator_id text COLLATE NOCASE, user_id int, title text COLLATE NOCASE);
 
@@ -18,9 +18,7 @@ SELECT group_concat(
                        ELSE 'substr(ifnull(CAST(' || c.fieldName || ' AS text), ''''), ' || c.fieldStart
                             || CASE WHEN c.fieldEnd IS NULL THEN '' ELSE ', ' || (c.fieldEnd - c.fieldStart + 1) END || ')' END AS part
            FROM tblTargetGroupAssignmentTargetGroupConditions c WHERE c.group_id = g.id ORDER BY c.sortOrder)), '''''')
-    || ' FROM (SELECT u.*, uo.organisationunit_id, ou.codekey FROM v_Users u'
-    || ' LEFT JOIN tblUsersOrganisationUnits uo ON uo.user_id = u.intUserCn'
-    || ' LEFT JOIN tblOrganisationUnits ou ON ou.id = uo.organisationunit_id) WHERE mandator_id = ' || quote(r.mandator_id)
+    || ' FROM vTargetGroupRuleUsers WHERE mandator_id = ' || quote(r.mandator_id)
     || ' AND (@user_id IS NULL OR intUserCn = @user_id) AND ' || r.sqlQuery || ';', ' ') AS [@sql]
 FROM tblTargetGroupAssignmentRules r
 JOIN tblTargetGroupAssignmentTargetGroups g ON g.rule_id = r.id

@@ -1,5 +1,6 @@
 -- sp_SaveItem @id (in/out), @mandator_id, @current_user_id, @version (the main version), and the item's columns:
--- creates the item (no @id, or an id not yet saved: version 1) or changes its current row; @id receives its id.
+-- creates the item (no @id, or an id not yet saved: version 1) or changes its current row; @id receives its id. A
+-- training event's item gives the event its seats (@maximumParticipants).
 SELECT CASE WHEN @id IS NULL OR NOT EXISTS (SELECT 1 FROM tblItems WHERE id = @id) THEN 1 ELSE 0 END AS [@isNew];
 SELECT lower(ifnull(@id, newid())) AS [@id];
 
@@ -49,5 +50,7 @@ UPDATE tblItems SET
     versionCreated = getdate(), versionCreatedBy_user_id = @current_user_id
 WHERE @isNew = 0 AND id = @id AND isTempVersion = 0
   AND version = (SELECT MAX(version) FROM tblItems WHERE id = @id AND isTempVersion = 0);
+
+UPDATE tblTrainings SET maxParticipants = @maximumParticipants WHERE id = @id;
 
 SELECT 0 AS [@RETURN_VALUE];

@@ -4,7 +4,7 @@ SET lastPosition = CASE WHEN @PositionSeconds >= lastPosition THEN @PositionSeco
     ended = ifnull(@eventDate, getdate()), endedBy_user_id = ifnull(@endedByUserId, @UserId), changeReason = ifnull(@changeReason, changeReason)
 WHERE id = @SegmentId AND user_id = @UserId AND video_id = @VideoId AND ended IS NULL;
 SELECT CASE WHEN changes() = 0 THEN 1 ELSE 0 END AS [@RETURN_VALUE];
-INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, statusDate, session_id, createdReason)
+INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, startDate, session_id, createdReason_id)
 SELECT newid(), @UserId, @VideoId, 2, 100, ifnull(@eventDate, getdate()), @SegmentId, @changeReason
 FROM tblVideos v
 WHERE @RETURN_VALUE = 0 AND v.id = @VideoId AND v.durationSeconds > 0

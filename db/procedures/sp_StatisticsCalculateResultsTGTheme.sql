@@ -33,13 +33,13 @@ SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, u
     CAST(min(s.startDate) AS datetime) AS firstSession, CAST(max(s.startDate) AS datetime) AS lastSession,
     CAST(ifnull(p.scoCount, (SELECT count(*) FROM tblThemeStructures st WHERE st.theme_id = @theme_id AND st.isTempVersion = 0 AND st.trackable = 1)) AS int) AS scoCount,
     CAST(ifnull(p.completedScoCount, 0) AS int) AS completedScoCount,
-    h.status, h.statusDate, h.score
+    h.status, h.startDate AS statusDate, h.score
 FROM tgThemeResults r
 JOIN tableUsers u ON u.intUserCn = r.user_id
 LEFT JOIN tblThemeSessions s ON s.user_id = u.intUserCn AND s.theme_id = @theme_id
 LEFT JOIN vScormUserThemeProgress p ON p.theme_id = @theme_id AND p.user_id = u.intUserCn
 LEFT JOIN tblStatusUserItemHistory h ON h.id = (SELECT x.id FROM tblStatusUserItemHistory x WHERE x.user_id = u.intUserCn AND x.item_id = @theme_id
-                                                ORDER BY x.statusDate DESC LIMIT 1)
+                                                ORDER BY x.startDate DESC LIMIT 1)
 GROUP BY u.intUserCn
 ORDER BY CASE WHEN ifnull(@sortOrder, 0) = 0 THEN u.lastname || ' ' || ifnull(u.firstname, '') END ASC,
          CASE WHEN @sortOrder = 1 THEN u.lastname || ' ' || ifnull(u.firstname, '') END DESC,

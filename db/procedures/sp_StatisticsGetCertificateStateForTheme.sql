@@ -29,7 +29,7 @@ SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, u
     CAST(ifnull(p.scoCount, (SELECT count(*) FROM tblThemeStructures s WHERE s.theme_id = @theme_id AND s.isTempVersion = 0 AND s.trackable = 1)) AS int) AS scoCount,
     CAST(ifnull(p.completedScoCount, 0) AS int) AS completedScoCount,
     CAST(CASE WHEN ifnull(p.scoCount, 0) > 0 THEN 100.0 * p.completedScoCount / p.scoCount ELSE 0 END AS float) AS completedPercent,
-    CAST(p.lastCommit AS datetime) AS lastCommit, h.status, h.statusDate, h.score,
+    CAST(p.lastCommit AS datetime) AS lastCommit, h.status, h.startDate AS statusDate, h.score,
     CAST((SELECT max(c.certificateDate) FROM tblUserItemCertificate c WHERE c.user_id = u.intUserCn AND c.item_id = @theme_id) AS datetime) AS certificateDate,
     CAST((SELECT group_concat(tg.title, @multiItemSeparator) FROM tblUsersTargetGroups ut JOIN tblTargetGroups tg ON tg.id = ut.targetGroup_id
           WHERE ut.UserCn = u.intUserCn) AS nvarchar(4000)) AS targetGroups,
@@ -39,7 +39,7 @@ FROM certStatePage c
 JOIN tableUsers u ON u.intUserCn = c.user_id
 LEFT JOIN vScormUserThemeProgress p ON p.theme_id = @theme_id AND p.user_id = u.intUserCn
 LEFT JOIN tblStatusUserItemHistory h ON h.id = (SELECT x.id FROM tblStatusUserItemHistory x WHERE x.user_id = u.intUserCn AND x.item_id = @theme_id
-                                                ORDER BY x.statusDate DESC LIMIT 1)
+                                                ORDER BY x.startDate DESC LIMIT 1)
 ORDER BY CASE WHEN ifnull(@sortOrder, 0) = 0 THEN u.lastname END ASC, CASE WHEN ifnull(@sortOrder, 0) = 0 THEN u.firstname END ASC,
          CASE WHEN @sortOrder = 1 THEN u.lastname END DESC, CASE WHEN @sortOrder = 1 THEN u.firstname END DESC, u.descUserCn
 LIMIT ifnull(@recordsPerPage, -1) OFFSET ifnull(@cursorPos, 1) - 1;

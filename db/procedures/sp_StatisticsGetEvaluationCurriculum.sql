@@ -9,7 +9,7 @@ WHERE s.eduOffer_id = @eduOffer_id AND (@module_id IS NULL OR s.module_id = @mod
   AND (NOT EXISTS (SELECT 1 FROM @orgUnitIds) OR u.intUserCn IN (SELECT uo.user_id FROM tblUsersOrganisationUnits uo JOIN vOrganisationUnitsBelow b ON b.id = uo.organisationunit_id
       WHERE b.ancestor_id IN (SELECT id FROM @orgUnitIds) AND (ifnull(@childManagersOnly, 0) = 0 OR b.depth = 0)))
   AND dbo.fn_StatsUserVisible(u.intUserCn, ifnull(@tgm_user_id, @current_user_id)) = 1;
-INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate, createdReason)
+INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, startDate, createdReason_id)
 SELECT newid(), m.user_id, m.module_id, m.status, getdate(), @createdReason_id FROM (
     SELECT user_id, module_id, CASE WHEN sum(status = 2) = count(*) THEN 2 WHEN sum(status = 3) > 0 THEN 3 WHEN count(status) > 0 THEN 1 ELSE 0 END AS status
     FROM evalStatus GROUP BY user_id, module_id) m

@@ -6,7 +6,7 @@ SELECT i.id AS theme_id, i.title,
     CAST(ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) AS int) AS minutes,
     CAST((SELECT count(*) FROM tblStatusUserItemHistory h JOIN v_Users u ON u.intUserCn = h.user_id AND u.mandator_id = @mandator_id
         WHERE h.item_id = i.id AND h.status = 2
-          AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id AND n.statusDate > h.statusDate)
+          AND NOT EXISTS (SELECT 1 FROM tblStatusUserItemHistory n WHERE n.user_id = h.user_id AND n.item_id = h.item_id AND n.startDate > h.startDate)
           AND (NOT EXISTS (SELECT 1 FROM @targetGroupIds) OR EXISTS (SELECT 1 FROM tblUsersTargetGroups ut JOIN @targetGroupIds t ON t.id = ut.targetGroup_id WHERE ut.UserCn = u.intUserCn))) AS int) AS passedCount
 FROM vItemsCurrent i
 LEFT JOIN (

@@ -1,6 +1,6 @@
 -- sp_StatisticsGetThemesUsers @current_user_id, @mandator_id, @pattern1, @pattern2, @sortOrder, @singleTheme_id, @tgm_user_id: per theme of the mandator (the one given) the users of the mandator who have sessions or a status in it (of target groups @tgm_user_id manages when given, else those the current user may see; name or login matching the patterns): theme_id, themeTitle, user_id, login, names, their latest status, its date, their sessions and minutes; by theme, then last name (@sortOrder 1: descending)
 SELECT t.id AS theme_id, t.title AS themeTitle, u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname,
-    ifnull(h.status, 0) AS status, h.statusDate,
+    ifnull(h.status, 0) AS status, h.startDate AS statusDate,
     CAST((SELECT count(*) FROM tblThemeSessions s WHERE s.theme_id = t.id AND s.user_id = u.intUserCn) AS int) AS sessionsCount,
     CAST((SELECT ifnull(sum(DATEDIFF(minute, s.startDate, ifnull(s.endDate, s.lastCommit))), 0) FROM tblThemeSessions s
         WHERE s.theme_id = t.id AND s.user_id = u.intUserCn) AS int) AS minutes

@@ -1,5 +1,5 @@
 -- sp_StatisticsGetUserCourseStatus @mandator_id, @user_id, @theme_id: a user's state in a theme of the mandator: his latest status (0 none), its date and score, his sessions in it (count, first and last start, total minutes)
-SELECT i.id AS theme_id, i.title, @user_id AS user_id, ifnull(h.status, 0) AS status, h.statusDate, h.score,
+SELECT i.id AS theme_id, i.title, @user_id AS user_id, ifnull(h.status, 0) AS status, h.startDate AS statusDate, h.score,
     CAST((SELECT count(*) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS int) AS sessionsCount,
     (SELECT CAST(min(s.startDate) AS datetime) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS firstSession,
     (SELECT CAST(max(s.startDate) AS datetime) FROM tblThemeSessions s WHERE s.user_id = @user_id AND s.theme_id = i.id) AS lastSession,

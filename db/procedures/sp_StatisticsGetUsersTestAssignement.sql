@@ -4,7 +4,7 @@ CREATE TEMP TABLE testUsers AS
 SELECT u.intUserCn AS user_id, u.descUserCn AS login, u.firstname, u.lastname, c.email, u.division, u.office, u.mandator_id,
     CAST(u.intUserCn IN (SELECT id FROM @selectedUsers) AS bit) AS isSelected,
     CAST(u.intUserCn IN (SELECT user_id FROM vUserEduOfferItems WHERE item_id = @test_id UNION SELECT user_id FROM tblUserItemAssignments WHERE item_id = @test_id) AS bit) AS isAssigned,
-    ifnull(h.status, 0) AS status, h.statusDate
+    ifnull(h.status, 0) AS status, h.startDate AS statusDate
 FROM v_Users u
 LEFT JOIN tblUsersContacts c ON c.user_id = u.intUserCn AND c.contactType_id = 1
 LEFT JOIN vUserItemLastStatus h ON h.user_id = u.intUserCn AND h.item_id = @test_id

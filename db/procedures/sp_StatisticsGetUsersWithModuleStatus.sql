@@ -14,8 +14,8 @@ WHERE (@module_id IS NULL OR s.module_id = @module_id) AND (@eduOffer_id IS NULL
 GROUP BY u.intUserCn, u.descUserCn, u.firstname, u.lastname;
 SELECT m.user_id, m.login, m.firstname, m.lastname, m.itemsCount, m.passedCount, m.failedCount, m.startedCount, CAST(m.lastStatusDate AS datetime) AS lastStatusDate,
     CASE WHEN passedCount = itemsCount THEN 2 WHEN failedCount > 0 THEN 3 WHEN startedCount > 0 THEN 1 ELSE 0 END AS status,
-    (SELECT h.status FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = ifnull(@module_id, @eduOffer_id) AND h.createdReason = @createdReason_id ORDER BY h.statusDate DESC LIMIT 1) AS storedStatus,
-    (SELECT CAST(max(h.statusDate) AS datetime) FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = ifnull(@module_id, @eduOffer_id) AND h.createdReason = @createdReason_id) AS storedStatusDate,
+    (SELECT h.status FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = ifnull(@module_id, @eduOffer_id) AND h.createdReason_id = @createdReason_id ORDER BY h.startDate DESC LIMIT 1) AS storedStatus,
+    (SELECT CAST(max(h.startDate) AS datetime) FROM tblStatusUserItemHistory h WHERE h.user_id = m.user_id AND h.item_id = ifnull(@module_id, @eduOffer_id) AND h.createdReason_id = @createdReason_id) AS storedStatusDate,
     CAST((SELECT count(*) FROM moduleUsers) AS int) AS totalCount
 FROM moduleUsers m ORDER BY m.lastname, m.firstname, m.user_id
 LIMIT ifnull(@RecordsPerPage, -1) OFFSET ifnull(@PageIndex, 0) * ifnull(@RecordsPerPage, 0);

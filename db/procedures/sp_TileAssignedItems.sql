@@ -15,7 +15,7 @@ WHERE a.user_id = @pUserId AND i.deleted IS NULL AND i.isAvailableForLearners = 
   AND (@pItemType_id IS NULL OR i.itemType_id = @pItemType_id)
   AND (NOT EXISTS (SELECT 1 FROM @pStatusFilter)
        OR ifnull((SELECT h.status FROM tblStatusUserItemHistory h WHERE h.item_id = i.id AND h.user_id = @pUserId
-                  ORDER BY h.statusDate DESC LIMIT 1), 0) IN (SELECT id FROM @pStatusFilter));
+                  ORDER BY h.startDate DESC LIMIT 1), 0) IN (SELECT id FROM @pStatusFilter));
 
 SELECT COUNT(*) AS [@recordsInDatabase] FROM temp.assignedItemsFound;
 

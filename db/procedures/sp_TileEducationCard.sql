@@ -22,11 +22,11 @@ WHERE h.user_id = @userId AND h.status = 2 AND i.mandator_id = @mandatorId AND i
 SELECT COUNT(*) AS [@recordsInDatabase] FROM temp.educationCardFound;
 
 SELECT h.id, h.item_id, i.version, i.itemType_id AS type, i.image_file_id, ifnull(i.titleForLearners, i.title) AS titleForLearner,
-       i.description, h.statusDate
+       i.description, h.startDate AS statusDate
 FROM tblStatusUserItemHistory h
 JOIN vItemsCurrent i ON i.id = h.item_id
 WHERE h.id IN (SELECT history_id FROM temp.educationCardFound)
-ORDER BY h.statusDate DESC
+ORDER BY h.startDate DESC
 LIMIT ifnull(@recordsPerPage, -1);
 
 DROP TABLE temp.educationCardFound;

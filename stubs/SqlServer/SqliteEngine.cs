@@ -10,6 +10,7 @@
 //     SET @x = <expr> is SELECT <expr> AS [@x], any other SET (ANSI_NULLS, ARITHABORT, ...) is ignored.
 //   * DECLARE @x <type> [= <expr>] declares a variable (NULL, or the value of <expr>).
 //   * A batch that is only a procedure's name ("sp_X", "dbo.sp_X") calls that procedure, as EXEC sp_X would.
+//   * DELETE alias FROM table alias JOIN ... WHERE ... deletes the rows of the table that the joins and conditions select.
 //   * IF <condition> BEGIN ... END [ELSE BEGIN ... END] and EXEC sp_X <arguments> (the T-SQL of the status deletion's entry
 //     actions): the branch the condition chooses runs; the procedure runs with its parameters in the order its first line names them.
 //   * EXEC (@x) runs the SQL text held in the variable @x (dynamic SQL a procedure builds, e.g. from table names it is
@@ -19,7 +20,8 @@
 //     @@TRANCOUNT, @@IDENTITY, @@ROWCOUNT and @@VERSION are rewritten to SQLite expressions.
 //   * T-SQL the callers send is translated before SQLite sees it (outside string literals): the schema prefixes dbo. and
 //     [dbo]., N'...' strings, ISNULL(a, b), SELECT [DISTINCT] TOP n / TOP (n) (a LIMIT at the end of that SELECT),
-//     DATEADD/DATEDIFF(part, ...) (the date part becomes a string argument).
+//     DATEADD/DATEDIFF(part, ...) and CONVERT(type, ...) (the date part and the type become a string argument);
+//     ISNUMERIC(x), CONVERT(INT | NVARCHAR(n) | DATETIME, x[, style]) and FORMAT(date, N'yyyy-MM-dd...') are functions.
 //   * Table-valued parameters: the rows of a parameter @x of the user-defined table type typeX go into a temp table with
 //     the columns of the table typeX that db/schema.sql declares; a statement reads them as FROM @x / JOIN @x (a parameter
 //     the call leaves out reads as no rows). One sent without its type name (a DataTable in a plain SqlParameter) has the
@@ -30,6 +32,7 @@
 //     returns its first value as the return status.
 //   * A computed result column has no declared type; CAST(expr AS type) AS name gives the column name that type,
 //     GETDATE() and GETUTCDATE() are datetime.
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -156,6 +159,44 @@ sealed class SqlSession : IDisposable
         // LIKE as SQL Server reads it: % and _, and the bracket classes [abc], [a-z], [^a] (the library escapes _ as [_])
         conn.CreateFunction("like", (string pattern, string value) => pattern == null || value == null ? (bool?)null
             : Regex.IsMatch(value, LikeRegex(pattern), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant), isDeterministic: true);
+        // what the target group rules' conditions on custom attributes send (UserCondition.FieldTypeCastQuery)
+        conn.CreateFunction("isnumeric", (object value) => value is long or double
+            || value is string s && double.TryParse(s.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _) ? 1L : 0L, isDeterministic: true);
+        conn.CreateFunction("convert", (string type, object value) => ConvertTo(type, value, null), isDeterministic: true);
+        conn.CreateFunction("convert", (string type, object value, long? style) => ConvertTo(type, value, style), isDeterministic: true);
+        conn.CreateFunction("format", (string date, string format) => ParseDate(date)?.ToString(format, CultureInfo.InvariantCulture), isDeterministic: true);
+    }
+
+    // the date styles of CONVERT(DATETIME, text, style) (dd.mm.yyyy, ...; other styles and none: ISO and invariant text)
+    static readonly Dictionary<long, string> DateStyles = new()
+    {
+        [101] = "M/d/yyyy", [103] = "d/M/yyyy", [104] = "d.M.yyyy", [105] = "d-M-yyyy", [110] = "M-d-yyyy", [111] = "yyyy/M/d", [112] = "yyyyMMdd",
+    };
+
+    /// <summary>CONVERT(type, value[, style]) to an integer, a text (of the length given) or a date; as SQL Server, text
+    /// that is no such value is an error, and an empty text is 0 or 1900-01-01.</summary>
+    static object ConvertTo(string type, object value, long? style)
+    {
+        string text = Convert.ToString(value, CultureInfo.InvariantCulture)?.Trim();
+        var name = Regex.Match(type, @"^(\w+)(?:\((\d+)\))?");
+        switch (name.Groups[1].Value.ToLowerInvariant())
+        {
+            case "int" or "bigint" or "smallint" or "tinyint" when value != null:
+                if (value is double d) return (long)Math.Truncate(d);
+                if (text.Length == 0) return 0L;
+                return long.TryParse(text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out long n) ? n
+                    : throw new SqlErrorException(245, $"Conversion failed when converting the nvarchar value '{text}' to data type {type}.");
+            case "datetime" or "date" or "smalldatetime" or "datetime2" when value != null:
+                DateTime? date = text.Length == 0 ? new DateTime(1900, 1, 1) : style is { } st && DateStyles.TryGetValue(st, out var format)
+                    ? DateTime.TryParseExact(text, new[] { format, format + " H:m", format + " H:m:s" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var exact) ? exact : null
+                    : ParseDate(text);
+                return date?.ToString(TdsTypes.DateTimeFormat)
+                    ?? throw new SqlErrorException(241, "Conversion failed when converting date and/or time from character string.");
+            case "nvarchar" or "varchar" or "nchar" or "char":
+                return name.Groups[2].Success && text?.Length > int.Parse(name.Groups[2].Value) ? text[..int.Parse(name.Groups[2].Value)] : text;
+            default:
+                return value;
+        }
     }
 
     /// <summary>The regular expression of a T-SQL LIKE pattern.</summary>
@@ -238,11 +279,17 @@ sealed class SqlSession : IDisposable
     //   "delete tblScormSessions where SessionID=@SessionID": DELETE without FROM becomes DELETE FROM.
     static readonly Regex OnFileGroup = new(@"\)\s*ON\s+\[PRIMARY\]", RegexOptions.IgnoreCase);
     static readonly Regex DeleteWithoutFrom = new(@"\ADELETE\s+(?!FROM\b)(?=[\w\[])", RegexOptions.IgnoreCase);
+    // "DELETE alias FROM table alias INNER JOIN ... WHERE ..." (the status deletion's theme actions): the rows of the
+    // table that the joins and conditions select, up to ';' or the end of the text
+    static readonly Regex DeleteJoin = new(@"\ADELETE\s+(\w+)\s+FROM\s+(\w+)\s+(?:AS\s+)?\1\b([^;]*)", RegexOptions.IgnoreCase);
 
-    /// <summary>The statement at the start of <paramref name="sql"/> in the form SQLite takes, for the T-SQL forms the SCORM run-time sends.</summary>
+    /// <summary>The statement at the start of <paramref name="sql"/> in the form SQLite takes, for the T-SQL forms the SCORM
+    /// run-time and the status deletion send.</summary>
     static string ScormStatements(string sql)
     {
         if (Ddl.IsMatch(sql)) sql = OnFileGroup.Replace(sql, ")", 1);
+        if (DeleteJoin.Match(sql) is { Success: true } join)
+            return $"DELETE FROM {join.Groups[2].Value} WHERE rowid IN (SELECT {join.Groups[1].Value}.rowid FROM {join.Groups[2].Value} {join.Groups[1].Value}{join.Groups[3].Value})" + sql[join.Length..];
         return DeleteWithoutFrom.Replace(sql, "DELETE FROM ", 1);
     }
 
@@ -312,6 +359,7 @@ sealed class SqlSession : IDisposable
     // keeps the text (TEXT affinity), and the type after TEXT still names the column's type
     static readonly Regex TextCast = new(@"\bAS\s+(uniqueidentifier|datetime2?|smalldatetime|datetimeoffset|date|time)\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex DateFunction = new(@"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
+    static readonly Regex ConvertFunction = new(@"\bCONVERT\s*\(\s*(\w+(?:\s*\(\s*\d+\s*\))?)\s*,", RegexOptions.IgnoreCase);
     static readonly Regex Top = new(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+|@\w+)\s*\)|(\d+|@\w+))", RegexOptions.IgnoreCase);
     static readonly Regex FunctionCall = new(@"\[?\b(fn_\w+)\]?\s*\(", RegexOptions.IgnoreCase);
     static readonly Regex TableParameter = new(@"\b(FROM|JOIN)\s+(@\w+)", RegexOptions.IgnoreCase);
@@ -331,6 +379,7 @@ sealed class SqlSession : IDisposable
         text = IsNull.Replace(text, "ifnull(");
         text = TextCast.Replace(text, "AS TEXT $1)");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
+        text = ConvertFunction.Replace(text, m => $"convert('{m.Groups[1].Value}',");
         for (int depth = 0; depth < 20 && InlineFunction(ref text); depth++) { }
         for (Match top; (top = Top.Match(text)).Success;)
         {

@@ -54,7 +54,7 @@ namespace Veldabex.Tests
 
             // the learner passed one of the items within the period (written by the items' status job)
             Guid periodId = Guid.NewGuid();
-            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, getdate());" +
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, startDate) VALUES ('{0}', {1}, '{2}', 2, getdate());" +
                 "INSERT INTO tblUserQualificationPeriods (id, qualification_id, user_id, startDate, endDate) VALUES ('{3}', '{4}', {1}, dateadd('month', -1, getdate()), dateadd('month', 23, getdate()))",
                 Guid.NewGuid(), learnerId, law, periodId, id));
             Assert.True(BOQualifications.UpdateQualificationPeriod(periodId, 2027, admin));
@@ -95,7 +95,7 @@ namespace Veldabex.Tests
             Guid id = model.Id.Value;
             // the learner passed an item in his period, which ends in two weeks (written by the status and period jobs)
             Guid periodId = Guid.NewGuid();
-            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, dateadd('day', -1, getdate()));" +
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, startDate) VALUES ('{0}', {1}, '{2}', 2, dateadd('day', -1, getdate()));" +
                 "INSERT INTO tblUserQualificationPeriods (id, qualification_id, user_id, startDate, endDate, year) VALUES ('{3}', '{4}', {1}, dateadd('week', -50, getdate()), dateadd('week', 2, getdate()), 2026)",
                 Guid.NewGuid(), learnerId, law, periodId, id));
 

@@ -41,7 +41,7 @@ namespace Veldabex.Tests
             Guid moduleId = module.Id.Value;
             Guid sessionId = Guid.NewGuid(), statusId = Guid.NewGuid();
             _db.Server.Execute(string.Format("INSERT INTO tblTasTestSessions (id, test_id, user_id, module_id, startDate, score, passed) VALUES ('{0}', '{1}', {2}, '{3}', getdate(), 80, 1);" +
-                "INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, statusDate, session_id) VALUES ('{4}', {2}, '{1}', 2, 80, getdate(), '{0}')",
+                "INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, score, startDate, session_id) VALUES ('{4}', {2}, '{1}', 2, 80, getdate(), '{0}')",
                 sessionId, testId, learnerId, moduleId, statusId));
 
             BOTests.UpdateGroupTestState(testId, moduleId, 1, 0, 0, BOTests.WebPlayerClientAction.Refresh);

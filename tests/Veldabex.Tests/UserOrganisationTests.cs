@@ -352,6 +352,34 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void RulesOnCustomAttributesReadNumbersDatesInTheMandatorsStyleAndTexts()
+        {
+            var org = new Organisation(_db, "RulesCustom", new Dictionary<string, string> { { "AdminTool.UserProperties.CustomDateAttribute.ConvertSqlDateFormatOption", "104" } });
+            Func<string, string, string, string, int> user = (login, number, date, town) =>
+            {
+                int id = _db.CreateUser(org.Mandator, login);
+                BOUser.SaveExtendedUserProperty(id, new Dictionary<string, string> { { "customAttribute1", number }, { "customAttribute2", date }, { "customAttribute3", town } }, org.Mandator.Id);
+                return id;
+            };
+            int anna = user("anna", "7", "15.03.2020", "Berlin"), ben = user("ben", "many", "15.03.2020", "Berlin");
+            int carl = user("carl", "9", "15.03.2020", "Hamburg"), dora = user("dora", "9", "01.12.2018", "Berlin");
+            int seniors = org.CreateTargetGroup("Senior Berliners");
+            var rule = Rule("Senior Berliners", "Senior Berliners",
+                new UserCondition(Guid.NewGuid(), "customAttribute1", FieldType.Number, ">", "5", null, null),
+                new UserCondition(Guid.NewGuid(), "customAttribute2", FieldType.Date, ">", "2019-01-01", null, null,
+                    org.Admin.VeldabexSettings.AdminTool.UserProperties.CustomDateAttribute.ConvertSqlDateFormatOption()),
+                new UserCondition(Guid.NewGuid(), "customAttribute3", FieldType.String, "=", "Berlin", null, null));
+
+            int count = 0;
+            var preview = BOTargetGroup.GetTargetGroupAssignmentRulePreview(org.Mandator.Id, rule.RootQuery.GetSql(org.Mandator.Id), null, null, null, null, null, true, 1, 10, ref count);
+            Assert.Equal(new[] { anna }, preview.AsEnumerable().Select(r => Convert.ToInt32(r["intUserCn"])));
+            rule.Save(org.Admin);
+            BOTargetGroup.ExecuteJobTargetGroupAssignmentRules(org.Mandator.Id);
+            Assert.Equal(new[] { seniors }, org.TargetGroupsOf(anna));
+            Assert.Empty(new[] { ben, carl, dora }.SelectMany(org.TargetGroupsOf));
+        }
+
+        [Fact]
         public void ARuleOnAFieldUsersDoNotHaveFailsItsCheck()
         {
             var org = new Organisation(_db, "RulesCheck");

@@ -236,7 +236,7 @@ namespace Veldabex.Tests
             idd.ItemsAssigned.Add(law.Id.Value, "Law");
             idd.Save(admin);
             // anna passed the item in her running period (the status job writes it), ben has a period without
-            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, statusDate) VALUES ('{0}', {1}, '{2}', 2, getdate());" +
+            _db.Server.Execute(string.Format("INSERT INTO tblStatusUserItemHistory (id, user_id, item_id, status, startDate) VALUES ('{0}', {1}, '{2}', 2, getdate());" +
                 "INSERT INTO tblUserQualificationPeriods (id, qualification_id, user_id, startDate, endDate) SELECT lower(newid()), '{3}', intUserCn, " +
                 "dateadd('month', -1, getdate()), dateadd('month', 11, getdate()) FROM tableUsers WHERE intUserCn IN ({1}, {4})", System.Guid.NewGuid(), anna, law.Id, idd.Id, ben));
 
