@@ -1682,6 +1682,15 @@ CREATE TABLE tblUserQualificationNotifications (
     handled datetime NOT NULL,
     PRIMARY KEY (user_id, notification_id)
 );
+-- the notifications of items sent to users, by type (UserNotificationType: 0 module status, 1 module availability, 10 to 12
+-- the first, second and final one of a year status reset, 15 and 16 the begin and the expiry of a calendar-yearly
+-- certification), written by the notification jobs
+CREATE TABLE tblUserItemNotifications (
+    user_id int NOT NULL,
+    item_id uniqueidentifier NOT NULL COLLATE NOCASE,
+    notificationType int NOT NULL,
+    sent datetime NOT NULL
+);
 
 -- scores (education time) and certificates of users in items: the columns status maintenance moves between users
 CREATE TABLE tblUserItemScores (

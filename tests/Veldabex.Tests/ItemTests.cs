@@ -89,6 +89,21 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void AnItemIsNotifiedWhenANotificationOfTheTypesAskedWentOutForIt()
+        {
+            AppUser author = _db.CreateAuthor("Items", out _);
+            Guid item = DatabaseFixture.CreateItem(author, ItemType.Document, "Fire safety"), other = DatabaseFixture.CreateItem(author, ItemType.Document, "Hygiene");
+            // the year status reset job sent the author its first notification of the item
+            _db.Server.Execute($"INSERT INTO tblUserItemNotifications (user_id, item_id, notificationType, sent) VALUES ({author.UserId}, '{item}', " +
+                $"{(int)UserNotificationType.YearStatusResetFirstNotification}, getdate())");
+
+            Assert.True(BOItems.IsItemNotified(item, UserNotificationType.YearStatusResetFirstNotification, UserNotificationType.YearStatusResetSecondNotification));
+            Assert.False(BOItems.IsItemNotified(item, UserNotificationType.YearStatusResetFinalNotification));
+            Assert.True(BOItems.IsItemNotified(item));
+            Assert.False(BOItems.IsItemNotified(other));
+        }
+
+        [Fact]
         public void ItemsAreFoundByTagAndTitleWithTheirVersionAndTheirTypesListed()
         {
             AppUser author = _db.CreateAuthor("Items", out Mandator mandator);

@@ -117,6 +117,33 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void TheRecertificationTileShowsWhenTheLearnerHasCertificatesThatExpireOfATypeHisMandatorWorksWith()
+        {
+            var org = new Organisation(_db, "Desktop", new Dictionary<string, string> { { "Items.AllowedCertificationTypes", "1" } });
+            AppUser learner = AppUser.Get(_db.CreateUser(org.Mandator, DatabaseFixture.UniqueName("learner")));
+            string folder = Path.Combine(Mandator.ConfigurationRoot, org.Mandator.Name);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Tiles.config"), "<tiles xmlns=\"http://www.welrodor.de/xsd/tiles\"><tile codeKey=\"recert\"><title resourceId=\"Recert\" />"
+                + "<target room=\"Curriculum\" /><conditions><condition codekey=\"hascertificationitems\" /></conditions></tile></tiles>");
+            File.WriteAllText(Path.Combine(folder, "HomeScreen.config"), "<HomeScreen><area id=\"content\"><grid><row maxTiles=\"1\"><tile id=\"recert\" /></row></grid></area><area id=\"footer\" /></HomeScreen>");
+            var desktop = new TileManager();
+            desktop.LoadTileDefinitions(org.Mandator);
+            desktop.LoadHomeScreenConfiguration(org.Mandator);
+            Action<CertificationType> expiresInAMonth = type =>
+            {
+                var item = new ItemModel { ItemType = ItemType.Document, Title = type.ToString(), CertificationType = type, StatusOverrideSpanMonths = 12 };
+                item.Save(org.Admin);
+                _db.Server.Execute($"INSERT INTO tblStatusUserItemOverride (id, user_id, item_id, overrideDate) VALUES ('{Guid.NewGuid()}', {learner.UserId}, '{item.Id}', dateadd('month', 1, getdate()))");
+            };
+
+            Assert.Null(desktop.GetTile("recert", learner));
+            expiresInAMonth(CertificationType.CalendarYearlyOnce);
+            Assert.Null(desktop.GetTile("recert", learner));
+            expiresInAMonth(CertificationType.FixInterval);
+            Assert.Equal("recert", desktop.GetTile("recert", learner).Codekey);
+        }
+
+        [Fact]
         public void ALinkToATagNoItemHasLeadsToTheErrorPage()
         {
             var (_, learner, _) = NewMandator();

@@ -120,6 +120,7 @@ namespace Veldabex.Tests
 
             Assert.Equal(2, BOStatistics.GetUserCountPerItem(org.Admin.UserId, lifting, null, new List<Guid>(), false, new List<int>()));
             Assert.Equal(1, BOStatistics.GetUsersTestAssignedCount(new List<int> { anna, carl }, lifting));
+            Assert.Equal(new[] { anna }, BOStatistics.GetUsersTestAssigned(new List<int> { anna, carl }, lifting));
             int records = 0;
             var courses = BOStatistics.GetEvaluationCurriculumOverview(org.Mandator.Id, offer.Id.Value, Guid.Empty, new List<Guid>(), false, new List<int>(),
                 null, null, 1033, org.Admin, 0, null, ref records, false).Rows.Cast<DataRow>();

@@ -62,6 +62,14 @@ namespace Veldabex.Tests
             Assert.Equal(statusId, (Guid)BOCorrections.GetUserItemHistoryStatus(testId, learnerId)["id"]);
             Assert.True(BOCorrections.RemoveUserItemStatus(statusId));
             Assert.Null(BOCorrections.GetUserItemHistoryStatus(testId, learnerId));
+
+            // a second learner takes part twice and opens the other test (no group test) of the module; the trainer tests elsewhere
+            int secondId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("lerner"));
+            _db.Server.Execute(string.Format("INSERT INTO tblTasTestSessions (id, test_id, user_id, module_id, startDate) VALUES " +
+                "('{0}', '{1}', {3}, '{4}', getdate()), ('{5}', '{1}', {3}, '{4}', getdate()), ('{6}', '{2}', {3}, '{4}', getdate()), ('{7}', '{1}', {8}, '{9}', getdate())",
+                Guid.NewGuid(), testId, otherTestId, secondId, moduleId, Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), trainerId, Guid.NewGuid()));
+            Assert.Equal((2, 0), (BOTests.GetGroupTestParticipantsCount(moduleId, testId), BOTests.GetGroupTestParticipantsCount(moduleId, otherTestId)));
+            Assert.Equal((10, 0), (BOTests.GetQuestionCountForTestExecution(testId), BOTests.GetQuestionCountForTestExecution(Guid.NewGuid())));
         }
 
         [Fact]

@@ -202,6 +202,8 @@ namespace Veldabex.Tests
             Assert.Equal(new[] { ("Sales", true), ("Service", false) },
                 BOTargetGroup.SelectAllAssignableTargetGroupsManagersEntries(org.Admin, anna).Value.Select(e => (e.Title, e.IsAssigned)));
             Assert.Contains(BOTargetGroup.SelectTargetGroupManagersForAssignment(sales, null, org.Mandator.Id).Value, m => m.Id == anna && m.IsAssigned);
+            Assert.Equal((true, false, true, false), (BOTargetGroup.IsUserTGManager(anna, sales), BOTargetGroup.IsUserTGManager(anna, service),
+                BOTargetGroup.IsUserTGManager(anna), BOTargetGroup.IsUserTGManager(ben)));
             Assert.Equal(1, BOTargetGroup.GetUsersInTargetGroupsCount(new List<int> { sales, service }, org.Mandator.Id));
             Assert.Equal(new[] { ("Sales", true, 0), ("Service", false, (int)TgAssignmentType.Userimport) },
                 BOTargetGroup.GetUserTgAssignmentHistory(ben, org.Mandator.Id, "title", true).AsEnumerable()
@@ -346,6 +348,8 @@ namespace Veldabex.Tests
             loaded.Save(org.Admin);
             BOTargetGroup.ExecuteJobTargetGroupAssignmentRules(org.Mandator.Id);
             Assert.Equal(new[] { externals }, org.TargetGroupsOf(ben));
+            Assert.Equal((true, false, false), (BOOrganisationUnits.IsCodeKeyUsedByTGAssignemntRule("SV", org.Mandator.Id),
+                BOOrganisationUnits.IsCodeKeyUsedByTGAssignemntRule("S", org.Mandator.Id), BOOrganisationUnits.IsCodeKeyUsedByTGAssignemntRule("SV", _db.DefaultMandator.Id)));
             int count = 0;
             DataRow listed = BOTargetGroup.GetTargetGroupAssignmentRules(null, org.Mandator.Id, null, true, 1, null, ref count).Rows.Cast<DataRow>().Single();
             Assert.Equal("External service staff", listed["title"]);
@@ -485,6 +489,34 @@ namespace Veldabex.Tests
             Assert.Empty(BOTargetGroup.GetAssignedOrganisationUnitsPermissions(group.Id.Value).Value);
             Assert.True(new BOUsersOrganisations().IsUserNotAssigned(anna));
             Assert.False(new BOUsersOrganisations().IsUserNotAssigned(ben));
+        }
+
+        [Fact]
+        public void WhatDependsOnAUnitIsFoundBeforeAnImportDeletesIt()
+        {
+            var org = new Organisation(_db, "UnitDependencies");
+            Guid head = org.CreateUnit("Head office", "HO"), it = org.CreateUnit("IT", "HO-IT", head), sales = org.CreateUnit("Sales", "S");
+            var group = new TargetGroupModel { Title = "Head office staff" };
+            group.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { head, Right.read } };
+            group.Save(org.Admin);
+            var item = new ItemModel { ItemType = ItemType.Document, Title = "House rules" };
+            item.Authorization.OrganisationUnitsPermissions = new Dictionary<Guid, Right> { { it, Right.read } };
+            item.Save(org.Admin);
+            // a rule names the head office's code key in a node below its root
+            var rule = new AssignmentRuleModel { Title = "Head office", IsEnabled = true };
+            rule.RootQuery = new QueryTree(new List<UserCondition>(), Guid.NewGuid(), LogicOperator.OR);
+            rule.RootQuery.AddChildNode(new List<UserCondition> { new UserCondition(Guid.NewGuid(), "codekey", FieldType.String, "=", "HO", null, null) }, Guid.NewGuid(), LogicOperator.AND);
+            rule.TargetGroups.Add(new RuleTargetGroup(new List<TargetGroupCondition> { new TargetGroupCondition(Guid.NewGuid(), "Head office staff", null, null, null) }, Guid.NewGuid()));
+            rule.Save(org.Admin);
+            // mail template variants: one for the head office alone, one for it and IT
+            Guid alone = Guid.NewGuid(), shared = Guid.NewGuid();
+            _db.Server.Execute($"INSERT INTO tblMailTemplateVariantOrgUnits (variant_id, organisationUnit_id) VALUES ('{alone}', '{head}'), ('{shared}', '{head}'), ('{shared}', '{it}')");
+            var validator = new Veldabex.BizObjects.Model.ModelValidator.OrganisationUnitValidator();
+            Func<Guid, int[]> dependencies = unit => validator.GetDependencyListOnDeletion(new OrganisationUnit(org.Mandator.Id, unit)).Cast<int>().ToArray();
+
+            Assert.Equal(new[] { 4, 8, 16, 64 }, dependencies(head));
+            Assert.Equal(new[] { 2, 8 }, dependencies(it));
+            Assert.Empty(dependencies(sales));
         }
     }
 }
