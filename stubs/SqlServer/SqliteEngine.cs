@@ -377,10 +377,10 @@ sealed class SqlSession : IDisposable
         });
         text = SchemaPrefix.Replace(text, "");
         text = IsNull.Replace(text, "ifnull(");
-        text = TextCast.Replace(text, "AS TEXT $1)");
         text = DateFunction.Replace(text, m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value}',");
         text = ConvertFunction.Replace(text, m => $"convert('{m.Groups[1].Value}',");
         for (int depth = 0; depth < 20 && InlineFunction(ref text); depth++) { }
+        text = TextCast.Replace(text, "AS TEXT $1)"); // in the functions' SELECTs too
         for (Match top; (top = Top.Match(text)).Success;)
         {
             int end = EndOfSelect(text, top.Index + top.Length);
