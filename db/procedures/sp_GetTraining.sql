@@ -25,5 +25,4 @@ LEFT JOIN tblTrainingTitles tt ON tt.id = t.trainingTitle_id
 LEFT JOIN tblItems i ON i.id = t.id AND (i.version = @version OR (@version IS NULL AND i.isTempVersion = 0
     AND i.version = (SELECT MAX(x.version) FROM tblItems x WHERE x.id = t.id AND x.isTempVersion = 0))) LEFT JOIN vItemsCurrent ti ON ti.id = t.trainingTitle_id
 WHERE t.id = @training_id
-    AND (t.mandator_id = @mandator_id OR EXISTS (SELECT 1 FROM tblTrainingTitlesMandators m WHERE m.trainingTitle_id = t.trainingTitle_id AND m.mandator_id = @mandator_id)
-        OR dbo.fn_IsTrainingsMultiMandator(@mandator_id) = 1);
+    AND dbo.fn_IsTrainingOfMandator(@mandator_id, t.id) = 1;
