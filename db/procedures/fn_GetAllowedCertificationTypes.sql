@@ -3,9 +3,5 @@
 -- else all of them
 SELECT c.id
 FROM tblCertificationTypes c
-WHERE ifnull((SELECT s.settingValue FROM tblMandatorSettings s WHERE s.mandator_id = @mandator_id AND s.settingKey = 'Items.AllowedCertificationTypes'),
-             (SELECT s.settingValue FROM tblMandatorSettings s JOIN tableMandators d ON d.id = s.mandator_id
-              WHERE d.name = 'default' AND s.settingKey = 'Items.AllowedCertificationTypes')) IS NULL
-   OR ',' || replace(ifnull((SELECT s.settingValue FROM tblMandatorSettings s WHERE s.mandator_id = @mandator_id AND s.settingKey = 'Items.AllowedCertificationTypes'),
-             (SELECT s.settingValue FROM tblMandatorSettings s JOIN tableMandators d ON d.id = s.mandator_id
-              WHERE d.name = 'default' AND s.settingKey = 'Items.AllowedCertificationTypes')), ' ', '') || ',' LIKE '%,' || c.id || ',%'
+JOIN (SELECT replace(fn_GetMandatorSetting(@mandator_id, 'Items.AllowedCertificationTypes'), ' ', '') AS allowed) a
+WHERE a.allowed IS NULL OR ',' || a.allowed || ',' LIKE '%,' || c.id || ',%'
