@@ -10,14 +10,15 @@ namespace Veldabex.Scorm
         /// <summary>
         /// With several web servers behind a load balancer the sessions and their values are kept in the
         /// database (tblScormSessions, tblSCORMSessionValues) instead of in memory.
-        /// Set by appSettings key "Scorm.UseLoadBalancer" (true/false, default false).
+        /// Set by appSettings key "Scorm.UseLoadBalancer" (true/false, default true: only false keeps them in memory).
         /// </summary>
         internal static bool UseLoadBalancer
         {
             get
             {
                 bool useLoadBalancer;
-                return bool.TryParse(ConfigurationManager.AppSettings["Scorm.UseLoadBalancer"], out useLoadBalancer) && useLoadBalancer;
+                string setting = ConfigurationManager.AppSettings["Scorm.UseLoadBalancer"];
+                return setting == null || (bool.TryParse(setting, out useLoadBalancer) && useLoadBalancer);
             }
         }
     }

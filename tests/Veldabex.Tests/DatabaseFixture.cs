@@ -97,22 +97,6 @@ namespace Veldabex.Tests
             return id.Value;
         }
 
-        /// <summary>
-        /// Under Mono, puts the client configuration system back after code that used System.Web (HttpUtility): Mono's
-        /// System.Web replaces it with its web one, which holds none of this test assembly's appSettings
-        /// (Scorm.UseLoadBalancer), for every later test of the process.
-        /// </summary>
-        public static void RestoreClientConfiguration()
-        {
-            var change = typeof(System.Configuration.ConfigurationManager).GetMethod("ChangeConfigurationSystem",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            var client = typeof(System.Configuration.ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
-            if (Type.GetType("Mono.Runtime") != null && change != null && client != null)
-            {
-                change.Invoke(null, new[] { Activator.CreateInstance(client, true) });
-            }
-        }
-
         public void Dispose()
         {
             Server.Dispose();

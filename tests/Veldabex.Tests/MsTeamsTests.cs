@@ -204,7 +204,7 @@ namespace Veldabex.Tests
             tenant.AddGroup(new Group { DisplayName = "Veldabex Admins" }, cora);
             tenant.AddGroup(new Group { DisplayName = "Kantine" }, anna, cora);
 
-            SyncUsers(mandator.Id);
+            AzureManager.SyncUsers(mandator.Id, SignInStandIn.ClientId);
 
             var imported = new[] { anna, bert, cora }.Select(id => BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(id)).Value)).ToList();
             Assert.Equal(new[] { "anna" + domain, "bert" + domain, "cora" + domain }, imported.Select(u => (string)u["descUserCn"]));
@@ -214,24 +214,9 @@ namespace Veldabex.Tests
             // the next run takes only the changes since (the delta tokens it kept): a new name, and bert out of his only group
             tenant.UpdateUser(new User { Id = cora, Surname = "Brandt" });
             tenant.RemoveGroupMember(trainers, bert);
-            SyncUsers(mandator.Id);
+            AzureManager.SyncUsers(mandator.Id, SignInStandIn.ClientId);
             Assert.Equal("Brandt", (string)BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(cora)).Value)["nachname"]);
             Assert.Equal((int)AppUser.UserStatus.resign, Convert.ToInt32(BOUser.Select(BOUser.GetUserIdByExternalId(new Guid(bert)).Value)["userStatus"]));
-        }
-
-        /// <summary>
-        /// AzureManager.SyncUsers (which uses HttpUtility for the delta links); then the client configuration system is put back.
-        /// </summary>
-        private static void SyncUsers(Guid mandatorId)
-        {
-            try
-            {
-                AzureManager.SyncUsers(mandatorId, SignInStandIn.ClientId);
-            }
-            finally
-            {
-                DatabaseFixture.RestoreClientConfiguration();
-            }
         }
 
         [Fact]

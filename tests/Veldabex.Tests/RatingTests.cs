@@ -13,19 +13,13 @@ using Xunit;
 namespace Veldabex.Tests
 {
     [Collection("Database")]
-    public class RatingTests : IDisposable
+    public class RatingTests
     {
         private readonly DatabaseFixture _db;
 
         public RatingTests(DatabaseFixture db)
         {
             _db = db;
-        }
-
-        /// <summary>The ratings' comments use System.Web (HttpUtility), which under Mono swaps the configuration system.</summary>
-        public void Dispose()
-        {
-            DatabaseFixture.RestoreClientConfiguration();
         }
 
         [Fact]

@@ -80,14 +80,7 @@ namespace Veldabex.Tests
         [Fact]
         public void ResultsAndProgressInAThemeAreWorkedOutFromTheCommittedScoValuesAndDeletedWithTheUsersData()
         {
-            AppUser author = _db.CreateAuthor("wbt", out Mandator mandator, "Administrator");
-            int userId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("scorm"));
-            Guid themeId = DatabaseFixture.CreateItem(author, ItemType.Theme, "Brandschutz");
-            // the course structure as the import of the package writes it: the organisation, an exam and a lesson
-            Guid root = Guid.NewGuid();
-            _db.Server.Execute(string.Format("INSERT INTO tblThemeStructures (id, theme_id, parent_id, title, identifier, sortOrder, trackable, masteryscore, isExam) VALUES " +
-                "('{0}', '{1}', NULL, 'Brandschutz', 'ORG', 0, 0, 0, 0), ('{2}', '{1}', '{0}', 'Pruefung', 'SCO_1', 1, 1, 80, 1), ('{3}', '{1}', '{0}', 'Loeschen', 'SCO_2', 2, 1, 0, 0)",
-                root, themeId, Guid.NewGuid(), Guid.NewGuid()));
+            Guid themeId = CreateTheme(out int userId);
 
             var exam = new ScormSco(userId, themeId, "SCO_1");
             exam.SetValue("cmi.core.lesson_status", "passed");
@@ -125,6 +118,58 @@ namespace Veldabex.Tests
             Assert.Empty(BOScormData.GetThemeSessions(themeId, userId).Rows);
             Assert.False(BOScormData.DoesScormSessionExistForUserAndItem(userId, themeId, out themes));
             Assert.Equal(-1, BOScormData.GetDateOfLastScormSession(userId, themeId, null, out _));
+        }
+
+        [Fact]
+        public void TheLearnersStatusInTheThemeFollowsHisCommittedScoValues()
+        {
+            Guid themeId = CreateTheme(out int userId);
+            string history = string.Format("FROM tblStatusUserItemHistory WHERE user_id = {0} AND item_id = '{1}'", userId, themeId);
+
+            var exam = new ScormSco(userId, themeId, "SCO_1");
+            exam.SetValue("cmi.core.lesson_status", "incomplete");
+            Assert.True(exam.Commit().Success);
+            Assert.Equal(1, Convert.ToInt32(BOCorrections.GetUserItemHistoryStatus(themeId, userId)["status"]));
+            exam.SetValue("cmi.core.lesson_status", "passed");
+            exam.SetValue("cmi.core.score.raw", "90");
+            Assert.True(exam.Finish().Success);
+            exam.Remove();
+            Assert.Equal(2, Count(history)); // still in progress, with a score now
+
+            var lesson = new ScormSco(userId, themeId, "SCO_2");
+            lesson.SetValue("cmi.core.lesson_status", "completed");
+            lesson.SetValue("cmi.core.score.raw", "70");
+            Assert.True(lesson.Commit().Success);
+            Guid themeSession = (Guid)BOScormData.GetCurrentThemeSession(themeId, userId)["id"];
+            DataRow passed = BOCorrections.GetUserItemHistoryStatus(themeId, userId);
+            Assert.Equal((2, 80.0, themeSession), (Convert.ToInt32(passed["status"]), Convert.ToDouble(passed["score"]), (Guid)passed["session_id"]));
+            string passedRow = string.Format("{0} AND id = '{1}'", history, passed["id"]);
+            Assert.Equal((int)StatusChangeReasons.LMSAPIiProcessRequest, Convert.ToInt32(_db.Server.Scalar("SELECT createdReason_id " + passedRow)));
+            Assert.Equal((3, 1), (Count(history), Count(history + " AND endDate IS NULL")));
+            Assert.Equal(1, Count(history + " AND endDate = (SELECT startDate " + passedRow + ")"));
+            Assert.True(lesson.Commit().Success); // nothing changed
+            Assert.Equal(3, Count(history));
+            Assert.Equal(1, Count(string.Format("FROM tblStatusUserCourse WHERE UserId = {0} AND theme_id = '{1}' AND status = 2", userId, themeId)));
+
+            lesson.SetValue("cmi.core.lesson_status", "failed");
+            Assert.True(lesson.Finish().Success);
+            lesson.Remove();
+            Assert.Equal(3, Convert.ToInt32(BOCorrections.GetUserItemHistoryStatus(themeId, userId)["status"]));
+        }
+
+        private int Count(string rows) => Convert.ToInt32(_db.Server.Scalar("SELECT count(*) " + rows));
+
+        /// <summary>A WBT with the course structure as the import of the package writes it: the organisation, an exam and a lesson; and a learner.</summary>
+        private Guid CreateTheme(out int userId)
+        {
+            AppUser author = _db.CreateAuthor("wbt", out Mandator mandator, "Administrator");
+            userId = _db.CreateUser(mandator, DatabaseFixture.UniqueName("scorm"));
+            Guid themeId = DatabaseFixture.CreateItem(author, ItemType.Theme, "Brandschutz");
+            Guid root = Guid.NewGuid();
+            _db.Server.Execute(string.Format("INSERT INTO tblThemeStructures (id, theme_id, parent_id, title, identifier, sortOrder, trackable, masteryscore, isExam) VALUES " +
+                "('{0}', '{1}', NULL, 'Brandschutz', 'ORG', 0, 0, 0, 0), ('{2}', '{1}', '{0}', 'Pruefung', 'SCO_1', 1, 1, 80, 1), ('{3}', '{1}', '{0}', 'Loeschen', 'SCO_2', 2, 1, 0, 0)",
+                root, themeId, Guid.NewGuid(), Guid.NewGuid()));
+            return themeId;
         }
 
         /// <summary>
