@@ -45,6 +45,7 @@ namespace Veldabex.BizObjects
             catch (Exception e)
             {
                 log.WarnFormat("BOExchanger adding Exchanger {0} to Qualification {1} failed with error {2}", exchangerCodeKey, qualificationId.ToString(), e);
+                throw;
             }
             finally
             {
