@@ -27,6 +27,7 @@ namespace Veldabex.BizObjects
                 catch (System.Exception e)
                 {
                     log.Error(e);
+                    throw;
                 }
             }
         }
@@ -200,6 +201,10 @@ namespace Veldabex.BizObjects
                 return Veldabex.DataAccess.DbUtil.GetColumnValue<string>(BOItems.GetItemData(item_id), Columns.TitleForLearners);
             }
             var objItemData = BOItems.GetItemData(item_id);
+            if (objItemData == null)
+            {
+                return String.Empty;
+            }
             if (WELRODOR.Utils.CommonHelper.GetInt(objItemData["itemType_id"], 100) != 2)
             {
                 return Veldabex.DataAccess.DbUtil.GetColumnValue<string>(objItemData, Columns.TitleForLearners);

@@ -15,6 +15,10 @@ namespace Veldabex.BizObjects.ViewModelManager
 		public static void Load(Guid id, CultureInfo cultureInfo, CostsTab.Properties props)
 		{
 			DataRow drItem = BOItems.GetItemData(id);
+			if (drItem == null)
+			{
+				return;
+			}
 
 			decimal? costs = CommonHelper.GetDecimal(drItem[Columns.COSTS]);
 
