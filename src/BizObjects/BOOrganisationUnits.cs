@@ -3208,7 +3208,7 @@ namespace Veldabex.BizObjects
                     HashUtilities.HashString(obj.MailSignature),
                     obj.HasChildren.GetHashCode(),
                     obj.Id.GetHashCode(),
-                    obj.ModifyData != null ? obj.ModifyData.GetHashCode() : 0,
+                    0,
                     obj.ParentNode.GetHashCode(),
                     HashUtilities.HashString(obj.Title),
                     (int)obj.Type
