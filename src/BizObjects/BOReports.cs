@@ -1567,7 +1567,7 @@ namespace Veldabex.BizObjects
 			DataRow report = SelectReport(report_id);
 			string command = report["command"].ToString();
 
-			DataSet ds = ExecuteCommand(mandator_id.Value, user, command, parameters);
+			DataSet ds = ExecuteCommand(mandator_id.GetValueOrDefault(), user, command, parameters);
 			if (ds != null)
 			{
 				string headingTable = null;
