@@ -77,7 +77,7 @@ namespace Veldabex.BizObjects
                     if (parentId == "")
                         row["title"] = "";
                     else
-                        row["title"] = string.Format("<div id='test' style='margin-left:{0};' >{1}</div>", level * 20, dr[currentRow]["title"]);
+                        row["title"] = string.Format("<div id='test' style='margin-left:{0};' >{1}</div>", level * 20, System.Net.WebUtility.HtmlEncode(dr[currentRow]["title"].ToString()));
                 }
                 else
                 {
@@ -96,7 +96,7 @@ namespace Veldabex.BizObjects
                         res[1] += result;
                         count2++;
                     }
-                    row["title"] = string.Format("<div id='test' style='margin-left:{0};' >{1}</div>", level * 20, dr[currentRow]["title"]);
+                    row["title"] = string.Format("<div id='test' style='margin-left:{0};' >{1}</div>", level * 20, System.Net.WebUtility.HtmlEncode(dr[currentRow]["title"].ToString()));
                 }
                 currentRow = next;
             }
