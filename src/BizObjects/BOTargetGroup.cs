@@ -1127,6 +1127,7 @@ namespace Veldabex.BizObjects
             catch (Exception ex)
             {
                 log.Error("Error removing authorized user " + user_id.ToString() + " from targetGroup " + targetGroup_id.ToString() + ": " + ex.Message);
+                throw;
             }
             finally
             {
