@@ -149,7 +149,7 @@ namespace Veldabex.BizObjects
                                 }
 
                                 sTestDate = newDate.ToString("g", appUser.CultureInfo);
-                                sTestDateAsNumber = newDate.ToString("yyyyMMddhhmm");
+                                sTestDateAsNumber = newDate.ToString("yyyyMMddHHmm");
                                 iLoopTest = xnxResult.ChildNodes.Count;
                             }
                             else
