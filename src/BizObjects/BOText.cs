@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Veldabex.DataAccess;
@@ -30,11 +31,11 @@ namespace Veldabex.BizObjects
                 if (highlightName)
                 {
                     text = text
-                        .Replace("{fullname}", "<strong>" + user.FullName + "</strong>")
-                        .Replace("{firstname}", "<strong>" + user.Surname + "</strong>")
-                        .Replace("{lastname}", "<strong>" + user.Lastname + "</strong>")
-                        .Replace("{title}", "<strong>" + user.Title + "</strong>")
-                        .Replace("{gender}", "<strong>" + gender + "</strong>");
+                        .Replace("{fullname}", "<strong>" + WebUtility.HtmlEncode(user.FullName) + "</strong>")
+                        .Replace("{firstname}", "<strong>" + WebUtility.HtmlEncode(user.Surname) + "</strong>")
+                        .Replace("{lastname}", "<strong>" + WebUtility.HtmlEncode(user.Lastname) + "</strong>")
+                        .Replace("{title}", "<strong>" + WebUtility.HtmlEncode(user.Title) + "</strong>")
+                        .Replace("{gender}", "<strong>" + WebUtility.HtmlEncode(gender) + "</strong>");
                 }
                 else
                 {
