@@ -331,7 +331,7 @@ namespace Veldabex.BizObjects
 
         if (null != ds && ds.Tables.Count > 0)
         {
-          return (isCurriculum && ds.Tables[0].Rows.Count == 1) || ds.Tables[0].AsEnumerable().Any(row => row.Field<Guid>("id") == topicAreaId);
+          return ds.Tables[0].AsEnumerable().Any(row => row.Field<Guid>("id") == topicAreaId);
         }
       }
 
