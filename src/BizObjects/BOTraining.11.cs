@@ -392,6 +392,7 @@ namespace Veldabex.BizObjects
                     AND NOT EXISTS(SELECT * FROM tbltrainings WHERE id = @trainingId AND isMicroTraining = 1)
                 ",
                     new { trainingId });
+                return count > 0;
             }
 
            return false;
