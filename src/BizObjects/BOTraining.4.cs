@@ -195,6 +195,7 @@ namespace Veldabex.BizObjects
             catch (Exception ex)
             {
                 log.Error("Exception in sp_ChangeTrainingStatus: " + ex);
+                throw;
             }
             finally
             {
