@@ -285,7 +285,7 @@ namespace Veldabex.BizObjects
                     throw new Exceptions.DatabaseException("sp_GetTrainingDataFromAction", result);
                 }
 
-                if (dataset != null && dataset.Tables.Count > 0)
+                if (dataset != null && dataset.Tables.Count > 0 && dataset.Tables[0].Rows.Count > 0)
                 {
                     return dataset.Tables[0].Rows[0];
                 }
@@ -317,6 +317,11 @@ namespace Veldabex.BizObjects
                     new { event_id = itemId },
                     commandType: CommandType.StoredProcedure,
                     commandTimeout: Database.CommandTimeout);
+
+                if (actionContextData == null)
+                {
+                    return Result.Fail<TrainingActionContextData>($"No data returned by '{storedProcedureName}'");
+                }
 
                 if (actionContextData.LatestCancellation.HasValue)
                 {
