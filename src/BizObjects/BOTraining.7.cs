@@ -201,7 +201,7 @@ namespace Veldabex.BizObjects
                             if (trainerList.Count > 0)
                             {
                                 row["plainTrainerNames"] = row["trainerNames"];
-                                row["trainerNames"] = trainerList.Count > 1 ? string.Format("<span title=\"{0}\">{1}</span>", row["trainerNames"].ToString(), trainerList[0] + ",...") : string.Format("<span>{0}</span>", row["trainerNames"].ToString());
+                                row["trainerNames"] = trainerList.Count > 1 ? string.Format("<span title=\"{0}\">{1}</span>", HttpUtility.HtmlEncode(row["trainerNames"].ToString()), HttpUtility.HtmlEncode(trainerList[0]) + ",...") : string.Format("<span>{0}</span>", HttpUtility.HtmlEncode(row["trainerNames"].ToString()));
                             }
                         }
 
