@@ -199,7 +199,7 @@ namespace Veldabex.BizObjects
 
                 IsMicroTraining = CommonHelper.GetBool(fullData[BOTraining.Columns.IsMicroTraining], false);
                 IsMsTeams = CommonHelper.GetBool(fullData[BOTraining.Columns.IsMsTeams], false);
-                IsVirtual = CommonHelper.GetBool(fullData[BOTraining.Columns.IsMsTeams], false);
+                IsVirtual = fullData.Table.Columns.Contains("isVirtual") && CommonHelper.GetBool(fullData["isVirtual"], false);
             }
         }
 
@@ -1381,13 +1381,6 @@ namespace Veldabex.BizObjects
             dtUsers.Columns["dates"].SetOrdinal(8);
             dtUsers.Columns["hotelTitle"].SetOrdinal(9);
 
-            //add Nights Management fields
-            for (int i = 1; i <= appUser.Mandator.UseNonDataColumnsOvernight; i++)
-            {
-                DataColumn nightsMangementColumn = dtUsers.Columns.Add(string.Format("customColumn{0}", i));
-                nightsMangementColumn.Caption = appUser.ResourceString(string.Format("AdminTrainingEvent.OvernightList.CustomColumn.Label.{0}", i));
-            }
-
             dtUsers.Columns["lastname"].Caption = appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.Caption.Lastname");
             dtUsers.Columns["firstname"].Caption = appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.Caption.Firstname");
             dtUsers.Columns["logon"].Caption = appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.Caption.Login");
@@ -1399,7 +1392,7 @@ namespace Veldabex.BizObjects
             dtUsers.Columns["dates"].Caption = appUser.ResourceString("AdminTool.Inhalt.Trainings.UserList.Caption.HostNightDates");
             dtUsers.Columns["hotelTitle"].Caption = appUser.ResourceString("AdminTool.General.Lists.RecipientType.Hotel");
 
-            List<string> standardOvernightFields = new List<string>() { "lastname", "firstname", "logon", "mandator", "companyAD", "division", "office", "statusCode", "dates", "hotelTitle" };
+            List<string> standardOvernightFields = new List<string>() { "lastname", "firstname", "logon", "mandatorName", "companyAD", "division", "office", "statusCode", "dates", "hotelTitle" };
 
             for (int i = dtUsers.Columns.Count - 1; i >= 0; i--)
             {
@@ -1407,6 +1400,13 @@ namespace Veldabex.BizObjects
                 {
                     dtUsers.Columns.RemoveAt(i);
                 }
+            }
+
+            //add Nights Management fields
+            for (int i = 1; i <= appUser.Mandator.UseNonDataColumnsOvernight; i++)
+            {
+                DataColumn nightsMangementColumn = dtUsers.Columns.Add(string.Format("customColumn{0}", i));
+                nightsMangementColumn.Caption = appUser.ResourceString(string.Format("AdminTrainingEvent.OvernightList.CustomColumn.Label.{0}", i));
             }
 
             Dictionary<string, DataTable> participantDetailsTables = new Dictionary<string, DataTable>();
@@ -1752,7 +1752,7 @@ namespace Veldabex.BizObjects
                     {
                         if (freeSeatsPerOu[parentOuWithSeatsPerOu[currentOu]] < 1)
                         {
-                            if (freeReleasedSeatCount < 1)
+                            if (freeReleasedSeatCount > 0)
                             {
                                 freeReleasedSeatCount -= 1;
                                 continue;
