@@ -185,7 +185,10 @@ namespace Veldabex.BizObjects
                 DeleteRelationships(contentId);
                 success = BOObjects.DeleteObject(contentId, deletingUser);
 
-                scope.Complete();
+                if (success)
+                {
+                    scope.Complete();
+                }
             }
 
             return success;

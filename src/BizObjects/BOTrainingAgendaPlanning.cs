@@ -347,10 +347,13 @@ namespace Veldabex.BizObjects
                 {
                     rc = cnn.Execute(sprocName, parameters);
                 }
-                if (rc == 0)
+                if (rc != 0)
                 {
-                    transaction.Complete();
+                    var exc = new DatabaseException(sprocName, rc);
+                    Log.Error(string.Format("Call to '{0}' failed.", sprocName), exc);
+                    throw exc;
                 }
+                transaction.Complete();
             }
         }
 
@@ -449,7 +452,10 @@ namespace Veldabex.BizObjects
                 DeleteSubjectRelationships(subjectId);
                 var result = BOObjects.DeleteObject(subjectId, deletingUser);
 
-                transaction.Complete();
+                if (result)
+                {
+                    transaction.Complete();
+                }
                 return result;
             }
         }
