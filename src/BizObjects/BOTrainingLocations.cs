@@ -482,7 +482,7 @@ namespace Veldabex.BizObjects
             if (dataRowSelectBookings != null && !dataRowSelectBookings.IsNull("trainingLocation_id"))
                 trainingLocation_id = (Guid)dataRowSelectBookings["trainingLocation_id"];
 
-            if (GetMediaForItem(training_id.Value).Rows.Count == 0)
+            if (!trainingLocation_id.HasValue || GetMediaForItem(training_id.Value).Rows.Count == 0)
                 return noopMailSender;
 
             // Email-Vorbereitung
