@@ -262,7 +262,7 @@ namespace Veldabex.BizObjects
             catch(Exception ex)
             {
                 log.Error("executing 'sp_SetUserAccountExpiry' failed", ex);
-                return true;
+                return false;
             }
             finally
             {
