@@ -313,8 +313,8 @@ namespace Veldabex.BizObjects
             };
             sqlParams.Add(paramNewUserId);
 
-            var mandator = BOMandator.GetMandator(mandator_id.Value);
-            sqlParams.Add(new SqlParameter("@viewDoorpage", mandator.ViewDoorpage));
+            var mandator = mandator_id.HasValue ? BOMandator.GetMandator(mandator_id.Value) : null;
+            sqlParams.Add(new SqlParameter("@viewDoorpage", (object)mandator?.ViewDoorpage ?? DBNull.Value));
             if (reset_importer_id)
             {
                 sqlParams.Add(new SqlParameter("@reset_importer_id", reset_importer_id));
@@ -550,10 +550,10 @@ namespace Veldabex.BizObjects
                 switch (caption)
                 {
                     case "Nachname":
-                        sortSpec = SortSpec.FirstNameAsc;
+                        sortSpec = SortSpec.LastNameAsc;
                         break;
                     case "Vorname":
-                        sortSpec = SortSpec.LastNameAsc;
+                        sortSpec = SortSpec.FirstNameAsc;
                         break;
                     case "descUserCn":
                         sortSpec = SortSpec.CodeNameAsc;
