@@ -43,7 +43,7 @@ namespace Veldabex.BizObjects.Comparers {
             }
 
             public int GetHashCode(AadUserConversationMember obj) {
-                return ReferenceEquals(obj, null) || string.IsNullOrEmpty(obj.UserId) ? 0 : obj.UserId.GetHashCode();
+                return ReferenceEquals(obj, null) || string.IsNullOrEmpty(obj.UserId) ? 0 : CommonHelper.GetGuidNullable(obj.UserId).GetHashCode();
             }
         }
 
