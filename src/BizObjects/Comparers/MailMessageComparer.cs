@@ -37,7 +37,7 @@ namespace Veldabex.BizObjects.Comparers
 
             public int GetHashCode(MailMessage mail)
             {
-                return HashUtilities.CombineHashCodes(HashUtilities.HashString(mail.Subject), HashUtilities.HashString(mail.Body), MailAddressComparer.Comparer.GetHashCode(mail.From), HashUtilities.HashEnumerableValues(mail.To, MailAddressComparer.Comparer.GetHashCode), HashUtilities.HashEnumerableValues(mail.CC, MailAddressComparer.Comparer.GetHashCode), HashUtilities.HashEnumerableValues(mail.Bcc, MailAddressComparer.Comparer.GetHashCode));
+                return HashUtilities.CombineHashCodes(HashUtilities.HashString(mail.Subject), HashUtilities.HashString(mail.Body), mail.From == null ? 0 : MailAddressComparer.Comparer.GetHashCode(mail.From), HashUtilities.HashEnumerableValues(mail.To, MailAddressComparer.Comparer.GetHashCode), HashUtilities.HashEnumerableValues(mail.CC, MailAddressComparer.Comparer.GetHashCode), HashUtilities.HashEnumerableValues(mail.Bcc, MailAddressComparer.Comparer.GetHashCode));
             }
         }
     }
