@@ -34,7 +34,7 @@ namespace Veldabex.BizObjects.Comparers
 
             public int GetHashCode(OrganisationUnit obj)
             {
-                return obj.CodeKey.GetHashCode();
+                return HashUtilities.HashString(obj.CodeKey);
             }
         }
     }
