@@ -61,7 +61,7 @@ namespace Veldabex.BizObjects.Comparers
             {
                 return HashUtilities.CombineHashCodes(
                     ObjectComparer.ViewComparer.GetHashCode(obj),
-                    obj.CodeKey.GetHashCode(),
+                    HashUtilities.HashString(obj.CodeKey),
                     obj.MinTime,
                     obj.MinTimeYearly,
                     obj.QualificationPeriodMonths,
