@@ -54,7 +54,7 @@ namespace Veldabex.BizObjects.Comparers
                     mail.DateToSend.GetHashCode(),
                     HashUtilities.HashString(mail.AlternateViewMIME),
                     HashUtilities.HashString(mail.AlternateViewContents),
-                    mail.Message.GetHashCode(),
+                    mail.Message == null ? 0 : MailMessageComparer.DuplicateQueueMailComparer.GetHashCode(mail.Message),
                     mail.IsActivated.GetHashCode());
             }
         }
