@@ -59,7 +59,7 @@ namespace Veldabex.BizObjects.Comparers
 			"StartDate",
 			"MinParticipants",
 			"Trainers",
-			"TrainingEventAgendas,",
+			"TrainingEventAgendas",
 			"TrainingLocationID",
 			"VisibleUntil",
 			"HasOvernightInformation",
