@@ -242,9 +242,9 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
 				return;
 			}
 
-			this._title = parentRoom._title;
-			this._titleForMenu = parentRoom._titleForMenu;
-			this._tooltip = parentRoom._tooltip;
+			this._title = String.IsNullOrEmpty(this._title) ? parentRoom._title : this._title;
+			this._titleForMenu = this._titleForMenu ?? parentRoom._titleForMenu;
+			this._tooltip = String.IsNullOrEmpty(this._tooltip) ? parentRoom._tooltip : this._tooltip;
 			this._isDefault = parentRoom._isDefault;
 			this._visible = parentRoom._visible;
 			this._isBranded = parentRoom._isBranded;
