@@ -215,7 +215,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                 {
                     foreach (var key in _roomParams.Keys)
                     {
-                        trailingUrlParams += $"&{key}={_roomParams[key]}";
+                        trailingUrlParams += ((url + trailingUrlParams).Contains("?") ? "&" : "?") + $"{key}={_roomParams[key]}";
                     }
                 }
 
