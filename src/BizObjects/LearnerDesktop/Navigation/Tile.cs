@@ -79,8 +79,8 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                             if (value is System.Collections.IList)
                             {
                                 addParameter = false;
-                                Type listContentType = (value as System.Collections.IList)[0].GetType();
-                                sqlParam = DbUtil.Param("@" + _name, (value as List<string>));
+                                Type listContentType = (value as System.Collections.IList).Count > 0 ? (value as System.Collections.IList)[0]?.GetType() : null;
+                                sqlParam = value is IEnumerable<int> ? DbUtil.Param("@" + _name, (IEnumerable<int>)value) : DbUtil.Param("@" + _name, (value as System.Collections.IList).Cast<object>().Select(item => item?.ToString()).ToList());
                             }
                         }
                         else
@@ -209,7 +209,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
             {
                 _baseControl = node.Element(xns + "baseControl").Attribute("name").Value;
             }
-            _control = node.Element(xns + "baseControl") != null ? node.Element(xns + "control").Attribute("name").Value : string.Empty;
+            _control = node.Element(xns + "control") != null ? node.Element(xns + "control").Attribute("name").Value : string.Empty;
             this.Room = node.Element(xns + "target") != null ? node.Element(xns + "target").Attribute("room").Value : string.Empty;
             if (node.Element(xns + "target") != null && node.Element(xns + "target").Attribute("params") != null)
             {
@@ -578,8 +578,12 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                         using (var conn = Database.CreateConnection())
                         {
                             conn.Open();
-                            return conn.QueryFirstOrDefault<bool>($@"SELECT dbo.fn_UserHasReCertificationItems(@userId)", new { userId = user.UserId }, commandTimeout: Database.CommandTimeout, commandType: CommandType.Text);
+                            if (!conn.QueryFirstOrDefault<bool>($@"SELECT dbo.fn_UserHasReCertificationItems(@userId)", new { userId = user.UserId }, commandTimeout: Database.CommandTimeout, commandType: CommandType.Text))
+                            {
+                                return false;
+                            }
                         }
+                        break;
 
                     default:
                         try
@@ -587,7 +591,10 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                             object attributeValue = user[preCon.Key];
                             if (attributeValue != null)
                             {
-                                return attributeValue.ToString().Equals(preCon.Value, StringComparison.InvariantCultureIgnoreCase);
+                                if (!attributeValue.ToString().Equals(preCon.Value, StringComparison.InvariantCultureIgnoreCase))
+                                {
+                                    return false;
+                                }
                             }
                             continue;
                         }
