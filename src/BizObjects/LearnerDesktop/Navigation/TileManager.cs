@@ -60,7 +60,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
         {
             Tile result = null;
             bool isContent = true;
-            foreach (TileManagerRow row in _contentRows)
+            foreach (TileManagerRow row in _contentRows ?? new List<TileManagerRow>())
             {
                 if (row.TilesCount > 0)
                 {
@@ -77,7 +77,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
             }
             if (isContent)
             {
-                foreach (TileManagerRow row in _footerRows)
+                foreach (TileManagerRow row in _footerRows ?? new List<TileManagerRow>())
                 {
                     if (row.TilesCount > 0)
                     {
@@ -137,7 +137,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                 bool homeScreenChanged = false;
                 if (!mandator.IsDefault) homeScreenChanged |= BOMandator.DefaultMandator.HasChangedXConfig("HomeScreen.config");
                 if (!homeScreenChanged && _contentRows != null && _footerRows != null && !mandator.HasChangedXConfig("HomeScreen.config")) return;
-                if (_contentRows != null && _footerRows != null && !mandator.HasChangedXConfig("HomeScreen.config")) return;
+                if (!homeScreenChanged && _contentRows != null && _footerRows != null && !mandator.HasChangedXConfig("HomeScreen.config")) return;
                 _contentRows = null;
                 _footerRows = null;
                 if (mandator != null)
