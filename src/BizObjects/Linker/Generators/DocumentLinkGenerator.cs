@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Web;
 using System.Web.UI;
 using System.Runtime.InteropServices;
 using WELRODOR.Utils;
@@ -98,7 +99,7 @@ namespace Veldabex.BizObjects.Linker.Generators
 						"javascript:void(OpenDocument('{0}', '{1}', '{2}', {3}))",
 						_documentId,
 						url,
-						_resourceResolver("LearnerDesktop.Navigation.DocumentsAndMedia.Popup.Title"),
+						HttpUtility.JavaScriptStringEncode(_resourceResolver("LearnerDesktop.Navigation.DocumentsAndMedia.Popup.Title")),
 						Convert.ToString(isVoluntaryOverride, CultureInfo.InvariantCulture).ToLowerInvariant());
 				}
 				else if (linkType == ItemLinkType.ExecuteNew)
@@ -115,7 +116,7 @@ namespace Veldabex.BizObjects.Linker.Generators
 						"javascript:void(OpenDocument('{0}', '{1}', '{2}', {3}))",
 						_documentId,
 						url,
-						_resourceResolver("LearnerDesktop.Navigation.DocumentsAndMedia.Popup.Title"),
+						HttpUtility.JavaScriptStringEncode(_resourceResolver("LearnerDesktop.Navigation.DocumentsAndMedia.Popup.Title")),
 						Convert.ToString(isVoluntaryOverride, CultureInfo.InvariantCulture).ToLowerInvariant());
 				}
 			}
