@@ -49,10 +49,10 @@ namespace Veldabex.BizObjects.Linker.Generators
 				string directory = string.Empty;
 				foreach (string item in locationInfo.Directory)
 				{
-					directory += $"{item}/";
+					directory += $"{Uri.EscapeDataString(item)}/";
 				}
 
-				string url = Uri.EscapeDataString($"{urlRoot}{directory}{locationInfo.File}");
+				string url = $"{urlRoot}{directory}{Uri.EscapeDataString(locationInfo.File)}";
 
 				link = string.Format("javascript:window.open('{0}','{1}','status=0,toolbar=1,menubar=1,location=0,resizable=1,scrollbars=1');void(0);",
 					url,
