@@ -165,7 +165,7 @@ namespace Veldabex.BizObjects.Mail
             ICS = ICS.Replace("[TITLE]", title);
             ICS = ICS.Replace("[LOCATION]", location);
             ICS = ICS.Replace("[DESCRIPTION]", description);
-            ICS = ICS.Replace("[TIMESTAMP]", DateTime.Now.ToString(@"yyyyMMdd\THHmm"));
+            ICS = ICS.Replace("[TIMESTAMP]", DateTime.UtcNow.ToString(@"yyyyMMdd\THHmmss\Z"));
             ICS = ICS.Replace("[DTSTART]", eventStart.ToUniversalTime().ToString(@"yyyyMMdd\THHmmss\Z")); //date-time (1.1) in Form "YYYYMMDD"T"HHMMSS"Z"
             ICS = ICS.Replace("[DTEND]", eventEnd.ToUniversalTime().ToString(@"yyyyMMdd\THHmmss\Z")); //date-time (1.1) in Form "YYYYMMDD"T"HHMMSS"Z"
             ICS = ICS.Replace("[ALARM]", GetAlarm(hoursBeforeStartToRemind));
