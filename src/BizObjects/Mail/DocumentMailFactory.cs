@@ -33,7 +33,7 @@ namespace Veldabex.BizObjects.Mail
                 throw new ArgumentNullException("mailTemplateName");
             }
             
-            var messagePlaceholderCombiner = new MessagePlaceholderCombiner<IDocumentContext>(context, new DocumentMailFactory(), new ActionExecutingUser());
+            var messagePlaceholderCombiner = new MessagePlaceholderCombiner<IDocumentContext>(context, this, new ActionExecutingUser());
             
             return new CoordinatedMailSender(mailTemplateName, context, messagePlaceholderCombiner);
         }
