@@ -50,6 +50,7 @@ namespace Veldabex.BizObjects.Mail
                 if (!string.IsNullOrEmpty(LastName))
                 {
                     nameBuilder.Append(", ");
+                    nameBuilder.Append(LastName);
                 }
             }
             else if (!string.IsNullOrEmpty(LastName))
