@@ -204,7 +204,7 @@ namespace Veldabex.BizObjects.Mail.Placeholders
 				if (matches[i].Groups.Count == 2 &&
 					allPossiblePlaceholders.Contains(matches[i].Groups[1].Value, StringComparer.InvariantCultureIgnoreCase))
 				{
-					placeholders.Add(matches[i].Groups[1].Value);
+					placeholders.Add(allPossiblePlaceholders.First(p => string.Equals(p, matches[i].Groups[1].Value, StringComparison.InvariantCultureIgnoreCase)));
 				}
 			}
 
