@@ -163,7 +163,8 @@ namespace Veldabex.BizObjects.Mail.Placeholders
             try
             {
                 placeholderValues[PlaceHolderKeys.Creditpoints] = string.Empty;
-                placeholderValues[PlaceHolderKeys.Trainer] = string.Empty;
+                if (string.IsNullOrEmpty(_context.Trainer))
+                    placeholderValues[PlaceHolderKeys.Trainer] = string.Empty;
                 placeholderValues[PlaceHolderKeys.ContactPersons] = string.Empty;
                 placeholderValues[PlaceHolderKeys.Benefit] = string.Empty;
                 placeholderValues[PlaceHolderKeys.Contents] = string.Empty;
@@ -185,7 +186,8 @@ namespace Veldabex.BizObjects.Mail.Placeholders
                         trainers += ", ";
                     trainers += trainer["firstname"].ToString() + " " + (trainer["lastname"]?.ToString());
                 }
-                placeholderValues[PlaceHolderKeys.Trainer] = trainers;
+                if (string.IsNullOrEmpty(_context.Trainer))
+                    placeholderValues[PlaceHolderKeys.Trainer] = trainers;
 
                 placeholderValues[PlaceHolderKeys.Description] = training["description"] ==
                                                                  DBNull.Value
