@@ -599,8 +599,19 @@ namespace Veldabex.BizObjects.Mail
                 {
                     _userID = null;
                 }
-                if (personalisedRecipient.LanguageId > 0)
+                if (personalisedRecipient.LanguageId > 0 && personalisedRecipient.LanguageId != _languageID)
                 {
+                    if (!string.IsNullOrEmpty(_codekey))
+                    {
+                        // only a subject and body as the template gives them: a sender's own or edited text stays
+                        var current = GetSubjectBodyAndParentKeyTemplate(_mandator, _languageID, _codekey, _parentCodekey);
+                        if (Subject == current.Item1 && Body == current.Item2)
+                        {
+                            var template = GetSubjectBodyAndParentKeyTemplate(_mandator, personalisedRecipient.LanguageId, _codekey, _parentCodekey);
+                            Subject = template.Item1;
+                            Body = template.Item2;
+                        }
+                    }
                     _languageID = personalisedRecipient.LanguageId;
                 }
             }
