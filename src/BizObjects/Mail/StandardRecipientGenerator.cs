@@ -975,9 +975,10 @@ namespace Veldabex.BizObjects.Mail
 
         private void AddSpecificMailAddresses(MailRecipientType recipientType, string addressesBySemicolon, string reason)
         {
-            foreach (string a in addressesBySemicolon.Split(';'))
+            foreach (string part in addressesBySemicolon.Split(';'))
             {
-                if (!_recipientStore[recipientType].ContainsKey(a))
+                var a = TryParseValidEmail(part);
+                if (a != null && !_recipientStore[recipientType].ContainsKey(a))
                 {
                     _recipientStore[recipientType].Add(a, new RecipientEntry(reason, a));
                 }
