@@ -140,6 +140,7 @@ namespace Veldabex.BizObjects.Mapper.DTO
 				Requirements = item.Requirements,
 				IsPermissionRequired = item.IsPermissionRequired,
 				MaximumParticipants = item.MaximumParticipants,
+				DeleteAfterYears = item.DeleteAfterYears,
 				RatingReminderWeeks = item.RatingReminderWeeks,
 				CertificationType = item.CertificationType,
 				CertYearlyInterval = item.CertYearlyInterval,
