@@ -77,7 +77,8 @@ namespace Veldabex.BizObjects.Mapper.DTO
 				model.AvailableToWeeks = dto.AvailableToWeeks;
 				model.AvailableFrom = dto.AvailableFrom;
 				model.AvailableTo = dto.AvailableTo;
-				model.ScoringMode = (BOItems.ScoringMode)dto.ScoringMode.Value;
+				if (dto.ScoringMode.HasValue)
+					model.ScoringMode = (BOItems.ScoringMode)dto.ScoringMode.Value;
 				model.AddItemScoreToModuleScore = dto.AddItemScoreToModuleScore;
 				model.Participants = dto.Participants;
 				model.CourseUnits = dto.CourseUnits;
