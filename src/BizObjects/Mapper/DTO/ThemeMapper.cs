@@ -97,6 +97,7 @@ namespace Veldabex.BizObjects.Mapper.DTO
                 // Int to Bool conversions
                 themeModel.ThemeMustBeComplete = themeDto.CalcStatusIncludeCompleted == 1;
                 themeModel.AllExercisesMustBeCorrect = themeDto.CalcStatusIncludeExercises == 1;
+                themeModel.TestsMustBePassed = themeDto.CalcStatusIncludeExams == 1;
                 themeModel.StatusThreshold = themeDto.StatusThreshold;
 
                 themeModel.ManifestId = themeDto.Manifest_id;
