@@ -101,17 +101,21 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 
             if (!Id.HasValue)
             {
-                bo.New(this, currentUser.UserId)
+                var newResult = bo.New(this, currentUser.UserId)
                     .OnSuccess(id => Id = id)
                     .OnSuccess(() => currentUser.LogAction(EnumAction.ActNewNews, string.Format("News headline = '{0}', title = '{1}'", logHeadline, logTitle), 0, Id));
+                if (newResult.Failure)
+                    throw new InvalidOperationException("Creating the message failed.");
             }
             else
             {
                 if (MessageComparer.ViewComparer.Equals(_originalModel as MessageModel, this) == false)
                 {
-                    bo.Update(this, currentUser.UserId)
+                    var updateResult = bo.Update(this, currentUser.UserId)
                         .OnSuccess(msg => MessageMapper.MapDtoToView(msg, this))
                         .OnSuccess(() => currentUser.LogAction(EnumAction.ActEditNews, string.Format("News headline = '{0}', title = '{1}'", logHeadline, logTitle), 0, Id));
+                    if (updateResult.Failure)
+                        throw new InvalidOperationException("Updating the message failed.");
                 }
             }
         }

@@ -204,17 +204,21 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
             if (!Id.HasValue)
             {
                 // This is a new TopicArea
-                boTopic.New(this, currentUser.UserId, currentUser.Mandator.TrainingsMultiMandator)
+                var newResult = boTopic.New(this, currentUser.UserId, currentUser.Mandator.TrainingsMultiMandator)
                     .OnSuccess(id => Id = id)
                     .OnSuccess(() => SaveContactInfo(currentUser.MandantId))
                     .OnSuccess(() => currentUser.LogAction(EnumAction.ActNewTopicArea, $"Topic area title = '{logTitle}'", 0, Id));
+                if (newResult.Failure)
+                    throw new InvalidOperationException("Creating the topic area failed.");
             }
             else if (!TopicAreaComparer.ViewComparer.Equals(_originalModel as TopicAreaModel, this))
             {
-                boTopic.Update(this, currentUser.UserId)
+                var updateResult = boTopic.Update(this, currentUser.UserId)
                     .OnSuccess(dto => TopicAreaMapper.MapDtoToView(dto, this))
                     .OnSuccess(() => SaveContactInfo(currentUser.MandantId))
                     .OnSuccess(() => currentUser.LogAction(EnumAction.ActEditTopicArea, $"Topic area title = '{logTitle}'", 0, Id));
+                if (updateResult.Failure)
+                    throw new InvalidOperationException("Updating the topic area failed.");
             }
 
             BOTopicArea.AssignItemsToTopicArea(Id.Value, ItemsAssigned, currentUser.MandantId);
