@@ -221,7 +221,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                 throw new Exception("Error saving the version details for Qualification");
             }
 
-            currentUser.LogAction(logAction, string.Format(logDescription, Title), logObjectId: Id);
+            currentUser.LogAction(logAction, logDescription, logObjectId: Id);
 
             // If the qualification is no longer a "gut beraten" qualification period or its period beginning
             // has changed => Reset the exchanger list and uncheck the checkboxes
