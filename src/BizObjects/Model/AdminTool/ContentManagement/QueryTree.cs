@@ -187,6 +187,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 
             foreach (UserCondition userCondition in Conditions)
             {
+                var sqlBefore = sql;
                 if (sql != "(")
                     sql += string.Format (" {0} ", LogicOperator.ToString());
 
@@ -197,7 +198,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 
                 if (userCondition.FieldType == FieldType.Assignment)
                 {
-                    if (fieldName.ToLower() != "targetgroup") continue; //filtert derzeit nur nach Zielgruppen!
+                    if (fieldName.ToLower() != "targetgroup") { sql = sqlBefore; continue; } //filtert derzeit nur nach Zielgruppen!
 
                     switch (condition)
                     {
@@ -217,6 +218,10 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 
                         case "is not empty":
                             sql += "exists(select * from tblUsersTargetGroups inner join tblTargetGroups ON id = targetGroup_id where intUserCn=UserCn and defaultforlibrary != 1)";
+                            break;
+
+                        default:
+                            sql = sqlBefore;
                             break;
                     }
                     continue;
@@ -271,6 +276,8 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
                         sql += string.Format("{0} {1} {3}{2}{3}", fieldName, condition, val, quote);
 
                     }
+                    else
+                        sql = sqlBefore;
 
                 }
                 else if (condition == "<>" || condition == "not like")
