@@ -168,21 +168,29 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
             if (!Id.HasValue)
             {
                 // This is a new RatingCategory
-                boRating.New(this,
+                var createResult = boRating.New(this,
                         currentUser.UserId,
                         currentUser.Mandator.TrainingsMultiMandator,
                         currentUser.VeldabexSettings.AdminTool.DefaultValues.RatingCategory.ExcludeNewRatingCategoryFromRelatedItems)
                     .OnSuccess(id => Id = id)
                     .OnSuccess(() => currentUser.LogAction(EnumAction.ActNewRatingCategory, $"Rating Category title = '{logTitle}'", 0, Id));
+                if (createResult.Failure)
+                {
+                    throw new InvalidOperationException("Could not create the rating category.");
+                }
             }
             else
             {
                 var originalModel = _originalModel as RatingCategoryModel;
                 if (!RatingCategoryComparer.ViewComparer.Equals(originalModel, this))
                 {
-                    boRating.Update(this, currentUser.UserId)
+                    var updateResult = boRating.Update(this, currentUser.UserId)
                         .OnSuccess(msg => RatingCategoryMapper.MapDtoToView(msg, this))
                         .OnSuccess(() => currentUser.LogAction(EnumAction.ActEditRatingCategory, $"Rating Category title = '{logTitle}'", 0, Id));
+                    if (updateResult.Failure)
+                    {
+                        throw new InvalidOperationException("Could not update the rating category.");
+                    }
                 }
             }
         }
