@@ -118,7 +118,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement
 
             public int GetHashCode(MiniTargetGroupRecord obj)
             {
-                return (obj.TargetGroupTitle != null ? obj.TargetGroupTitle.GetHashCode() : 0);
+                return (obj.TargetGroupTitle != null ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.TargetGroupTitle) : 0);
             }
         }
     }
