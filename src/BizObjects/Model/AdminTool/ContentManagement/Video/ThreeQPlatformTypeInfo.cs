@@ -39,7 +39,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement.Video
             }
 
             // only return the unixstamp and hashed key for dynamic videos
-            bool isDynamic = serverProperties.ProjectId != 0 && !string.IsNullOrEmpty(serverProperties.ProjectKey);
+            bool isDynamic = serverProperties.ProjectId.GetValueOrDefault() != 0 && !string.IsNullOrEmpty(serverProperties.ProjectKey);
             if (isDynamic)
             {
                 ThreeQTokenGenerator tokenGenerator = new ThreeQTokenGenerator();
@@ -153,7 +153,7 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement.Video
             var validationResults = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
             try
             {
-                serverProperties = JsonConvert.DeserializeObject<ThreeQVideoProperties>(customPropertiesJson);
+                serverProperties = JsonConvert.DeserializeObject<ThreeQVideoProperties>(customPropertiesJson ?? string.Empty);
             }
             catch (JsonReaderException ex)
             {
@@ -162,6 +162,15 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement.Video
                     new[] { resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.PlayoutId"), resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectId"), 
                     resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectKey") }));
 
+
+                return validationResults;
+            }
+
+            if (serverProperties == null)
+            {
+                validationResults.Add(new System.ComponentModel.DataAnnotations.ValidationResult(resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.Error.CustomProperties"),
+                    new[] { resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.PlayoutId"), resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectId"),
+                    resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectKey") }));
 
                 return validationResults;
             }
