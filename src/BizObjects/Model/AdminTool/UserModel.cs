@@ -571,7 +571,7 @@ namespace Veldabex.BizObjects.Model.AdminTool
 					_originalAssignedTargetGroups.Count != _assignedTargetGroups.Count ||
 					_originalManagerForTargetGroups.All(tgmID => _managerForTargetGroups.Contains(tgmID)) == false ||
 					_originalManagerForTargetGroups.Count != _managerForTargetGroups.Count ||
-					!ValueEquality.AreDictionariesEqual(((UserModel)_originalModel).OrganisationUnits, OrganisationUnits);
+					(_originalModel != null && !ValueEquality.AreDictionariesEqual(((UserModel)_originalModel).OrganisationUnits, OrganisationUnits));
 			}
 		}
 
