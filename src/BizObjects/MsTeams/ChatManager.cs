@@ -210,7 +210,7 @@ WHERE
                     .Except(currentChatParticipants, ChatMemberComparer.UserIdComparer)
                     .Union(proposedParticipants
                         .Where(p => string.IsNullOrEmpty(p.UserId))
-                        .Except(currentChatParticipants, ChatMemberComparer.UserIdComparer)
+                        .Except(currentChatParticipants, ChatMemberComparer.EmailComparer)
                 );
 
                 foreach (var participant in participantUserIdsToDelete)
