@@ -104,7 +104,7 @@ namespace Veldabex.BizObjects.MsTeams
                 }
 
                 // convert result to our updated attendee list
-                foreach (var pair in eligibleParticipantsByVeldabexId)
+                foreach (var pair in eligibleAttendees)
                 {
                     var resultParticipant = result.Value.CurrentParticipants.SingleOrDefault(a => !string.IsNullOrEmpty(pair.Value.Email) && a.Email.ToLower() == pair.Value.Email.ToLower());
 
