@@ -388,6 +388,13 @@ namespace Veldabex.BizObjects.MsTeams
                         Attendees = GetAttendees((Guid)trainingEvent.Id)
                     };
                 }
+                else
+                {
+                    meeting.Participants = new MeetingParticipants()
+                    {
+                        Attendees = new List<MeetingParticipantInfo>()
+                    };
+                }
                 var trainerProposals = OnlineMeetingAttendee.ConvertTrainersToParticipants(trainingEvent.Trainers).Values;
                 meeting.Participants.Attendees = meeting.Participants.Attendees
                     .Where(a => a.Role != OnlineMeetingRole.Presenter)
