@@ -137,9 +137,14 @@ namespace Veldabex.BizObjects.MsTeams.SyncUsers
                                                 var userGroups = GetUserGroups(graphClient, azureUserId.Value);
 
                                                 int keepRoleId = 0;
-                                                if (userGroups != null && userGroups.Count > 0)
+                                                if (userGroups == null)
                                                 {
-                                                    keepRoleId = userGroups.Max(g => roleMapping.ContainsKey(((Group)g).DisplayName) ? roleMapping[((Group)g).DisplayName] : 0);
+                                                    log.ErrorFormat("Could not load groups of user '{0}', role and status left unchanged.", veldabexUserId);
+                                                    continue;
+                                                }
+                                                if (userGroups.Count > 0)
+                                                {
+                                                    keepRoleId = userGroups.OfType<Group>().Select(g => roleMapping.ContainsKey(g.DisplayName) ? roleMapping[g.DisplayName] : 0).DefaultIfEmpty(0).Max();
                                                 }
 
                                                 if (keepRoleId > 0)
@@ -161,7 +166,10 @@ namespace Veldabex.BizObjects.MsTeams.SyncUsers
                                     {
                                         // we have to import user because he maybe did not exist before
                                         var azureUser = GetUser(graphClient, azureUserId.Value, veldabexAzurePropertyList);
-                                        SaveAzureUser(mandatorOfAppRemote, azureUser, claimsMapping, countryMapping);
+                                        if (azureUser != null)
+                                        {
+                                            SaveAzureUser(mandatorOfAppRemote, azureUser, claimsMapping, countryMapping);
+                                        }
 
                                         if (!veldabexUserId.HasValue)
                                         {
@@ -188,7 +196,7 @@ namespace Veldabex.BizObjects.MsTeams.SyncUsers
                         }
 
                         var users1 = GetGroupMembers(graphClient, group, veldabexAzurePropertyList);
-                        foreach (User user in users1)
+                        foreach (User user in users1.OfType<User>())
                         {
                             SaveAzureUser(mandatorOfAppRemote, user, claimsMapping, countryMapping);
 
@@ -320,11 +328,11 @@ namespace Veldabex.BizObjects.MsTeams.SyncUsers
                 Type uTypeUser = userModel.GetType();
                 Type uTypeUserBusinessContact = userModel.BusinessContact.GetType();
 
-                //set azure id
-                userModel.AzureId = new Guid(azureUser.Id);
-
                 //02. save as is
                 UserModel originalUser = userModel.Clone();
+
+                //set azure id
+                userModel.AzureId = new Guid(azureUser.Id);
 
                 //03. Maps AzureUser to Veldabex User
                 foreach (var claimKeyValuePair in claimsMapping)
