@@ -144,12 +144,16 @@ namespace Veldabex.BizObjects.ThemeImport
                 {
                     resolvedUri = base.ResolveUri(OriginalURI, Path.GetFileName(relativeUri));
                 }
-                // When neither of the provided dirs keeps the required schema then resolve from web. 
-                // Typically this goes fetch the file from web
+                // When neither of the provided dirs keeps the required schema then resolve within the extracted package dir. 
+                // This requires no further internet access
                 else
                 {
                     Log.Info($"Resolving not existing uri: {(baseUri != null ? baseUri.OriginalString : "null URI")}, {relativeUri}");
                     resolvedUri = base.ResolveUri(OriginalURI, relativeUri);
+                    if (!resolvedUri.IsFile || !resolvedUri.LocalPath.StartsWith(OriginalURI.LocalPath, StringComparison.OrdinalIgnoreCase))
+                    {
+                        resolvedUri = base.ResolveUri(OriginalURI, Path.GetFileName(relativeUri));
+                    }
                 }
 
                 return resolvedUri;
