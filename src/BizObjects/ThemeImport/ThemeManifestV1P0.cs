@@ -628,7 +628,7 @@ namespace Veldabex.BizObjects.ThemeImport
                     #region status
                     if (imsMetadata.record.lifecycle.status != null)
                     {
-                        foreach (var status in imsMetadata.record.lifecycle.version)
+                        foreach (var status in imsMetadata.record.lifecycle.status)
                         {
                             if (status.Value != null)
                             {
@@ -656,7 +656,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                     uidManifestItem);
                                 var role = c.role;
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("role");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (role != null && !uidMetaDatum.Equals(Guid.Empty))
                                 {
                                     var iLanguage = BOThemeManifest.GetIMSLanguage(role.langstring.lang, 0);
                                     BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, iLanguage, role.langstring.Value,
@@ -664,7 +664,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
 
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("centity");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (!uidMetaDatum.Equals(Guid.Empty) && c.centity != null)
                                 {
                                     var uidCentity = BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, 0, string.Empty,
                                         sManifestIdentifier, uidManifestItem);
@@ -681,7 +681,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
 
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("date");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (!uidMetaDatum.Equals(Guid.Empty) && c.date != null)
                                 {
                                     var uidDate = BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, 0, string.Empty, sManifestIdentifier,
                                         uidManifestItem);
@@ -769,7 +769,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                     uidManifestItem);
                                 var role = c.role;
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("role");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (role != null && !uidMetaDatum.Equals(Guid.Empty))
                                 {
                                     var iLanguage = BOThemeManifest.GetIMSLanguage(role.langstring.lang, 0);
                                     BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, iLanguage, role.langstring.Value,
@@ -777,7 +777,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
 
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("centity");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (!uidMetaDatum.Equals(Guid.Empty) && c.centity != null)
                                 {
                                     var uidCentity = BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, 0, string.Empty,
                                         sManifestIdentifier, uidManifestItem);
@@ -794,7 +794,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
 
                                 uidMetaDatum = BOThemeManifest.GetImsMetaDatumID("date");
-                                if (!uidMetaDatum.Equals(Guid.Empty))
+                                if (!uidMetaDatum.Equals(Guid.Empty) && c.date != null)
                                 {
                                     var uidDate = BOThemeManifest.FillMetaDataStructure(uidContribute, uidNewCourseGuid, uidMetaDatum, 0, string.Empty, sManifestIdentifier,
                                         uidManifestItem);
@@ -818,6 +818,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
                             }
                         }
+                    }
 
                         if (imsMetadata.record.metametadata.metadatascheme != null)
                         {
@@ -839,7 +840,6 @@ namespace Veldabex.BizObjects.ThemeImport
                                     sManifestIdentifier, uidManifestItem);
                             }
                         }
-                    }
                     #endregion
                 }
             }
