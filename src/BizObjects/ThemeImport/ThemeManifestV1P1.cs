@@ -133,7 +133,7 @@ namespace Veldabex.BizObjects.ThemeImport
                         Log.WarnFormat("Exception occured during import (ManifestType.V1P1)\n{0}", validationResult.GetAllMessages("\n"));
                         return validationResult;
                     }
-                    _imsManifest1P1P2.metadata = GetExternalMetaFileData(_imsManifest1P1P2.metadata, manifestFilePath);
+                    _imsManifest1P1P2.metadata = GetExternalMetaFileData(_imsManifest1P1P2.metadata, ManifestFilePath);
                 }
             }
             catch (Exception ex)
@@ -912,14 +912,14 @@ namespace Veldabex.BizObjects.ThemeImport
 
                                 lomDatumId = BOThemeManifest.GetImsMetaDatumID("role");
                                 var role = contribute.role;
-                                if (!lomDatumId.Equals(Guid.Empty))
+                                if (role != null && !lomDatumId.Equals(Guid.Empty))
                                 {
                                     var languageId = BOThemeManifest.GetIMSLanguage(role.langstring.lang, DefaultLang);
                                     BOThemeManifest.FillMetaDataStructure(importItemid, uidNewCourseGuid, lomDatumId, languageId, role.langstring.Value, sManifestIdentifier, uidManifestItem);
                                 }
 
                                 lomDatumId = BOThemeManifest.GetImsMetaDatumID("centity");
-                                if (!lomDatumId.Equals(Guid.Empty))
+                                if (!lomDatumId.Equals(Guid.Empty) && contribute.centity != null)
                                 {
                                     var imsCentity = BOThemeManifest.FillMetaDataStructure(importItemid, uidNewCourseGuid, lomDatumId, DefaultLang, "", sManifestIdentifier, uidManifestItem);
                                     foreach (var centity in contribute.centity)
@@ -933,7 +933,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
 
                                 lomDatumId = BOThemeManifest.GetImsMetaDatumID("date");
-                                if (!lomDatumId.Equals(Guid.Empty))
+                                if (!lomDatumId.Equals(Guid.Empty) && contribute.date != null)
                                 {
                                     var imsDate = BOThemeManifest.FillMetaDataStructure(importItemid, uidNewCourseGuid, lomDatumId, DefaultLang, "", sManifestIdentifier, uidManifestItem);
                                     lomDatumId = BOThemeManifest.GetImsMetaDatumID("datetime");
@@ -954,6 +954,7 @@ namespace Veldabex.BizObjects.ThemeImport
                                 }
                             }
                         }
+                    }
 
                         if (imsMetadata.record.metametadata.metadatascheme != null)
                         {
@@ -975,7 +976,6 @@ namespace Veldabex.BizObjects.ThemeImport
                                 BOThemeManifest.FillMetaDataStructure(account, uidNewCourseGuid, lomDatumId, DefaultLang, imsMetadata.record.metametadata.language, sManifestIdentifier, uidManifestItem);
                             }
                         }
-                    }
                 }
 
                 // Rights standard
@@ -1529,7 +1529,7 @@ namespace Veldabex.BizObjects.ThemeImport
 
                                     var role = contribute.role;
                                     metaDatumId = BOThemeManifest.GetImsMetaDatumID("role");
-                                    if (!metaDatumId.Equals(Guid.Empty))
+                                    if (!metaDatumId.Equals(Guid.Empty) && role.value != null && role.value.langstring != null)
                                     {
                                         var languageId = BOThemeManifest.GetIMSLanguage(role.value.langstring.lang, DefaultLang);
                                         if (role.value.langstring.Value != null)
