@@ -54,6 +54,10 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
 
         public override Result<ItemBookingActionResult> Execute()
         {
+            if (!CanExecute)
+            {
+                return Result.Fail<ItemBookingActionResult>("Action is not available currently.");
+            }
             IMailSender mailSenderAdmin = null;
             IMailSender mailSenderUser = null;
             if(!TrainingActionContext.SkipNotification)

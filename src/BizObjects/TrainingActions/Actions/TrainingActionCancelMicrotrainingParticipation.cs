@@ -47,6 +47,10 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
 
         public override Result<ItemBookingActionResult> Execute()
         {
+            if (!CanExecute)
+            {
+                return Result.Fail<ItemBookingActionResult>("Action is not available currently.");
+            }
             var mailSender = _trainingActionMailManager.GetMailSender("AdminTool.Inhalt.Trainings.UserList.PARTICIPATED.MicroTraining.Cancel", TrainingActionContext);
 
             foreach (MailRecipient professional in TrainingActionContext.SelectedUsers)
