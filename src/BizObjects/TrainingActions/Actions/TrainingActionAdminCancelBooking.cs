@@ -155,8 +155,11 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                         {
                             adminToolMailSender.SendEmail(u, null, u.UserId, null, null, null);
                             userToolMailSender.SendEmail(u, null, u.UserId, null, null, null);
-                            string icsContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId, TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate, TrainingActionContext.TrainingData.Title, TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location, TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink, TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL, u.Email, BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(sendingMandator.Id, TrainingActionContext.TrainingData.OrganizerId, sendingMandator.MailDefaultOrganizerAddressICS, sendingMandator.MailDefaultOrganizerICSFriendlyName, null, null, false, false).OUMailAddress.Address, null, null, false);
-                            icsMailSender.SendEmail(u, null, u.UserId, string.Format("text/calendar; method={0}", AppointmentMailsICS.Method.CANCEL), icsContent, null);
+                            if (TrainingActionContext.TrainingData.StartDate.HasValue)
+                            {
+                                string icsContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId, TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate, TrainingActionContext.TrainingData.Title, TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location, TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink, TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL, u.Email, BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(sendingMandator.Id, TrainingActionContext.TrainingData.OrganizerId, sendingMandator.MailDefaultOrganizerAddressICS, sendingMandator.MailDefaultOrganizerICSFriendlyName, null, null, false, false).OUMailAddress.Address, null, null, false);
+                                icsMailSender.SendEmail(u, null, u.UserId, string.Format("text/calendar; method={0}", AppointmentMailsICS.Method.CANCEL), icsContent, null);
+                            }
                         }
 
                         skippedRecipients.Remove(u);

@@ -93,19 +93,22 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
                 {
                     adminMail.SendEmail(recipient, null, recipient.UserId);
 
-                    var icsMessageContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId,
-                        TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate,
-                        TrainingActionContext.TrainingData.Title,
-                        TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location,
-                        TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink,
-                        TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL,
-                        recipient.Email,
-                        BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
-                            tenant.Id, TrainingActionContext.TrainingData.OrganizerId,
-                            tenant.MailDefaultOrganizerAddressICS,
-                            tenant.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
+                    if (TrainingActionContext.TrainingData.StartDate.HasValue)
+                    {
+                        var icsMessageContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId,
+                            TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate,
+                            TrainingActionContext.TrainingData.Title,
+                            TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location,
+                            TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink,
+                            TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL,
+                            recipient.Email,
+                            BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
+                                tenant.Id, TrainingActionContext.TrainingData.OrganizerId,
+                                tenant.MailDefaultOrganizerAddressICS,
+                                tenant.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
 
-                    calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
+                        calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
+                    }
 
                     userCancelAdminMail.SendEmail(recipient, null, recipient.UserId);
                 }

@@ -186,19 +186,22 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
 
                         adminCancelMail.SendEmail(recipient, null, recipient.UserId);
 
-                        var icsMessageContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId,
-                            TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate,
-                            TrainingActionContext.TrainingData.Title,
-                            TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location,
-                            TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink,
-                            TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL,
-                            recipient.Email,
-                            BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
-                                sendingMandator.Id, TrainingActionContext.TrainingData.OrganizerId,
-                                sendingMandator.MailDefaultOrganizerAddressICS,
-                                sendingMandator.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
+                        if (TrainingActionContext.TrainingData.StartDate.HasValue)
+                        {
+                            var icsMessageContent = AppointmentMailsICS.BuildICSItemFromTraining(TrainingActionContext.ItemId,
+                                TrainingActionContext.TrainingData.StartDate.Value, TrainingActionContext.TrainingData.EndDate,
+                                TrainingActionContext.TrainingData.Title,
+                                TrainingActionContext.TrainingData.TitleForLearners, TrainingActionContext.TrainingData.Location,
+                                TrainingActionContext.TrainingData.Description, TrainingActionContext.TrainingData.ExternalLink,
+                                TrainingActionContext.TrainingData.IsMsTeams || TrainingActionContext.TrainingData.IsHybrid, AppointmentMailsICS.Method.CANCEL,
+                                recipient.Email,
+                                BOOrganisationUnits.GetOUSignatureAndSenderMailAddress(
+                                    sendingMandator.Id, TrainingActionContext.TrainingData.OrganizerId,
+                                    sendingMandator.MailDefaultOrganizerAddressICS,
+                                    sendingMandator.MailDefaultOrganizerICSFriendlyName).OUMailAddress.Address, null);
 
-                        calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
+                            calendarCancelMail.SendEmail(recipient, null, recipient.UserId, $"text/calendar; method={AppointmentMailsICS.Method.CANCEL}", icsMessageContent);
+                        }
                     }
 
                     scope.Complete();
