@@ -46,7 +46,15 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             }
 
             Guid? actionId = BOTrainingAction.GetInvitationIdentifier(TrainingActionContext.ItemId, TrainingActionExecutingUser.UserId(TrainingActionContext.ExecutingUserLogon));
+            if (!actionId.HasValue)
+            {
+                return Result.Fail<ItemBookingActionResult>("Invitation identifier for the user and training was not found.");
+            }
             System.Data.DataRow info = BOTraining.GetTrainingDataFromAction(actionId.Value);
+            if (info == null)
+            {
+                return Result.Fail<ItemBookingActionResult>("Training data for the invitation was not found.");
+            }
 
             AppUser user = AppUser.Get($"{info["mandatorName"]}\\{info["login"]}", true);
 
