@@ -61,7 +61,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             var adminCancelMail = _trainingActionMailManager.GetMailSender("Learner.Trainings.Main.User.Command.CANCEL", TrainingActionContext);
 
             var sendingMandator = TrainingActionExecutingUser.ActionMandator(TrainingActionContext.MandatorId);
-            foreach (MailRecipient recipient in TrainingActionContext.SelectedUsers.Where(u => u.BookingStatus == BOTraining.BookingStatus.S27_IS_WAITING))
+            foreach (MailRecipient recipient in TrainingActionContext.SelectedUsers.Where(u => u.BookingStatus == BOTraining.BookingStatus.S27_IS_WAITING && u.UserId == TrainingActionExecutingUser.UserId(TrainingActionContext.ExecutingUserLogon)))
             {
                 bool success = true;
                 var actionId = Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
