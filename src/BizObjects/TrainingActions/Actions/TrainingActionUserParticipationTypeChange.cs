@@ -102,7 +102,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             {
                 foreach (MailRecipient recipient in TrainingActionContext.SelectedUsers)
                 {
-                    success = (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
+                    success &= (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
                         BOTrainingAction.ActionType.NoAction, TrainingActionContext.ItemId,
                         noCreditpoints: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null,
                         TrainingActionContext.HybridParticipation, null) != Guid.Empty);
