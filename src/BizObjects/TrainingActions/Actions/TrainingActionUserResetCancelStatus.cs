@@ -49,7 +49,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             {
                 foreach (MailRecipient recipient in TrainingActionContext.SelectedUsers)
                 {
-                    success = (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
+                    success &= (Registrar.RegisterAction(recipient.UserId, TrainingActionContext.ExecutingUserId,
                         BOTrainingAction.ActionType.RESET, TrainingActionContext.ItemId,
                         noCreditpoints: false, TrainingActionContext.Reason, TrainingActionContext.Expectations, null, null, null, null) != Guid.Empty);
                 }
