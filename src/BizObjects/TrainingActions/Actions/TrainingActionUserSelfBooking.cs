@@ -42,6 +42,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
         {
             this.TrainingActionExecutingUser = trainingActionExecutingUser;
             _trainingActionMailManager = trainingActionMailManager;
+            _virtualClassroomSessionCodes = new Dictionary<int, string>();
         }
 
         public override bool CanExecute
