@@ -84,6 +84,10 @@ namespace Veldabex.BizObjects.TrainingTitleActions
                 SendMailsOnReservation(LEARNER_NOTIFICATION_CODEKEY, trainingTitle, tag, appUser);
                 SendMailsOnReservation(ADMIN_NOTIFICATION_CODEKEY, trainingTitle, tag, appUser);
             }
+            else
+            {
+                return Result.Fail<TrainingTitleActionResult>("Reservation could not be registered.");
+            }
 
             return Result.Ok(new TrainingTitleActionResult());
         }
