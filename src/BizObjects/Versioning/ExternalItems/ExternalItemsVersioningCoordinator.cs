@@ -55,6 +55,7 @@ namespace Veldabex.BizObjects.Versioning.ExternalItems
 
 			/*Saving all the versions (saveVersionIfModified will only save if there is a modification)*/
 			var commitRequired = false;
+			_commitInfo.Clear();
 			foreach (var versionEntity in versionEntities)
 			{
 
