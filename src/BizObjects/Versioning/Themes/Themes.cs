@@ -247,7 +247,7 @@ namespace Veldabex.BizObjects.Versioning.Themes
              originalModel?.Authorization.OrganisationUnitsPermissions,
              modifiedModel.Authorization.OrganisationUnitsPermissions));
 
-            _versionEntities.Add(new ThemeStructureVersionEntity(_themeStructureDal, _commitManager, themeStructure, themeStructure, mandatorId));
+            _versionEntities.Add(new ThemeStructureVersionEntity(_themeStructureDal, _commitManager, originalModel == null ? null : themeStructure, themeStructure, modifiedModel.Id.Value));
             _versionEntities.Add(new ItemContentVersionEntity(_itemContentDal, _commitManager, modifiedModel.PrepareItemContent(mandatorId, themeFolderName), physicalThemeFolderPath));
 
 
