@@ -139,7 +139,7 @@ namespace Veldabex.BizObjects.Versioning
             var success = true;
             foreach (var rollbackAction in _rollbackActions.Select(kvp => kvp.Value))
             {
-                success = success && rollbackAction();
+                success = rollbackAction() && success;
             }
 
             _rollbackActions.Clear();
