@@ -94,6 +94,16 @@ namespace Veldabex.BizObjects.ViewModelManager
                             }
                         }
 
+                        if (dayStartTime != null && dayEndTime == null && previousDayNumber > -1)
+                        {
+                            dayEndTime = dayStartTime.Value.AddMinutes(aggregatedDurationForDay);
+                            trainingAgenda.Append(DateRangeFormatter.FormatDateRange(
+                                    new DateTime(startDateOfRange.Value.Year, startDateOfRange.Value.Month, startDateOfRange.Value.Day, dayStartTime.Value.Hour, dayStartTime.Value.Minute, 0).AddDays(previousDayNumber),
+                                    new DateTime(startDateOfRange.Value.Year, startDateOfRange.Value.Month, startDateOfRange.Value.Day, dayEndTime.Value.Hour, dayEndTime.Value.Minute, 0).AddDays(previousDayNumber),
+                                    formatOptions));
+                            trainingAgenda.Append(@"<br/>");
+                        }
+
                         props.Date.SetValue(trainingAgenda.ToString());
                     }
                     else
