@@ -325,7 +325,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
                 {
                     string userID = registeredUser.Attribute("UserID").Value;
                     string isAssistent = registeredUser.Attribute("IsAssistant").Value;
-                    users.Add(new NetucateUserV3(null, null, null, userID, null, (isAssistent == "yes") ? VirtualClassRoomUserRoleType.instructor : VirtualClassRoomUserRoleType.user));
+                    users.Add(new NetucateUserV3(userID, null, null, null, null, (isAssistent == "yes") ? VirtualClassRoomUserRoleType.instructor : VirtualClassRoomUserRoleType.user));
                 }
             }
 
@@ -474,6 +474,13 @@ namespace Veldabex.BizObjects.VirtualClassRoom
                     // User alreday exists. Has something changed?
                     bool userChanged = forceWrite;
                     IVirtualClassRoomUser user = GetUser(userID);
+                    if (user == null)
+                    {
+                        errors++;
+                        log.Warn(string.Format("problems reading user {0}: {1}", userName, _lastError));
+                    }
+                    else
+                    {
                     if (string.IsNullOrEmpty(email))
                     {
                         userChanged = true;
@@ -490,6 +497,7 @@ namespace Veldabex.BizObjects.VirtualClassRoom
                             errors++;
                             log.Warn(string.Format("problems editing user {0}: {1}", user.UserName, _lastError));
                         }
+                    }
                 }
                 count++;
                 if (count % 10 == 0 && feedback != null)
