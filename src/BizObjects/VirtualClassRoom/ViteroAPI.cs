@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Collections;
 using System.Text;
+using System.Text.RegularExpressions;
 using WELRODOR.Utils;
 using System.Reflection;
 using System.Collections.Generic;
@@ -333,12 +334,12 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 				}
 			}
 
-			log.Error("Last error code: " + _lastErrorCode.ToString() + " Last error: " + _lastError + logXml);
+			log.Error("Last error code: " + _lastErrorCode.ToString() + " Last error: " + _lastError + MaskPasswords(logXml));
 
 			string registrarPassword = EscapeXml(_mandator.NetucateRegistrarPassword);
 			string loggedRequest = string.IsNullOrEmpty(registrarPassword) ?
 				xmlRequest : xmlRequest.Replace(registrarPassword, "********");
-			log.Error("Full request: " + loggedRequest);
+			log.Error("Full request: " + MaskPasswords(loggedRequest));
 
 			return null;
 		}
@@ -454,6 +455,11 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 		private static string EscapeXml(string value)
 		{
 			return System.Security.SecurityElement.Escape(value);
+		}
+
+		private static string MaskPasswords(string xml)
+		{
+			return Regex.Replace(xml, @"(<([\w:]*password\w*)[^>]*>)[^<]*(</\2>)", "$1********$3", RegexOptions.IgnoreCase);
 		}
 		#endregion
 
@@ -1759,7 +1765,8 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 						write = true;
 						virtualClassRoomUser.Surname = surname;
 					}
-					if (virtualClassRoomUser.Email != email)
+					if (!string.IsNullOrEmpty(email)
+						&& virtualClassRoomUser.Email != email)
 					{
 						write = true;
 						virtualClassRoomUser.Email = email;
