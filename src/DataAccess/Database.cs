@@ -388,7 +388,7 @@ ORDER BY
 				return dbOK;
 			}
 
-			if (!dbVersion.Equals("0.0.0.0"))
+			if (dbVersion != null && !dbVersion.Equals("0.0.0.0"))
 			{
 				string theVersion = ReformatVersion(dbVersion);
 				foreach (string otherVersion in compatibleDBVersions)
