@@ -437,7 +437,7 @@ namespace Veldabex.DataAccess
         {
             CloseDataReader();
 
-            if ((!(null == _connection)) && (_connection.State == ConnectionState.Open))
+            if ((null == _transaction) && (!(null == _connection)) && (_connection.State == ConnectionState.Open))
             {
                 _connection.Close();
                 _connection.Dispose();
