@@ -32,6 +32,7 @@ namespace Veldabex.Ims.Import
             {
                 IMSXMLSerializer serializer = new IMSXMLSerializer(typeof(Welrodor.manifestType));
                 Welrodor.manifestType manifest = serializer.Deserialize(sr) as Welrodor.manifestType;
+                m_rManifest = manifest;
                 return manifest;
             }
             finally

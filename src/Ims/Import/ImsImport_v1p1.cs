@@ -85,6 +85,7 @@ namespace Veldabex.Ims.Import
                 IMSXMLSerializer serializer = new IMSXMLSerializer(typeof(V1P1.manifestType), ns);
                 Progressed();
                 V1P1.manifestType manifest = serializer.Deserialize(sr) as V1P1.manifestType;
+                m_rManifest = manifest;
                 Progressed();
                 if (manifest == null) {
                     AppendWarning(string.Format("{0} could not be loaded...", sPathFullManifest));
