@@ -113,8 +113,9 @@ namespace Veldabex.Ims.Import
             object oRreturn = null;
             MetaVersion mdversion = MetaVersion.v1p1;
             string ns = GetManifestTagNamespace(sPathFullMetadata, out mdversion);
+            Encoding enc = TextEncoding.GetEncoding(sPathFullMetadata);
             Stream stream = File.Open(sPathFullMetadata, FileMode.Open, FileAccess.Read);
-            StreamReader sr = new StreamReader(stream, System.Text.Encoding.Default);
+            StreamReader sr = new StreamReader(stream, enc);
             try
             {
                 switch (mdversion)
