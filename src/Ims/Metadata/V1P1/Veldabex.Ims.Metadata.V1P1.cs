@@ -73,7 +73,7 @@ namespace Veldabex.Ims.Metadata.V1P1 {
     [System.Runtime.InteropServices.ComVisibleAttribute(true)]
     public class langstringType {
         
-        [System.Xml.Serialization.XmlAttributeAttribute("xml:lang")]
+        [System.Xml.Serialization.XmlAttributeAttribute("lang", Namespace="http://www.w3.org/XML/1998/namespace")]
         public string lang;
         
         [System.Xml.Serialization.XmlTextAttribute()]
