@@ -124,7 +124,10 @@ namespace Veldabex.Scorm
         internal void UpdateTimeStamp()
         {
             _sessionLocalTimestamp = Veldabex.DataAccess.Database.GetDatabaseTime();
-            UpdateSessionTimestampInDatabase();
+            if (ScormSession.UseLoadBalancer)
+            {
+                UpdateSessionTimestampInDatabase();
+            }
         }
 
         internal Guid SessionID { get { return _guidSessionID; } }
@@ -207,9 +210,9 @@ namespace Veldabex.Scorm
                 if (sval.Variable.Type.Name == "CMIString4096" && scormException.GetSCORMError == 405)
                 {
                     log.WarnFormat("SCORM SetValue failed for SCORM Session: '{0}', User ID: '{1}', Var: '{2}'. Variable of type CMI String 4096 length exceeded, supplied value had length of {3}", _guidSessionID, _userId, strSCORMVar, strValue.Length);
-
-                    throw;
                 }
+
+                throw;
             }
         }
 
