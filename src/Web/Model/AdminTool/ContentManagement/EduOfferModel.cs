@@ -147,7 +147,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
             if (addedOrDeleted != 0)
             {
                 Log.Warn($"ApplySeminarsToEduOffer failed with code {addedOrDeleted} for EduOffer {Id}");
-                return false;
+                throw new Exception($"ApplySeminarsToEduOffer failed with code {addedOrDeleted} for EduOffer {Id}");
             }
 
             var addedModules = String.Join(", ", ModulesAssigned.Where(kvp => !originalIds.Contains(kvp.Key)).Select(kvp => kvp.Value));
@@ -189,14 +189,14 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     break;
                 case 1:
                     Log.Warn(currentUser.ResourceString(":TarGrpIdInvalid"));
-                    return false;
+                    throw new Exception(currentUser.ResourceString(":TarGrpIdInvalid"));
                 case 2:
                     Log.Warn(currentUser.ResourceString(":EduOfferIdInvalid"));
-                    return false;
+                    throw new Exception(currentUser.ResourceString(":EduOfferIdInvalid"));
                 default:
                     Log.Warn(currentUser.ResourceString("ErrorSP") +
                              "\r\n\r\nBOTargetGroup.ApplyTargetGroupsToCurriculum returned:" + added);
-                    return false;
+                    throw new Exception("BOTargetGroup.ApplyTargetGroupsToCurriculum returned:" + added);
             }
 
             var eduoffer = BOEduOffer.Instance.SelectByID(Id.Value.ToString(), currentUser.UserId);
