@@ -79,7 +79,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
         public string ContentOwner { get { return _contentOwner; } set { if (value != _contentOwner) { ChangeDetected(); _contentOwner = value; } } }
 
         [Required]
-        [System.ComponentModel.DataAnnotations.MaxLength(10)]
+        [System.ComponentModel.DataAnnotations.MaxLength(254)]
         [System.ComponentModel.DisplayName("AdminTool.General.Caption.Title")]
         public string Title { get { return _title; } set { if (_title != value) { ChangeDetected(); _title = value; } } }
 
