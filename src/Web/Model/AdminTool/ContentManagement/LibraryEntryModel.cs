@@ -218,6 +218,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 				return;
 			}
 			
+			var requestedLanguageId = LanguageId;
 			var libraryData = BOLibrary.SelectSingle(this.Id.Value, currentUser, LanguageId);//Id cannot be null()
 			this.LanguageId = libraryData.IsNull(ColumnNames.LanguageId) ? (int?)null : (int)libraryData[ColumnNames.LanguageId];
 			this.Title = libraryData[ColumnNames.Title].ToString();
@@ -228,7 +229,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 			this.Weight = libraryData.IsNull(ColumnNames.Weight) ? (int?)null : (int)libraryData[ColumnNames.Weight];
 
 			foreach(DataRow catRow in BOCategories.SelectByLibraryId(BOCategories.CategoryType.THEMEN, BOCategories.CategoryContentType.CT_TOPIC, 
-				                                                 this.Id.Value, this.LanguageId.Value, 
+				                                                 this.Id.Value, this.LanguageId ?? requestedLanguageId ?? currentUser.LanguageId, 
 				                                                 currentUser.Mandator.Id).Rows) {
 				if (!catRow.IsNull("Assigned")) {
 					this.SelectedTopicId = (Guid)catRow["id"];
@@ -237,7 +238,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 			}
 
 			foreach(DataRow catRow in BOCategories.SelectByLibraryId(BOCategories.CategoryType.THEMEN, BOCategories.CategoryContentType.CT_DEVICE, 
-				                                                 this.Id.Value, this.LanguageId.Value, 
+				                                                 this.Id.Value, this.LanguageId ?? requestedLanguageId ?? currentUser.LanguageId, 
 				                                                 currentUser.Mandator.Id).Rows) {
 				if (!catRow.IsNull("Assigned")) {
 					this.SelectedMediaId = (Guid)catRow["id"];
