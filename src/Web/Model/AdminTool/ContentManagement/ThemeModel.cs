@@ -476,7 +476,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 			{
 				this.ThemeViewerOptions = (BOTheme.ThemeViewerOptions)themeRow["themeViewerOptions"];
 				this.IsAvailableForLearners = !themeRow.IsNull("ThemePublished") && Convert.ToInt32(themeRow["ThemePublished"]) == 1;
-				this.Published = Convert.ToInt32(themeRow["ThemePublished"]);
+				this.Published = themeRow.IsNull("ThemePublished") ? 0 : Convert.ToInt32(themeRow["ThemePublished"]);
 				this.FolderName = themeRow["importPath"].ToString();
 				Tag = themeRow["tag"].ToString();
 				this.TargetDevice = (BOTheme.TargetDevice)DbUtil.GetColumnValue<int?>(themeRow, "targetDevice").GetValueOrDefault();
