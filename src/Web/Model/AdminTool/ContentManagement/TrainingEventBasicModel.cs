@@ -305,7 +305,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 
         public object Clone()
         {
-            TrainingEventModel _TrainingModel = (TrainingEventModel)this.MemberwiseClone();
+            TrainingEventBasicModel _TrainingModel = (TrainingEventBasicModel)this.MemberwiseClone();
             return _TrainingModel;
         }
 
