@@ -436,7 +436,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                 }
 
                 TimeSpan newEntryStartTime = _startTime.Value;
-                foreach (var item in _agendaItems.Values)
+                foreach (var item in Agenda.Values)
                 {
                     newEntryStartTime = newEntryStartTime.Add(TimeSpan.FromMinutes(item.Duration));
                 }
@@ -511,6 +511,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
             protected override void LoadDataFromDatabase(AppUser currentUser)
             {
                 _agendaItems = null;
+                _loaded = false;
             }
 
 
@@ -527,7 +528,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
 
                 BOTrainingAgendaDay.Save(this, currentUser.UserId);
 
-                foreach (TrainingEventAgendaEntry entry in _agendaItems.Values)
+                foreach (TrainingEventAgendaEntry entry in (_agendaItems ?? new Dictionary<Guid, TrainingEventAgendaEntry>()).Values)
                 {
                     entry.AgendaId = this.Id.Value;
                     if (entry.Id == null) entry.TrackChanges();
