@@ -89,7 +89,7 @@ namespace Veldabex.Web.Model.AdminTool.ContentManagement
                     string? alternateViewMIME = null;
                     string? alternateViewContents = null;
 
-                    ICSNotification icsNotification = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.CANCEL, (Guid)_currentTraining.TrainingLocationID!, trainingBookingContext);
+                    ICSNotification icsNotification = BOTrainingLocations.CreateICSNotificationStrings(_user, AppointmentMailsICS.Method.PUBLISH, (Guid)_currentTraining.TrainingLocationID!, trainingBookingContext);
                     alternateViewMIME = icsNotification.AlternateViewMIME;
                     alternateViewContents = icsNotification.AlternateViewContents;
 
