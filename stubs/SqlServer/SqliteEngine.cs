@@ -266,7 +266,7 @@ sealed class SqlSession : IDisposable
     static readonly Regex SetVariable = new(@"\A(@\w+)\s*=\s*(.+)\z", RegexOptions.Singleline);
     static readonly Regex SetOption = new(@"\A(NOCOUNT|FMTONLY)\s+(ON|OFF)\s*\z", RegexOptions.IgnoreCase);
     static readonly Regex TrailingSet = new(@"\s(SET\s+\w+\s+(ON|OFF)\s*;?\s*)\z", RegexOptions.IgnoreCase);
-    // DECLARE @x <type> [= <expr>] (one variable, up to ';' or the end of the line), as BOTraining.11.cs sends before
+    // DECLARE @x <type> [= <expr>] (one variable, up to ';' or the end of the line), as BOTraining.Comparers.cs sends before
     // SET @x = ... and an UPDATE: the variable starts as NULL, or as <expr> (then it is SELECT <expr> AS [@x]).
     static readonly Regex DeclareStatement = new(@"\ADECLARE\s+(@\w+)\s+(?:AS\s+)?\w+(?:\s*\([^)]*\))?(?:\s*=\s*([^;\r\n]+))?[^\S\r\n]*;?", RegexOptions.IgnoreCase);
     static readonly Regex Dml = new(@"\A(INSERT|UPDATE|DELETE|REPLACE|WITH)\b", RegexOptions.IgnoreCase);
