@@ -394,8 +394,6 @@ namespace Veldabex.BizObjects
                     new { trainingId });
                 return count > 0;
             }
-
-           return false;
         }
         
         public static int UpdateTrainingExternalLinkByTrainerTeamslink(Guid trainerId, string externalLink)
