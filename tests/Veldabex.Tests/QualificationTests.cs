@@ -51,6 +51,9 @@ namespace Veldabex.Tests
             DataRow row = BOQualifications.Select(id);
             Assert.Equal(("IDD Weiterbildung 2027", 24, key), ((string)row["title"], Convert.ToInt32(row["periodDurationMonths"]), (string)row["referenceKey"]));
             Assert.Equal(new[] { law, sales }, BOQualifications.SelectItems(id).Rows.Cast<DataRow>().Select(r => (Guid)r["id"]));
+            loaded.Title = "IDD {2027}";
+            loaded.Save(admin);
+            Assert.Equal("IDD {2027}", (string)BOQualifications.Select(id)["title"]);
 
             // the learner passed one of the items within the period (written by the items' status job)
             Guid periodId = Guid.NewGuid();

@@ -72,6 +72,18 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void AReportRunsByItsCodekeyWithoutAMandator()
+        {
+            var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));
+            string codekey = DatabaseFixture.UniqueName("Report.One");
+            CreateReport(null, mandator.Id, MandatorMode.OnlyOwner, null, codekey, "One", "", null, CommandType.SqlCommandOrQuery,
+                "SELECT 1 AS one", null, null, null, ResultFormat.TableResult, false, false, null, null, false, false);
+
+            DataSet result = ExecuteReport(codekey, null, null, null);
+            Assert.Equal(1, Convert.ToInt32(result.Tables["table_0"].Rows.Cast<DataRow>().Single()["one"]));
+        }
+
+        [Fact]
         public void ParametersGetTypesAndOrderAndAreDeletedOnlyWhenUnused()
         {
             var mandator = _db.CreateMandator(DatabaseFixture.UniqueName("Reports"));

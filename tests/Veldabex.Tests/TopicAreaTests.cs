@@ -119,6 +119,10 @@ namespace Veldabex.Tests
             Assert.True(boTopicArea.CanUserAccessTopicArea(learner, 1033, 1031, false, catalogue, false, org.Mandator.Id));
             Assert.True(boTopicArea.CanUserAccessTopicArea(learner, 1033, 1031, false, curriculum, true, org.Mandator.Id));
             Assert.False(boTopicArea.CanUserAccessTopicArea(other, 1033, 1031, false, curriculum, true, org.Mandator.Id));
+            var leadership = new EduOfferModel { Title = "Leadership" };
+            leadership.Save(org.Admin);
+            Guid elsewhere = TopicArea(org.Admin, "Leadership", curriculumOffer: leadership.Id);
+            Assert.False(boTopicArea.CanUserAccessTopicArea(learner, 1033, 1031, false, elsewhere, true, org.Mandator.Id));
             Assert.True(BOItems.CanUserAccessItem(org.Mandator.Id, learner, drill.Id.Value, ItemType.Document, false, ViewModelType.EducationCatalog));
             Assert.False(BOItems.CanUserAccessItem(org.Mandator.Id, learner, drill.Id.Value, ItemType.Document, false, ViewModelType.Curriculum));
 
