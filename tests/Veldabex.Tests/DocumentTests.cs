@@ -27,7 +27,7 @@ namespace Veldabex.Tests
             var document = new DocumentModel { Title = "Richtlinie", Description = "Datenschutz", FolderName = folder, Href = "index.pdf", Weight = 1, ReadConfirmation = true,
                 ImportedDate = DateTime.Now, ImportedByUserId = admin.UserId };
             document.Save(admin);
-            var link = new LinkModel { Title = "Portal", Url = "https://portal.example.org/" };
+            var link = new LinkModel { Title = "Portal", Url = "https://portal.example.org/", DeleteAfterYears = 5 };
             link.Save(admin);
             var seminar = new ExternalItemModel { Title = "Erste Hilfe extern", Organizer = "Rotes Kreuz", Location = "Kassel", StartDate = new DateTime(2027, 3, 1) };
             seminar.Save(admin);
@@ -44,10 +44,11 @@ namespace Veldabex.Tests
             Assert.Equal(("Richtlinie 2027", "richtlinie-2027.pdf"), (changed.Title, changed.Href));
             Assert.True(BODocuments.GetDocumentStatusAndReadConfirmationData(admin.UserId, document.Id.Value).ReadConfirmation);
             LinkModel readLink = new BOLinks().GetLink(link.Id.Value, admin);
-            Assert.Equal(("Portal", "https://portal.example.org/"), (readLink.Title, readLink.Url));
+            Assert.Equal(("Portal", "https://portal.example.org/", 5), (readLink.Title, readLink.Url, readLink.DeleteAfterYears));
             readLink.Url = "https://portal2.example.org/";
             readLink.Save(admin);
-            Assert.Equal("https://portal2.example.org/", new BOLinks().GetLink(link.Id.Value, admin).Url);
+            LinkModel savedLink = new BOLinks().GetLink(link.Id.Value, admin);
+            Assert.Equal(("https://portal2.example.org/", 5), (savedLink.Url, savedLink.DeleteAfterYears));
             // an earlier version reads the material and URL it had then
             Assert.Equal("https://portal.example.org/", new BOLinks().GetLink(link.Id.Value, 1, admin).Url);
             Assert.Equal("index.pdf", new BODocuments().GetDocument(document.Id, null, admin.MandantId, admin.UserId, 1).Href);

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
 using Veldabex.BizObjects;
+using Veldabex.BizObjects.Linker;
+using Veldabex.BizObjects.Linker.Generators;
 using Veldabex.BizObjects.Media;
+using Veldabex.Core.Enums;
 using Veldabex.Web.Model.AdminTool.ContentManagement;
 using WELRODOR.Utils;
 using Xunit;
@@ -23,7 +27,7 @@ namespace Veldabex.Tests
         [Fact]
         public void LibraryEntryIsImportedFoundByItsFolderAndChanged()
         {
-            var org = new Organisation(_db, "Bibliothek");
+            var org = new Organisation(_db, "Bibliothek", new Dictionary<string, string> { { "Library.MaterialUrl", "https://material.example.org/bibliothek" } });
             Mandator mandator = org.Mandator;
             AppUser admin = org.Admin;
             // the categories and target groups the entry is sorted in (no writer in the library: seeded)
@@ -43,6 +47,9 @@ namespace Veldabex.Tests
             Assert.Equal((topic, device), (loaded.SelectedTopicId.Value, loaded.SelectedMediaId.Value));
             Assert.Equal(new[] { staff }, loaded.AssignedTargetGroupIDsDst);
             Assert.Equal(new[] { trainees }, loaded.AssignedTargetGroupIDsSrc);
+            var linkSpec = new LinkSpecification { LinkedObjectId = loaded.Id.Value, LinkedObjectType = LinkedObjectType.Library };
+            Assert.Contains($"'https://material.example.org/bibliothek/{folder}/index.pdf'",
+                new LibraryLinkGenerator(linkSpec, mandator, admin.UserId, new Uri("https://lms.example.org/Desktop.aspx")).GenerateLink());
 
             loaded.Title = "Handbuch 2027";
             loaded.SelectedTopicId = otherTopic;

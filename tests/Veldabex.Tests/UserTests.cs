@@ -80,6 +80,7 @@ namespace Veldabex.Tests
             DataTable page = BOUser.SelectUsersByFilter(admin, "r", null, null, null, false, null, null, org.Mandator.Id, null, null, null, null, BOUser.SortSpec.LastNameDesc, 3, 2, ref count);
             Assert.Equal(new[] { "Brandt", "Albers" }, LastNames(page));
             Assert.Equal(4, count);
+            Assert.Equal((BOUser.SortSpec.LastNameAsc, BOUser.SortSpec.FirstNameAsc), (BOUser.DetermineSortSpecStatistics("Nachname", "asc"), BOUser.DetermineSortSpecStatistics("Vorname", "asc")));
 
             var deleted = new BOUser().Delete(anna, admin.UserId);
             Assert.True(deleted.Success, deleted.Error);
@@ -135,6 +136,7 @@ namespace Veldabex.Tests
             Organisation org = Organisation("Makler");
             Assert.Equal(0, BOUser.Import("jana", "Sommer#2026", "Jana", "Jung", null, "Vertrieb", null, "Kiel", "DEU", "Learner", null, org.Mandator.Id, false, (int)Gender.female, null, "P-7"));
             int jana = BOUser.GetUserIdByEmployeeId("P-7", org.Mandator.Id).Value;
+            Assert.Equal(1, BOUser.Import("lara", "Sommer#2026", "Lara", "Lang", null, null, null, null, null, null, null, null, null, null, false));
             int kai = _db.CreateUser(org.Mandator, "kai", firstName: "Kai", lastName: "Kern");
             Assert.True(BOUser.UserExists("jana", org.Mandator.Id));
             Assert.False(BOUser.UserExists("jana", org.Mandator.Id, jana) || BOUser.UserHasImporterID(jana));
