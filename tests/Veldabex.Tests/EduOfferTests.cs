@@ -69,6 +69,9 @@ namespace Veldabex.Tests
             var loadedEmpty = new ModuleModel { Id = empty.Id };
             loadedEmpty.InitPageData(author);
             Assert.Equal(new[] { offer.Id.Value }, loadedEmpty.EduOfferAssignments.Keys);
+
+            var unknownGroup = new EduOfferModel { Title = "Safety refresher", TargetGroupsAssigned = new Dictionary<int, string> { { int.MaxValue, "Gone" } } };
+            Assert.Throws<Exception>(() => unknownGroup.Save(author));
         }
 
         [Fact]
