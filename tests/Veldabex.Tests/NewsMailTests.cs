@@ -24,12 +24,16 @@ namespace Veldabex.Tests
             const string subject = "{headline}: {title}";
             const string body = "Dear {firstname} {lastname}, {body} ({author}, {date})";
             var data = new Dictionary<string, string>();
+            var recipient = new MailRecipient { UserId = 42, FirstName = "Jane", LastName = "Doe", LanguageId = 1031, MandatorId = mandatorId };
 
-            combiner.CombineMessageAndPlaceholders(subject, body, placeholders, data,
-                new MailRecipient { UserId = 42, FirstName = "Jane", LastName = "Doe", LanguageId = 1031, MandatorId = mandatorId });
+            combiner.CombineMessageAndPlaceholders(subject, body, placeholders, data, recipient);
 
             Assert.Equal("Big news: Release 5", new StringPatternFiller(subject, placeholders, data).Fill());
             Assert.Equal("Dear Jane Doe, All new features. (The Editors, 01.02.2026)", new StringPatternFiller(body, placeholders, data).Fill());
+
+            var mixedCase = new Dictionary<string, string>();
+            combiner.CombineMessageAndPlaceholders("{Headline}: {TITLE}", body, placeholders, mixedCase, recipient);
+            Assert.Equal("Big news: Release 5", new StringPatternFiller("{Headline}: {TITLE}", placeholders, mixedCase).Fill());
         }
     }
 }

@@ -70,11 +70,15 @@ namespace Veldabex.Tests
 
             var sco = new ScormSco(userId, themeId, "SCO_1");
             sco.SetValue("cmi.suspend_data", "page=1");
+            sco.SetValue("cmi.core.lesson_status", "incomplete");
             int error = sco.SetValueError("cmi.suspend_data", new string('x', 4097));
+            int statusError = sco.SetValueError("cmi.core.lesson_status", "not attempted");
             Assert.True(sco.Commit().Success);
 
             Assert.Equal(405, error); // incorrect data type
             Assert.Equal("page=1", BOScormData.GetSCORMValue("cmi.suspend_data", themeId, "SCO_1", userId));
+            Assert.Equal(405, statusError);
+            Assert.Equal("incomplete", BOScormData.GetSCORMValue("cmi.core.lesson_status", themeId, "SCO_1", userId));
         }
 
         [Fact]
