@@ -124,8 +124,12 @@ namespace Veldabex.Tests
             string folder = Path.Combine(Mandator.ConfigurationRoot, org.Mandator.Name);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "Tiles.config"), "<tiles xmlns=\"http://www.welrodor.de/xsd/tiles\"><tile codeKey=\"recert\"><title resourceId=\"Recert\" />"
-                + "<target room=\"Curriculum\" /><conditions><condition codekey=\"hascertificationitems\" /></conditions></tile></tiles>");
-            File.WriteAllText(Path.Combine(folder, "HomeScreen.config"), "<HomeScreen><area id=\"content\"><grid><row maxTiles=\"1\"><tile id=\"recert\" /></row></grid></area><area id=\"footer\" /></HomeScreen>");
+                + "<target room=\"Curriculum\" /><conditions><condition codekey=\"hascertificationitems\" /></conditions></tile>"
+                + "<tile codeKey=\"recertSchmidt\"><title resourceId=\"Recert\" /><target room=\"Curriculum\" /><conditions><condition codekey=\"hascertificationitems\" />"
+                + "<condition codekey=\"vorname\" value=\"Erika\" /><condition codekey=\"nachname\" value=\"Schmidt\" /></conditions></tile></tiles>");
+            File.WriteAllText(Path.Combine(folder, "HomeScreen.config"), "<HomeScreen><area id=\"content\"><grid><row maxTiles=\"2\"><tile id=\"recert\" /><tile id=\"recertSchmidt\" /></row></grid></area><area id=\"footer\" /></HomeScreen>");
+            File.WriteAllText(Path.Combine(folder, "LearnerRooms.config"), "<rooms><room codekey=\"Recertification\" inheritFrom=\"Curriculum\"><name title=\"Renew certificates\" tooltip=\"Due soon\" /></room></rooms>");
+            File.WriteAllText(Path.Combine(folder, "LearnerSubRooms.config"), "<rooms />");
             var desktop = new TileManager();
             desktop.LoadTileDefinitions(org.Mandator);
             desktop.LoadHomeScreenConfiguration(org.Mandator);
@@ -141,6 +145,9 @@ namespace Veldabex.Tests
             Assert.Null(desktop.GetTile("recert", learner));
             expiresInAMonth(CertificationType.FixInterval);
             Assert.Equal("recert", desktop.GetTile("recert", learner).Codekey);
+            Assert.Null(desktop.GetTile("recertSchmidt", learner));
+            Assert.Equal("Renew certificates", learner.Mandator.Rooms["Recertification"].GetTitle(learner));
+            Assert.Equal("Due soon", learner.Mandator.Rooms["Recertification"].GetTooltip(learner));
         }
 
         [Fact]

@@ -115,6 +115,16 @@ namespace Veldabex.Tests
         }
 
         [Fact]
+        public void TheTitleOfAManifestIsReadFromItsExternalMetadataFile()
+        {
+            File.WriteAllText(Path.Combine(_folder, "metadata.xml"), @"<lom xmlns=""http://www.imsglobal.org/xsd/imsmd_v1p2""><general><title>
+  <langstring xml:lang=""en"">Fire safety for beginners</langstring></title></general></lom>");
+            ThemeManifestV1P1 manifest = ManifestFile("metadata.xml", NewAuthor(out _));
+            Assert.True(manifest.Parse().Successful);
+            Assert.Equal("Fire safety for beginners", manifest.Title);
+        }
+
+        [Fact]
         public void TheLomMetadataOfAThemeIsReadByElementLanguageAndLearner()
         {
             AppUser author = NewAuthor(out Mandator mandator);
