@@ -63,7 +63,7 @@ namespace Veldabex.Tests
         }
 
         [Fact]
-        public void SuspendDataLongerThanTheDataModelAllowsIsRefusedAndTheStoredValueStays()
+        public void ValuesTheDataModelRefusesAreReportedAndTheStoredValuesStay()
         {
             Guid themeId = Guid.NewGuid();
             const int userId = 91502;
