@@ -325,6 +325,10 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
 			confirmationMailSender.SendEmail(recipient, null, recipient.UserId);
 
 			// Send AppointmentMail to user     
+			if (!TrainingActionContext.TrainingData.StartDate.HasValue)
+			{
+				return;
+			}
 			var virtualTrainingLink = TrainingActionContext.TrainingData.IsVirtual
 				? ViteroHelper.GetVirtualSessionLink(sendingMandator, AppUser.Get(executingUserId),
 					recipient.UserId,

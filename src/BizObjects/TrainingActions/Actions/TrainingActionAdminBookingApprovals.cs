@@ -178,7 +178,7 @@ namespace Veldabex.BizObjects.TrainingActions.Actions
             adminConfirmationSender.SendEmail(recipient, null, recipient.UserId);
             confirmationMailSender.SendEmail(recipient, null, recipient.UserId);
 
-            if (TrainingActionType == BOTrainingAction.ActionType.BOOK)
+            if (TrainingActionType == BOTrainingAction.ActionType.BOOK && TrainingItemBookingContext.TrainingData.StartDate.HasValue)
             {
                 var virtualRoomLink = TrainingItemBookingContext.TrainingData.IsVirtual ?
                     VirtualClassRoom.ViteroHelper.GetVirtualSessionLink(sendingMandator, AppUser.Get(recipient.Logon), recipient.UserId, TrainingItemBookingContext.ItemId, false) :
