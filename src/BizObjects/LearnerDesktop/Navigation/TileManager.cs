@@ -137,7 +137,6 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
                 bool homeScreenChanged = false;
                 if (!mandator.IsDefault) homeScreenChanged |= BOMandator.DefaultMandator.HasChangedXConfig("HomeScreen.config");
                 if (!homeScreenChanged && _contentRows != null && _footerRows != null && !mandator.HasChangedXConfig("HomeScreen.config")) return;
-                if (!homeScreenChanged && _contentRows != null && _footerRows != null && !mandator.HasChangedXConfig("HomeScreen.config")) return;
                 _contentRows = null;
                 _footerRows = null;
                 if (mandator != null)

@@ -158,12 +158,6 @@ namespace Veldabex.BizObjects.Model.AdminTool.ContentManagement.Video
             catch (JsonReaderException ex)
             {
                 Log.Error(ex);
-                validationResults.Add(new System.ComponentModel.DataAnnotations.ValidationResult(resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.Error.CustomProperties"),
-                    new[] { resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.PlayoutId"), resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectId"), 
-                    resourceLookup("AdminTool.Inhalt.VideoPlatform.3Q.ProjectKey") }));
-
-
-                return validationResults;
             }
 
             if (serverProperties == null)
