@@ -449,6 +449,12 @@ namespace Veldabex.BizObjects
 			get { return File.Exists(OwnConfigFile("LearnerRooms.config")); }
 		}
 
+		/// <summary>Whether the mandator has its own LearnerSubRooms.config.</summary>
+		public bool HasLearnerSubRoomsConfig
+		{
+			get { return File.Exists(OwnConfigFile("LearnerSubRooms.config")); }
+		}
+
 		/// <summary>The mandator's own LearnerRooms.config (null when it has none).</summary>
 		public XDocument LearnerRoomsConfig
 		{

@@ -438,7 +438,7 @@ ORDER BY
 
         /// <summary>
         /// Used for DB version.
-        /// Gets the date of latest deployment of the database
+        /// Gets the date of latest deployment of the database (DateTime.MinValue if none)
         /// </summary>
         public static DateTime DBUpdatedDate
         {
@@ -448,7 +448,7 @@ ORDER BY
                 {
                     FetchDatabaseVersion();
                 }
-                return dbUpdatedDate.Value;
+                return dbUpdatedDate ?? DateTime.MinValue;
             }
         }
 

@@ -1046,8 +1046,8 @@ namespace Veldabex.Scorm
             {
                 string strValue = Value + value;
                 DoValidateWrite(strValue);
-                Value = strValue;
                 SetBySCO = true;
+                Value = strValue;
             }
         }
     }

@@ -69,6 +69,12 @@ namespace Veldabex.Tests
         public void TheDesktopShowsTheAssignedItemsWithTheirInfoPagesAndLinks()
         {
             var (admin, learner, mandator) = NewMandator();
+            // a mandator's own subrooms of the rooms he takes over, and the first room the learner may enter, before any room was asked for
+            string folder = Path.Combine(Mandator.ConfigurationRoot, mandator.Name);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "LearnerSubRooms.config"), "<rooms><room codekey=\"Curriculum\"><subroom codekey=\"Overview\" /></room></rooms>");
+            Assert.Equal("Curriculum", learner.Mandator.Rooms.GetFirstAccesibleRoomForUser(learner).Codekey);
+            Assert.True(learner.Mandator.Rooms.IsRoomAvailable(learner, "Curriculum", "Overview"));
             var module = new ModuleModel { Title = "Safety basics", TitleForLearners = "Safety for everyone", Tag = DatabaseFixture.UniqueName("SB-"),
                 Participants = "All staff", EducationTime = 45, Costs = 120m, IsInfoLinkGenerated = true };
             module.Save(admin);
@@ -129,7 +135,8 @@ namespace Veldabex.Tests
                 + "<condition codekey=\"vorname\" value=\"Erika\" /><condition codekey=\"nachname\" value=\"Schmidt\" /></conditions></tile></tiles>");
             File.WriteAllText(Path.Combine(folder, "HomeScreen.config"), "<HomeScreen><area id=\"content\"><grid><row maxTiles=\"2\"><tile id=\"recert\" /><tile id=\"recertSchmidt\" /></row></grid></area><area id=\"footer\" /></HomeScreen>");
             File.WriteAllText(Path.Combine(folder, "LearnerRooms.config"), "<rooms><room codekey=\"Recertification\" inheritFrom=\"Curriculum\"><name title=\"Renew certificates\" tooltip=\"Due soon\" /></room></rooms>");
-            File.WriteAllText(Path.Combine(folder, "LearnerSubRooms.config"), "<rooms />");
+            // its own rooms without subrooms of its own are there at the first look
+            Assert.NotNull(learner.Mandator.Rooms["Recertification"]);
             var desktop = new TileManager();
             desktop.LoadTileDefinitions(org.Mandator);
             desktop.LoadHomeScreenConfiguration(org.Mandator);

@@ -35,6 +35,8 @@ namespace Veldabex.Tests
             sco.SetValue("cmi.suspend_data", "page=3");
             sco.SetValue("cmi.objectives.0.id", "obj_1");
             sco.SetValue("cmi.student_preference.language", "de");
+            sco.SetValue("cmi.comments", "comment " + themeId);
+            Assert.Equal(1, Convert.ToInt32(_db.Server.Scalar($"SELECT bSetBySCO FROM tblSCORMSessionValues WHERE Name = 'cmi.comments' AND Data = 'comment {themeId}'")));
             Assert.True(sco.Commit().Success);
 
             Assert.Equal("75", BOScormData.GetSCORMValue("cmi.core.score.raw", themeId, "SCO_1", userId));

@@ -210,10 +210,13 @@ namespace Veldabex.Tests
             string newId = AppUser.Get(learner, false).VirtualClassroomId;
             Assert.NotEqual(oldId, newId);
             Assert.Equal(new[] { newId }, api.GetRegisteredUsers(model.ActivityId.ToString()).Where(u => u.UserRoleType == VirtualClassRoomUserRoleType.user).Select(u => u.UserID));
+            // added without a password, he gets the class room password of his login, not one shared by all
+            XElement viteroUser = _classRoom.State().Element("vitero").Elements("user").Single(u => (string)u.Attribute("id") == newId);
+            Assert.Equal(VirtualClassRoomHelper.GetPasswordForUser((string)viteroUser.Attribute("username"), mandator.NetucateVersion), (string)viteroUser.Attribute("password"));
         }
 
         [Fact]
-        public void NetucatePasswordIsSetToTheUsersClassRoomPassword()
+        public void NetucateKeepsTheUsersClassRoomPasswordAndGivesANewActivityItsId()
         {
             Mandator mandator = CreateMandator(Providers.netucate);
             string login = DatabaseFixture.UniqueName("netucate");
@@ -229,6 +232,11 @@ namespace Veldabex.Tests
             Assert.Equal(login, (string)netucateUser.Attribute("loginName"));
             Assert.Equal(VirtualClassRoomHelper.GetPasswordForUser(login, mandator.NetucateVersion), (string)netucateUser.Attribute("password"));
             Assert.Equal("Nora", api.GetUser(netucateId).FirstName);
+
+            // a new activity comes back with the id netucate gave it
+            IVirtualClassRoomActivity activity = new VirtualClassRoomActivity { ActivityType = VirtualClassRoomActivityType.meeting, Title = "Kick-off", Description = "" };
+            Assert.True(api.AddActivity(ref activity), api.LastError);
+            Assert.Equal("Kick-off", api.GetActivity(activity.ActivityID).Title);
         }
     }
 }

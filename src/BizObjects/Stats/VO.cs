@@ -193,6 +193,7 @@ namespace Veldabex.BizObjects.Stats
 
 		public VOSeminar(System.Data.DataRow data)
 		{
+			this.id = (System.Guid) data ["id"];
 			this.data = data;
 		}
 

@@ -161,7 +161,11 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 
             XDocument response = DoRequest(request.ToString());
 
-            return CheckResponse(response);
+            if (!CheckResponse(response))
+                return false;
+
+            VirtualClassRoomActivity.ActivityID = response.Root.Element("netucate.Return").Attribute("ActivityID").Value;
+            return true;
         }
 
         public bool EditActivity(IVirtualClassRoomActivity VirtualClassRoomActivity)

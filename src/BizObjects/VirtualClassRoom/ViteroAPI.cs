@@ -509,8 +509,8 @@ namespace Veldabex.BizObjects.VirtualClassRoom
 			StringBuilder tt = LoadRequestXml("AddUserVitero.xml");
 
 			tt.Replace("$customerID$", _mandator.NetucateCustomerId);
-			tt.Replace("$password$", string.IsNullOrEmpty(netucateUser.Password) ?
-				"veldabex" : EscapeXml(netucateUser.Password));
+			tt.Replace("$password$", EscapeXml(string.IsNullOrEmpty(netucateUser.Password) ?
+				VirtualClassRoomHelper.GetPasswordForUser(VirtualClassRoomHelper.ConvertLoginName(netucateUser.UserName, _mandator, mandatorName), _mandator.NetucateVersion) : netucateUser.Password));
 
 			VirtualClassRoomHelper.AddUserElements(tt, netucateUser, _mandator, mandatorName);
 			string userID = string.Empty;

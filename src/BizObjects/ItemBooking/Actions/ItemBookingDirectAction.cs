@@ -51,18 +51,17 @@ namespace Veldabex.BizObjects.ItemBooking.Actions
 						actionLearnerSender.SendEmail(learnerRecipient, null, learnerRecipient.UserId);
 						actionEducatorSender.SendEmail(learnerRecipient, null, learnerRecipient.UserId);
 					}
-
-					success &= Registrar.RegisterUserItemRequest(BookingContext, BookingState.Booked, BookingContext.UserId) &
-										 Registrar.RegisterUserItemBookingStatus(BookingContext, BookingState.Booked, BookingContext.UserId);
-
-					if (!success)
-						return Result.Fail<ItemBookingActionResult>("Can not execute booking action history.");
 				}
 				catch (Exception ex)
 				{
 					_log.Error("Error occured while trying to send an email to learner in ItemBookingDirectAction class.\n" + ex.Message);
 				}
 
+				success &= Registrar.RegisterUserItemRequest(BookingContext, BookingState.Booked, BookingContext.UserId) &
+									 Registrar.RegisterUserItemBookingStatus(BookingContext, BookingState.Booked, BookingContext.UserId);
+
+				if (!success)
+					return Result.Fail<ItemBookingActionResult>("Can not execute booking action history.");
 			}
 
 			if (!success)

@@ -242,7 +242,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
 				LoadSubRoomsFile(defaultMandantLearnerSubRooms, "default/LearnerSubRooms.config");
 			}
 
-			if (_mandator.HasLearnerRoomsConfig)
+			if (_mandator.HasLearnerSubRoomsConfig)
 			{
 				XDocument mandantLearnerSubRooms = _mandator.LearnerSubRoomsConfig;
 				LoadSubRoomsFile(mandantLearnerSubRooms, string.Format("{0}/LearnerSubRooms.config", _mandator.Name));
@@ -306,17 +306,25 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
 		{
 			get
 			{
-				LoadRoomsAndSubRooms(codekey);
-				if (codekey == null)
+				try
 				{
-					codekey = _defaultRoomCodekey;
-				}
-				if (_roomsByCodekey.ContainsKey(codekey))
-				{
-					return _roomsByCodekey[codekey];
-				}
+					_fillRoomsMutex.WaitOne();
+					LoadRoomsAndSubRooms(codekey);
+					if (codekey == null)
+					{
+						codekey = _defaultRoomCodekey;
+					}
+					if (_roomsByCodekey.ContainsKey(codekey))
+					{
+						return _roomsByCodekey[codekey];
+					}
 
-				return null;
+					return null;
+				}
+				finally
+				{
+					_fillRoomsMutex.ReleaseMutex();
+				}
 			}
 		}
 
@@ -406,7 +414,7 @@ namespace Veldabex.BizObjects.LearnerDesktop.Navigation
 		/// <returns>A Room object contained in the rooms config.</returns>
 		public Room GetFirstAccesibleRoomForUser(AppUser appUser)
 		{
-			foreach (Room room in _roomsByCodekey.Values)
+			foreach (Room room in RoomDictionary.Values)
 			{
 				if (room.IsAccessibleForUser(appUser))
 				{
